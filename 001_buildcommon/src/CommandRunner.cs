@@ -1,0 +1,115 @@
+using System.Diagnostics;
+using System.Text;
+
+namespace build_common
+{
+    /// <summary>
+    /// Starts the process described by a Command. Stdout and stderr are captured only when
+    /// LogOutput is set.
+    /// </summary>
+    class CommandRunner
+    {
+        internal static CommandOutput Run(Command command)
+        {
+            if (command.LogInput)
+            {
+                command.Log?.WriteLine("filename  : " + command.FileName);
+                command.Log?.WriteLine("arguments : " + command.Arguments);
+            }
+
+            // UseShellExecute must be false for the redirects. Stdin is redirected but never
+            // written.
+            var startInfo = new ProcessStartInfo
+            {
+                FileName = command.FileName,
+                Arguments = command.Arguments,
+                CreateNoWindow = true,
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+
+            // With an empty working directory the child process inherits the current directory.
+            if (!string.IsNullOrEmpty(command.WorkingDirectory)) startInfo.WorkingDirectory = command.WorkingDirectory;
+
+            if (command.LogOutput)
+            {
+                object localOutputLock = new object();
+                object localErrorLock = new object();
+                var output = new StringBuilder();
+                var error = new StringBuilder();
+
+                // Stays 0 for async runs, so here an async run reports exit code 0 rather than
+                // null.
+                int exitCode = 0;
+                using (var process = new Process
+                {
+                    StartInfo = startInfo
+                })
+                {
+                    // These handlers run on pool threads. Each lock keeps its builder and log
+                    // writes in order. At end of stream Data is null, which appends an empty line.
+                    process.OutputDataReceived += (sender, args) =>
+                    {
+                        lock (localOutputLock)
+                        {
+                            command.Log?.WriteLine(args.Data);
+                            output.AppendLine(args.Data);
+                        }
+                    };
+                    process.ErrorDataReceived += (sender, args) =>
+                    {
+                        lock (localErrorLock)
+                        {
+                            command.ErrorLog?.WriteLine(args.Data);
+                            error.AppendLine(args.Data);
+                        }
+                    };
+                    process.Start();
+                    // Reading must start after Start, and both streams are drained so the child
+                    // cannot block on a full pipe.
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+
+                    if (!command.Async)
+                    {
+                        // The parameterless WaitForExit also waits for the redirected streams to
+                        // reach end of stream, so the builders are complete here for synchronous
+                        // runs.
+                        process.WaitForExit();
+                        exitCode = process.ExitCode;
+                        command.Log?.WriteLine($"exitCode : {exitCode}");
+                    }
+                }
+
+                // Taking both locks guards against handlers still appending, which can happen in
+                // async runs where the process may still be writing.
+                lock (localOutputLock)
+                {
+                    lock (localErrorLock)
+                    {
+                        return new CommandOutput(exitCode, output.ToString(), error.ToString());
+                    }
+                }
+            }
+            // Output is redirected but never read here, so a child that writes a lot can fill the
+            // pipe and stall.
+            using (var process = new Process
+            {
+                StartInfo = startInfo
+            })
+            {
+                process.Start();
+
+                if (!command.Async)
+                {
+                    process.WaitForExit();
+                    return new CommandOutput(process.ExitCode, null, null);
+                }
+
+                return new CommandOutput(null, null, null);
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace BrisaTec.ProfileUnity.Client.Startup
+{
+    /// <summary>
+    /// Ordered steps: each value beyond Deploy adds an action to the one before it, so comparisons
+    /// between values are meaningful. DontDeploy is 0, the default for an unset field.
+    /// </summary>
+    public enum InstallFlag
+    {
+        DontDeploy = 0,
+        Deploy = 1,
+        Install = 2,
+        Start = 3,
+        Restart = 4
+    }
+}

@@ -1,0 +1,8 @@
+using Ninject.Modules;
+
+namespace BrisaTec.ProfileUnity.Client.Startup.IoC
+{
+	internal partial class NinjectSetup : NinjectModule
+	{
+	}
+}

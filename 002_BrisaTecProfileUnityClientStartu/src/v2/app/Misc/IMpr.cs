@@ -1,0 +1,10 @@
+namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
+{
+    /// <summary>
+    /// Used when EnableMPRNotifications is set.
+    /// </summary>
+    interface IMpr
+    {
+        void Run();
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
+{
+    /// <summary>
+    /// Configures the Secondary Logon service.
+    /// </summary>
+    interface ISecondaryLogonService
+    {
+        void Configure();
+    }
+}

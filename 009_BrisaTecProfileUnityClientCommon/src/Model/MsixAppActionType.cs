@@ -1,0 +1,16 @@
+using BrisaTec.ProfileUnity.Client.Framework.Sys;
+
+namespace BrisaTec.ProfileUnity.Client.Common.Model
+{
+    /// <summary>
+    /// Mirrors FlexAppOneActionType member for member, with Network as 0.
+    /// </summary>
+    public enum MsixAppActionType
+    {
+        [EnumDescription(Name = "Register from Network", Description = "")]
+        Network = 0,
+
+        [EnumDescription(Name = "Register from Local Cache", Description = "")]
+        LocalCache = 1
+    }
+}

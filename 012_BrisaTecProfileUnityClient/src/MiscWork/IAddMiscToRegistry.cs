@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.MiscWork
+{
+    internal interface IAddMiscToRegistry
+    {
+        void Run();
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.MiscWork
+{
+    public interface IProfileDiskHealthCheck
+    {
+        void Run();
+    }
+}

@@ -1,0 +1,63 @@
+namespace BrisaTec.ProfileUnity.Client.Model
+{
+    /// <summary>
+    /// Remote desktop connection file settings. Resources is a flags type, so several redirections
+    /// can be combined.
+    /// </summary>
+    public class RdpClient
+    {
+        public virtual Filter Filter { get; set; }
+
+        public virtual ActionType Action { get; set; }
+
+        public virtual bool Overwrite { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual RdpLocationType Location { get; set; }
+
+        public virtual string Computer { get; set; }
+
+        public virtual string UserName { get; set; }
+
+        public virtual string Domain { get; set; }
+
+        public virtual RdpDesktopSizeType DesktopSize { get; set; }
+
+        public virtual RdpColorDepthType ColorDepth { get; set; }
+
+        public virtual bool DisplayConnectionBar { get; set; }
+
+        public virtual RdpSoundType Sound { get; set; }
+
+        public virtual RdpKeyboardType Keyboard { get; set; }
+
+        public virtual RdpResourceFlag Resources { get; set; }
+
+        public virtual bool StartPrograms { get; set; }
+
+        /// <summary>
+        /// ProgramFullPath and ProgramStartIn go with StartPrograms.
+        /// </summary>
+        public virtual string ProgramFullPath { get; set; }
+
+        public virtual string ProgramStartIn { get; set; }
+
+        public virtual RdpBandwidthType Bandwidth { get; set; }
+
+        public virtual RdpAuthenticationType Authentication { get; set; }
+
+        public virtual RdpGatewayType Gateway { get; set; }
+
+        /// <summary>
+        /// GatewayName goes with Gateway and BypassTsGatewayForLocal.
+        /// </summary>
+        public virtual string GatewayName { get; set; }
+
+        public virtual RdpLogonType Logon { get; set; }
+
+        public virtual bool BypassTsGatewayForLocal { get; set; }
+
+        public virtual bool ReconnectOnDisconnect { get; set; }
+    }
+}

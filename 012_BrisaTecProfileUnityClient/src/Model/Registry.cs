@@ -1,0 +1,26 @@
+namespace BrisaTec.ProfileUnity.Client.Model
+{
+    /// <summary>
+    /// Registry write or delete rule. Data is kept as a string whatever DataType says.
+    /// </summary>
+    public class Registry
+    {
+        public virtual Filter Filter { get; set; }
+
+        public virtual RegistryActionType Action { get; set; }
+
+        public virtual bool ProcessActionPostLogin { get; set; }
+
+        public virtual RegistryHiveType Hive { get; set; }
+
+        public virtual string Key { get; set; }
+
+        public virtual RegistryDataType DataType { get; set; }
+
+        public virtual string Value { get; set; }
+
+        public virtual string Data { get; set; }
+
+        public virtual string Description { get; set; }
+    }
+}

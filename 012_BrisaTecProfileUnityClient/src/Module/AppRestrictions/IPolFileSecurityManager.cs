@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
+{
+    internal interface IPolFileSecurityManager
+    {
+        void Apply(string fileNameAndPath);
+    }
+}

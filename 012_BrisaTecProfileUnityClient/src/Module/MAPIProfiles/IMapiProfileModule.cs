@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using BrisaTec.ProfileUnity.Client.Model;
+
+namespace BrisaTec.ProfileUnity.Client.Module.MAPIProfiles
+{
+    /// <summary>
+    /// Sets up MAPI profiles at logon only.
+    /// </summary>
+    internal interface IMapiProfileModule
+    {
+        void Logon(IList<MapiProfile> profiles);
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using BrisaTec.ProfileUnity.Client.Common.Model;
+using BrisaTec.ProfileUnity.Client.Framework.Logging;
+using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
+
+namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
+{
+    /// <summary>
+    /// Installs printers at logon.
+    /// </summary>
+    internal interface IPrinterInstallModule
+    {
+        void Logon(IEnumerable<Common.Model.PrinterInstall> printerInstalls);
+    }
+}

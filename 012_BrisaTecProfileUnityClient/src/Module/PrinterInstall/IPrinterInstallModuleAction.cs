@@ -1,0 +1,13 @@
+using BrisaTec.ProfileUnity.Client.Common.Model;
+
+namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
+{
+    internal interface IPrinterInstallModuleAction
+    {
+        /// <summary>
+        /// Returns false when the install fails.
+        /// </summary>
+        bool InstallPrinters(Common.Model.PrinterInstall printerInstalls);
+        string Help();
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using callback.CBFSFilter;
+
+namespace callback.CBFSFilter
+{
+  /// Additional information related to an NotifyUnlockAll event of the Cbmonitor class.
+  public class CbmonitorNotifyUnlockAllEventArgs : System.EventArgs
+  {
+    // Intermediate objects used by strongly-typed properties/actions. Not for external usage.
+    internal String Charset;
+
+    /// <summary>
+    /// This event carries only the file, with no range or key.
+    /// </summary>
+    internal String _FileName;
+    /// Name of the file.
+    public String FileName
+    {
+      get {
+        return _FileName;
+      }
+    }
+
+    /// <summary>
+    /// The operation's status, separate from the handler's ResultCode.
+    /// </summary>
+    internal int _Status;
+    /// The status code of the operation.
+    public int Status
+    {
+      get {
+        return _Status;
+      }
+    }
+
+    /// <summary>
+    /// Starts at zero unless the handler assigns it.
+    /// </summary>
+    internal int _ResultCode;
+    /// The result code set by the event handler.
+    public int ResultCode
+    {
+      get {
+        return _ResultCode;
+      }
+      set {
+        _ResultCode = value;
+      }
+    }
+
+    /// Creates a new instance of CbmonitorNotifyUnlockAllEventArgs.
+    public CbmonitorNotifyUnlockAllEventArgs()
+    {
+    }
+  }
+}

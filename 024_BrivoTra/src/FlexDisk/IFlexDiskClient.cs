@@ -1,0 +1,9 @@
+using FlexDiskMessages.Vmware;
+
+namespace BrivoTra.FlexDisk
+{
+    public interface IFlexDiskClient
+    {
+        bool SendUserEvent(UserStateChangeMessage eventInformation);
+    }
+}

@@ -1,0 +1,9 @@
+using BrisaTec.ProfileUnity.Client.Framework.Interop;
+
+namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
+{
+    interface ILogoffShutdown
+    {
+        void Run();
+    }
+}

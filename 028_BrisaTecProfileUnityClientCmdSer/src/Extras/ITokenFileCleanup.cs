@@ -1,0 +1,15 @@
+using BrisaTec.ProfileUnity.Client.Framework.Common;
+using BrisaTec.ProfileUnity.Client.Framework;
+using BrisaTec.ProfileUnity.Client.Framework.Interop;
+
+namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
+{
+    /// <summary>
+    /// The overload with a username limits cleanup to that user.
+    /// </summary>
+    interface ITokenFileCleanup
+    {
+        void Run();
+        void Run(string username);
+    }
+}

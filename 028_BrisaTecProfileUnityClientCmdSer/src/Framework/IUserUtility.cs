@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
+{
+    interface IUserUtility
+    {
+        string GetUsernameBySessionId(int sessionId);
+    }
+}

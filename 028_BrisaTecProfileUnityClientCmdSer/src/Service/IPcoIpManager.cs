@@ -1,0 +1,8 @@
+namespace BrisaTec.ProfileUnity.Client.CmdService.Service
+{
+    interface IPcoIpManager
+    {
+        void Load();
+        void Unload();
+    }
+}

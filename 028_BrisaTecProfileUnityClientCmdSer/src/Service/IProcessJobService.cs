@@ -1,0 +1,8 @@
+namespace BrisaTec.ProfileUnity.Client.CmdService.Service
+{
+    interface IProcessJobService
+    {
+        void Start();
+        void Stop();
+    }
+}
