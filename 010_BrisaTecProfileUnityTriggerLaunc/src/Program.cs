@@ -19,7 +19,7 @@ namespace BrisaTec.ProfileUnity.TriggerLaunch
       Thread.Sleep(1);
       // Milliseconds; kept when the config file is missing or its first value is empty.
       int pause = 2000;
-      string processPath = Process.GetCurrentProcess().MainModule.FileName;
+      string processPath = System.Reflection.Assembly.GetEntryAssembly().Location;
       // The file is the executable's path plus ".config", e.g. "TriggerLaunch.exe.config".
       string configFile = processPath + ".config";
 
