@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Xml;
-using WixToolset.Dtf.WindowsInstaller;
+using Microsoft.Deployment.WindowsInstaller;
 
 namespace BrisaTec.ProfileUnity.Client.CustomAction
 {

@@ -1,5 +1,5 @@
 using System;
-using WixToolset.Dtf.WindowsInstaller;
+using Microsoft.Deployment.WindowsInstaller;
 
 namespace BrisaTec.ProfileUnity.Client.CustomAction
 {
@@ -63,9 +63,9 @@ namespace BrisaTec.ProfileUnity.Client.CustomAction
         /// <returns>The result of message processing.</returns>
         public uint MsiProcessMessage(uint messageType, Record record)
         {
-            // WixToolset.Dtf.WindowsInstaller.InstallMessage is already defined to match MSI's values
+            // Microsoft.Deployment.WindowsInstaller.InstallMessage is already defined to match MSI's values
             // so we can use the message type directly
-            var messageTypeEnum = (WixToolset.Dtf.WindowsInstaller.InstallMessage)(int)messageType;
+            var messageTypeEnum = (Microsoft.Deployment.WindowsInstaller.InstallMessage)(int)messageType;
             // The uint code is cast through int to the DTF enum. The enum values below have to
             // match real MSI message types for this cast to be meaningful.
             return (uint)_session.Message(messageTypeEnum, record);

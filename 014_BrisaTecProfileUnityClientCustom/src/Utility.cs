@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using WixToolset.Dtf.WindowsInstaller;
+using Microsoft.Deployment.WindowsInstaller;
 
 namespace BrisaTec.ProfileUnity.Client.CustomAction
 {

@@ -49,7 +49,7 @@ namespace BrivoTra
         {
             try
             {
-                _machineName = Dns.GetHostEntry("").HostName;
+                _machineName = Dns.GetHostEntry(Dns.GetHostName()).HostName;
                 _hostName = _machineName;
                 _logger.Debug("Resolved local host to: " + _hostName + ".");
 

@@ -242,7 +242,7 @@ int MsiProcessMessage(int h, unsigned type, int record)
         if (kind == 0x02000000u) fputs("Warning: ", f);
         format = utf8(r->fields[0].s);
         for (char *p = format; p && *p; p++) {
-            int n, used;
+            int n, used = 0;
             if (*p == '[' && sscanf(p, "[%d]%n", &n, &used) == 1 && used > 2) { msi_field_text(r, n, f); p += used - 1; }
             else fputc(*p, f);
         }
@@ -253,3 +253,36 @@ int MsiProcessMessage(int h, unsigned type, int record)
     fclose(f);
     return 1;
 }
+
+/* kernel32: Linux has no 8.3 names, so a path's short and long forms are the path itself. Copies the
+ * path when it exists and fits in cch characters and returns its length; when it does not fit, returns
+ * the size needed (terminator included); a path that does not exist gives 0 (ERROR_FILE_NOT_FOUND). */
+#include <unistd.h>
+#include <errno.h>
+static unsigned same_path_name(const wchar16 *in, wchar16 *out, unsigned cch)
+{
+    size_t n = wlen(in);
+    char *path = utf8(in);
+    int found = path && access(path, F_OK) == 0;
+    free(path);
+    if (!found) { errno = 2; return 0; }
+    if (n + 1 > cch) return (unsigned)(n + 1);
+    memcpy(out, in, (n + 1) * sizeof *in);
+    return (unsigned)n;
+}
+unsigned GetShortPathNameW(const wchar16 *in, wchar16 *out, unsigned cch) { return same_path_name(in, out, cch); }
+unsigned GetShortPathName(const wchar16 *in, wchar16 *out, unsigned cch) { return same_path_name(in, out, cch); }
+unsigned GetLongPathNameW(const wchar16 *in, wchar16 *out, unsigned cch) { return same_path_name(in, out, cch); }
+unsigned GetLongPathName(const wchar16 *in, wchar16 *out, unsigned cch) { return same_path_name(in, out, cch); }
+
+/* kernel32, for log4net's ColoredConsoleAppender: the console handle is the std handle number itself
+ * (not NULL); the screen buffer info is all zeros (no colours to restore); setting colours succeeds. */
+void *GetStdHandle(int std_handle) { return (void *)(intptr_t)std_handle; }
+int GetConsoleScreenBufferInfo(void *console, void *info) { memset(info, 0, 22); return 1; }
+int SetConsoleTextAttribute(void *console, unsigned short attributes) { return 1; }
+
+
+/* kernel32 AttachConsole/FreeConsole (013 FlexApp's Main): a process here already has its terminal as
+   its console, so attaching to the parent's fails as on Windows for an attached process; freeing succeeds. */
+int AttachConsole(int process_id) { return 0; }
+int FreeConsole(void) { return 1; }

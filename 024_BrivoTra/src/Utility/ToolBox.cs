@@ -21,7 +21,7 @@ namespace BrivoTra.Utility
         /// </summary>
         public static void GetBinaryPaths(out string vhdBinaryPath, out string triggerBinaryPath)
         {
-            var notifierExecutablePath = Process.GetCurrentProcess().MainModule.FileName;
+            var notifierExecutablePath = Assembly.GetEntryAssembly().Location;
             notifierExecutablePath = Path.GetDirectoryName(notifierExecutablePath);
             
             var triggerBinaryName = "brisatec_userapp_trigger";
@@ -248,6 +248,12 @@ namespace BrivoTra.Utility
             }
 
             return false;
+        }
+
+        public enum Win32Error
+        {
+            ERROR_FILE_NOT_FOUND = 2,
+            ERROR_FILE_EXISTS = 80
         }
     }
 }
