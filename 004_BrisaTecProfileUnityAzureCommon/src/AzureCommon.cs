@@ -9,6 +9,7 @@ using System.Linq;
 using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
+using LogLevel = BrisaTec.ProfileUnity.Client.Framework.Logging.LogLevel;
 
 namespace BrisaTec.ProfileUnity.AzureCommon
 {
@@ -201,7 +202,7 @@ namespace BrisaTec.ProfileUnity.AzureCommon
             cmd.Arguments = "/UPN";
             cmd.LogOutput = true;
 
-            var result = _cmdManager.RunAndLogOutput(cmd);
+            var result = _cmdManager.RunAndLogOutput(new[] { cmd });
 
             // A null exit code is taken as success, and the trimmed output is used as the UPN.
             if (result.ExitCode != null && result.ExitCode != 0)

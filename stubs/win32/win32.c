@@ -286,3 +286,11 @@ int SetConsoleTextAttribute(void *console, unsigned short attributes) { return 1
    its console, so attaching to the parent's fails as on Windows for an attached process; freeing succeeds. */
 int AttachConsole(int process_id) { return 0; }
 int FreeConsole(void) { return 1; }
+
+/* user32/shell32 window and shell notifications (018 Refresh; also 012's modules): there are no windows
+   or shell here to tell, so each call succeeds; SendMessageTimeout's result is 0. */
+int SystemParametersInfoW(unsigned action, unsigned param, void *pv, unsigned ini) { return 1; }
+int SystemParametersInfo(unsigned action, unsigned param, void *pv, unsigned ini) { return 1; }
+void SHChangeNotify(unsigned event, unsigned flags, const void *item1, const void *item2) { }
+intptr_t SendMessageTimeoutW(void *hwnd, unsigned msg, uintptr_t wparam, const void *lparam, unsigned flags, unsigned timeout, intptr_t *result) { if (result) *result = 0; return 1; }
+intptr_t SendMessageTimeout(void *hwnd, unsigned msg, uintptr_t wparam, const void *lparam, unsigned flags, unsigned timeout, intptr_t *result) { if (result) *result = 0; return 1; }

@@ -110,6 +110,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
         public string DefaultBrisatecElevationServiceXml => Path.Combine(ElevationPath, "default_brisatec_elevation_service.xml");
 
         public string VirtFsServiceExeConfigx64 => Path.Combine(Path.Combine(FlexAppPath, @"ContainerService\x64"), "VirtFsService.dll.config");
+        public string VirtFsServiceExeConfigx86 => Path.Combine(Path.Combine(FlexAppPath, @"ContainerService\x86"), "VirtFsService.dll.config");
 
         public string BrisaTecProfileUnityClientConfigureExe => Path.Combine(ClientDotNetPath, "BrisaTec.ProfileUnity.Client.Configure.exe");
         public string BrisaTecProfileUnityClientRefreshExe => Path.Combine(ClientDotNetPath, "BrisaTec.ProfileUnity.Client.Refresh.exe");

@@ -1,7 +1,6 @@
 namespace BrisaTec.ProfileUnity.Client.Framework.Common
 {
     using System;
-    using BrisaTec.ProfileUnity.Client.Framework.Essentials;
     using BrisaTec.ProfileUnity.Client.Framework.Logging;
     using Sys.Shell;
 

@@ -55,6 +55,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
         string BrisatecElevationServiceXml { get; }
         string DefaultBrisatecElevationServiceXml { get; }
         string VirtFsServiceExeConfigx64 { get; }
+        string VirtFsServiceExeConfigx86 { get; }
 
         string BrisaTecProfileUnityClientCmdServiceExeConfig { get; }
         string BrisaTecProfileUnityClientExeConfig { get; }

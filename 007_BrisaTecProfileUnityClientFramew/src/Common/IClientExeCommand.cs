@@ -12,7 +12,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
         /// Ten bool flags in a row mean that two swapped flags still compile; pass them by name at
         /// call sites.
         /// </summary>
-        bool Run(bool logon, bool async, bool machineLevel, string workingDirectory, bool elevated, bool persistIni, bool cache, bool splash, bool initialLogon, bool oneLog, string ini, string modules);
+        bool Run(bool logon, bool async, bool machineLevel, string workingDirectory = null, bool elevated = false, bool persistIni = false, bool cache = false, bool splash = false, bool initialLogon = false, bool oneLog = false, string ini = null, string modules = null);
         bool IsRunning();
     }
 

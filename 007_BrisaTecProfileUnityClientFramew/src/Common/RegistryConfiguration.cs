@@ -1,7 +1,6 @@
 namespace BrisaTec.ProfileUnity.Client.Framework.Common
 {
     using System;
-    using BrisaTec.ProfileUnity.Client.Framework.Essentials;
 
     /// <summary>
     /// Raw product settings read once from the machine-wide (Hklm) and per-user (Hkcu) registry

@@ -1,4 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Framework.Type;
 using Ninject.Extensions.Interception;
 using System;
 using System.Collections.Generic;
@@ -9,11 +8,17 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Logging {
 
 	public class LogInterceptor : ILogInterceptor {
 		private readonly ILogManager _logManager;
-		private readonly bool _timed;
-		private readonly bool _args;
-		private readonly bool _eatException;
-		private readonly bool _entryOnly;
-		private readonly MessageLevel _messageLevel;
+		private bool _timed;
+		private bool _args;
+		private bool _eatException;
+		private bool _entryOnly;
+		private MessageLevel _messageLevel;
+
+		public bool Timed { get => _timed; set => _timed = value; }
+		public bool Args { get => _args; set => _args = value; }
+		public bool EatException { get => _eatException; set => _eatException = value; }
+		public bool EntryOnly { get => _entryOnly; set => _entryOnly = value; }
+		public MessageLevel Level { get => _messageLevel; set => _messageLevel = value; }
 		/// <summary>
 		/// Keyed by managed thread ID so calls on different threads each get their own stopwatch
 		/// and exception flag; the lock in GetState guards the dictionary.

@@ -205,7 +205,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Logging
         public void SetLogLevel(string logLevelString, bool logChange)
         {
             var logLevel = LogLevel.Info;
-            if (!Enum.TryParse(logLevelString.Trim(), out logLevel))
+            if (!Enum.TryParse(logLevelString.Trim(), true, out logLevel))
             {
                 WriteError(string.Format(LogLevelCouldNotBeSet, logLevelString));
                 return;

@@ -18,13 +18,13 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential
             // timeouts come from settings.
             base.S3FileSystem.Credentials(LwCloud.AppCredentials, new S3Configuration
             {
-                ServiceUrl = !string.IsNullOrEmpty(settingsManager.S3ServiceUrl) ? settingsManager.S3ServiceUrl : S3ConfigurationProvider.DefaultServiceUrl,
+                ServiceUrl = !string.IsNullOrEmpty(settingsManager.S3ServiceUrl) ? settingsManager.S3ServiceUrl : S3CredentialFileManager.DefaultServiceUrl,
                 ReadWriteTimeoutMs = !string.IsNullOrEmpty(settingsManager.S3ReadWriteTimeoutMs)
                     ? Convert.ToInt32(settingsManager.S3ReadWriteTimeoutMs)
-                    : S3ConfigurationProvider.DefaultReadWriteTimeoutMs,
+                    : S3CredentialFileManager.DefaultReadWriteTimeoutMs,
                 TimeoutMs = !string.IsNullOrEmpty(settingsManager.S3TimeoutMs)
                     ? Convert.ToInt32(settingsManager.S3TimeoutMs)
-                    : S3ConfigurationProvider.DefaultTimeoutMs
+                    : S3CredentialFileManager.DefaultTimeoutMs
             });
         }
     }

@@ -1,18 +1,11 @@
 using System;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Globalization;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Framework.SysMgt;
 
 namespace BrisaTec.ProfileUnity.Client.Common.Tools
 {
-    interface IConfigureExe
-    {
-        void Run(string logLevel, string logPath);
-    }
-
     class ConfigureExe : IConfigureExe
     {
         readonly IAppPaths _appPaths;

@@ -5,7 +5,6 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou.V1;
 using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou.SevenZ;
-using BrisaTec.ProfileUnity.Client.Framework.Utility;
 using System;
 using System.Text;
 using System.Diagnostics;

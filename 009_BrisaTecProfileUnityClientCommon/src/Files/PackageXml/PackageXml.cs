@@ -21,7 +21,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files.PackageXml
         /// </summary>
         public static void Serialize(PackageXml obj, string file)
         {
-            var packageV2 = PackageMapper.Map<PackageXml,PackageXmlV2>(obj);
+            var packageV2 = PackageMapper.Map(obj);
             PackageXmlV2Serializer.Serialize(packageV2, file);
         }
 
@@ -37,15 +37,15 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files.PackageXml
             if (version == "2")
             {
                 var v2 = PackageXmlV2Serializer.Deserialize(file);
-                var result = PackageMapper.Map<PackageXmlV2, PackageXml>(v2);
+                var result = PackageMapper.Map(v2);
                 return result;
             }
 
             if (version == "1")
             {
                 var v1 = PackageXmlV1Serializer.Deserialize(file);
-                var v2 = PackageMapper.Map<PackageXmlV1, PackageXmlV2>(v1);
-                var result = PackageMapper.Map<PackageXmlV2, PackageXml>(v2);
+                var v2 = PackageMapper.Map(v1);
+                var result = PackageMapper.Map(v2);
                 return result;
             }
 

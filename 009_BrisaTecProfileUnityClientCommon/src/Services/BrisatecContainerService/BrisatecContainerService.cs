@@ -256,7 +256,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService
             var cloakSpec = new CloakSpec
             {
                 Path = path,
-                Type = isRegistry ? CloakPathType.Registry : CloakPathType.Folder,
+                Type = isRegistry ? CloakPathType.Reg : CloakPathType.Fs,
                 SessionIds = new List<int> { sessionId }
             };
             _containerServiceWebClient.PostCloakspecs(cloakSpec);
@@ -268,7 +268,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService
             var cloakSpec = new CloakSpec
             {
                 Path = path,
-                Type = isRegistry ? CloakPathType.Registry : CloakPathType.Folder,
+                Type = isRegistry ? CloakPathType.Reg : CloakPathType.Fs,
                 SessionIds = new List<int> { sessionId }
             };
             _containerServiceWebClient.DeleteCloakspecs(cloakSpec);
@@ -407,7 +407,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService
                 VhdPath = vhdPath,
                 Isolate = isolation,
                 IsolationPreWarm = isolationPrewarm,
-                Shortcuts = LinkMapper.Map<List<Link>, List<ShortCutInfo>>(links)
+                Shortcuts = LinkMapper.Map(links)
             };
             // Set defaults for each shortcut
             for (int index = 0; index < jitCut.Shortcuts.Count; index++)

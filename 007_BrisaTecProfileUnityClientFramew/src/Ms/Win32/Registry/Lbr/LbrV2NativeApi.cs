@@ -1,4 +1,3 @@
-using BrisaTec.Framework;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using Microsoft.Win32;
 using System;
