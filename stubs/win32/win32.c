@@ -294,3 +294,366 @@ int SystemParametersInfo(unsigned action, unsigned param, void *pv, unsigned ini
 void SHChangeNotify(unsigned event, unsigned flags, const void *item1, const void *item2) { }
 intptr_t SendMessageTimeoutW(void *hwnd, unsigned msg, uintptr_t wparam, const void *lparam, unsigned flags, unsigned timeout, intptr_t *result) { if (result) *result = 0; return 1; }
 intptr_t SendMessageTimeout(void *hwnd, unsigned msg, uintptr_t wparam, const void *lparam, unsigned flags, unsigned timeout, intptr_t *result) { if (result) *result = 0; return 1; }
+
+/* advapi32 registry reads (RegOpenKeyEx, RegEnumKeyEx, RegEnumValue, RegCloseKey; 007's .lbr export, used
+   by 017 LouZip /export): they read the registry Mono keeps in files, a folder per key (names lower-cased)
+   under $HOME/.mono/registry/<Hive> (LocalMachine etc.: $MONO_REGISTRY_PATH or /etc/mono/registry when it
+   holds the hive) with the key's values in values.xml, and give each value as Windows stores it
+   (REG_SZ UTF-16 with its terminator, REG_DWORD/REG_QWORD little-endian, REG_BINARY bytes, ...). */
+#include <dirent.h>
+#include <sys/stat.h>
+#include <ctype.h>
+
+typedef struct { char path[4096]; } reg_key;
+
+static const char *reg_hive(unsigned root)
+{
+    switch (root) {
+    case 0x80000000u: return "ClassesRoot";
+    case 0x80000001u: return "CurrentUser";
+    case 0x80000002u: return "LocalMachine";
+    case 0x80000003u: return "Users";
+    case 0x80000005u: return "CurrentConfig";
+    default: return NULL;
+    }
+}
+
+static int reg_is_dir(const char *path) { struct stat st; return stat(path, &st) == 0 && S_ISDIR(st.st_mode); }
+
+int RegOpenKeyExW(unsigned root, const wchar16 *sub_key, int options, int sam, uintptr_t *result)
+{
+    const char *hive = reg_hive(root), *home = getenv("HOME"), *machine = getenv("MONO_REGISTRY_PATH");
+    char base[2048], *sub, *p;
+    reg_key *key;
+    if (!hive) return 6; /* ERROR_INVALID_HANDLE */
+    snprintf(base, sizeof base, "%s/%s", machine ? machine : "/etc/mono/registry", hive);
+    if (root == 0x80000001u || !reg_is_dir(base)) snprintf(base, sizeof base, "%s/.mono/registry/%s", home ? home : "", hive);
+    sub = utf8(sub_key);
+    for (p = sub; p && *p; p++) *p = *p == '\\' ? '/' : (char)tolower((unsigned char)*p);
+    key = malloc(sizeof *key);
+    snprintf(key->path, sizeof key->path, "%s%s%s", base, sub && *sub ? "/" : "", sub ? sub : "");
+    free(sub);
+    if (!reg_is_dir(key->path)) { free(key); return 2; } /* ERROR_FILE_NOT_FOUND */
+    *result = (uintptr_t)key;
+    return 0;
+}
+int RegOpenKeyEx(unsigned root, const wchar16 *sub_key, int options, int sam, uintptr_t *result) { return RegOpenKeyExW(root, sub_key, options, sam, result); }
+
+int RegCloseKey(uintptr_t key) { free((reg_key *)key); return 0; }
+
+/* UTF-8 text into UTF-16 at out (when not NULL); returns the count of UTF-16 units. */
+static size_t reg_utf16(const char *s, size_t n, wchar16 *out)
+{
+    size_t i = 0, o = 0;
+    while (i < n) {
+        unsigned char c = (unsigned char)s[i];
+        unsigned u = c < 0x80 ? c : c < 0xE0 ? (c & 0x1F) : c < 0xF0 ? (c & 0x0F) : (c & 0x07);
+        int extra = c < 0x80 ? 0 : c < 0xE0 ? 1 : c < 0xF0 ? 2 : 3;
+        for (i++; extra-- > 0 && i < n; i++) u = (u << 6) | ((unsigned char)s[i] & 0x3F);
+        if (u >= 0x10000) { if (out) { out[o] = 0xD800 | ((u - 0x10000) >> 10); out[o + 1] = 0xDC00 | ((u - 0x10000) & 0x3FF); } o += 2; }
+        else { if (out) out[o] = (wchar16)u; o++; }
+    }
+    return o;
+}
+
+/* XML text (entities decoded) between s and e, as a new string. */
+static char *reg_xml_text(const char *s, const char *e)
+{
+    char *r = malloc(e - s + 1), *o = r;
+    while (s < e) {
+        if (*s != '&') { *o++ = *s++; continue; }
+        if (!strncmp(s, "&amp;", 5)) { *o++ = '&'; s += 5; }
+        else if (!strncmp(s, "&lt;", 4)) { *o++ = '<'; s += 4; }
+        else if (!strncmp(s, "&gt;", 4)) { *o++ = '>'; s += 4; }
+        else if (!strncmp(s, "&quot;", 6)) { *o++ = '"'; s += 6; }
+        else if (!strncmp(s, "&apos;", 6)) { *o++ = '\''; s += 6; }
+        else if (s[1] == '#') {
+            unsigned u = s[2] == 'x' ? (unsigned)strtoul(s + 3, NULL, 16) : (unsigned)strtoul(s + 2, NULL, 10);
+            if (u < 0x80) *o++ = (char)u;
+            else if (u < 0x800) { *o++ = 0xC0 | (u >> 6); *o++ = 0x80 | (u & 0x3F); }
+            else { *o++ = 0xE0 | (u >> 12); *o++ = 0x80 | ((u >> 6) & 0x3F); *o++ = 0x80 | (u & 0x3F); }
+            s = strchr(s, ';') ? strchr(s, ';') + 1 : e;
+        }
+        else *o++ = *s++;
+    }
+    *o = 0;
+    return r;
+}
+
+static size_t reg_base64(const char *s, unsigned char *out)
+{
+    static const char *digits = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/";
+    unsigned bits = 0; int count = 0; size_t o = 0;
+    for (; *s && *s != '='; s++) {
+        const char *d = strchr(digits, *s);
+        if (!d || !*s) continue;
+        bits = (bits << 6) | (unsigned)(d - digits);
+        if ((count += 6) >= 8) { count -= 8; if (out) out[o] = (unsigned char)(bits >> count); o++; }
+    }
+    return o;
+}
+
+/* The index-th value of the key's values.xml: its name, Windows type and data (data may be NULL to
+   get the size). Returns 0, or 259 (ERROR_NO_MORE_ITEMS) past the last value. */
+static int reg_value(const char *key_path, int index, char **name, unsigned *type, unsigned char *data, size_t *size)
+{
+    char file[4200], *xml, *p;
+    long n;
+    FILE *f;
+    int i = 0, found = 0;
+    snprintf(file, sizeof file, "%s/values.xml", key_path);
+    if (!(f = fopen(file, "rb"))) return 259;
+    fseek(f, 0, SEEK_END); n = ftell(f); fseek(f, 0, SEEK_SET);
+    xml = malloc(n + 1); n = (long)fread(xml, 1, n, f); xml[n] = 0; fclose(f);
+    for (p = strstr(xml, "<value "); p; p = strstr(p + 1, "<value "), i++) {
+        char *q, *kind, *body, *end, *text;
+        if (i != index) continue;
+        found = 1;
+        q = strstr(p, "name=\"") + 6;
+        *name = reg_xml_text(q, strchr(q, '"'));
+        q = strstr(p, "type=\"") + 6;
+        kind = reg_xml_text(q, strchr(q, '"'));
+        body = strchr(q, '>') + 1;
+        end = strstr(body, "</value>");
+        if (!end || body[-2] == '/') end = body; /* <value ... /> */
+        *size = 0;
+        if (!strcmp(kind, "int") || !strcmp(kind, "qword")) {
+            long long v;
+            text = reg_xml_text(body, end); v = strtoll(text, NULL, 10); free(text);
+            *type = kind[0] == 'i' ? 4 : 11;
+            *size = *type == 4 ? 4 : 8;
+            if (data) memcpy(data, &v, *size); /* little-endian */
+        } else if (!strcmp(kind, "bytearray")) {
+            text = reg_xml_text(body, end);
+            *type = 3; *size = reg_base64(text, data);
+            free(text);
+        } else if (!strcmp(kind, "string-array")) {
+            char *s = body;
+            *type = 7;
+            while ((s = strstr(s, "<string>")) && s < end) {
+                char *se = strstr(s, "</string>");
+                text = reg_xml_text(s + 8, se);
+                *size += 2 * reg_utf16(text, strlen(text), data ? (wchar16 *)(data + *size) : NULL);
+                if (data) { data[*size] = 0; data[*size + 1] = 0; }
+                *size += 2;
+                free(text);
+                s = se;
+            }
+            if (data) { data[*size] = 0; data[*size + 1] = 0; }
+            *size += 2;
+        } else {
+            *type = !strcmp(kind, "expand") ? 2 : 1;
+            text = reg_xml_text(body, end);
+            *size = 2 * reg_utf16(text, strlen(text), data ? (wchar16 *)data : NULL);
+            if (data) { data[*size] = 0; data[*size + 1] = 0; }
+            *size += 2;
+            free(text);
+        }
+        free(kind);
+        break;
+    }
+    free(xml);
+    return found ? 0 : 259;
+}
+
+int RegEnumValueW(uintptr_t key, int index, wchar16 *name, unsigned *name_length, void *reserved, unsigned *type, unsigned char *data, int *data_length)
+{
+    char *value_name = NULL;
+    unsigned value_type = 0;
+    size_t size = 0, units;
+    unsigned char *bytes;
+    int result = reg_value(((reg_key *)key)->path, index, &value_name, &value_type, NULL, &size);
+    if (result) return result;
+    units = reg_utf16(value_name, strlen(value_name), NULL);
+    if (units + 1 > *name_length) { free(value_name); return 234; } /* ERROR_MORE_DATA */
+    reg_utf16(value_name, strlen(value_name), name);
+    name[units] = 0;
+    *name_length = (unsigned)units;
+    free(value_name);
+    if (type) *type = value_type;
+    if (data) {
+        if ((size_t)*data_length < size) { *data_length = (int)size; return 234; }
+        bytes = malloc(size + 2);
+        reg_value(((reg_key *)key)->path, index, &value_name, &value_type, bytes, &size);
+        memcpy(data, bytes, size);
+        free(bytes); free(value_name);
+    }
+    *data_length = (int)size;
+    return 0;
+}
+int RegEnumValue(uintptr_t key, int index, wchar16 *name, unsigned *name_length, void *reserved, unsigned *type, unsigned char *data, int *data_length) { return RegEnumValueW(key, index, name, name_length, reserved, type, data, data_length); }
+
+static int reg_compare(const void *a, const void *b) { return strcmp(*(char * const *)a, *(char * const *)b); }
+
+/* The index-th subkey in name order (the folder names, as Mono gives them). */
+int RegEnumKeyExW(uintptr_t key, unsigned index, wchar16 *name, unsigned *name_length, void *reserved, void *class_name, void *class_length, int64_t *last_write)
+{
+    DIR *dir = opendir(((reg_key *)key)->path);
+    struct dirent *entry;
+    char *names[4096], full[8400];
+    unsigned count = 0, i;
+    int result = 259;
+    if (!dir) return 259;
+    while ((entry = readdir(dir)) && count < 4096) {
+        snprintf(full, sizeof full, "%s/%s", ((reg_key *)key)->path, entry->d_name);
+        if (entry->d_name[0] != '.' && reg_is_dir(full)) names[count++] = strdup(entry->d_name);
+    }
+    closedir(dir);
+    qsort(names, count, sizeof *names, reg_compare);
+    if (index < count) {
+        size_t units = reg_utf16(names[index], strlen(names[index]), NULL);
+        if (units + 1 > *name_length) result = 234;
+        else { reg_utf16(names[index], strlen(names[index]), name); name[units] = 0; *name_length = (unsigned)units; result = 0; }
+        if (last_write) *last_write = 0;
+    }
+    for (i = 0; i < count; i++) free(names[i]);
+    return result;
+}
+int RegEnumKeyEx(uintptr_t key, unsigned index, wchar16 *name, unsigned *name_length, void *reserved, void *class_name, void *class_length, int64_t *last_write) { return RegEnumKeyExW(key, index, name, name_length, reserved, class_name, class_length, last_write); }
+
+/* ---- services helper (015/028): trust, terminal sessions, tokens and processes ---- */
+#include <errno.h>
+#include <unistd.h>
+#include <sys/wait.h>
+#include <time.h>
+
+/* wintrust: nothing here carries an Authenticode signature, so every file is TRUST_E_NOSIGNATURE. */
+unsigned WinVerifyTrust(void *hwnd, void *action, void *data) { return 0x800B0100u; }
+
+/* wtsapi32: this machine's own server, with no interactive Windows sessions to list or message. */
+void *WTSOpenServer(const char *name) { return (void *)1; }
+void WTSCloseServer(void *server) { }
+int WTSEnumerateSessions(void *server, unsigned reserved, unsigned version, void **info, unsigned *count) { *info = NULL; *count = 0; return 1; }
+void WTSFreeMemory(void *memory) { }
+int WTSQuerySessionInformation(void *server, int session, int info_class, void **buffer, unsigned *bytes) { *buffer = NULL; *bytes = 0; errno = 1; return 0; }
+int WTSSendMessage(void *server, int session, const char *title, unsigned title_length, const char *message, unsigned message_length, unsigned style, unsigned timeout, unsigned *response, int wait) { if (response) *response = 0; return 1; }
+
+/* Handles: a token, process or thread is a tagged number; anything else is a file descriptor. */
+#define TOKEN_TAG 0x10000000
+#define THREAD_TAG 0x20000000
+#define PROCESS_TAG 0x40000000
+#define TAGS (TOKEN_TAG | THREAD_TAG | PROCESS_TAG)
+
+/* A session's user token is the user running this process (there is one user here). */
+int WTSQueryUserToken(unsigned session, intptr_t *token) { *token = TOKEN_TAG | (session & 0xFFFF); return 1; }
+int OpenProcessToken(intptr_t process, unsigned access, intptr_t *token) { *token = TOKEN_TAG; return 1; }
+int DuplicateTokenEx(intptr_t token, unsigned access, void *attributes, int level, int type, intptr_t *new_token) { *new_token = token; return 1; }
+int SetTokenInformation(intptr_t token, int info_class, void *info, unsigned length) { return 1; }
+/* The environment block is the process's own (NULL: the child inherits it). */
+int CreateEnvironmentBlock(void **environment, intptr_t token, int inherit) { *environment = NULL; return 1; }
+int DestroyEnvironmentBlock(void *environment) { return 1; }
+
+int CreatePipe(intptr_t *read_handle, intptr_t *write_handle, void *attributes, unsigned size)
+{
+    int fds[2];
+    if (pipe(fds) != 0) return 0;
+    *read_handle = fds[0]; *write_handle = fds[1];
+    return 1;
+}
+int SetHandleInformation(intptr_t handle, unsigned mask, unsigned flags) { return 1; }
+
+int CloseHandle(intptr_t handle)
+{
+    if (handle & TAGS) return 1;
+    return close((int)handle) == 0;
+}
+
+typedef struct {
+    unsigned cb; void *reserved; void *desktop; void *title;
+    unsigned x, y, x_size, y_size, x_chars, y_chars, fill, flags;
+    unsigned short show_window, reserved2_size; void *reserved2;
+    intptr_t std_input, std_output, std_error;
+} startup_info;
+typedef struct { intptr_t process, thread; unsigned process_id, thread_id; } process_information;
+
+/* The command line's program exists (as written, or on PATH for a bare name)? */
+static int program_exists(const char *cmd)
+{
+    char program[4096], full[8192];
+    const char *end, *path;
+    size_t n;
+    if (*cmd == '"') { cmd++; end = strchr(cmd, '"'); } else end = strchr(cmd, ' ');
+    n = end ? (size_t)(end - cmd) : strlen(cmd);
+    if (n == 0 || n >= sizeof program) return 0;
+    memcpy(program, cmd, n); program[n] = 0;
+    if (strchr(program, '/')) return access(program, F_OK) == 0;
+    for (path = getenv("PATH"); path && *path; path = end ? end + 1 : NULL) {
+        end = strchr(path, ':');
+        n = end ? (size_t)(end - path) : strlen(path);
+        snprintf(full, sizeof full, "%.*s/%s", (int)n, path, program);
+        if (access(full, F_OK) == 0) return 1;
+        if (!end) break;
+    }
+    return access(program, F_OK) == 0;
+}
+
+/* Starts the command line with /bin/sh (a .exe program through mono), in the given folder, with
+ * the startup info's std handles when STARTF_USESTDHANDLES is set. A missing program is
+ * ERROR_FILE_NOT_FOUND, as on Windows. */
+int CreateProcessAsUserW(intptr_t token, const wchar16 *application, const wchar16 *command_line, void *process_attributes, void *thread_attributes, int inherit, unsigned flags, void *environment, const wchar16 *directory, startup_info *si, process_information *pi)
+{
+    char *cmd = utf8(command_line ? command_line : application), *dir = utf8(directory), *shell;
+    const char *first;
+    size_t n;
+    pid_t pid;
+    int fd;
+    if (!cmd || !program_exists(cmd)) { free(cmd); free(dir); errno = 2; return 0; }
+    first = cmd[0] == '"' ? strchr(cmd + 1, '"') : strchr(cmd, ' ');
+    n = first ? (size_t)(first - cmd) + (cmd[0] == '"') : strlen(cmd);
+    shell = malloc(strlen(cmd) + 8);
+    sprintf(shell, "%s%s", n > 4 && !strncasecmp(cmd + n - 4 - (cmd[0] == '"'), ".exe", 4) ? "mono " : "", cmd);
+    pid = fork();
+    if (pid == 0) {
+        if (si && (si->flags & 0x100)) {
+            if (si->std_input > 0 && !(si->std_input & TAGS)) dup2((int)si->std_input, 0);
+            if (si->std_output > 0 && !(si->std_output & TAGS)) dup2((int)si->std_output, 1);
+            if (si->std_error > 0 && !(si->std_error & TAGS)) dup2((int)si->std_error, 2);
+        }
+        for (fd = 3; fd < 1024; fd++) close(fd);
+        if (dir && *dir && chdir(dir) != 0) _exit(267);
+        execl("/bin/sh", "sh", "-c", shell, (char *)NULL);
+        _exit(127);
+    }
+    free(cmd); free(dir); free(shell);
+    if (pid < 0) return 0;
+    pi->process = PROCESS_TAG | pid; pi->thread = THREAD_TAG | pid;
+    pi->process_id = pi->thread_id = (unsigned)pid;
+    return 1;
+}
+int CreateProcessAsUser(intptr_t token, const wchar16 *application, const wchar16 *command_line, void *process_attributes, void *thread_attributes, int inherit, unsigned flags, void *environment, const wchar16 *directory, startup_info *si, process_information *pi)
+{ return CreateProcessAsUserW(token, application, command_line, process_attributes, thread_attributes, inherit, flags, environment, directory, si, pi); }
+
+static struct { pid_t pid; unsigned code; } exited[256];
+static int exited_count;
+
+static int reap(pid_t pid, int block, unsigned *code)
+{
+    int i, status;
+    for (i = 0; i < exited_count; i++) if (exited[i].pid == pid) { *code = exited[i].code; return 1; }
+    if (waitpid(pid, &status, block ? 0 : WNOHANG) != pid) return 0;
+    *code = WIFEXITED(status) ? (unsigned)WEXITSTATUS(status) : 1;
+    exited[exited_count % 256].pid = pid; exited[exited_count % 256].code = *code;
+    if (exited_count < 256) exited_count++;
+    return 1;
+}
+
+/* WAIT_OBJECT_0 once the process has ended, WAIT_TIMEOUT (258) after the given milliseconds. */
+unsigned WaitForSingleObject(intptr_t handle, unsigned milliseconds)
+{
+    unsigned code, waited = 0;
+    struct timespec tick = { 0, 10000000 };
+    if (!(handle & PROCESS_TAG)) return 0;
+    while (!reap((pid_t)(handle & ~TAGS), 0, &code)) {
+        if (milliseconds != 0xFFFFFFFFu && waited >= milliseconds) return 258;
+        nanosleep(&tick, NULL); waited += 10;
+    }
+    return 0;
+}
+
+/* The exit code, or STILL_ACTIVE (259) while it runs. */
+int GetExitCodeProcess(intptr_t handle, unsigned *code)
+{
+    if (!(handle & PROCESS_TAG)) return 0;
+    if (!reap((pid_t)(handle & ~TAGS), 0, code)) *code = 259;
+    return 1;
+}
