@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrisaTec.ProfileUnity.Client.Common.Config;
-using BrisaTec.ProfileUnity.Client.Common.Psf;
 using BrisaTec.ProfileUnity.Client.FlexAppCleanup.IoC;
 using BrisaTec.ProfileUnity.Client.FlexAppCleanup.Properties;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
@@ -99,7 +98,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexAppCleanup
             {
                 try
                 {
-                    command.Unmount(file);
+                    command.Unmount(file, false);
                 }
                 catch (Exception e)
                 {

@@ -74,9 +74,9 @@ namespace BrisaTec.ProfileUnity.Client.FlexAppCleanup
                     filename = $"{filename}.log";
                 }
                 // An empty LogPath puts the log in %TEMP%\ProfileUnity.
-                return Path.Combine(
+                return System.IO.Path.Combine(
                     string.IsNullOrEmpty(LogPath)
-                        ? Path.Combine(_computerInfo.EnvironmentTemp, "ProfileUnity")
+                        ? System.IO.Path.Combine(_computerInfo.EnvironmentTemp, "ProfileUnity")
                         : LogPath.Trim(), filename);
             }
         }

@@ -15,6 +15,8 @@ using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
+using PackageType = BrisaTec.ProfileUnity.Client.Common.Model.PackageType;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.FlexApp
 {
@@ -41,7 +43,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp
         private readonly IJunctionPoint _junctionPoint;
         private readonly IFlexAppDirManager _flexAppDirManager;
 
-        [Log(Level = MessageLevel.Ok)]
+        [Log(Level = MessageLevel.Info)]
         public virtual List<PuncPackage> Translate(IList<FlexAppDia> flexAppDias, string iniFileNameAndPathHash, bool isLogoff, bool enableCloaking, bool enableCacheThrottle, int flexAppVhdMountTimeoutMs, int flexAppBulkMountMaxGroupSize, int maxTries, int sleepBetweenTriesMs)
         {
             return ReportManager.TimeAction("LoadPackages", "", () => TranslateP(flexAppDias, iniFileNameAndPathHash, isLogoff, enableCloaking, enableCacheThrottle, flexAppVhdMountTimeoutMs, flexAppBulkMountMaxGroupSize, maxTries, sleepBetweenTriesMs));
@@ -548,7 +550,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp
                 else
                 {
                     // Only remote reads are retried. A local read is tried once.
-                    Retry.Action(_logManager, maxTries, sleepBetweenTriesMs, action: () =>
+                    Retry.Action(_logManager, maxTries, sleepBetweenTriesMs, throwError: true, action: () =>
                     {
                         packageXml = PackageXmlSerializer.Deserialize(readLocal ? xmlFileLocal : xmlFileRemote);
                     });
@@ -594,7 +596,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp
         [Log(Args = true)]
         protected virtual void Download(string fileRemote, string fileLocal, bool isLwCloud, int maxTries, int sleepBetweenTriesMs)
         {
-            Retry.Action(_logManager, maxTries, sleepBetweenTriesMs, action: () =>
+            Retry.Action(_logManager, maxTries, sleepBetweenTriesMs, throwError: true, action: () =>
             {
                 // ReSharper disable once StringLiteralTypo
                 var downloading = fileLocal + ".download";

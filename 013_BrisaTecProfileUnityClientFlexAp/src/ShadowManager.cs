@@ -5,7 +5,7 @@ using System.Text;
 using BrisaTec.ProfileUnity.Client.Common;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Azure;
-using BrisaTec.ProfileUnity.Client.Common.Credential.LwCloud;
+using static BrisaTec.ProfileUnity.Client.Common.Credential.LwCloud;
 using BrisaTec.ProfileUnity.Client.Common.Files.PackageXml;
 using BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService;
 using BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService.Model;

@@ -657,3 +657,22 @@ int GetExitCodeProcess(intptr_t handle, unsigned *code)
     if (!reap((pid_t)(handle & ~TAGS), 0, code)) *code = 259;
     return 1;
 }
+/* A process handle for OpenProcess is the tagged pid. */
+intptr_t OpenProcess(unsigned access, int inherit, unsigned pid) { return PROCESS_TAG | pid; }
+
+/* user32/kernel32 for 002 Startup.Update.exe's Main: the console window and its Z order (no windows here: a dummy handle, success). */
+intptr_t GetConsoleWindow(void) { return 1; }
+int SetWindowPos(intptr_t hwnd, intptr_t after, int x, int y, int cx, int cy, unsigned flags) { return 1; }
+
+/* kernel32 CreateFile for 007's Win32FileManager (002 checks file:Zone.Identifier streams with it): opens the
+ * file as named (a folder too) and gives its descriptor; CREATE_ALWAYS (2) creates or empties it. -1 on failure. */
+#include <fcntl.h>
+intptr_t CreateFileW(const wchar16 *name, unsigned access, unsigned share, void *attributes, unsigned disposition, unsigned flags, intptr_t template_file)
+{
+    char *path = utf8(name);
+    int mode = (access & 0x40000000u) ? ((access & 0x80000000u) ? O_RDWR : O_WRONLY) : O_RDONLY;
+    int fd = open(path, mode | (disposition == 2 ? O_CREAT | O_TRUNC : 0), 0644);
+    free(path);
+    return fd;
+}
+intptr_t CreateFile(const wchar16 *name, unsigned access, unsigned share, void *attributes, unsigned disposition, unsigned flags, intptr_t template_file) { return CreateFileW(name, access, share, attributes, disposition, flags, template_file); }

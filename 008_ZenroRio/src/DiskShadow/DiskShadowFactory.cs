@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using VirtFsService.Common.Caching;
-using VirtFsService.Common.Exceptions;
 using VirtFsService.Common.Model;
 using Amazon;
 using Amazon.Runtime;

@@ -24,7 +24,7 @@ namespace ZenroRio.DiskShadow
         /// differ only in case find the same shadow.
         /// </summary>
         private readonly ConcurrentDictionary<string, IDiskShadow> _diskShadows = new ConcurrentDictionary<string, IDiskShadow>(StringComparer.OrdinalIgnoreCase);
-        private readonly CBFilter _filter = new CBFilter();
+        private readonly Cbfilter _filter = new Cbfilter();
 
         /// <summary>
         /// A named system-wide mutex: it is only acquired and released, so the constructor blocks
@@ -222,7 +222,7 @@ namespace ZenroRio.DiskShadow
                     $"Could not delete local path: {localPath}. Error: {ex}");
             }
 
-            var removed = _diskShadows.Remove(localPath);
+            var removed = _diskShadows.TryRemove(localPath, out _);
             if (removed == false)
             {
                 Logger.Error($"Couldn't clear out disk shadow for path: {localPath}.");
@@ -263,7 +263,7 @@ namespace ZenroRio.DiskShadow
         /// <summary>
         /// Return the size of the file we are wanting to make shadow of in the local file system.
         /// </summary>
-        private void EnumerateDirectoryCallback(object sender, CBFilterAfterEnumerateDirectoryEventArgs args)
+        private void EnumerateDirectoryCallback(object sender, CbfilterAfterEnumerateDirectoryEventArgs args)
         {
             var directoryName = args.DirectoryName;
             var fileName = args.FileName;
@@ -305,7 +305,7 @@ namespace ZenroRio.DiskShadow
             }
         }
 
-        private void GetFileSizesCallback(object sender, CBFilterAfterGetFileSizesEventArgs args)
+        private void GetFileSizesCallback(object sender, CbfilterAfterGetFileSizesEventArgs args)
         {
             var filename = args.FileName;
             Logger.Debug($"Got get sizes callback for file: {filename}");
@@ -323,7 +323,7 @@ namespace ZenroRio.DiskShadow
             args.Size = found.RemoteSize;
         }
 
-        private void ReadFileCallback(object sender, CBFilterBeforeReadFileEventArgs args)
+        private void ReadFileCallback(object sender, CbfilterBeforeReadFileEventArgs args)
         {
             var filename = args.FileName;
             var position = args.Position;
@@ -418,7 +418,7 @@ namespace ZenroRio.DiskShadow
 
         }
 
-        private void WriteFileCallback(object sender, CBFilterBeforeWriteFileEventArgs args)
+        private void WriteFileCallback(object sender, CbfilterBeforeWriteFileEventArgs args)
         {
             // no op. not yet supported.
             Logger.Warn("Write is not supported.");

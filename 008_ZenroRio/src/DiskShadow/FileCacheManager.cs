@@ -94,7 +94,7 @@ public class FileCacheManager : IFileCacheManager
             return null;
 
         // Assumes the entry holds at least 8 bytes, as written by Add<T>.
-        var rawItem = BitConverter.ToInt64(bytes);
+        var rawItem = BitConverter.ToInt64(bytes, 0);
         return (T)Convert.ChangeType(rawItem, typeof(T));
     }
 
@@ -289,7 +289,7 @@ public class FileCacheManager : IFileCacheManager
 
         // This holds the start of the throttle window in milliseconds, and ms counts the bytes
         // sent in that window; both are passed to Throttle by ref.
-        var offset = Environment.TickCount64;
+        var offset = (long)Environment.TickCount;
         long ms = 0;
 
         foreach (var curOffset in offsets)
@@ -347,7 +347,7 @@ public class FileCacheManager : IFileCacheManager
                 pcm.CompletedOffsets.Add(curOffset);
 
                 if (limitBandwidth)
-                    Throttle((int)shadow.BlockSize, (long)RateLimitKbps * 1024, Environment.TickCount64, ref offset,
+                    Throttle((int)shadow.BlockSize, (long)RateLimitKbps * 1024, Environment.TickCount, ref offset,
                         ref ms);
             }
             catch (Exception e)

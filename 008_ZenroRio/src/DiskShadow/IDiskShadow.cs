@@ -36,10 +36,7 @@ public interface IFileCacheManager
 
 public interface IDiskShadow
 {
-    /// <summary>
-    /// Shadows without a bucket return an empty string by default.
-    /// </summary>
-    public string BucketName => string.Empty;
+    public string BucketName { get; }
     public string HashKey { get; }
 
     public DiskShadowKinds Kind { get; }
@@ -64,11 +61,7 @@ public interface IDiskShadow
 
     public BlockDictionary BlockDictionary { get; set; }
 
-    /// <summary>
-    /// The default clears the entire shared cache; GoogleCloudDiskShadow overrides it to remove
-    /// only its own keys.
-    /// </summary>
-    public void ClearCache() => FileCacheManager.Cache.Clear();
+    public void ClearCache();
 
     public ShadowIoResults Read(long position, int bytesToRead);
 

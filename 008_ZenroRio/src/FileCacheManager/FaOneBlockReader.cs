@@ -6,7 +6,7 @@ using log4net;
 using ZenroRio.DiskShadow;
 using VirtFsService.Common.BundleSupport.BundleStructs;
 
-namespace ZenroRio.FileCacheManager
+namespace ZenroRio.DiskShadow
 {
 	class FaOneBlockReader : IBlockReader
 	{

@@ -84,6 +84,10 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         public virtual bool PredictiveBlockCaching { get; set; }
 
+        public virtual bool UseCacheAllMode { get; set; }
+
+        public virtual bool Isolation { get; set; }
+
         #endregion
     }
 }

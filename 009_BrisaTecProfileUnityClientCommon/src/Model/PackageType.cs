@@ -29,5 +29,17 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// </summary>
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Vhdx Optimized", Description = "")]
         VhdxO = 5,
+
+        [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "FlexApp", Description = "")]
+        FlexApp = 6,
+
+        [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "ManageIt", Description = "")]
+        ManageIt = 7,
+
+        [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Cloud ManageIt", Description = "")]
+        CloudManageIt = 8,
+
+        [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "LwCloud ManageIt", Description = "")]
+        LwCloudManageIt = 9,
     }
 }

@@ -21,8 +21,8 @@ using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Common.Files;
 using BrisaTec.ProfileUnity.Client.Framework.Common.Vhd.Vhd2;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
+using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Vhd.Wim;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Management;
@@ -133,7 +133,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp.Systray.IoC
                 // GetReadOnly(true) supplies the primary file system and GetReadOnly() the
                 // candidate secondary.
                 var creds = ncm.GetReadOnly(true);
-                var creds2 = ncm.GetReadOnly();
+                var creds2 = ncm.GetReadOnly(false);
                 var cfsPrimary = CloudFileSystemProvider.BuildPunc(creds, log);
                 // Failover to a secondary is set up only when the secondary credentials hold valid
                 // Azure settings. Otherwise callers get the primary file system alone.
@@ -150,7 +150,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp.Systray.IoC
                 var ncm = c.Resolve<ICloudCredentialFileManager>();
                 var log = c.Resolve<BrisaTec.Sys.Io.Cloud.ILog>();
                 var creds = ncm.GetReadOnly(true);
-                var creds2 = ncm.GetReadOnly();
+                var creds2 = ncm.GetReadOnly(false);
                 CloudFileSystemProvider.BuildPunc(creds, log);
                 // The file system handed out for this service is built from the GetLw credentials.
                 var cfsWrite = CloudFileSystemProvider.BuildPunc(ncm.GetLw(), log);
@@ -159,7 +159,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp.Systray.IoC
             builder.Register(c =>
             {
                 var ncm = c.Resolve<IAzureCredentialFileManager>();
-                var result = ncm.GetCredential();
+                var result = ncm.GetCredential(true);
                 return result;
             }).As<AzureCredential>();
             builder.Register(c =>
@@ -181,7 +181,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp.Systray.IoC
             builder.Register(c =>
             {
                 var ncm = c.Resolve<IAzureCredentialFileManager>();
-                var result = ncm.GetConfiguration();
+                var result = ncm.GetConfiguration(true);
                 return result;
             }).As<AzureConfiguration>();
             builder.Register(c =>

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Principal;
 using System.Text;
 using BrisaTec.ProfileUnity.Client.Startup35.Properties;
@@ -50,8 +51,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup35
 				}
 
 
+				// The entry assembly, not the process's main module: under Mono that module is mono itself.
 				var startupUpdateExe =
-					Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) ?? "",
+					Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) ?? "",
 						"BrisaTec.ProfileUnity.Client.Startup.Update.exe");
 				Logger.WriteInfo("startupUpdateExe: " + startupUpdateExe);
 				Logger.WriteInfo("Launching startup.update.exe...");
@@ -119,10 +121,10 @@ namespace BrisaTec.ProfileUnity.Client.Startup35
 		private static string GetArgs()
 		{
 			var commandLine = Environment.CommandLine;
-			var fileName1 = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) + "\" "; //with quote and space
-			var fileName2 = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) + " "; //with space
-			var fileName3 = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) + "\""; //with quote
-			var fileName4 = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName); //as is
+			var fileName1 = Path.GetFileName(Assembly.GetEntryAssembly().Location) + "\" "; //with quote and space
+			var fileName2 = Path.GetFileName(Assembly.GetEntryAssembly().Location) + " "; //with space
+			var fileName3 = Path.GetFileName(Assembly.GetEntryAssembly().Location) + "\""; //with quote
+			var fileName4 = Path.GetFileName(Assembly.GetEntryAssembly().Location); //as is
 
 			var index1 = commandLine.IndexOf(fileName1, StringComparison.Ordinal);
 			var index2 = commandLine.IndexOf(fileName2, StringComparison.Ordinal);

@@ -237,16 +237,17 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Compression.Lou.V1
 
 
         /// <summary>
-        /// If the path contains inputPath plus a trailing backslash, ignoring case, that many
-        /// characters are cut from the start of the path. For example, inputPath "C:\Temp" and
-        /// "C:\Temp\Sub\a.txt" give "Sub\a.txt". Any other path is returned unchanged and so is
-        /// stored absolute.
+        /// If the path contains inputPath plus a trailing directory separator (backslash on
+        /// Windows), ignoring case, that many characters are cut from the start of the path. For
+        /// example, inputPath "C:\Temp" and "C:\Temp\Sub\a.txt" give "Sub\a.txt". Any other path
+        /// is returned unchanged and so is stored absolute.
         /// </summary>
         static string ToRelativePath(string inputPath, string inputFileOrDirectory)
         {
-            if (inputFileOrDirectory.ToLowerInvariant().Contains(inputPath.EndsWith(@"\") ? inputPath.ToLowerInvariant() : inputPath.ToLowerInvariant() + @"\"))
+            var separator = Path.DirectorySeparatorChar.ToString();
+            if (inputFileOrDirectory.ToLowerInvariant().Contains(inputPath.EndsWith(separator) ? inputPath.ToLowerInvariant() : inputPath.ToLowerInvariant() + separator))
             {
-                return inputFileOrDirectory.Substring((inputPath.EndsWith(@"\") ? inputPath : inputPath + @"\").Length);
+                return inputFileOrDirectory.Substring((inputPath.EndsWith(separator) ? inputPath : inputPath + separator).Length);
             }
 
             return inputFileOrDirectory;

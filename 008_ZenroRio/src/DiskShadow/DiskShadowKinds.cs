@@ -1,0 +1,11 @@
+namespace ZenroRio.DiskShadow
+{
+    public enum DiskShadowKinds
+    {
+        S3,
+        AzureBlob,
+        GoogleCloud,
+        Cifs,
+        Composite
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.FlexApp
+{
+    public interface IEnvironmentSettingManager
+    {
+        EnvironmentSetting Load(bool enableCloaking);
+    }
+}

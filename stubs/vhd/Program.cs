@@ -1,0 +1,92 @@
+// Stand-in for vhd.exe, the product's native virtual disk tool, which the Framework's VhdExeCommand
+// runs. No disk is attached here: a child disk is a file naming its parent, and a mount is a
+// mounted.txt file in the mount folder plus a "<disk>.mounted" file naming that folder, which
+// /unmount removes. Every run is appended to vhd.log in the /log folder.
+using System;
+using System.IO;
+using System.Linq;
+
+namespace VhdStandIn
+{
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            string Value(string name)
+            {
+                var i = Array.FindIndex(args, a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+                return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+            }
+            bool Has(string name) => args.Any(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+
+            var path = Value("/path");
+            int result;
+            string message;
+            if (Has("/createchild"))
+            {
+                var parent = Value("/parent");
+                if (!File.Exists(parent))
+                {
+                    result = 2;
+                    message = $"parent '{parent}' not found";
+                }
+                else
+                {
+                    var dir = Path.GetDirectoryName(path);
+                    if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+                    File.WriteAllText(path, "parent=" + parent);
+                    result = 0;
+                    message = $"created child '{path}' of '{parent}'";
+                }
+            }
+            else if (Has("/unmount"))
+            {
+                var mounted = path + ".mounted";
+                if (!File.Exists(mounted))
+                {
+                    result = 3;
+                    message = $"'{path}' is not mounted";
+                }
+                else
+                {
+                    var mountDir = File.ReadAllText(mounted);
+                    File.Delete(Path.Combine(mountDir, "mounted.txt"));
+                    File.Delete(mounted);
+                    result = 0;
+                    message = $"unmounted '{path}' from '{mountDir}'";
+                }
+            }
+            else if (Value("/mount") != null)
+            {
+                var mountDir = Value("/mount");
+                if (!File.Exists(path))
+                {
+                    result = 2;
+                    message = $"disk '{path}' not found";
+                }
+                else
+                {
+                    Directory.CreateDirectory(mountDir);
+                    File.WriteAllText(Path.Combine(mountDir, "mounted.txt"), path);
+                    File.WriteAllText(path + ".mounted", mountDir);
+                    result = 0;
+                    message = $"mounted '{path}' on '{mountDir}'";
+                }
+            }
+            else
+            {
+                result = 1;
+                message = "unsupported command";
+            }
+
+            var log = Value("/log");
+            if (!string.IsNullOrEmpty(log))
+            {
+                Directory.CreateDirectory(log);
+                File.AppendAllText(Path.Combine(log, "vhd.log"), $"{string.Join(" ", args)} -> {result} {message}{Environment.NewLine}");
+            }
+            Console.WriteLine(message);
+            return result;
+        }
+    }
+}
