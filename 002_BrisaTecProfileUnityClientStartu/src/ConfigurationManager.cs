@@ -40,14 +40,14 @@ namespace BrisaTec.ProfileUnity.Client.Startup
 
         public string LogName => _environmentVariableTranslator.ReplaceWithoutLogging(Settings.Default.LogName);
         /// <summary>
-        /// Always null, so SourcePathCalculated always falls back to the executing folder.
+        /// The /SourcePath switch; when empty SourcePathCalculated falls back to the executing folder.
         /// </summary>
-        public string SourcePathRaw => null;
+        public string SourcePathRaw => Settings.Default.SourcePath;
         /// <summary>
-        /// Always null, so the destination always starts from Program Files plus the ProfileUnity
-        /// folder.
+        /// The /DestinationPath switch; when empty the destination starts from Program Files plus the
+        /// ProfileUnity folder.
         /// </summary>
-        public string DestinationPathRaw => null;
+        public string DestinationPathRaw => Settings.Default.DestinationPath;
         public string LogPath => _environmentVariableTranslator.ReplaceWithoutLogging(Settings.Default.LogPath);
 
         public string TemporaryPath

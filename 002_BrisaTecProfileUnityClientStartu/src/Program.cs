@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using BrisaTec.ProfileUnity.Client.Framework.Logging;
+using BrisaTec.ProfileUnity.Client.Startup.IoC;
 using BrisaTec.ProfileUnity.Client.Startup.Properties;
+using Ninject;
 
 namespace BrisaTec.ProfileUnity.Client.Startup
 {
@@ -45,6 +50,72 @@ namespace BrisaTec.ProfileUnity.Client.Startup
 
         internal const string Uninstall = "/Uninstall";
         internal const string Debug = "/Debug";
+        internal const string CleanupSource = "/CleanupSource";
+
+        /// <summary>
+        /// The setting each switch sets; the three Install*Service switches set a component's flag.
+        /// </summary>
+        private static readonly Dictionary<string, string> SwitchSettings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { ClientVersion, "ClientVersion" }, { SourcePath, "SourcePath" }, { DestinationPath, "DestinationPath" },
+            { LogLevel, "LogLevel" }, { LogName, "LogName" }, { LogPath, "LogPath" },
+            { InstallElevationService, "InstallElevation" }, { InstallFlexAppService, "InstallFlexApp" },
+            { InstallProfileCleanupService, "InstallProfile" }, { ElevationVersion, "ElevationVersion" },
+            { FlexAppVersion, "FlexAppVersion" }, { ProfileVersion, "ProfileVersion" },
+            { Uninstall, "Uninstall" }, { Debug, "Debug" }, { CleanupSource, "CleanupSource" }
+        };
+
+        /// <summary>
+        /// Maps the switches onto the settings, then deploys, or with /Uninstall removes, the client.
+        /// Returns 0, or 1 when a step throws (a missing source folder among them).
+        /// </summary>
+        static int Main(string[] args)
+        {
+            SetWindowPos(GetConsoleWindow(), HWND_BOTTOM, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOACTIVATE);
+
+            // A bool switch stands alone (/Uninstall); the others take the next argument as value.
+            for (var i = 0; i < args.Length; i++)
+            {
+                if (SwitchSettings.TryGetValue(args[i], out var name))
+                {
+                    var type = Settings.Default.Properties[name].PropertyType;
+                    Settings.Default[name] = type == typeof(bool) ? true : TypeDescriptor.GetConverter(type).ConvertFromInvariantString(args[++i]);
+                }
+            }
+
+            ApplyBuildVersionToSettingsWhenDefault();
+
+            ILogManager logManager = null;
+            try
+            {
+                var kernel = IoCStartup.Startup();
+                logManager = kernel.Get<ILogManager>();
+                var startupManager = kernel.Get<IStartupManager>();
+                if (Settings.Default.Uninstall)
+                {
+                    startupManager.ReverseDeploy();
+                }
+                else
+                {
+                    startupManager.Deploy();
+                }
+
+                return 0;
+            }
+            catch (Exception exception)
+            {
+                if (logManager == null)
+                {
+                    Console.Error.WriteLine(exception);
+                }
+                else
+                {
+                    logManager.WriteFatal(exception);
+                }
+
+                return 1;
+            }
+        }
 
         /// <summary>
         /// Settings still holding this placeholder are treated as unset and replaced with the build

@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Common.Module;
 using BrisaTec.ProfileUnity.Client.Common.Services;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Extensions.System;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;

@@ -516,6 +516,7 @@ int RegEnumKeyEx(uintptr_t key, unsigned index, wchar16 *name, unsigned *name_le
 #include <unistd.h>
 #include <sys/wait.h>
 #include <time.h>
+#include <pwd.h>
 
 /* wintrust: nothing here carries an Authenticode signature, so every file is TRUST_E_NOSIGNATURE. */
 unsigned WinVerifyTrust(void *hwnd, void *action, void *data) { return 0x800B0100u; }
@@ -524,8 +525,20 @@ unsigned WinVerifyTrust(void *hwnd, void *action, void *data) { return 0x800B010
 void *WTSOpenServer(const char *name) { return (void *)1; }
 void WTSCloseServer(void *server) { }
 int WTSEnumerateSessions(void *server, unsigned reserved, unsigned version, void **info, unsigned *count) { *info = NULL; *count = 0; return 1; }
-void WTSFreeMemory(void *memory) { }
-int WTSQuerySessionInformation(void *server, int session, int info_class, void **buffer, unsigned *bytes) { *buffer = NULL; *bytes = 0; errno = 1; return 0; }
+void WTSFreeMemory(void *memory) { free(memory); }
+/* A user session (any id but 0, the services' session) is this machine's one user: WTSUserName (5)
+ * is the user running this process, WTSDomainName (7) the host name. */
+int WTSQuerySessionInformation(void *server, int session, int info_class, char **buffer, unsigned *bytes)
+{
+    char text[256] = "";
+    struct passwd *account = getpwuid(geteuid());
+    *buffer = NULL; *bytes = 0;
+    if (session == 0 || (info_class != 5 && info_class != 7)) { errno = 1; return 0; }
+    if (info_class == 5) snprintf(text, sizeof text, "%s", account ? account->pw_name : "");
+    else gethostname(text, sizeof text - 1);
+    *buffer = strdup(text); *bytes = (unsigned)strlen(text) + 1;
+    return 1;
+}
 int WTSSendMessage(void *server, int session, const char *title, unsigned title_length, const char *message, unsigned message_length, unsigned style, unsigned timeout, unsigned *response, int wait) { if (response) *response = 0; return 1; }
 
 /* Handles: a token, process or thread is a tagged number; anything else is a file descriptor. */

@@ -33,11 +33,37 @@ namespace Tests.P031
         public void TheSharedConfigsLevelFiltersTheLog()
         {
             // Fatal is the highest level: the header and the Info lines are left out, the failure is not.
-            Programs.Run(LayOut("Fatal"), "", folder);
+            Programs.Run(LayOut("Fatal"), "/WaitOnExit false", folder);
 
             var log = File.ReadAllLines(Directory.GetFiles(Path.Combine(folder, "logs")).Single());
             Assert.All(log.Where(l => l.StartsWith("20")), l => Assert.Contains(" FATAL - ", l));
             Assert.NotEmpty(log);
+        }
+    }
+}
+
+namespace Tests.P031
+{
+    public class StartupWithUpdaterTests
+    {
+        [Fact]
+        public void StartsTheUpdaterBesideItWithItsArgumentsAndCleansUp()
+        {
+            // Both programs in one install folder, as the client ships them.
+            var installer = new Tests.P002.Installer();
+            var startup = Path.Combine(installer.Install, "BrisaTec.ProfileUnity.Client.Startup.exe");
+            File.Copy(Programs.Path("031_BrisaTecProfileUnityClient", "BrisaTec.ProfileUnity.Client.Startup.exe"), startup);
+            File.WriteAllText(Path.Combine(installer.Install, "BrisaTec.ProfileUnity.Client.Common.config"),
+                $"<ConfigFile><LogPath>{installer.Folder}/logs</LogPath></ConfigFile>");
+
+            var run = installer.Run(startup, "/SourcePath missing /LogLevel Info /WaitOnExit false");
+
+            // The updater got the whole command line and failed; Startup.exe logs that and still ends with 0.
+            Assert.Contains("sourcePath missing", run.Log);
+            Assert.Equal(0, run.ExitCode);
+            var log = File.ReadAllText(Directory.GetFiles(Path.Combine(installer.Folder, "logs")).Single());
+            Assert.Contains("launchStartupUpdateExeResult: False", log);
+            Assert.Contains("msi installer dir does not exists, will not remove", log);
         }
     }
 }

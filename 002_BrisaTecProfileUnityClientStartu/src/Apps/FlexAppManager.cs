@@ -551,8 +551,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 				}
 
 				// The arguments are passed straight to the VHD tool, which creates the disk file.
-				_vhdExeCommand.Create(vhdFileNameAndPath, 1, true, false, null, path, path);
-				_vhdExeCommand.Mount(vhdFileNameAndPath, vhdMountPath, path, path);
+				_vhdExeCommand.Create(vhdFileNameAndPath, 1, true, false, null, path);
+				_vhdExeCommand.Mount(vhdFileNameAndPath, vhdMountPath, path);
 			}
 			catch (Exception e)
 			{

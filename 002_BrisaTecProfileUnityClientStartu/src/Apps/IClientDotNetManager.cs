@@ -1,7 +1,7 @@
 namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 {
 	/// <summary>
-	/// WaitForClientExeToFinish reports whether the client executable finished.
+	/// WaitForClientExeToFinish reports whether the client executable is still running after the wait.
 	/// </summary>
 	interface IClientDotNetManager
 	{

@@ -57,7 +57,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
         {
             // A null settings result only logs a warning and still goes on to the install steps,
             // while a missing config file ends the whole deploy.
-            var clientSettings = _clientSettingsManager.Get(_configurationManager.SourcePathCalculated);
+            var clientSettings = _clientSettingsManager.Get(true, _configurationManager.SourcePathCalculated);
             if (clientSettings == null)
             {
                 _log.WriteWarning("clientSettings is null, cannot PROPERLY install license service.");

@@ -63,7 +63,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                 return false;
             }
 
-            var clientSettings = _clientSettingsManager.Get(_configurationManager.SourcePathCalculated);
+            var clientSettings = _clientSettingsManager.Get(true, _configurationManager.SourcePathCalculated);
             var brivoTraExeConfigFile = Path.Combine(
                 Path.Combine(_configurationManager.DestinationPathCalculated, "FlexApp"),
                 "BrivoTra.exe.config");
@@ -152,7 +152,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
             // FlexDisk_NO_CSmonitor and RDS cases still get updated settings even though they drop
             // the registry entries.
             _logManager.WriteDebug("updating BrivoTra.exe.config");
-            BrivoTraExeConfig.Update(clientSettings, brivoTraExeConfigFile);
+            BrivoTraExeConfig.Update(clientSettings, brivoTraExeConfigFile, null);
 
             if (clientSettings.DiskMode == DiskModeFlexDiskNoCSmonitor)
             {

@@ -141,5 +141,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
         public string FlexAppDiaTempVhdMount => Path.Combine(FlexAppDiaTemp, "M");
 
         public string FlexAppDiaTempChildVhdFolder => Path.Combine(FlexAppDiaTemp, "W");
+
+        /// <summary>
+        /// Mount roots of earlier versions, which kept their child disks in "children-vhd" beside
+        /// the FlexApp files; callers hide or delete what is left there.
+        /// </summary>
+        public string[] FlexAppDiaTempOld => new[] { Path.Combine(FlexAppPath, "children-vhd") };
     }
 }

@@ -71,6 +71,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
         string FlexAppDiaTemp { get; }
         string FlexAppDiaTempVhdMount { get; }
         string FlexAppDiaTempChildVhdFolder { get; }
+        string[] FlexAppDiaTempOld { get; }
     }
 
     #endregion

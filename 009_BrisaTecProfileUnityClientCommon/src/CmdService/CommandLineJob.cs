@@ -105,9 +105,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.CmdService
             return userDomain + exeString + argsString;
         }
 
-        public string UserName { get; private set; }
-        public string DomainName { get; private set; }
-        public string Sid { get; private set; }
+        public string UserName { get; set; }
+        public string DomainName { get; set; }
+        public string Sid { get; set; }
 
         public bool IsSameUserDomainExeArgs(CommandLineJob commandLineJob)
         {
@@ -155,12 +155,12 @@ namespace BrisaTec.ProfileUnity.Client.Common.CmdService
             return "";
         }
 
-        public EventType EventType { get; private set; }
-        public string ProcessName { get; private set; }
-        public int? IntervalInSeconds { get; private set; }
-        public int? DelayInSeconds { get; private set; }
-        public List<string> CommandLineExe { get; private set; }
-        public List<string> CommandLineArgs { get; private set; }
+        public EventType EventType { get; set; }
+        public string ProcessName { get; set; }
+        public int? IntervalInSeconds { get; set; }
+        public int? DelayInSeconds { get; set; }
+        public List<string> CommandLineExe { get; set; }
+        public List<string> CommandLineArgs { get; set; }
         /// <summary>
         /// These settable properties are not filled by the constructors; the loader sets SourceFile
         /// after reading a file.

@@ -21,6 +21,10 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         public virtual AppvAppActionType Action { get; set; }
 
+        public virtual string DeploymentConfigurationFile { get; set; }
+
+        public virtual string UserConfigurationFile { get; set; }
+
         #endregion
     }
 }

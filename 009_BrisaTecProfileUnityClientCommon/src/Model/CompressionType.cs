@@ -14,6 +14,14 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         Lzo,
         
         [EnumDescription(Name = "No Compression")]
-        None
+        None,
+        // Members the client code names (settled from its uses, issue 8).
+        EncryptAes = 3,
+        Extreme = 4,
+        LzoLzop = 5,
+        Premium = 6,
+        SevenZip = 7,
+        Standard = 8,
+        Zip = 9
     }
 }

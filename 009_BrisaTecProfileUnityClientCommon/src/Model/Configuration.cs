@@ -52,7 +52,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
             RegistryRedirections = new List<RegistryRedirection>();
             // Administrative template settings reuse the Registry item type but live in their own
             // list, separate from Registries.
-            AdministrativeTemplateRegistries = new List<Registry>();
+            AdministrativeTemplateRegistries = new List<AdministrativeTemplateRegistry>();
             Shortcuts = new List<Shortcut>();
             ThinApps = new List<ThinApp>();
             TimeSyncs = new List<TimeSync>();
@@ -112,6 +112,16 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         public virtual int PortabilityRetention { get; set; }
 
         public virtual bool EnableCloaking { get; set; }
+
+        public virtual bool EnableCacheThrottle { get; set; }
+
+        public virtual Filter FlexappCacheThrottleFilter { get; set; }
+
+        public virtual decimal FlexappCacheThrottleTarget { get; set; }
+
+        public virtual bool ApplicationPreservationMode { get; set; }
+
+        public virtual bool EnableFlexAppSystrayUtility { get; set; }
 
         public virtual string FlexAppDiaAndPortabilitySecondaryPaths { get; set; }
 
@@ -201,7 +211,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         public virtual IList<RegistryRedirection> RegistryRedirections { get; set; }
 
-        public virtual IList<Registry> AdministrativeTemplateRegistries { get; set; }
+        public virtual IList<AdministrativeTemplateRegistry> AdministrativeTemplateRegistries { get; set; }
 
         public virtual IList<Shortcut> Shortcuts { get; set; }
 

@@ -100,6 +100,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// number gives two members one value and Enum.GetName could return either.
         /// </summary>
         [EnumDescription(Name = "Custom", Description = "")]
-        Custom = 28
+        Custom = 28,
+        // Members the client code names (settled from its uses, issue 8).
+        SpecialFoldersHack = 29
     }
 }

@@ -17,6 +17,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         Save = 1,
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Restore", Description = "")]
-        Restore = 2
+        Restore = 2,
+        // Members the client code names (settled from its uses, issue 8).
+        None = 0,
+        SaveAndRestore = Save | Restore
     }
 }

@@ -16,5 +16,12 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Value", Description = "")]
         Value = 2,
+        // Members the client code names (settled from its uses, issue 8).
+        HkcuClasses = 3,
+        HklmClasses = 4,
+        KeyAndValue = 5,
+        TreeOnlyWithValues = 6,
+        TreeWith = 7,
+        User = 8
     }
 }

@@ -30,6 +30,12 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// is used to remove items from path and key names from series that are to be processed.
         /// </summary>
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Exclude", Description = "")]
-        Exclude = 2
+        Exclude = 2,
+        // Members the client code names (settled from its uses, issue 8).
+        Copy = 3,
+        Include = 4,
+        Read = 5,
+        Required = 6,
+        Save = 7
     }
 }

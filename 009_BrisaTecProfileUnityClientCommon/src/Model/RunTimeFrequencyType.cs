@@ -22,6 +22,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         ComputerOneTime = 3,
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "One Time (User)", Description = "")]
-        UserOneTime = 4
+        UserOneTime = 4,
+        // Members the client code names (settled from its uses, issue 8).
+        None = 5
     }
 }

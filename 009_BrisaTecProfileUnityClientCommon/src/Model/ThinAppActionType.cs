@@ -18,6 +18,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         LocalCache = 1,
 
         [EnumDescription(Name = "Remove", Description = "")]
-        Remove = 2
+        Remove = 2,
+        // Members the client code names (settled from its uses, issue 8).
+        Sync = 3
     }
 }

@@ -142,6 +142,41 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// would take 40.
         /// </summary>
         [EnumDescription(Name = "FlexApp Ones", Description = "")]
-        FlexAppOnes = 39
+        FlexAppOnes = 39,
+        // Members the client code names (settled from its uses, issue 8).
+        All = 40,
+        ApplicationRestrictions = 41,
+        Appv = 42,
+        AzureFiles = 43,
+        ClientWork = 44,
+        DefaultPrinters = 45,
+        Desktop = 46,
+        Drives = 47,
+        EmailSignature = 48,
+        Events = 49,
+        FileAssociation = 50,
+        Files = 51,
+        FlexAppClient = 52,
+        FlexAppOne = 53,
+        Folders = 54,
+        HideDrives = 55,
+        Ie = 56,
+        IniWriters = 57,
+        LogOff = 58,
+        LogOffSave = 59,
+        MSIX = 60,
+        NetworkProjector = 61,
+        Odbc = 62,
+        Outlook2010 = 63,
+        Permissions = 64,
+        PortAndPolicies = 65,
+        Profile = 66,
+        RegistrySettings = 67,
+        Services = 68,
+        ShellOptions = 69,
+        Sounds = 70,
+        StartMenu = 71,
+        TerminalAppCompat = 72,
+        TerminalStartApp = 73
     }
 }

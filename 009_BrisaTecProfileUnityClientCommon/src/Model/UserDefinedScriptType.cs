@@ -17,6 +17,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         [EnumDescription(Name = "Executable", Description = "")]
         ExeFile,
         [EnumDescription(Name = "PowerShell", Description = "")]
-        PowerShell
+        PowerShell,
+        // Members the client code names (settled from its uses, issue 8).
+        Command = 5,
+        CommandScript = 6
     }
 }

@@ -8,6 +8,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
     public enum VirtualDiskStorageType
     {
         [EnumDescription(Name="Microsoft VHD Image", Description = "")]
-        MsVhdImage
+        MsVhdImage,
+        // Members the client code names (settled from its uses, issue 8).
+        Local = 1
     }
 }

@@ -7,7 +7,11 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.Utility
     {
         UpToDate,
         InstallNeeded,
-        UpdateNeeded
+        UpdateNeeded,
+        // The names the v2 steps use for UpToDate.
+        None = UpToDate,
+        Done = UpToDate,
+        NothingToDo = UpToDate
     }
 
     internal interface IAppInstaller

@@ -80,7 +80,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.ClientNet
 		protected virtual void SetConfigFile()
 		{
 			// createIfNotExists is true, yet a null result is still handled below.
-			ClientSettings clientSettings = _clientSettingsManager.Get(createIfNotExists: true, _configurationManager.SourcePathCalculated);
+			ClientSettings clientSettings = _clientSettingsManager.Get(updateCache: true, _configurationManager.SourcePathCalculated);
 			_logManager.WriteDebug($"clientSettings       : {clientSettings}");
 			_logManager.WriteDebug("licenseExeConfigFile : " + _configFile);
 			if (clientSettings == null)

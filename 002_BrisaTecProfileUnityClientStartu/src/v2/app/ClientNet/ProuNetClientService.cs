@@ -9,7 +9,6 @@ using BrisaTec.ProfileUnity.Client.Framework.DirectoryServices;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
-using BrisaTec.ProfileUnity.Client.Common.Utility;
 using BrisaTec.ProfileUnity.Client.Startup.Utility;
 using BrisaTec.ProfileUnity.Client.Startup.v2.Utility;
 
@@ -98,7 +97,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.ClientNet
 			string password;
 			// The returned flag records whether the creds read succeeded; when it is false and
 			// LocalSystem is not chosen, the service is uninstalled further down.
-			bool flag = _brisaTecProfileUnityClientServiceExeCreds.Read(_source, readUsername: true, readPassword: true, out domain, out username, out password);
+			bool flag = _brisaTecProfileUnityClientServiceExeCreds.Read(_source, updateCache: true, chopUsername: true, out domain, out username, out password);
 			string value = _registryManager.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Renvetor Labs\\ProfileUnity", "ClientServiceUseSystem");
 			_logManager.WriteDebug("username                      : " + username);
 			_logManager.WriteDebug("regClientServiceUseSystem     : " + value);

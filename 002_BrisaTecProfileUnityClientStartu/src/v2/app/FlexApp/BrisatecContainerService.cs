@@ -6,6 +6,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
+using BrisaTec.ProfileUnity.Client.Startup.Properties;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Startup.v2.Utility;
 using Microsoft.Win32;

@@ -41,7 +41,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
                     key,
                     valueName,
                     value,
-                    registryValueKind: RegistryValueKind.DWord,
+                    valueKind: RegistryValueKind.DWord,
                     registryView: RegistryView.Default);
             }
             catch (Exception e)

@@ -71,7 +71,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
             _logManager.WriteDebug("versionRegistryKey : " + versionRegistryKey);
 
             var versionRegistrySubKeys = _registryManager.GetSubKeys(
-                fullKeyName: versionRegistryKey,
+                keyName: versionRegistryKey,
                 registryView: RegistryView.Default);
 
             if ((versionRegistrySubKeys != null) && (versionRegistrySubKeys.Length > 0))
@@ -124,7 +124,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
             _logManager.WriteDebug("versionRegistryKey : " + versionRegistryKey2);
 
             var versionRegistrySubKeys2 = _registryManager.GetSubKeys(
-                fullKeyName: versionRegistryKey2,
+                keyName: versionRegistryKey2,
                 registryView: RegistryView.Default);
 
             if ((versionRegistrySubKeys2 != null) && (versionRegistrySubKeys2.Length > 0))

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using BrisaTec.ProfileUnity.Client.Startup.v2.Utility;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.Extensions;
 using BrisaTec.ProfileUnity.Client.Common.Module;
 
 namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc

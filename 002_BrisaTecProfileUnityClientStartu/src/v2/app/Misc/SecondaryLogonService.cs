@@ -50,7 +50,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
             // The service is not started here, only its startup type is set.
             _serviceManager.SetStartupType(
                 ServiceName, 
-                startupType: ServiceStartMode.Manual);
+                serviceStartMode: ServiceStartMode.Manual);
         }
     }
 }

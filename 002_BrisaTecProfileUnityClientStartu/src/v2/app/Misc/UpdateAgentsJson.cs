@@ -47,8 +47,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
             {
                 AgentsJson.Add(
                     displayname: displayname,
-                    appDirectory: path,
-                    agentFilename: file);
+                    path: path,
+                    file: file);
             }
             catch (Exception e3)
             {
@@ -81,7 +81,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
                 // in Install.
                 AgentsJson.Remove(
                     displayname: displayname,
-                    agentFilename: file);
+                    file: file);
             }
             catch (Exception e3)
             {

@@ -13,6 +13,14 @@ namespace BrisaTec.ProfileUnity.Client.Model
         Logon = 2,
         Logoff = 4,
         Postflight = 8,
-        Trigger = 16
+        Trigger = 16,
+        // Members the client code names (settled from its uses, issue 8).
+        AutodetectPortability = 32,
+        GPOConfigure = 64,
+        GPOLogOff = 128,
+        Learn = 256,
+        Save = 512,
+        Support = 1024,
+        UserLogonPush = 2048
     }
 }

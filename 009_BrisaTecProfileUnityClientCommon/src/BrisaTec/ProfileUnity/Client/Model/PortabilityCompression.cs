@@ -10,6 +10,12 @@ namespace BrisaTec.ProfileUnity.Client.Model
         Unassigned = 0,
         SmallerArchives = 1,
         FasterArchives = 2, 
-        NoCompression = 3
+        NoCompression = 3,
+        // Members the client code names (settled from its uses, issue 8).
+        EncryptAes = 4,
+        Extreme = 5,
+        Lzo = 6,
+        Premium = 7,
+        Standard = 8
     }
 }

@@ -9,6 +9,8 @@ namespace BrisaTec.ProfileUnity.Client.Model
         /// </summary>
         Unassigned = 0,
         V2 = 1,
-        V3 = 2
+        V3 = 2,
+        // Members the client code names (settled from its uses, issue 8).
+        Extra = 3
     }
 }

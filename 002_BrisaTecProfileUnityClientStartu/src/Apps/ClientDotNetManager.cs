@@ -94,7 +94,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                 ServiceExeFileName,
                 ServiceXmlFileName,
                 ServiceLogSubFolder,
-                ConfigurationManager.InstallClientDotNet);
+                ConfigurationManager.InstallClientDotNet,
+                ConfigurationManager.InstallClientDotNet_ProuNetCmdService);
 
             LogManager.WriteDebug(@"deploy completed, _didPostDeployWork == " + _didPostDeployWork);
             LogManager.WriteDebug(@"deploy completed, result             == " + result);
@@ -133,9 +134,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
         protected override void PostDeployWork()
         {
             // to stick with v1 behavior, only proceed if the flag has been set: installClientDotNetService=install or installClientDotNetService=start
-            if (!(ConfigurationManager.InstallClientDotNetService).AtLeast(InstallFlag.Install))
+            if (!(ConfigurationManager.InstallClientDotNet_ProuNetClientService).AtLeast(InstallFlag.Install))
             {
-                LogManager.WriteDebug($"will not install {ClientServiceName}, InstallClientDotNetService = {ConfigurationManager.InstallClientDotNetService}");
+                LogManager.WriteDebug($"will not install {ClientServiceName}, InstallClientDotNetService = {ConfigurationManager.InstallClientDotNet_ProuNetClientService}");
                 return;
             }
 
@@ -202,13 +203,13 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                 }
 
                 // to stick with v1 behavior, only start the service if installClientDotNetService=start; install alone does not cause a service start
-                if ((ConfigurationManager.InstallClientDotNetService).AtLeast(InstallFlag.Start))
+                if ((ConfigurationManager.InstallClientDotNet_ProuNetClientService).AtLeast(InstallFlag.Start))
                 {
                     ServiceManager.Start(ClientServiceName, ConfigurationManager.ServiceTimeoutInMs);
                 }
                 else
                 {
-                    LogManager.WriteDebug($"will not start {ClientServiceName}, InstallClientDotNetService = {ConfigurationManager.InstallClientDotNetService}");
+                    LogManager.WriteDebug($"will not start {ClientServiceName}, InstallClientDotNetService = {ConfigurationManager.InstallClientDotNet_ProuNetClientService}");
                 }
             }
             else //missing cred file
@@ -225,9 +226,10 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
         /// <summary>
         /// Polls every 500 ms while the client exe runs. The loop test uses &lt;=, so the wait can
         /// overrun by one interval: with a maximum of 3000 ms it sleeps at 0, 500 … 3000, which is
-        /// 7 sleeps or 3500 ms. A negative maximum means no wait.
+        /// 7 sleeps or 3500 ms. A negative maximum means no wait. Returns true while the client
+        /// exe is still running after the wait.
         /// </summary>
-        private void WaitForClientExeToFinish()
+        public bool WaitForClientExeToFinish()
         {
             //v1 behavior: as long as the client exe is running, do not proceed to uninstall or install the service
             if (_clientExeCommand.IsRunning())
@@ -261,6 +263,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
             {
                 LogManager.WriteDebug("client exe is not running, proceeding");
             }
+
+            return _clientExeCommand.IsRunning();
         }
 
         private void GiveUserLogOnAsAServiceRights(string domain, string username)

@@ -21,6 +21,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.IoC
             }
 
             kernelModules.Add(new Framework.IoC.NinjectSetup());
+            kernelModules.Add(new Common.IoC.NinjectSetup());
             kernelModules.Add(new NinjectSetup());
             // With LoadExtensions off, Ninject scans no extension assemblies, so every module must
             // be listed here.

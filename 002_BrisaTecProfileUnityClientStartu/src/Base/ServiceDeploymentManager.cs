@@ -49,8 +49,10 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
         protected virtual bool Deploy(string name, string appVersion, string appVersionFileName, string subFolderName,
                                       string zipFileName, ServiceBootFlag serviceBootFlag, string serviceName,
                                       string serviceDisplayName, string serviceDescription, string serviceExeFileName,
-                                      string xmlFileName, string serviceLogSubFolder, InstallFlag installFlag)
+                                      string xmlFileName, string serviceLogSubFolder, InstallFlag installFlag,
+                                      InstallFlag serviceInstallFlag)
         {
+            // installFlag gates the files, serviceInstallFlag the service's install and start.
 
             if (!installFlag.AtLeast(InstallFlag.Deploy))
             {
@@ -170,23 +172,23 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
                     UpdateServiceXml(destinationServiceXmlFileNameAndPath, windowsServiceLogPath, _destinationPath);
                 }
 
-                if (installFlag.AtLeast(InstallFlag.Install))
+                if (serviceInstallFlag.AtLeast(InstallFlag.Install))
                 {
                     ServiceManager.Install(serviceName, serviceDisplayName, serviceDescription, serviceBootFlag,
                         destinationServiceExeFileNameAndPath, null, null);
                 }
                 else
                 {
-                    LogManager.WriteDebug("skipping install, installFlag: " + installFlag);
+                    LogManager.WriteDebug("skipping install, serviceInstallFlag: " + serviceInstallFlag);
                 }
 
-                if (installFlag.AtLeast(InstallFlag.Start))
+                if (serviceInstallFlag.AtLeast(InstallFlag.Start))
                 {
                     ServiceManager.Start(serviceName, ConfigurationManager.ServiceTimeoutInMs);
                 }
                 else
                 {
-                    LogManager.WriteDebug("skipping start, installFlag: " + installFlag);
+                    LogManager.WriteDebug("skipping start, serviceInstallFlag: " + serviceInstallFlag);
                 }
 
 
@@ -330,7 +332,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
 
                             LogManager.WriteDebug("attempting to unlock files...");
 
-                            _fileUnlocker.UnlockFiles(files, LogManager);
+                            _fileUnlocker.UnlockFiles(files, LogManager, true);
                         }
                         catch (Exception e)
                         {

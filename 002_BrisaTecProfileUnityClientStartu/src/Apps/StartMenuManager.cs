@@ -67,7 +67,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                               ConfigurationManager.ClientDotNetVersion,
                               ConfigurationManager.ClientDotNetVersionFileName,
                               SubFolderName,
-                              ZipFileName);
+                              ZipFileName,
+                              ConfigurationManager.InstallStartMenu);
             }
 
             // On any other OS nothing is deployed, and false is returned.
