@@ -169,7 +169,7 @@ namespace BrisaTec.ProfileUnity.Client.LouZip
             }
             else
             {
-                _louCompressionManager.Extract(inputFile, outputDirectory, CopyBufferSize);
+                _louCompressionManager.Extract(inputFile, outputDirectory, CopyBufferSize, System.Diagnostics.ProcessPriorityClass.Normal);
             }
         }
 
@@ -263,7 +263,7 @@ namespace BrisaTec.ProfileUnity.Client.LouZip
                 // tempPath is the base folder and the single staged .lbr is the only entry, so the
                 // archive holds just "user.lbr". Compression runs whatever exportResult is; the
                 // exit code reflects only the export.
-                _louCompressionManager.Compress(tempPath, new[] { outputFile }, inputFile, CompressorBlockSize, CopyBufferSize, Framework.Compression.Lou.ArchiveFormat.Lou, Framework.Compression.Lou.CompressionLevel.Normal);
+                _louCompressionManager.Compress(tempPath, new List<string> { outputFile }, inputFile, CompressorBlockSize, CopyBufferSize, Framework.Compression.Lou.ArchiveFormat.Lou, Framework.Compression.Lou.CompressionLevel.Normal);
                 return exportResult ? 0 : 1;
             }
             finally
@@ -328,7 +328,7 @@ namespace BrisaTec.ProfileUnity.Client.LouZip
             {
                 // Extraction goes into the temp folder, and the listing then reads the entry named
                 // after the archive minus ".lou". Only that one file is deleted afterwards.
-                _louCompressionManager.Extract(inputFile, tempPath, CopyBufferSize);
+                _louCompressionManager.Extract(inputFile, tempPath, CopyBufferSize, System.Diagnostics.ProcessPriorityClass.Normal);
                 var standardOut = new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
                 Console.SetOut(standardOut);
                 _registryFileManager.List(outputFile, abbreviate, standardOut);
@@ -406,7 +406,7 @@ namespace BrisaTec.ProfileUnity.Client.LouZip
             {
                 // The .lbr is staged in the temp folder under the archive name minus ".lou", read,
                 // converted, and then deleted in finally.
-                _louCompressionManager.Extract(inputFile, tempPath, CopyBufferSize);
+                _louCompressionManager.Extract(inputFile, tempPath, CopyBufferSize, System.Diagnostics.ProcessPriorityClass.Normal);
                 var keys = _registryFileManager.List(lbrFile);
                 _registryFileManager.WriteReg(outputFile, keys);
             }

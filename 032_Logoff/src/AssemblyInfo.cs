@@ -33,3 +33,6 @@ using System.Runtime.CompilerServices;
 //
 [assembly:AssemblyVersion("6.9.5.9811")]
 [assembly:AssemblyFileVersion("6.9.5.9811")]
+
+// At LogLevel Debug the [Log] interception proxies the internal classes.
+[assembly:InternalsVisibleTo("DynamicProxyGenAssembly2")]

@@ -40,10 +40,14 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache
 				: Settings.Default.ProfileUnityRelativePath;
 
 		/// <summary>
-		/// This tool uses no cloud storage, so these endpoint and timeout settings are always null.
+		/// This tool uses no cloud storage, so these endpoint and timeout settings are constants
+		/// (null, or the transfer values the other programs use).
 		/// </summary>
 		public string AzureEndpointSuffix => null;
 		public string AzureEndpointProtocol => null;
+		public int AzureMaximumConcurrency => 16;
+		public int AzureInitialTransferSizeMb => 1;
+		public int AzureMaximumTransferSizeMb => 1;
 		public string S3ServiceUrl => null;
 		public string S3ReadWriteTimeoutMs => null;
 		public string S3TimeoutMs => null;

@@ -5,12 +5,14 @@ namespace BrisaTec.ProfileUnity.Client.LouZip.IoC
 {
     /// <summary>
     /// A logger that discards everything. SetLogLevel ignores its input, so LogLevel stays at
-    /// default(LogLevel). LogLevelAsString and LogDirectory are never set and stay null.
+    /// default(LogLevel). LogLevelAsString, LogDirectory and LogFileNameAndPath are never set and
+    /// stay null.
     /// </summary>
     internal class MockLogManager : ILogManager
     {
         public string LogLevelAsString { get; private set; }
         public string LogDirectory { get; private set; }
+        public string LogFileNameAndPath { get; private set; }
         /// <summary>
         /// Depth can be set but is never read here.
         /// </summary>
@@ -18,6 +20,10 @@ namespace BrisaTec.ProfileUnity.Client.LouZip.IoC
         public LogLevel LogLevel { get; private set; }
 
         public void SetLogLevel(string logLevelString)
+        {
+        }
+
+        public void Flush()
         {
         }
 

@@ -1,8 +1,11 @@
 using BrisaTec.ProfileUnity.Client.Common.Config;
+using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Misc;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
+using BrisaTec.ProfileUnity.Client.Logoff.Interface;
 using BrisaTec.ProfileUnity.Client.Logoff.IoC;
+using Ninject;
 
 namespace BrisaTec.ProfileUnity.Client.Logoff
 {
@@ -38,6 +41,29 @@ namespace BrisaTec.ProfileUnity.Client.Logoff
 		protected override void KernelStartup()
 		{
 			Kernel = IoCStartup.Startup();
+		}
+
+		protected override void LogHeader(string[] args)
+		{
+			Kernel.Get<ILogDebuggingInfo>().Log(args, Kernel.Get<IConfigurationManager>());
+		}
+
+		/// <summary>
+		/// The user's part of the logoff: the client runs in logoff mode (the machine's part is the
+		/// client service's), and when that returns the machine shuts down or restarts if asked.
+		/// </summary>
+		protected override int Run(string[] args)
+		{
+			var configurationManager = Kernel.Get<IConfigurationManager>();
+
+			Kernel.Get<IClientExeCommand>().Run(logon: false, async: false, machineLevel: false);
+
+			if (configurationManager.Shutdown || configurationManager.Restart)
+			{
+				Kernel.Get<IShutdownManager>().Run(configurationManager.Restart);
+			}
+
+			return 0;
 		}
 	}
 }

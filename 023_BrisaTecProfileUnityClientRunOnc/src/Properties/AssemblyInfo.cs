@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// At LogLevel Debug the [Log] interception proxies the internal Main class.
+[assembly: InternalsVisibleTo("DynamicProxyGenAssembly2")]

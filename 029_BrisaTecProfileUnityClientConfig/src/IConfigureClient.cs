@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.Configure
+{
+    internal interface IConfigureClient
+    {
+        bool Run();
+    }
+}
