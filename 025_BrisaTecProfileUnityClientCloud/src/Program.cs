@@ -77,22 +77,22 @@ namespace BrisaTec.ProfileUnity.Client.Cloud
            _logManager = new LogManager(settingsManager.LogLevel, settingsManager.LogFile);
 
            stopwatchManualCredsGet.Start();
-           S3Credential s3Credential = new S3CredentialProvider(new S3CredentialFileManager(registryManager)).Create();
+           S3Credential s3Credential = (S3Credential)new S3CredentialProvider(new S3CredentialFileManager(registryManager, settingsManager, _logManager)).Create(null);
            stopwatchManualCredsGet.Stop();
 
-           S3Configuration s3Config = new S3ConfigurationProvider(settingsManager).Create();
+           S3Configuration s3Config = (S3Configuration)new S3ConfigurationProvider(new S3CredentialFileManager(registryManager, settingsManager, _logManager)).Create(null);
 
-           AzureCredential azureCredential = new AzureCredentialProvider(new AzureCredentialFileManager(registryManager)).Create();
-           AzureConfiguration azureConfig = new AzureConfigurationProvider(settingsManager).Create();
+           AzureCredential azureCredential = (AzureCredential)new AzureCredentialProvider(new AzureCredentialFileManager(registryManager, settingsManager, _logManager)).Create(null);
+           AzureConfiguration azureConfig = (AzureConfiguration)new AzureConfigurationProvider(new AzureCredentialFileManager(registryManager, settingsManager, _logManager)).Create(null);
            // The /AzureUseSas setting (default True) overrides whatever the configuration provider
            // produced.
            azureConfig.UseSas = Properties.Settings.Default.AzureUseSas;
 
-           GoogleCredential googleCredential = new GoogleCredentialProvider(new GoogleCredentialFileManager(registryManager)).Create();
-           GoogleConfiguration googleConfig = new GoogleConfigurationProvider(settingsManager).Create();
+           GoogleCredential googleCredential = (GoogleCredential)new GoogleCredentialProvider(new GoogleCredentialFileManager(registryManager, _logManager)).Create(null);
+           GoogleConfiguration googleConfig = (GoogleConfiguration)new GoogleConfigurationProvider(new GoogleCredentialFileManager(registryManager, _logManager)).Create(null);
 
            _fileSystem = FileSystemFactory.Cloud(s3Credential, s3Config, azureCredential, azureConfig, googleCredential, googleConfig);
-           _secondaryPath = new SecondaryPath(_fileSystem, _logManager, registryManager);
+           _secondaryPath = new SecondaryPath(new Common.Credential.CloudFileSystemPunc(_fileSystem.S3FileSystem, _fileSystem.AzureFileSystem, _fileSystem.GoogleFileSystem, _fileSystem.WinFileSystem), _logManager, registryManager);
 
            stopwatchManualFileSystemGet.Stop();
 

@@ -27,6 +27,9 @@ namespace BrisaTec.ProfileUnity.Client.Cloud
       public string LogPath => _environmentVariableTranslator.ReplaceWithoutLogging(Properties.Settings.Default.LogPath);
       public string AzureEndpointSuffix => Properties.Settings.Default.AzureEndpointSuffix;
       public string AzureEndpointProtocol => Properties.Settings.Default.AzureEndpointProtocol;
+      public int AzureMaximumConcurrency => 16;
+      public int AzureInitialTransferSizeMb => 1;
+      public int AzureMaximumTransferSizeMb => 1;
       public string S3ServiceUrl => Properties.Settings.Default.S3ServiceUrl;
       public string S3ReadWriteTimeoutMs => Properties.Settings.Default.S3ReadWriteTimeoutMs;
       public string S3TimeoutMs => Properties.Settings.Default.S3TimeoutMs;

@@ -1,4 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Framework.Files.AppSettingsFile;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 
 namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
-using BrisaTec.ProfileUnity.Client.Framework.Sys.Io.LongPath;
 
 namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup
 {

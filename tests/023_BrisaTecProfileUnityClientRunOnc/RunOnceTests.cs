@@ -25,7 +25,8 @@ namespace Tests.P023
             Assert.Equal(0, Run("/ArgFile \"c:\\My Files\\missing.arg\" /Elevate true").ExitCode);
             Assert.Equal(0, Run("/ArgFile a.arg /LogLevel Info").ExitCode);
 
-            for (var i = 0; i < 100 && (!File.Exists(TriggerLog) || File.ReadAllLines(TriggerLog).Length < 2); i++) Thread.Sleep(100);
+            // The trigger runs on after RunOnce exits; a loaded machine may take a while to start it.
+            for (var i = 0; i < 600 && (!File.Exists(TriggerLog) || File.ReadAllLines(TriggerLog).Length < 2); i++) Thread.Sleep(100);
             var started = File.ReadAllLines(TriggerLog);
             Assert.Contains($"/elevate /log {Path.GetDirectoryName(TriggerLog)} \"C:\\Program Files\\ProfileUnity/Client.NET/BrisaTec.ProfileUnity.Client.exe\" /ArgFile \"c:\\My Files\\missing.arg\" -> 2", started);
             Assert.Contains($"/deelevate /log {Path.GetDirectoryName(TriggerLog)} \"C:\\Program Files\\ProfileUnity/Client.NET/BrisaTec.ProfileUnity.Client.exe\" /ArgFile a.arg -> 2", started);

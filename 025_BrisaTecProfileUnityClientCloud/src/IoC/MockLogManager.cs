@@ -18,6 +18,7 @@ namespace BrisaTec.ProfileUnity.Client.Cloud.IoC
          /// </summary>
          public string LogLevelAsString { get; private set; }
          public string LogDirectory { get; private set; }
+         public string LogFileNameAndPath { get; private set; }
          public int Depth { get; set; }
 
          /// <summary>
@@ -31,6 +32,10 @@ namespace BrisaTec.ProfileUnity.Client.Cloud.IoC
          public void SetLogLevel(string logLevelString)
          {
 
+         }
+
+         public void Flush()
+         {
          }
 
          #endregion
