@@ -7,7 +7,6 @@ namespace BrisaTec.ProfileUnity.Client.AppV
     using System.IO;
     using System.Linq;
     using System.Runtime.InteropServices;
-    using Client.Framework.Interfaces;
     using System.ServiceProcess;
     using System.Text;
 

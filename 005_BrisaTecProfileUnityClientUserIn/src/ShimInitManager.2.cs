@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using BrisaTec.ProfileUnity.Client.Framework.Exceptions ;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 
 namespace BrisaTec.ProfileUnity.Client.UserInit
@@ -32,9 +31,9 @@ namespace BrisaTec.ProfileUnity.Client.UserInit
             bool runClientExeFirst,
             int delayBeforeRunningClientExeInMs,
             StringCollection usersExcludedFromProfileUnity,
-            bool machineLevel,
-            bool elevated,
-            bool logon);
+            bool machineLevel = false,
+            bool elevated = true,
+            bool logon = true);
         
         #endregion
     }

@@ -3,12 +3,10 @@ using System.Diagnostics;
 using System.Reflection;
 
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Exceptions;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Module.Registry;
-using BrisaTec.ProfileUnity.Client.Module.Registry.Interface;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Properties;
 
 namespace BrisaTec.ProfileUnity.Client

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BrisaTec.ProfileUnity.Client.Common;
-using BrisaTec.ProfileUnity.Client.Common.Enums;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
@@ -17,6 +16,7 @@ using BrisaTec.ProfileUnity.Client.LegacyReader;
 using BrisaTec.ProfileUnity.Client.Module;
 using BrisaTec.ProfileUnity.Client.TokenTranslator;
 using LW.Public.Extensions;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client
 {

@@ -37,20 +37,15 @@ using BrisaTec.ProfileUnity.Client.Module.RDP_Client;
 using BrisaTec.ProfileUnity.Client.Module.Reg;
 using BrisaTec.ProfileUnity.Client.Module.Shortcuts;
 using BrisaTec.ProfileUnity.Client.Module.ThinApp;
-using BrisaTec.ProfileUnity.Client.Module.UserAppXml;
 using BrisaTec.ProfileUnity.Client.Module.VirtualDisks;
 using BrisaTec.ProfileUnity.Client.Module.WindowsOptions;
 using BrisaTec.ProfileUnity.Client.Common.Services.ClientService;
-using BrisaTec.ProfileUnity.Client.Module.Appstream;
-using BrisaTec.ProfileUnity.Client.Module.AppxModule;
 using BrisaTec.ProfileUnity.Client.Common;
-using BrisaTec.ProfileUnity.Client.Module.AppvModule;
-using BrisaTec.ProfileUnity.Client.Module.Diagnostics;
 using BrisaTec.ProfileUnity.Client.Module.FileAssociationBackup;
-using BrisaTec.ProfileUnity.Client.Module.Flusher;
 using BrisaTec.ProfileUnity.Client.MiscWork;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.AzureCommon;
+using Path = System.IO.Path;
 
 
 
@@ -153,7 +148,7 @@ namespace BrisaTec.ProfileUnity.Client
             IShortcutModule shortcutModule,
             IPathModule pathModule,
             IRDPClientModule rdpModule,
-            InternetExplorerModule explorerModule,
+            IInternetExplorerModule explorerModule,
             IInternetProxyModule proxyModule,
             IOfficeOptionsModule officeOptionsModule,
             IOfficeFileLocationsModule fileLocationsModule,
@@ -245,7 +240,7 @@ namespace BrisaTec.ProfileUnity.Client
         }
 
 
-        [Log(Level = MessageLevel.Trace)]
+        [Log(Level = MessageLevel.Debug)]
         public virtual void NoOp()
         {
             _logManager.WriteDebug("NoOp");
@@ -258,7 +253,7 @@ namespace BrisaTec.ProfileUnity.Client
         /// trims the local caches. The splash is killed in the finally block, so it closes even
         /// when a module throws. The exception itself still propagates to the caller.
         /// </summary>
-        [Log(Level = MessageLevel.Trace)]
+        [Log(Level = MessageLevel.Debug)]
         public virtual void Run()
         {
             try
@@ -332,14 +327,14 @@ namespace BrisaTec.ProfileUnity.Client
                             Id = "requireGroupMembershipFilter",
                             Name = "requireGroupMembershipFilter",
                             RuleAggregate = FilterRuleAggregateType.And,
-                            MachineClasses = MachineClassFlag.None,
-                            SystemEvents = SystemEventFlag.None,
-                            OperatingSystems = OperatingSystemFlag.None,
-                            Connections = ConnectionFlag.None,
+                            MachineClasses = MachineClassFlag.All,
+                            SystemEvents = SystemEventFlag.All,
+                            OperatingSystems = OperatingSystemFlag.All,
+                            Connections = ConnectionFlag.All,
                             FilterRules = new List<FilterRule> {
                                 new FilterRule {
-                                    ConditionType = FilterConditionType.SecurityGroupMembership,
-                                    MatchType = FilterMatchType.Equals,
+                                    ConditionType = FilterConditionType.GroupMembership,
+                                    MatchType = FilterMatchType.Is,
                                     Value = ci.Configuration.GroupName
                                 }
                             }
@@ -483,7 +478,7 @@ namespace BrisaTec.ProfileUnity.Client
             if (CanRunModule(Model.Module.ApplicationLauncher) && configuration.ApplicationLaunchers.Count > 0)
             {
                 _logManager.WriteInfo("Running module ApplicationLauncher...");
-                _applicationLauncherModule.Logon(configuration.ApplicationLaunchers, AppLauncherTimingType.PostLogon, configuration.FileNameAndPath);
+                _applicationLauncherModule.Logon(configuration.ApplicationLaunchers, AppLauncherTimingType.After, configuration.FileNameAndPath);
             }
 
             if (CanRunModule(Model.Module.DriveMapping) && configuration.DriveMappings.Count > 0)
@@ -517,7 +512,7 @@ namespace BrisaTec.ProfileUnity.Client
                 }
             }
 
-            if (CanRunModule(Model.Module.Portability) && configuration.PortabilitySettings.Count > 0)
+            if (CanRunModule(Model.Module.PortabilitySettings) && configuration.PortabilitySettings.Count > 0)
             {
                 _logManager.WriteInfo("Running module PortabilitySettings...");
                 _portabilityModule.PostLogon(configuration, configuration.Options.MappedDriveRefresh, configuration.Options.DesktopRefresh);
@@ -612,7 +607,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.BrisaTecUserAppXml))
+            if (CanRunModule(Model.Module.PrivilegeElevation))
             {
                 if (configuration.PrivilegeElevations.Count > 0 || configuration.ApplicationRestrictions.Count > 0)
                 {
@@ -652,7 +647,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.BrisaTecUserAppXml) && configuration.PrivilegeElevations.Count > 0)
+            if (CanRunModule(Model.Module.PrivilegeElevation) && configuration.PrivilegeElevations.Count > 0)
             {
                 _splashClient.Send("Privilege Elevation", modulePercent, fileName); // 53
                 _logManager.WriteInfo("Running module PrivilegeElevation...");
@@ -776,7 +771,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.PrinterInstall) && configuration.PrinterInstalls.Count > 0)
+            if (CanRunModule(Model.Module.PrinterInstalls) && configuration.PrinterInstalls.Count > 0)
             {
                 _splashClient.Send("Printer Installs", modulePercent, fileName); // 7
                 _logManager.WriteInfo("Running module PrinterInstall...");
@@ -792,7 +787,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.Portability) && configuration.PortabilitySettings.Count > 0)
+            if (CanRunModule(Model.Module.PortabilitySettings) && configuration.PortabilitySettings.Count > 0)
             {
                 _splashClient.Send("Portability Settings", modulePercent, fileName); // 17
                 _logManager.WriteInfo(string.Format("Running module PortabilitySettings {0}...", configuration.PortabilitySettings.Count));
@@ -841,7 +836,7 @@ namespace BrisaTec.ProfileUnity.Client
             {
                 _splashClient.Send("Application Launcher", modulePercent, fileName); // 9
                 _logManager.WriteInfo("Running module ApplicationLauncher...");
-                _applicationLauncherModule.Logon(configuration.ApplicationLaunchers, AppLauncherTimingType.Logon, configuration.FileNameAndPath);
+                _applicationLauncherModule.Logon(configuration.ApplicationLaunchers, AppLauncherTimingType.During, configuration.FileNameAndPath);
             }
             modulePercent += moduleIncrement;
 
@@ -853,7 +848,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.Ini) && configuration.IniFiles.Count > 0)
+            if (CanRunModule(Model.Module.INIFiles) && configuration.IniFiles.Count > 0)
             {
                 _splashClient.Send("INI Files", modulePercent, fileName); // 11
                 _logManager.WriteInfo("Running module IniFiles...");
@@ -877,7 +872,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.MessageBox) && configuration.MessageBoxes.Count > 0)
+            if (CanRunModule(Model.Module.MessageBoxes) && configuration.MessageBoxes.Count > 0)
             {
                 _splashClient.Send("Message Boxes", modulePercent, fileName); // 14
                 _logManager.WriteInfo("Running module MessageBoxes...");
@@ -1078,7 +1073,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.Portability) && configuration.PortabilitySettings.Count > 0)
+            if (CanRunModule(Model.Module.PortabilitySettings) && configuration.PortabilitySettings.Count > 0)
             {
                 _splashClient.Send("Portability Settings", moduleCount, fileName); // 17
                 _logManager.WriteInfo(string.Format("Running module PortabilitySettings {0}...", configuration.PortabilitySettings.Count));
@@ -1149,7 +1144,7 @@ namespace BrisaTec.ProfileUnity.Client
             }
             modulePercent += moduleIncrement;
 
-            if (CanRunModule(Model.Module.BrisaTecUserAppXml) && configuration.PrivilegeElevations.Count > 0)
+            if (CanRunModule(Model.Module.PrivilegeElevation) && configuration.PrivilegeElevations.Count > 0)
             {
                 _splashClient.Send("Privilege Elevation", moduleCount, fileName); // 53
                 _logManager.WriteInfo("Running module PrivilegeElevation...");

@@ -3,6 +3,7 @@ using BrisaTec.ProfileUnity.Client.Common.Credential.Azure;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Google;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Module.Portability;
 using System.Collections.Generic;
 

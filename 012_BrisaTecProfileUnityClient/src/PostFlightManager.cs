@@ -13,7 +13,9 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Reflection;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client
 {
@@ -92,7 +94,7 @@ namespace BrisaTec.ProfileUnity.Client
         /// </summary>
         private static ReadOnlyCollection<string> _args;
 
-        public virtual void Add(Module module, PostFlightTiming timing, bool elevate = true, string ini = null, string mode = null)
+        public virtual void Add(Model.Module module, PostFlightTiming timing, bool elevate = true, string ini = null, string mode = null)
         {
             // Nothing is queued while this process is itself running as postflight. Without that
             // check, the launched run would queue and schedule the same modules again.
@@ -106,7 +108,7 @@ namespace BrisaTec.ProfileUnity.Client
 
         internal class PostFlightData
         {
-            public Module           Module           { get; set; }
+            public Model.Module           Module           { get; set; }
             public PostFlightTiming PostFlightTiming { get; set; }
             public bool             Elevate          { get; set; }
             public string           Ini              { get; set; }
@@ -171,7 +173,7 @@ namespace BrisaTec.ProfileUnity.Client
 
         #endregion
 
-        private void Write(List<Module> modules, ReadOnlyCollection<string> initialProcessArgs, string key, string valueName, bool elevated, string description, string ini, string mode)
+        private void Write(List<Model.Module> modules, ReadOnlyCollection<string> initialProcessArgs, string key, string valueName, bool elevated, string description, string ini, string mode)
         {
             if(modules.Count == 0)
             {
@@ -208,7 +210,7 @@ namespace BrisaTec.ProfileUnity.Client
             WriteCommandToRegistry(newCommandLine, key, valueName);
         }
 
-        private void RunAsync(List<Module> runOnceModules, ReadOnlyCollection<string> initialProcessArgs, bool elevate, string ini, string mode)
+        private void RunAsync(List<Model.Module> runOnceModules, ReadOnlyCollection<string> initialProcessArgs, bool elevate, string ini, string mode)
         {
             if(runOnceModules.Count == 0)
             {
@@ -263,7 +265,7 @@ namespace BrisaTec.ProfileUnity.Client
 
         private static IEnumerable<string> GenearateArgFileContents(IEnumerable<string>     args,
                                                                     string                  ini,
-                                                                    IEnumerable<Module> modules, string mode)
+                                                                    IEnumerable<Model.Module> modules, string mode)
         {
             var newArgs = new List<string>();
 
@@ -319,8 +321,9 @@ namespace BrisaTec.ProfileUnity.Client
 
             var sb = new StringBuilder();
 
+            // One argument a line, CRLF as Program.LoadArgsFromArgFile splits them on every platform.
             foreach(string arg in newArgs)
-                sb.AppendLine(arg);
+                sb.Append(arg).Append("\r\n");
 
             var argFileContent = sb.ToString();
 

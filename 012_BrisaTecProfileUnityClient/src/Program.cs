@@ -5,7 +5,6 @@ using System.ServiceProcess;
 
 using BrisaTec.ProfileUnity.Client.Common;
 using BrisaTec.ProfileUnity.Client.Common.Config;
-using BrisaTec.ProfileUnity.Client.Common.Migrations;
 using BrisaTec.ProfileUnity.Client.Common.Services;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.DirectoryServices;
@@ -19,10 +18,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Interface;
 using BrisaTec.ProfileUnity.Client.IoC;
 using BrisaTec.ProfileUnity.Client.Module.Portability;
-using BrisaTec.ProfileUnity.Client.Module.Portability.User;
 using BrisaTec.ProfileUnity.Client.Module.Printer;
-using BrisaTec.ProfileUnity.Client.Module.Registry;
-using BrisaTec.ProfileUnity.Client.Module.SessionManager.Interface;
 using LW.Public.Extensions;
 using Ninject;
 

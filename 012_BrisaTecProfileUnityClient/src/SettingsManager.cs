@@ -14,6 +14,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Module.Portability;
 
 namespace BrisaTec.ProfileUnity.Client
@@ -238,14 +239,14 @@ namespace BrisaTec.ProfileUnity.Client
                 // A blank list means exactly one entry, Module.None, so callers never get an empty
                 // list for an unset value.
                 if (string.IsNullOrEmpty(Properties.Settings.Default.Module)) {
-                    return new List<Model.Module>() { Model.Module.None };
+                    return new List<Model.Module>() { Model.Module.All };
                 } else {
                     // Comma-separated like Mode. Names that fail to parse are dropped, so a
                     // non-blank but fully invalid value gives an empty list, not None.
                     var modules = Properties.Settings.Default.Module.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     List<Model.Module> result = new List<Model.Module>();
                     foreach(var module in modules) {
-                        var res = Model.Module.Unknown;
+                        var res = Model.Module.Unassigned;
                         if (Enum.TryParse(module, out res))
                         {
                             result.Add(res);

@@ -22,7 +22,7 @@ namespace BrisaTec.ProfileUnity.Client.License.Service
             [In] IntPtr pgActionID,
             [In] IntPtr pWinTrustData);
 
-        private static uint WinVerifyTrust(string fileName, Framework.Logging.ILogManager log = null)
+        private static uint WinVerifyTrust(string fileName, BrisaTec.ProfileUnity.Client.Framework.Logging.ILogManager log = null)
         {
             var wintrust_action_generic_verify_v2 = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");
             uint result = 0;
@@ -66,7 +66,7 @@ namespace BrisaTec.ProfileUnity.Client.License.Service
             return result;
         }
 
-        public static bool IsTrusted(string fileName, Framework.Logging.ILogManager log = null)
+        public static bool IsTrusted(string fileName, BrisaTec.ProfileUnity.Client.Framework.Logging.ILogManager log = null)
         {
             // Only a zero result counts as trusted.
             return WinVerifyTrust(fileName, log) == 0;

@@ -1,4 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Common.Settings.Models;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 
 namespace BrisaTec.ProfileUnity.Client.License.Service

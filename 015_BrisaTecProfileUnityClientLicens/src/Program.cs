@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BrisaTec.ProfileUnity.Client.Common.Config;
-using BrisaTec.ProfileUnity.Client.Common.DataConfig;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.License.Service.Framework;
 using BrisaTec.ProfileUnity.Client.License.Service.IoC;

@@ -11,7 +11,7 @@ namespace BrisaTec.ProfileUnity.Client.License.Service
     /// Reads application settings, expanding environment variables in log paths and capping
     /// user-facing messages.
     /// </summary>
-    class SettingsManager : ISettingsManager, IAppPathSettings
+    public class SettingsManager : ISettingsManager, IAppPathSettings
     {
         private readonly IComputerInfo _computerInfo;
         private readonly IEnvironmentVariableTranslator _environmentVariableTranslator;

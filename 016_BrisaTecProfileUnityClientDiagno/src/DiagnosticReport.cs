@@ -155,7 +155,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic
                     // The message box runs on a pool thread so it does not block the checks. The
                     // 200 ms sleep gives its window time to appear, so DisableOkButton can find it
                     // by caption. If the window is not up yet, the button stays enabled.
-                    Task.Run(() => AutoClosingMessageBox.Show(startMessage, DiagCaption, MessageBoxButtons.OK, MessageBoxIcon.Information, 0, _logManager));
+                    System.Threading.Tasks.Task.Run(() => AutoClosingMessageBox.Show(startMessage, DiagCaption, MessageBoxButtons.OK, MessageBoxIcon.Information, 0, _logManager));
 
                     Thread.Sleep(200);
                     AutoClosingMessageBox.DisableOkButton(DiagCaption, _logManager);
@@ -376,12 +376,11 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic
                 this.CreateJsonReport(_reportFileNameAndPath);
             }
 
-            // Utilities.ToJson is expected to write to standard out. The returned string is not
-            // used here.
+            // The report's JSON goes to standard out.
             if (this._cmdArgs.JsonConsoleOutput)
             {
                 this._logManager.WriteDebug("**begin json**");
-                Utilities.ToJson(_taskGroups);
+                Console.WriteLine(Utilities.ToJson(_taskGroups));
                 this._logManager.WriteDebug("***end json***");
             }
 

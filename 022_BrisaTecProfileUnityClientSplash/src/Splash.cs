@@ -92,7 +92,9 @@ namespace BrisaTec.ProfileUnity.Client.Splash
             serviceManager = _Kernel.Get<IServiceManager>();
 
             serviceUser = serviceManager.RunningAs("ProuNetClientService");
-            user = WindowsIdentity.GetCurrent().User.ToString();
+            // Mono has no WindowsIdentity.User (it throws); there the user name stands in for the
+            // SID, as in the client's SplashClient, so both build the same pipe name.
+            user = Type.GetType("Mono.Runtime") == null ? WindowsIdentity.GetCurrent().User.ToString() : WindowsIdentity.GetCurrent().Name;
 
             // Expands to 64 bit program files on a 64 bit OS that has an env var defined
             programFiles = Environment.ExpandEnvironmentVariables("%programw6432%");

@@ -7,7 +7,6 @@ using BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Azure;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Google;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Compat;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 

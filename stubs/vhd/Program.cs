@@ -1,7 +1,8 @@
 // Stand-in for vhd.exe, the product's native virtual disk tool, which the Framework's VhdExeCommand
 // runs. No disk is attached here: a child disk is a file naming its parent, and a mount is a
 // mounted.txt file in the mount folder plus a "<disk>.mounted" file naming that folder, which
-// /unmount removes. Every run is appended to vhd.log in the /log folder.
+// /unmount removes; /return N exits with N, /findparent writes a child's parent path (empty for
+// none) to a file, /upgradefrom copies the disk (a conversion), /compact leaves it as it is. Every run is appended to vhd.log in the /log folder.
 using System;
 using System.IO;
 using System.Linq;
@@ -72,6 +73,30 @@ namespace VhdStandIn
                     result = 0;
                     message = $"mounted '{path}' on '{mountDir}'";
                 }
+            }
+            else if (Value("/return") != null)
+            {
+                result = int.Parse(Value("/return"));
+                message = $"returning {result}";
+            }
+            else if (Value("/findparent") != null)
+            {
+                var content = File.Exists(path) ? File.ReadAllText(path) : "";
+                var parent = content.StartsWith("parent=") ? content.Substring("parent=".Length) : "";
+                File.WriteAllText(Value("/findparent"), parent);
+                result = 0;
+                message = $"parent of '{path}' is '{parent}'";
+            }
+            else if (Value("/upgradefrom") != null)
+            {
+                File.Copy(Value("/upgradefrom"), path, true);
+                result = 0;
+                message = $"converted '{Value("/upgradefrom")}' to '{path}'";
+            }
+            else if (Has("/compact"))
+            {
+                result = File.Exists(path) ? 0 : 2;
+                message = result == 0 ? $"compacted '{path}'" : $"disk '{path}' not found";
             }
             else
             {

@@ -689,3 +689,126 @@ intptr_t CreateFileW(const wchar16 *name, unsigned access, unsigned share, void 
     return fd;
 }
 intptr_t CreateFile(const wchar16 *name, unsigned access, unsigned share, void *attributes, unsigned disposition, unsigned flags, intptr_t template_file) { return CreateFileW(name, access, share, attributes, disposition, flags, template_file); }
+
+/* ---- portability helper (012 issue 10): advapi32 registry writes (RegCreateKey, RegSetValueEx; 007's .lbr
+   import, which 012's portability restore runs), into the files the registry reads above use: the key's
+   folder is made, and the value goes into its values.xml in Mono's form (replacing one of the same name). */
+static void reg_mkdirs(char *path)
+{
+    char *p;
+    for (p = path + 1; *p; p++) if (*p == '/') { *p = 0; mkdir(path, 0755); *p = '/'; }
+    mkdir(path, 0755);
+}
+
+int RegCreateKeyW(unsigned root, const wchar16 *sub_key, uintptr_t *result)
+{
+    const char *hive = reg_hive(root), *home = getenv("HOME"), *machine = getenv("MONO_REGISTRY_PATH");
+    char path[4096], *sub, *p;
+    if (!hive) return 6; /* ERROR_INVALID_HANDLE */
+    snprintf(path, sizeof path, "%s/%s", machine ? machine : "/etc/mono/registry", hive);
+    if (root == 0x80000001u || !reg_is_dir(path)) snprintf(path, sizeof path, "%s/.mono/registry/%s", home ? home : "", hive);
+    sub = utf8(sub_key);
+    for (p = sub; p && *p; p++) *p = *p == '\\' ? '/' : (char)tolower((unsigned char)*p);
+    if (sub && *sub) { strncat(path, "/", sizeof path - strlen(path) - 1); strncat(path, sub, sizeof path - strlen(path) - 1); }
+    free(sub);
+    reg_mkdirs(path);
+    return RegOpenKeyExW(root, sub_key, 0, 0, result);
+}
+int RegCreateKey(unsigned root, const wchar16 *sub_key, uintptr_t *result) { return RegCreateKeyW(root, sub_key, result); }
+
+/* Appends text to the buffer *out (of *size bytes, grown as needed), XML-escaped when escape is set. */
+static void reg_append(char **out, size_t *size, const char *text, int escape)
+{
+    for (; *text; text++) {
+        const char *piece = !escape ? NULL : *text == '&' ? "&amp;" : *text == '<' ? "&lt;" : *text == '>' ? "&gt;" : *text == '"' ? "&quot;" : NULL;
+        size_t n = piece ? strlen(piece) : 1, used = strlen(*out);
+        if (used + n + 1 > *size) { *size = (*size + n) * 2; *out = realloc(*out, *size); }
+        if (piece) strcpy(*out + used, piece); else { (*out)[used] = *text; (*out)[used + 1] = 0; }
+    }
+}
+
+/* UTF-16 data of cb bytes (terminator or not) as a new UTF-8 string. */
+static char *reg_data_text(const unsigned char *data, int cb)
+{
+    wchar16 *s = calloc(cb / 2 + 1, sizeof *s);
+    char *r;
+    if (data) memcpy(s, data, cb / 2 * 2);
+    r = utf8(s);
+    free(s);
+    return r;
+}
+
+int RegSetValueExW(uintptr_t key, const wchar16 *value_name, int reserved, unsigned type, const unsigned char *data, int cb)
+{
+    static const char *digits = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/";
+    char file[4200], number[32], *name = utf8(value_name), *xml = NULL, *element = calloc(1, 256), *text, *p, *out;
+    size_t element_size = 256, out_size;
+    long n = 0;
+    FILE *f;
+    int i;
+    if (!name) name = strdup("");
+    reg_append(&element, &element_size, "  <value name=\"", 0);
+    reg_append(&element, &element_size, name, 1);
+    if (type == 1 || type == 2) {
+        reg_append(&element, &element_size, type == 1 ? "\" type=\"string\">" : "\" type=\"expand\">", 0);
+        text = reg_data_text(data, cb); reg_append(&element, &element_size, text, 1); free(text);
+    } else if ((type == 4 && cb >= 4) || (type == 11 && cb >= 8)) {
+        int32_t v32; int64_t v64;
+        if (type == 4) { memcpy(&v32, data, 4); snprintf(number, sizeof number, "%d", v32); }
+        else { memcpy(&v64, data, 8); snprintf(number, sizeof number, "%lld", (long long)v64); }
+        reg_append(&element, &element_size, type == 4 ? "\" type=\"int\">" : "\" type=\"qword\">", 0);
+        reg_append(&element, &element_size, number, 0);
+    } else if (type == 7) {
+        char *s;
+        int units = cb / 2, at = 0;
+        reg_append(&element, &element_size, "\" type=\"string-array\">", 0);
+        while (at < units) {
+            wchar16 *w = (wchar16 *)(data + at * 2);
+            int len = 0;
+            while (at + len < units && w[len]) len++;
+            if (len == 0) break;
+            s = reg_data_text((const unsigned char *)w, len * 2);
+            reg_append(&element, &element_size, "<string>", 0); reg_append(&element, &element_size, s, 1); reg_append(&element, &element_size, "</string>", 0);
+            free(s);
+            at += len + 1;
+        }
+    } else {
+        char chunk[5];
+        reg_append(&element, &element_size, "\" type=\"bytearray\">", 0);
+        for (i = 0; i < cb; i += 3) {
+            unsigned v = data[i] << 16 | (i + 1 < cb ? data[i + 1] << 8 : 0) | (i + 2 < cb ? data[i + 2] : 0);
+            chunk[0] = digits[v >> 18 & 63]; chunk[1] = digits[v >> 12 & 63];
+            chunk[2] = i + 1 < cb ? digits[v >> 6 & 63] : '='; chunk[3] = i + 2 < cb ? digits[v & 63] : '='; chunk[4] = 0;
+            reg_append(&element, &element_size, chunk, 0);
+        }
+    }
+    reg_append(&element, &element_size, "</value>\n", 0);
+
+    snprintf(file, sizeof file, "%s/values.xml", ((reg_key *)key)->path);
+    if ((f = fopen(file, "rb"))) {
+        fseek(f, 0, SEEK_END); n = ftell(f); fseek(f, 0, SEEK_SET);
+        xml = malloc(n + 1); n = (long)fread(xml, 1, n, f); xml[n] = 0; fclose(f);
+    }
+    out_size = n + element_size + 32;
+    out = calloc(1, out_size);
+    reg_append(&out, &out_size, "<values>\n", 0);
+    for (p = xml ? strstr(xml, "<value ") : NULL; p; p = strstr(p + 1, "<value ")) {
+        char *q = strstr(p, "name=\"") + 6, *end = strstr(p, "</value>"), *self = strstr(p, "/>"), *other, *stop;
+        char *this_name = reg_xml_text(q, strchr(q, '"'));
+        stop = self && (!end || self < strchr(p, '>') + 1) ? self + 2 : end ? end + 8 : p + strlen(p);
+        if (strcasecmp(this_name, name)) {
+            other = strndup(p, stop - p);
+            reg_append(&out, &out_size, "  ", 0); reg_append(&out, &out_size, other, 0); reg_append(&out, &out_size, "\n", 0);
+            free(other);
+        }
+        free(this_name);
+    }
+    reg_append(&out, &out_size, element, 0);
+    reg_append(&out, &out_size, "</values>\n", 0);
+    if (!(f = fopen(file, "wb"))) { free(out); free(xml); free(element); free(name); return 5; } /* ERROR_ACCESS_DENIED */
+    fputs(out, f);
+    fclose(f);
+    free(out); free(xml); free(element); free(name);
+    return 0;
+}
+int RegSetValueEx(uintptr_t key, const wchar16 *value_name, int reserved, unsigned type, const unsigned char *data, int cb) { return RegSetValueExW(key, value_name, reserved, type, data, cb); }

@@ -268,14 +268,14 @@ namespace Tests.P009
         public void CloudCredentialFileManager_ReadsTheEncryptedRegistryValuesTheManagersWrite_CorruptValueGivesNullCredential()
         {
             var key = Registry.CurrentUser.CreateSubKey(Key);
-            var s3 = new S3CredentialFileManager(null, null, null).ToJsonEncrypted(new S3CredentialFile { AccessKey = "AK", SecretKey = "SK" });
-            Assert.DoesNotContain("AK", s3);
+            var s3 = new S3CredentialFileManager(null, null, null).ToJsonEncrypted(new S3CredentialFile { AccessKey = "access-key-1", SecretKey = "SK" });
+            Assert.DoesNotContain("access-key-1", s3);
             key.SetValue("AmazonS3Credentials", s3);
             key.SetValue("AzureStorageCredentials", new AzureCredentialFileManager(null, null, null).ToJsonEncrypted(new AzureCredentialFile { AccountName = "acct", AccountKey = "key" }));
             key.SetValue("GoogleStorageCredentials", new GoogleCredentialFileManager(null, null).ToJsonEncrypted(new GoogleCredentialFile { CredentialsJson = "{\"type\":\"service_account\"}" }));
 
             var credentials = Kernel().Get<ICloudCredentialFileManager>().Get(true);
-            Assert.Equal("AK", credentials.S3Credential.AccessKey);
+            Assert.Equal("access-key-1", credentials.S3Credential.AccessKey);
             Assert.Equal("SK", credentials.S3Credential.SecretKey);
             Assert.Equal("acct", credentials.AzureCredential.AccountName);
             Assert.Equal("{\"type\":\"service_account\"}", credentials.GoogleCredential.CredentialsJson);

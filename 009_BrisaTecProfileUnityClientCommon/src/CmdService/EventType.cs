@@ -80,5 +80,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.CmdService
         
         [EnumMember(Value = "PostLogin")]
         PostLogin = 21,
+
+        // A job the client writes for a disk mounted on demand (012 VirtualDisks).
+        [EnumMember(Value = "Manual")]
+        Manual = 22,
     }
 }

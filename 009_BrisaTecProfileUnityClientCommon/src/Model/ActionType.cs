@@ -17,9 +17,6 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         DeleteAll,
 
         [EnumDescription(Name = "Delete All (ProU)")]
-        DeleteAllProU,
-        // Members the client code names (settled from its uses, issue 8).
-        Pinned = 4,
-        UnPinned = 5
+        DeleteAllProU
     }
 }

@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.Interface;
@@ -42,16 +41,12 @@ using BrisaTec.ProfileUnity.Client.Module.RDP_Client;
 using BrisaTec.ProfileUnity.Client.Module.Shortcuts;
 using BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1;
 using BrisaTec.ProfileUnity.Client.Module.Shortcuts.V2;
-using BrisaTec.ProfileUnity.Client.Module.TriggerPoints;
 using BrisaTec.ProfileUnity.Client.Module.ThinApp;
-using BrisaTec.ProfileUnity.Client.Module.UserDefinedAliases;
-using BrisaTec.ProfileUnity.Client.Module.UserDefinedScripts;
 using BrisaTec.ProfileUnity.Client.Module.VirtualDisks;
 using BrisaTec.ProfileUnity.Client.Module.WindowsOptions;
 using BrisaTec.ProfileUnity.Client.MiscWork;
 using BrisaTec.ProfileUnity.Client.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.TokenTranslator;
-using BrisaTec.ProfileUnity.Client.User;
 using Ninject;
 using Ninject.Modules;
 using System;
@@ -60,6 +55,7 @@ using BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Azure;
 using BrisaTec.ProfileUnity.Client.Common.Credential.Google;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.IoC
 {
@@ -93,7 +89,7 @@ namespace BrisaTec.ProfileUnity.Client.IoC
             // SettingsManager, or when OneLog is set. An empty Module list with OneLog set still
             // counts as single-log, and the next line then indexes Module[0].
             var isSingleLog = (_settingsManager.Module.Count == 1 &&
-                               !_settingsManager.Module.Contains(Model.Module.SettingsManager))
+                               !_settingsManager.Module.Contains(Model.Module.Unassigned))
                               || _settingsManager.OneLog;
             // In single-log mode the shared ILogManager is tied to the first listed module. For
             // example, a Module list of just Printers makes the shared log the Printers log.
@@ -138,7 +134,7 @@ namespace BrisaTec.ProfileUnity.Client.IoC
 
             Bind<IConfigureComputer>().To<ConfigureComputer>();
             Bind<IAzureTenants>().To<AzureTenants>();
-            Bind<IAzureCommon>().To<AzureCommon>();
+            Bind<IAzureCommon>().To<AzureCommon.AzureCommon>();
             Bind<IFileCache>().To<FileCache>();
             Bind<ILayeredAppUserTokenManager>().To<LayeredAppUserTokenManager>();
             #region  Bind Modules
@@ -147,13 +143,13 @@ namespace BrisaTec.ProfileUnity.Client.IoC
             Bind<IFilterModule>().To<FilterModule>();
 
             Bind<IUserDefinedAliasModule>().To<UserDefinedAliasModule>()
-                .Named(Model.Module.AliasAccelerator.ToString());
+                .Named(Model.Module.UserDefinedAliases.ToString());
             // Per-module log bindings are skipped in single-log mode, so every module shares the
             // fallback ILogManager. Each such call must pass the same name string that was given
             // to Named(...) on the line above, or the conditional binding never matches.
             if (!isSingleLog) BindLogManagerToModuleScope<IUserDefinedAliasModule>(
-                Model.Module.AliasAccelerator.ToString(),
-                Model.Module.AliasAccelerator);
+                Model.Module.UserDefinedAliases.ToString(),
+                Model.Module.UserDefinedAliases);
 
             // The timeout is read from settings once, at binding time. A settings change after
             // Load does not reach later DriveMappingModule instances.
@@ -185,37 +181,37 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.RegistryRedirection, typeof(RegistryRedirectionModule));
 
             Bind<IAppstreamAppModule>().To<AppstreamAppModule>()
-                .Named(Model.Module.AppStreamApp.ToString());
+                .Named(Model.Module.AppstreamApps.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IAppstreamAppModule>(
-                Model.Module.AppStreamApp.ToString(),
-                Model.Module.AppStreamApp, typeof(AppstreamAppModule));            
+                Model.Module.AppstreamApps.ToString(),
+                Model.Module.AppstreamApps, typeof(AppstreamAppModule));            
 
             Bind<IMsixUtil>().To<MsixUtil>();
             Bind<IMsixAppAttach>().To<MsixAppAttach>();
 
             Bind<IMsixAppModule>().To<MsixAppModule>()
-                .Named(Model.Module.MsixApp.ToString());
+                .Named(Model.Module.MsixApps.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IMsixAppModule>(
-                Model.Module.MsixApp.ToString(),
-                Model.Module.MsixApp, typeof(MsixAppModule));
+                Model.Module.MsixApps.ToString(),
+                Model.Module.MsixApps, typeof(MsixAppModule));
 
             Bind<IFlexAppOneModule>().To<FlexAppOneModule>()
-                .Named(Model.Module.FlexApps.ToString());
+                .Named(Model.Module.FlexAppOnes.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IFlexAppOneModule>(
-                Model.Module.FlexApps.ToString(),
-                Model.Module.FlexApps, typeof(FlexAppOneModule));
+                Model.Module.FlexAppOnes.ToString(),
+                Model.Module.FlexAppOnes, typeof(FlexAppOneModule));
 
             Bind<IAppvModule>().To<AppvModule>()
-                .Named(Model.Module.App_V.ToString());
+                .Named(Model.Module.AppVApps.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IAppvModule>(
-                Model.Module.App_V.ToString(),
-                Model.Module.App_V, typeof(AppvModule));
+                Model.Module.AppVApps.ToString(),
+                Model.Module.AppVApps, typeof(AppvModule));
 
             Bind<IAdministrativeTemplateModule>().To<AdministrativeTemplateModule>()
-                .Named(Model.Module.AdministrativeTemplates.ToString());
+                .Named(Model.Module.AdministrativeTemplate.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IAdministrativeTemplateModule>(
-                Model.Module.AdministrativeTemplates.ToString(),
-                Model.Module.AdministrativeTemplates, typeof(AdministrativeTemplateModule));
+                Model.Module.AdministrativeTemplate.ToString(),
+                Model.Module.AdministrativeTemplate, typeof(AdministrativeTemplateModule));
 
             Bind<IRegistryModuleLocalBackup>().To<RegistryModuleLocalBackup>()
                 .Named(Model.Module.RegistryLocalBackup.ToString());
@@ -255,10 +251,10 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.ProfileDisk);
 
             Bind<IPrinterInstallModule>().To<PrinterInstallModule>()
-                .Named(Model.Module.PrinterInstall.ToString());
+                .Named(Model.Module.PrinterInstalls.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IPrinterInstallModule>(
-                Model.Module.PrinterInstall.ToString(),
-                Model.Module.PrinterInstall);
+                Model.Module.PrinterInstalls.ToString(),
+                Model.Module.PrinterInstalls);
             // The connect timeout, retry count and retry wait are all fixed from settings when the
             // binding is made. They are passed by constructor parameter name, so renaming a
             // PrinterModule parameter breaks resolution at run time rather than at compile time.
@@ -278,35 +274,35 @@ namespace BrisaTec.ProfileUnity.Client.IoC
 
 
             Bind<IFlexAppDiaModule>().To<FlexAppDiaModule>()
-                .Named(Model.Module.FaClassic.ToString());
+                .Named(Model.Module.FlexAppDIA.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IFlexAppDiaModule>(
-                Model.Module.FaClassic.ToString(),
-                Model.Module.FaClassic);
+                Model.Module.FlexAppDIA.ToString(),
+                Model.Module.FlexAppDIA);
 
             Bind<IElevationModule>().To<ElevationModule>()
-                .Named(Model.Module.ElevatedModules.ToString());
+                .Named(Model.Module.PrivilegeElevation.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IElevationModule>(
-                Model.Module.ElevatedModules.ToString(),
-                Model.Module.ElevatedModules);
+                Model.Module.PrivilegeElevation.ToString(),
+                Model.Module.PrivilegeElevation);
             Bind<IBrisatecElevationServiceTranslator>().To<BrisatecElevationServiceTranslator>();
             Bind<IBrisatecElevationServiceSerializer>().To<BrisatecElevationServiceSerializer>();
 
             Bind<IFileAssociationModule>().To<FileAssociationModule>()
-                .Named(Model.Module.FileAssociation.ToString());
+                .Named(Model.Module.FileAssociations.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IFileAssociationModule>(
-                Model.Module.FileAssociation.ToString(),
-                Model.Module.FileAssociation);
+                Model.Module.FileAssociations.ToString(),
+                Model.Module.FileAssociations);
 
             // This binding has no per-module log binding, so the backup always writes to the
             // fallback log, even when per-module logging is on.
             Bind<IFileAssociationBackup>().To<FileAssociationBackup>()
-                .Named(Model.Module.FileAssociationLocalBackup.ToString());
+                .Named(Model.Module.FileAssociationBackup.ToString());
 
             Bind<IPortabilityModule>().To<PortabilityModule>()
-                .Named(Model.Module.Portability.ToString());
+                .Named(Model.Module.PortabilitySettings.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IPortabilityModule>(
-                Model.Module.Portability.ToString(),
-                Model.Module.Portability);
+                Model.Module.PortabilitySettings.ToString(),
+                Model.Module.PortabilitySettings);
 
             // With hashing disabled, only objects built beneath the Portability-named module
             // receive the mock provider. Any other consumer of IFipsCompliantHashAlgorithmProvider
@@ -316,7 +312,7 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 // WhenAnyAncestorNamed matches on the binding name given by Named(...) above.
                 // Renaming the Portability binding would silently stop this override from
                 // applying.
-                Bind<IFipsCompliantHashAlgorithmProvider>().To<MockHashAlgorithmProvider>().WhenAnyAncestorNamed(Model.Module.Portability.ToString())
+                Bind<IFipsCompliantHashAlgorithmProvider>().To<MockHashAlgorithmProvider>().WhenAnyAncestorNamed(Model.Module.PortabilitySettings.ToString())
                     .InSingletonScope();
             }
 
@@ -376,11 +372,11 @@ namespace BrisaTec.ProfileUnity.Client.IoC
             // Binding order within a module block does not matter. The per-module log binding is
             // keyed only by the module name string.
             Bind<IMessageBoxModule>().To<MessageBoxModule>()
-                .Named(Model.Module.MessageBox.ToString());
+                .Named(Model.Module.MessageBoxes.ToString());
             Bind<IMessageBoxShow>().To<MessageBoxShow>();
             if (!isSingleLog) BindLogManagerToModuleScope<IMessageBoxModule>(
-                Model.Module.MessageBox.ToString(),
-                Model.Module.MessageBox);
+                Model.Module.MessageBoxes.ToString(),
+                Model.Module.MessageBoxes);
 
             Bind<IInternetProxyModule>().To<InternetProxyModule>()
                 .Named(Model.Module.InternetProxy.ToString());
@@ -401,10 +397,10 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.OfficeFileLocations);
 
             Bind<IIniModule>().To<IniModule>()
-                .Named(Model.Module.IniFile.ToString());
+                .Named(Model.Module.INIFiles.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IIniModule>(
-                Model.Module.IniFile.ToString(),
-                Model.Module.IniFile);
+                Model.Module.INIFiles.ToString(),
+                Model.Module.INIFiles);
             Bind<IIniParser>().To<IniParser>();
 
             Bind<IWindowsOptionsModule>().To<WindowsOptionsModule>()
@@ -414,10 +410,10 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.WindowsOptions);
 
             Bind<IRDPClientModule>().To<RDPClientModule>()
-                .Named(Model.Module.RdpClient.ToString());
+                .Named(Model.Module.RDPClient.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IRDPClientModule>(
-                Model.Module.RdpClient.ToString(),
-                Model.Module.RdpClient);
+                Model.Module.RDPClient.ToString(),
+                Model.Module.RDPClient);
 
             Bind<IOutlookModule>().To<OutlookModule>()
                 .Named(Model.Module.Outlook.ToString());
@@ -438,18 +434,18 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.InternetExplorer);
 
             Bind<IPathModule>().To<PathModule>()
-                .Named(Model.Module.PathConfig.ToString());
+                .Named(Model.Module.Path.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IPathModule>(
-                Model.Module.PathConfig.ToString(),
-                Model.Module.PathConfig);
+                Model.Module.Path.ToString(),
+                Model.Module.Path);
 
             Bind<IShortcutModule>().To<ShortcutModule>()
-                .Named(Model.Module.ShortcutMigration.ToString());
+                .Named(Model.Module.Shortcuts.ToString());
             Bind<IShortcutModuleV1>().To<ShortcutModuleV1>();
             Bind<IShortcutModuleV2>().To<ShortcutModuleV2>();
             if (!isSingleLog) BindLogManagerToModuleScope<IShortcutModule>(
-                Model.Module.ShortcutMigration.ToString(),
-                Model.Module.ShortcutMigration);
+                Model.Module.Shortcuts.ToString(),
+                Model.Module.Shortcuts);
 
             Bind<IThinAppModule>().To<ThinAppModule>()
                 .Named(Model.Module.ThinApp.ToString());
@@ -470,10 +466,10 @@ namespace BrisaTec.ProfileUnity.Client.IoC
                 Model.Module.Fonts);
                 
             Bind<IUserDefinedScriptModule>().To<UserDefinedScriptModule>()
-                .Named(Model.Module.Scripts.ToString());
+                .Named(Model.Module.UserDefinedScripts.ToString());
             if (!isSingleLog) BindLogManagerToModuleScope<IUserDefinedScriptModule>(
-                Model.Module.Scripts.ToString(),
-                Model.Module.Scripts);
+                Model.Module.UserDefinedScripts.ToString(),
+                Model.Module.UserDefinedScripts);
             #endregion
 
             // This runs after all bindings are added because it resolves IComputerInfo from the

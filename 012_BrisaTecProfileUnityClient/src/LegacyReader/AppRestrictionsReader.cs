@@ -10,7 +10,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class AppRestrictionsReader : ModuleReaderSimpleBase<ApplicationRestriction>
     {
-        public AppRestrictionsReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public AppRestrictionsReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_apprestriction", 4, configFileLines, configuration)
         {
 

@@ -89,14 +89,14 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             // Blank lines are dropped by the split, so line indexes used later (such as the header
             // lines read by ParseVersion and the global settings readers) count only non-empty
             // lines.
-            string[] configFileLines = configurationFileContents.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            string[] configFileLines = configurationFileContents.Split(new[] { "\r\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             // so we can read the contents without the hacks. This is used for the log file path.
             string configurationFileContentsRawHacked = ReplaceChr34(configurationFileContentsRaw ?? "");
             configurationFileContentsRawHacked = ReplaceCrLf(configurationFileContentsRawHacked);
 
             // When no raw contents are passed, this produces an empty array rather than null.
-            string[] configFileLinesRaw = configurationFileContentsRawHacked.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            string[] configFileLinesRaw = configurationFileContentsRawHacked.Split(new[] { "\r\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             // The header is logged only when there is at least one line; the loop below logs at
             // most the first 9 lines and stops short on shorter files.
@@ -126,7 +126,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
             // A filter that uses the Azure or Entra ID condition but has no tenant id is logged as
             // an error and still kept in the configuration.
-            foreach (var filter in configuration.Filters.Where(x => x.FilterRules.Any(y => y.ConditionType == FilterConditionType.AzureOrEntraId && string.IsNullOrEmpty(x.AzureSettingsGraphBuilder?.TenantId))))
+            foreach (var filter in configuration.Filters.Where(x => x.FilterRules.Any(y => y.ConditionType == FilterConditionType.AzureGroupMembership && string.IsNullOrEmpty(x.AzureSettingsGraphBuilder?.TenantId))))
             {
                 _logManager.WriteError($"Azure/Entra ID (filter condition 79) is missing the filter_secret for Filter name {filter.Name}");
             }
@@ -136,7 +136,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
             // Filters and global settings above are parsed from the lines before alias
             // replacement; only the readers from here on see the replaced text.
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.UserDefinedAlias))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.UserDefinedAliases))
             {
                 new UserDefinedAliasReader(configFileLines, configuration).Parse();
                 _userDefinedAliasModule.Load(configuration.UserDefinedAliases);
@@ -151,7 +151,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                     configurationFileContents = hackedConfigurationFileContents;
                     // The lines are split again so that every later reader, including
                     // ParseVersion, works on the replaced text.
-                    configFileLines = hackedConfigurationFileContents.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    configFileLines = hackedConfigurationFileContents.Split(new[] { "\r\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
                 }
             }
 
@@ -165,17 +165,17 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
 
             // All of these can run in parallel now. It could be a conditional parallel if we want. It would need to take into account PS module and GPO modules. NOT GPO GUI & Console
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FlexAppDia))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FlexAppDIA))
             {
                 // FlexAppDia must stay ahead of the readers below because it also attaches package
                 // assignments to the FlexAppDia list it has just filled.
                 new FlexAppDiaReader(configFileLines, configuration, _fileSystem).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.Portability))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings))
             {
                 new PortabilityReader(configFileLines, configuration).Parse(_logManager);
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.RDP))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.RDPClient))
             {
                 new RdpClientReader(configFileLines, configuration).Parse();
             }
@@ -187,17 +187,17 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new ProfileCleanupReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.UserDefinedScript))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.UserDefinedScripts))
             {
                 // This reader also takes the whole contents, after any alias replacement, besides
                 // the split lines.
                 new UserDefinedScriptReader(configFileLines, configurationFileContents, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FlexAppUia))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FlexAppUIA))
             {
                 new FlexAppUiaReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.VirtualDisk))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.VirtualDisks))
             {
                 new VirtualDiskReader(configFileLines, configuration).Parse();
             }
@@ -209,7 +209,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new DriveMappingReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.EnvironmentVariable))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.EnvironmentVariables))
             {
                 new EnvironmentVariableReader(configFileLines, configuration).Parse();
             }
@@ -217,7 +217,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new FolderRedirectionReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.IniFile))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.INIFiles))
             {
                 new IniFileReader(configFileLines, configuration).Parse();
             }
@@ -233,19 +233,19 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new InventoryReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.MapiProfile))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.MAPIProfiles))
             {
                 new MapiProfileReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.MessageBox))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.MessageBoxes))
             {
                 new MessageBoxReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.OfficeFileLocation))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.OfficeFileLocations))
             {
                 new OfficeFileLocationReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.OfficeOption))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.OfficeOptions))
             {
                 new OfficeOptionReader(configFileLines, configuration).Parse();
             }
@@ -257,11 +257,11 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new PathReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.PrinterInstall))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.PrinterInstalls))
             {
                 new PrinterInstallReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.Printer))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.Printers))
             {
                 new PrinterReader(configFileLines, configuration).Parse();
             }
@@ -273,7 +273,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new RegistryRedirectionReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.Shortcut))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.Shortcuts))
             {
                 new ShortcutReader(configFileLines, configuration).Parse();
             }
@@ -295,12 +295,12 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new AppRestrictionsReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.DesktopsStartMenus))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.DesktopStartMenus))
             {
                 new DesktopStartMenusReader(configFileLines, configuration).Parse();
             }
             // One reader serves both module flags, so it runs if either of them is allowed.
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FileAssociations) || CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FileTypeAssociation))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FileAssociations) || CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.FileAssociations))
             {
                 new FileAssociationsReader(configFileLines, configuration).Parse();
             }
@@ -316,7 +316,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             {
                 new MsixAppsReader(configFileLines, configuration).Parse();
             }
-            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.AppvApps))
+            if (CanRunModule(global::BrisaTec.ProfileUnity.Client.Model.Module.AppVApps))
             {
                 new AppvAppsReader(configFileLines, configuration).Parse();
             }
@@ -338,7 +338,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         {
             // AllModules in the run mode settings allows every module, whatever the requested
             // module is.
-            return _settingsManager.Module.Contains(global::BrisaTec.ProfileUnity.Client.Model.Module.AllModules) ||
+            return _settingsManager.Module.Contains(global::BrisaTec.ProfileUnity.Client.Model.Module.All) ||
                 _settingsManager.Module.Contains(module);
         }
 

@@ -9,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class DesktopStartMenusReader : ModuleReaderSimpleBase<DesktopStartMenu>
     {
-        public DesktopStartMenusReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public DesktopStartMenusReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_startmenu", 4, configFileLines, configuration)
         {
 

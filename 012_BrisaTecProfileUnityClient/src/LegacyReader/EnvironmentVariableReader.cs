@@ -112,7 +112,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 environmentVariable.Value = array[++x];
                 // This is a fixed default because the older format has no variable_type column to
                 // read it from.
-                environmentVariable.VariableType = EnvironmentVariableType.UserDefined;
+                environmentVariable.VariableType = EnvironmentVariableType.User;
 
                 return environmentVariable;
             }

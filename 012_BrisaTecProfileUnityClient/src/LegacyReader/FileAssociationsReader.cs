@@ -9,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class FileAssociationsReader : ModuleReaderSimpleBase<FileAssociation>
     {
-        public FileAssociationsReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public FileAssociationsReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_file_assoc", 4, configFileLines, configuration)
         {
 

@@ -102,7 +102,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         // Azure object rules are stored as "tenant|value"; rules in filters
                         // without their own credentials are prefixed in the second pass, once the
                         // shared builder is known.
-                        if (filterRule.ConditionType == FilterConditionType.AzureObject && filter.AzureSettingsGraphBuilder != null)
+                        if (filterRule.ConditionType == FilterConditionType.AzureGroupMembership && filter.AzureSettingsGraphBuilder != null)
                             value = $"{filter.AzureSettingsGraphBuilder.TenantId}|{value}";
 
                         filterRule.Value = value;
@@ -127,7 +127,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 var updateSettingsBuilder = false;
                 foreach (var rule in filter.FilterRules)
                 {
-                    if (rule.ConditionType == FilterConditionType.AzureObject && filter.AzureSettingsGraphBuilder == null)
+                    if (rule.ConditionType == FilterConditionType.AzureGroupMembership && filter.AzureSettingsGraphBuilder == null)
                     {
                         // This assumes some filter supplied credentials; if none did, the shared
                         // builder is null here.

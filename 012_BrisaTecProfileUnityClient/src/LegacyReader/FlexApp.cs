@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Common.Modules;
 using BrisaTec.ProfileUnity.Client.Module;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
 using BrisaTec.ProfileUnity.Client.FlexApp;
-using BrisaTec.ProfileUnity.Client.Common.RuntimeVariables;
 
 namespace BrisaTec.ProfileUnity.Client.LegacyReader
 {

@@ -90,7 +90,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
                 // This layout has no mount-location or mount-path column, so a drive-letter mount
                 // with no path is assumed.
-                obj.MountLocation = DiskMountLocationType.Letter; // default
+                obj.MountLocation = DiskMountLocationType.DriveLetter; // default
                 obj.DriveLetter = GetEnum<DriveLetterType>(array[++offset]);
                 obj.MountPath = null; // default
 
@@ -152,7 +152,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
                 // As in 5.2, this layout has no mount-location or mount-path column, so a
                 // drive-letter mount is assumed.
-                obj.MountLocation = DiskMountLocationType.Letter; // default
+                obj.MountLocation = DiskMountLocationType.DriveLetter; // default
                 obj.DriveLetter = GetEnum<DriveLetterType>(array[++offset]);
                 obj.MountPath = null; // default
 

@@ -105,7 +105,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 folderRedirection.BandwidthSize = GetEnum<BandwidthSizeType>(array[++x]);
                 // In this format the unit value means the opposite: KBytes becomes MBytes, and any
                 // other value becomes KBytes. For example, a stored KBytes is imported as MBytes.
-                folderRedirection.BandwidthSize = folderRedirection.BandwidthSize == BandwidthSizeType.KBytes ? BandwidthSizeType.MBytes : BandwidthSizeType.KBytes;
+                folderRedirection.BandwidthSize = folderRedirection.BandwidthSize == BandwidthSizeType.Kbps ? BandwidthSizeType.Mbps : BandwidthSizeType.Kbps;
 
                 return folderRedirection;
             }

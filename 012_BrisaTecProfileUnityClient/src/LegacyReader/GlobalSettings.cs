@@ -1,8 +1,5 @@
-using AutoMapper;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
-using BrisaTec.ProfileUnity.Client.Objects.DL.Ini;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Objects.BL;
 using System;
 using System.Collections.Generic;
 using System.Linq;

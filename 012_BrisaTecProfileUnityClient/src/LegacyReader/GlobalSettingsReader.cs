@@ -1,6 +1,5 @@
 using System;
 using BrisaTec.ProfileUnity.Client.Common.Model;
-using BrisaTec.ProfileUnity.Client.Common.RuntimeVariables;
 using BrisaTec.ProfileUnity.Client.Module;
 using System.Linq;
 

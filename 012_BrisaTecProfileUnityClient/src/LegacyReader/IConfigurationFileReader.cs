@@ -8,7 +8,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     internal interface IConfigurationFileReader
     {
         /// <summary>
-        /// Deserializes a .ini file into the composite <see cref="Configuration"/> structure defined in Common.Model.
+        /// Deserializes a .ini file into the composite <see cref="Configuration"/> structure defined in Client.Common.Model.
         /// </summary>
         /// <param name="configurationFileContents"> Plaintext content of the .ini file to be deserialized.</param>
         /// <param name="configurationFileContentsRaw">The raw version of the file, which doesn't come from the Client's cache.js file.</param>

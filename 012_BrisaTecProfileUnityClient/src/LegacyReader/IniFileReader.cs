@@ -6,9 +6,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// Maps each row of the "scriptstart_ini" section to an IniFile; rows are expected to carry 6
     /// fields in the order read below.
     /// </summary>
-    internal class IniFileReader : ModuleReaderSimpleBase<Common.Model.IniFile>
+    internal class IniFileReader : ModuleReaderSimpleBase<Client.Common.Model.IniFile>
     {
-        public IniFileReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public IniFileReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_ini", 6, configFileLines, configuration)
         {
         }
@@ -17,13 +17,13 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// Fields are read by position, so the order of these assignments must match the legacy
         /// column order exactly.
         /// </summary>
-        protected override Common.Model.IniFile ArrayToObject(string[] array)
+        protected override Client.Common.Model.IniFile ArrayToObject(string[] array)
         {
-            var i = new Common.Model.IniFile();
+            var i = new Client.Common.Model.IniFile();
 
             int c = -1;
             i.Filter = GetFilter(array[++c]);
-            i.Action = GetEnum<Common.Model.IniFileActionType>(array[++c]);
+            i.Action = GetEnum<Client.Common.Model.IniFileActionType>(array[++c]);
             i.Filespec = array[++c];
             i.Section = array[++c];
             i.Value = array[++c];
@@ -35,7 +35,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Replaces any INI entries already on the configuration rather than appending.
         /// </summary>
-        protected override void AddToConfig(List<Common.Model.IniFile> items)
+        protected override void AddToConfig(List<Client.Common.Model.IniFile> items)
         {
             Configuration.IniFiles = items;
         }

@@ -5,9 +5,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// <summary>
     /// Reads the "scriptstart_proxy" section; each row must supply 9 fields in the order below.
     /// </summary>
-    internal class InternetProxyReader : ModuleReaderSimpleBase<Common.Model.InternetProxy>
+    internal class InternetProxyReader : ModuleReaderSimpleBase<Client.Common.Model.InternetProxy>
     {
-        public InternetProxyReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public InternetProxyReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_proxy", 9, configFileLines, configuration)
         {
         }
@@ -16,9 +16,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// The port is read as an integer while the addresses and the exclusion list stay as raw
         /// strings.
         /// </summary>
-        protected override Common.Model.InternetProxy ArrayToObject(string[] array)
+        protected override Client.Common.Model.InternetProxy ArrayToObject(string[] array)
         {
-            var i = new Common.Model.InternetProxy();
+            var i = new Client.Common.Model.InternetProxy();
 
             int c = -1;
             i.Filter = GetFilter(array[++c]);
@@ -37,7 +37,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Replaces the configuration's proxy list with the parsed items.
         /// </summary>
-        protected override void AddToConfig(List<Common.Model.InternetProxy> items)
+        protected override void AddToConfig(List<Client.Common.Model.InternetProxy> items)
         {
             Configuration.InternetProxies = items;
         }

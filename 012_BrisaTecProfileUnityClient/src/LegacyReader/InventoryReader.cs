@@ -5,9 +5,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// <summary>
     /// Reads the "scriptstart_inventory" section, with 5 fields per row, into Inventory items.
     /// </summary>
-    internal class InventoryReader : ModuleReaderSimpleBase<Common.Model.Inventory>
+    internal class InventoryReader : ModuleReaderSimpleBase<Client.Common.Model.Inventory>
     {
-        public InventoryReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public InventoryReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_inventory", 5, configFileLines, configuration)
         {
         }
@@ -15,13 +15,13 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Field order is filter, action, upload path, server URL, key; indexes run 0 to 4.
         /// </summary>
-        protected override Common.Model.Inventory ArrayToObject(string[] array)
+        protected override Client.Common.Model.Inventory ArrayToObject(string[] array)
         {
-            var i = new Common.Model.Inventory();
+            var i = new Client.Common.Model.Inventory();
 
             int c = -1;
             i.Filter = GetFilter(array[++c]);
-            i.Action = GetEnum<Common.Model.InventoryActionType>(array[++c]);
+            i.Action = GetEnum<Client.Common.Model.InventoryActionType>(array[++c]);
             i.UploadPath = array[++c];
             i.ServerUrl = array[++c];
             i.Key = array[++c];
@@ -32,7 +32,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Replaces the configuration's inventory list with the parsed items.
         /// </summary>
-        protected override void AddToConfig(List<Common.Model.Inventory> items)
+        protected override void AddToConfig(List<Client.Common.Model.Inventory> items)
         {
             Configuration.Inventories = items;
         }

@@ -6,9 +6,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// Reads the "scriptstart_mapi" section; each row carries 14 fields describing one mail
     /// profile.
     /// </summary>
-    internal class MapiProfileReader : ModuleReaderSimpleBase<Common.Model.MapiProfile>
+    internal class MapiProfileReader : ModuleReaderSimpleBase<Client.Common.Model.MapiProfile>
     {
-        public MapiProfileReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public MapiProfileReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_mapi", 14, configFileLines, configuration)
         {
         }
@@ -17,13 +17,13 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// Each Enable flag is followed by its matching path, so the flag and path pairs must stay
         /// adjacent to keep the indexes aligned.
         /// </summary>
-        protected override Common.Model.MapiProfile ArrayToObject(string[] array)
+        protected override Client.Common.Model.MapiProfile ArrayToObject(string[] array)
         {
-            var i = new Common.Model.MapiProfile();
+            var i = new Client.Common.Model.MapiProfile();
 
             int c = -1;
             i.Filter = GetFilter(array[++c]);
-            i.Action = GetEnum<Common.Model.MapiProfileActionType>(array[++c]);
+            i.Action = GetEnum<Client.Common.Model.MapiProfileActionType>(array[++c]);
             i.MailProfileName = array[++c];
             i.ExchangeServer = array[++c];
             i.MailboxName = array[++c];
@@ -43,7 +43,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Replaces the configuration's mail profile list with the parsed items.
         /// </summary>
-        protected override void AddToConfig(List<Common.Model.MapiProfile> items)
+        protected override void AddToConfig(List<Client.Common.Model.MapiProfile> items)
         {
             Configuration.MapiProfiles = items;
         }

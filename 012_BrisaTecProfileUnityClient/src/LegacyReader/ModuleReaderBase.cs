@@ -20,10 +20,10 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// </summary>
         static ModuleReaderBase()
         {
-            FilterDisabled = new Filter { Id = (-2).ToString(CultureInfo.InvariantCulture), MachineClasses = MachineClassFlag.Desktop, OperatingSystems = OperatingSystemFlag.Server, Connections = ConnectionFlag.RDP, RuleAggregate = FilterRuleAggregateType.And };
+            FilterDisabled = new Filter { Id = (-2).ToString(CultureInfo.InvariantCulture), MachineClasses = MachineClassFlag.Desktop, OperatingSystems = OperatingSystemFlag.Win2000, Connections = ConnectionFlag.RdpSession, RuleAggregate = FilterRuleAggregateType.And };
             FilterDisabled.FilterRules.Add(new FilterRule());
-            FilterDisabled.FilterRules[0].ConditionType = FilterConditionType.User;
-            FilterDisabled.FilterRules[0].MatchType = FilterMatchType.Exactly;
+            FilterDisabled.FilterRules[0].ConditionType = FilterConditionType.Username;
+            FilterDisabled.FilterRules[0].MatchType = FilterMatchType.Is;
             FilterDisabled.FilterRules[0].Value = null;
         }
 

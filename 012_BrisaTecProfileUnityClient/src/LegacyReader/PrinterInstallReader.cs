@@ -2,16 +2,16 @@ using System.Collections.Generic;
 
 namespace BrisaTec.ProfileUnity.Client.LegacyReader
 {
-    internal class PrinterInstallReader : ModuleReaderSimpleBase<Common.Model.PrinterInstall>
+    internal class PrinterInstallReader : ModuleReaderSimpleBase<Client.Common.Model.PrinterInstall>
     {
-        public PrinterInstallReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public PrinterInstallReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_printer_installs", 5, configFileLines, configuration)
         {
         }
 
-        protected override Common.Model.PrinterInstall ArrayToObject(string[] array)
+        protected override Client.Common.Model.PrinterInstall ArrayToObject(string[] array)
         {
-            var p = new Common.Model.PrinterInstall();
+            var p = new Client.Common.Model.PrinterInstall();
 
             int c = -1;
             p.Filter = GetFilter(array[++c]);
@@ -23,7 +23,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             return p;
         }
 
-        protected override void AddToConfig(List<Common.Model.PrinterInstall> items)
+        protected override void AddToConfig(List<Client.Common.Model.PrinterInstall> items)
         {
             Configuration.PrinterInstalls = items;
         }

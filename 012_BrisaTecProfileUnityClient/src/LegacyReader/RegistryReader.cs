@@ -8,7 +8,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     internal class RegistryReader : ModuleReaderBase
     {
-        public RegistryReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public RegistryReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base(configFileLines, configuration)
         {
         }
@@ -17,9 +17,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// Always assigns a non-null list to Configuration.Registries; an unrecognised header
         /// yields an empty list that replaces any existing entries.
         /// </summary>
-        public System.Collections.Generic.List<Common.Model.Registry> Parse()
+        public System.Collections.Generic.List<Client.Common.Model.Registry> Parse()
         {
-            System.Collections.Generic.List<Common.Model.Registry> result = null;
+            System.Collections.Generic.List<Client.Common.Model.Registry> result = null;
 
             // The 8-field layout is checked first, then the 9-field one; only one exact header can
             // match.
@@ -35,7 +35,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
             // Neither layout matched, so this falls back to an empty list rather than null.
             if (result == null)
-                result = new System.Collections.Generic.List<Common.Model.Registry>();
+                result = new System.Collections.Generic.List<Client.Common.Model.Registry>();
 
             Configuration.Registries = result;
 
@@ -46,12 +46,12 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// Layout with 9 fields: filter, action, post-login flag, hive, key, type, value, data,
         /// notes.
         /// </summary>
-        internal class RegistryReader65 : ModuleReaderSimpleBase<Common.Model.Registry>
+        internal class RegistryReader65 : ModuleReaderSimpleBase<Client.Common.Model.Registry>
         {
             private const string FieldLine =
                 "$scriptstart_registry_field = \"filter_id\", \"registry_action\", \"process_action_post_login\", \"registry_hive\", \"registry_key\", \"registry_type\", \"registry_value\", \"registry_data\", \"registry_notes\"";
 
-            public RegistryReader65(string[] configFileLines, Common.Model.Configuration configuration)
+            public RegistryReader65(string[] configFileLines, Client.Common.Model.Configuration configuration)
                 : base("scriptstart_registry", 9, configFileLines, configuration)
             {
             }
@@ -64,17 +64,17 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 return SectionLines.Contains(FieldLine);
             }
 
-            protected override Common.Model.Registry ArrayToObject(string[] array)
+            protected override Client.Common.Model.Registry ArrayToObject(string[] array)
             {
-                var r = new Common.Model.Registry();
+                var r = new Client.Common.Model.Registry();
 
                 int c = -1;
                 r.Filter = GetFilter(array[++c]);
-                r.Action = GetEnum<Common.Model.RegistryActionType>(array[++c]);
+                r.Action = GetEnum<Client.Common.Model.RegistryActionType>(array[++c]);
                 r.ProcessActionPostLogin = GetBool(array[++c]);
-                r.Hive = GetEnum<Common.Model.RegistryHiveType>(array[++c]);
+                r.Hive = GetEnum<Client.Common.Model.RegistryHiveType>(array[++c]);
                 r.Key = array[++c];
-                r.DataType = GetEnum<Common.Model.RegistryDataType>(array[++c]);
+                r.DataType = GetEnum<Client.Common.Model.RegistryDataType>(array[++c]);
                 r.Value = array[++c];
                 r.Data = array[++c];
                 r.Description = array[++c];
@@ -82,7 +82,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 return r;
             }
 
-            protected override void AddToConfig(System.Collections.Generic.List<Common.Model.Registry> items)
+            protected override void AddToConfig(System.Collections.Generic.List<Client.Common.Model.Registry> items)
             {
                 Configuration.Registries = items;
             }
@@ -92,12 +92,12 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// Older layout with 8 fields, identical to the 9-field one except that it has no
         /// post-login column.
         /// </summary>
-        internal class RegistryReaderPre65 : ModuleReaderSimpleBase<Common.Model.Registry>
+        internal class RegistryReaderPre65 : ModuleReaderSimpleBase<Client.Common.Model.Registry>
         {
             private const string FieldLine =
                 "$scriptstart_registry_field = \"filter_id\", \"registry_action\", \"registry_hive\", \"registry_key\", \"registry_type\", \"registry_value\", \"registry_data\", \"registry_notes\"";
 
-            public RegistryReaderPre65(string[] configFileLines, Common.Model.Configuration configuration)
+            public RegistryReaderPre65(string[] configFileLines, Client.Common.Model.Configuration configuration)
                 : base("scriptstart_registry", 8, configFileLines, configuration)
             {
             }
@@ -107,19 +107,19 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 return SectionLines.Contains(FieldLine);
             }
 
-            protected override Common.Model.Registry ArrayToObject(string[] array)
+            protected override Client.Common.Model.Registry ArrayToObject(string[] array)
             {
-                var r = new Common.Model.Registry();
+                var r = new Client.Common.Model.Registry();
 
                 int c = -1;
                 r.Filter = GetFilter(array[++c]);
-                r.Action = GetEnum<Common.Model.RegistryActionType>(array[++c]);
+                r.Action = GetEnum<Client.Common.Model.RegistryActionType>(array[++c]);
                 // This layout has no post-login field, so the flag defaults to false without
                 // consuming an array slot, and the hive stays at index 2.
                 r.ProcessActionPostLogin = false;
-                r.Hive = GetEnum<Common.Model.RegistryHiveType>(array[++c]);
+                r.Hive = GetEnum<Client.Common.Model.RegistryHiveType>(array[++c]);
                 r.Key = array[++c];
-                r.DataType = GetEnum<Common.Model.RegistryDataType>(array[++c]);
+                r.DataType = GetEnum<Client.Common.Model.RegistryDataType>(array[++c]);
                 r.Value = array[++c];
                 r.Data = array[++c];
                 r.Description = array[++c];
@@ -127,7 +127,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 return r;
             }
 
-            protected override void AddToConfig(System.Collections.Generic.List<Common.Model.Registry> items)
+            protected override void AddToConfig(System.Collections.Generic.List<Client.Common.Model.Registry> items)
             {
                 Configuration.Registries = items;
             }

@@ -6,9 +6,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// Reads the "scriptstart_registry_redirection" section, with 5 fields per row, into source and
     /// target registry locations.
     /// </summary>
-    internal class RegistryRedirectionReader : ModuleReaderSimpleBase<Common.Model.RegistryRedirection>
+    internal class RegistryRedirectionReader : ModuleReaderSimpleBase<Client.Common.Model.RegistryRedirection>
     {
-        public RegistryRedirectionReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public RegistryRedirectionReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_registry_redirection", 5, configFileLines, configuration)
         {
         }
@@ -16,15 +16,15 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Source and target each consist of a hive enum followed by a key string.
         /// </summary>
-        protected override Common.Model.RegistryRedirection ArrayToObject(string[] array)
+        protected override Client.Common.Model.RegistryRedirection ArrayToObject(string[] array)
         {
-            var r = new Common.Model.RegistryRedirection();
+            var r = new Client.Common.Model.RegistryRedirection();
 
             int c = -1;
             r.Filter = GetFilter(array[++c]);
-            r.SourceHive = GetEnum<Common.Model.RegistryHiveType>(array[++c]);
+            r.SourceHive = GetEnum<Client.Common.Model.RegistryHiveType>(array[++c]);
             r.SourceKey = array[++c];
-            r.TargetHive = GetEnum<Common.Model.RegistryHiveType>(array[++c]);
+            r.TargetHive = GetEnum<Client.Common.Model.RegistryHiveType>(array[++c]);
             r.TargetKey = array[++c];
 
             return r;
@@ -33,7 +33,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         /// <summary>
         /// Replaces the configuration's registry redirection list with the parsed items.
         /// </summary>
-        protected override void AddToConfig(List<Common.Model.RegistryRedirection> items)
+        protected override void AddToConfig(List<Client.Common.Model.RegistryRedirection> items)
         {
             Configuration.RegistryRedirections = items;
         }

@@ -9,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class TimeSyncReader : ModuleReaderSimpleBase<TimeSync>
     {
-        public TimeSyncReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public TimeSyncReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_time", 2, configFileLines, configuration)
         {
 

@@ -10,7 +10,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class TriggerPointsReader : ModuleReaderSimpleBase<TriggerPoint>
     {
-        public TriggerPointsReader(string[] configFileLines, Common.Model.Configuration configuration)
+        public TriggerPointsReader(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_triggerpoint", 7, configFileLines, configuration)
         {
 

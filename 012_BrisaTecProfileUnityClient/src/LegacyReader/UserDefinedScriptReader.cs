@@ -13,7 +13,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     {
         private readonly string _configFileContents;
 
-        public UserDefinedScriptReader(string[] configFileLines, string configFileContents, Common.Model.Configuration configuration) : base(configFileLines, configuration)
+        public UserDefinedScriptReader(string[] configFileLines, string configFileContents, Client.Common.Model.Configuration configuration) : base(configFileLines, configuration)
         {
             _configFileContents = configFileContents;
         }
@@ -41,7 +41,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     {
         private readonly string _configFileContents;
 
-        public UserDefinedScriptReaderPre685(string configFileContents, Common.Model.Configuration configuration) : base(null, configuration)
+        public UserDefinedScriptReaderPre685(string configFileContents, Client.Common.Model.Configuration configuration) : base(null, configuration)
         {
             _configFileContents = configFileContents;
         }
@@ -103,10 +103,10 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         .TrimEnd('"')
                         .TrimStart('"')
                         .Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
-                    userDefinedScript.Type = UserDefinedScriptType.Batch;
+                    userDefinedScript.Type = UserDefinedScriptType.BatchFile;
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.PreSession
-                        : UserDefinedScriptExecuteDuringType.PostSession;
+                        ? UserDefinedScriptExecuteDuringType.PreLogon
+                        : UserDefinedScriptExecuteDuringType.PostLogon;
                 }
                 else if (line.StartsWith("scriptstart_include_wsh"))
                 {
@@ -115,10 +115,10 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         .TrimEnd('"')
                         .TrimStart('"')
                         .Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
-                    userDefinedScript.Type = UserDefinedScriptType.Vbs;
+                    userDefinedScript.Type = UserDefinedScriptType.WshFile;
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.PreSession
-                        : UserDefinedScriptExecuteDuringType.PostSession;
+                        ? UserDefinedScriptExecuteDuringType.PreLogon
+                        : UserDefinedScriptExecuteDuringType.PostLogon;
                 }
                 else if (line.StartsWith("scriptstart_include_exe"))
                 {
@@ -127,10 +127,10 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         .TrimEnd('"')
                         .TrimStart('"')
                         .Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
-                    userDefinedScript.Type = UserDefinedScriptType.Exe;
+                    userDefinedScript.Type = UserDefinedScriptType.ExeFile;
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.PreSession
-                        : UserDefinedScriptExecuteDuringType.PostSession;
+                        ? UserDefinedScriptExecuteDuringType.PreLogon
+                        : UserDefinedScriptExecuteDuringType.PostLogon;
                 }
                 else if (line.StartsWith("scriptstart_include_powershell"))
                 {
@@ -141,8 +141,8 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         .Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
                     userDefinedScript.Type = UserDefinedScriptType.PowerShell;
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.PreSession
-                        : UserDefinedScriptExecuteDuringType.PostSession;
+                        ? UserDefinedScriptExecuteDuringType.PreLogon
+                        : UserDefinedScriptExecuteDuringType.PostLogon;
                 }
                 else if (line.StartsWith("scriptstart_include"))
                 {
@@ -157,8 +157,8 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                     userDefinedScript.File = tokens[0].Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
                     userDefinedScript.Type = UserDefinedScriptType.CommandScript;
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.PreSession
-                        : UserDefinedScriptExecuteDuringType.PostSession;
+                        ? UserDefinedScriptExecuteDuringType.PreLogon
+                        : UserDefinedScriptExecuteDuringType.PostLogon;
                     // Only the exact value "1" turns on RunInProcess.
                     userDefinedScript.RunInProcess = tokens[1] == "1";
                 }
@@ -186,7 +186,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                     // maps to Logoff and the POST branch to PostLogoff.
                     userDefinedScript.File = tokens[1].Replace("41527175-98F9-47A8-BDE7-A2663D473028", "\"");
                     userDefinedScript.During = pre
-                        ? UserDefinedScriptExecuteDuringType.Logoff
+                        ? UserDefinedScriptExecuteDuringType.PreLogoff
                         : UserDefinedScriptExecuteDuringType.PostLogoff;
 
                     // An unknown kind token leaves Type at its default; only INPROCESS reads a
@@ -194,17 +194,17 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                     switch(tokens[0])
                     {
                         case "CMD":
-                            userDefinedScript.Type = UserDefinedScriptType.Batch;
+                            userDefinedScript.Type = UserDefinedScriptType.BatchFile;
                             break;
                         case "INPROCESS":
                             userDefinedScript.Type = UserDefinedScriptType.CommandScript;
                             userDefinedScript.RunInProcess = tokens[2] == "1";
                             break;
                         case "WSH":
-                            userDefinedScript.Type = UserDefinedScriptType.Vbs;
+                            userDefinedScript.Type = UserDefinedScriptType.WshFile;
                             break;
                         case "EXE":
-                            userDefinedScript.Type = UserDefinedScriptType.Exe;
+                            userDefinedScript.Type = UserDefinedScriptType.ExeFile;
                             break;
                         case "PS1":
                             userDefinedScript.Type = UserDefinedScriptType.PowerShell;
@@ -222,7 +222,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
     /// </summary>
     class UserDefinedScriptRead685Plus : ModuleReaderSimpleBase<UserDefinedScript>
     {
-        public UserDefinedScriptRead685Plus(string[] configFileLines, Common.Model.Configuration configuration)
+        public UserDefinedScriptRead685Plus(string[] configFileLines, Client.Common.Model.Configuration configuration)
             : base("scriptstart_uds", 4, configFileLines, configuration)
         {
 

@@ -7,7 +7,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 {
     class WindowsOptionReader : ModuleReaderBase
     {
-        public WindowsOptionReader(string[] configFileLines, Common.Model.Configuration configuration) 
+        public WindowsOptionReader(string[] configFileLines, Client.Common.Model.Configuration configuration) 
             : base(configFileLines, configuration)
         {
 
@@ -63,7 +63,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         {
             const string FieldLine = "$scriptstart_windows_field = \"filter_id\", \"rename_my_computer\", \"rename_network_places\", \"windows_wallpaper\", \"windows_wallpaper_style\", \"command_prompt_here\", \"tab_auto_complete\", \"desktop_cleanup\", \"remove_shortcut_prefix\", \"windows_personal_menus\", \"windows_sort_menu\", \"volume\", \"caps_lock\", \"num_lock\", \"scroll_lock\", \"user_installed_fonts\", \"system_installed_fonts\", \"user_file_associations\", \"mapped_drive_refresh\", \"desktop_refresh\", \"restart_spooler\", \"printer_refresh\"";
 
-            public WindowsOptionReader685(string[] configFileLines, Common.Model.Configuration configuration)
+            public WindowsOptionReader685(string[] configFileLines, Client.Common.Model.Configuration configuration)
                 : base("scriptstart_windows", 18, configFileLines, configuration)
             {
 
@@ -127,7 +127,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         {
             const string FieldLine = "$scriptstart_windows_field = \"filter_id\", \"rename_my_computer\", \"rename_network_places\", \"windows_wallpaper\", \"windows_wallpaper_style\", \"command_prompt_here\", \"tab_auto_complete\", \"desktop_cleanup\", \"remove_shortcut_prefix\", \"windows_personal_menus\", \"windows_sort_menu\", \"volume\", \"caps_lock\", \"num_lock\", \"scroll_lock\"";
 
-            public WindowsOptionReader67(string[] configFileLines, Common.Model.Configuration configuration)
+            public WindowsOptionReader67(string[] configFileLines, Client.Common.Model.Configuration configuration)
                 : base("scriptstart_windows", 11, configFileLines, configuration)
             {
 
@@ -174,7 +174,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
         {
             const string FieldLine = "$scriptstart_windows_field = \"filter_id\", \"rename_my_computer\", \"rename_network_places\", \"windows_wallpaper\", \"command_prompt_here\", \"tab_auto_complete\", \"desktop_cleanup\", \"remove_shortcut_prefix\", \"windows_personal_menus\", \"windows_sort_menu\"";
 
-            public WindowsOptionReaderPre67(string[] configFileLines, Common.Model.Configuration configuration)
+            public WindowsOptionReaderPre67(string[] configFileLines, Client.Common.Model.Configuration configuration)
                 : base("scriptstart_windows", 10, configFileLines, configuration)
             {
 

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 
 namespace BrisaTec.ProfileUnity.Client.Logging
@@ -118,14 +119,14 @@ namespace BrisaTec.ProfileUnity.Client.Logging
                 var additionalLogName = "";
                 // Flags are appended in the fixed order logon, logoff, logon push; e.g. logon plus
                 // async gives "_Async_UserLogon".
-                if ((_settingsManager.Mode & ConfigurationMode.UserLogon) == ConfigurationMode.UserLogon)
+                if ((_settingsManager.Mode & ConfigurationMode.Logon) == ConfigurationMode.Logon)
                 {
-                    additionalLogName += ConfigurationMode.UserLogon;
+                    additionalLogName += ConfigurationMode.Logon;
                 }
 
-                if ((_settingsManager.Mode & ConfigurationMode.UserLogoff) == ConfigurationMode.UserLogoff)
+                if ((_settingsManager.Mode & ConfigurationMode.Logoff) == ConfigurationMode.Logoff)
                 {
-                    additionalLogName += ConfigurationMode.UserLogoff;
+                    additionalLogName += ConfigurationMode.Logoff;
                 }
 
                 if ((_settingsManager.Mode & ConfigurationMode.UserLogonPush) == ConfigurationMode.UserLogonPush)

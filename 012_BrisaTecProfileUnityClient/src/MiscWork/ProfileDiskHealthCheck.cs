@@ -149,11 +149,11 @@ namespace BrisaTec.ProfileUnity.Client.MiscWork
         {
             _logManager.WriteDebug("displaying error message box");
 
-            _messageBoxShow.Show(new Common.Model.MessageBox
+            _messageBoxShow.Show(new Client.Common.Model.MessageBox
             {
                 WindowTitle = "ProfileUnity ProfileDisk Error",
                 Message = "A ProfileUnity ProfileDisk should have been attached on logon, it was not!  Please contact your administrator.  You will now be logged off.",
-                Style = MessageBoxStyleType.OkOnly,
+                Style = MessageBoxStyleType.Informational,
                 Timeout = 60
             });
 

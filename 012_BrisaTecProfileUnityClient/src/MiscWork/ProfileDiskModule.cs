@@ -2,6 +2,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Module;
 

@@ -74,7 +74,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 Key =
                     ProcessGroupPolicyForZoneMapAdjustKey(administrativeTemplateRegistry.Key,
                         administrativeTemplateRegistry.Value),
-                DataType = RegistryDataType.String,
+                DataType = RegistryDataType.Sz,
                 Value = ProcessGroupPolicyForZoneMapAdjustValue(administrativeTemplateRegistry.Value),
                 Data = administrativeTemplateRegistry.Data
             };

@@ -57,9 +57,9 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
             // During the Early pass, if any entry is marked Late, a post-flight entry is queued
             // with the ini so a later pass runs them. This happens even when no Early entry ran.
-            if (timing == AppLauncherTimingType.Early)
+            if (timing == AppLauncherTimingType.During)
             {
-                if (applicationLaunchers.Any(x => x.Timing == AppLauncherTimingType.Late))
+                if (applicationLaunchers.Any(x => x.Timing == AppLauncherTimingType.After))
                     _postFlightManager.Add(Model.Module.ApplicationLauncher, PostFlightTiming.Early, true, ini, null);
             }
         }
@@ -74,7 +74,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             return applicationLaunchers.Any(x => _filterModule.Process(x.Filter) && x.Timing == timing);
         }
 
-        [Log(Level = MessageLevel.Info1)]
+        [Log(Level = MessageLevel.Info)]
         protected void ProcessLogon(IList<ApplicationLauncher> applicationLaunchers, AppLauncherTimingType timing)
         {
             foreach (var launcher in applicationLaunchers)

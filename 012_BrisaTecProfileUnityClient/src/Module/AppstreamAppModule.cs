@@ -54,7 +54,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             return appstreamApps.Any(x => _filterModule.Process(x.Filter));
         }
 
-        [Log(Level = MessageLevel.Info1)]
+        [Log(Level = MessageLevel.Info)]
         protected virtual void Process(IList<AppStreamApp> appstreamApps)
         {
             _logManager.WriteInfo("ShortcutModule.ProcessLogon start");
@@ -62,7 +62,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 // Each entry runs under the module error handler, so a failure on one entry is
                 // passed to the handler and the loop goes on to the next entry.
-                _moduleErrorHandler.Handle(Model.Module.AppStreamApp, () => { Process(appStreamApp); });
+                _moduleErrorHandler.Handle(Model.Module.AppstreamApps, () => { Process(appStreamApp); });
             }
             _logManager.WriteInfo("ShortcutModule.ProcessLogon end");
         }

@@ -165,7 +165,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             // Processing runs in parallel rather than synchronously
             Framework.Sys.Threading.Tasks.Parallel.ForEach(appvApps, appvApp =>
             {
-                _moduleErrorHandler.Handle(Model.Module.Appv, () =>
+                _moduleErrorHandler.Handle(Model.Module.AppVApps, () =>
                 {
                     Logon(appvApp, backgroundDownloadTasks);
                 });
@@ -233,7 +233,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 Reverse(appvApp);
             }
-            else if (appvApp.Action == AppvAppActionType.Cache || appvApp.Action == AppvAppActionType.LocalCache)
+            else if (appvApp.Action == AppvAppActionType.LocalCache || appvApp.Action == AppvAppActionType.LocalCache)
             {
                 backgroundDownloadTasks = Replay(appvApp);
             }
@@ -263,7 +263,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             // Logoff processes apps in order, one at a time, unlike logon.
             foreach (AppvApp appvApp in appvApps)
             {
-                _moduleErrorHandler.Handle(Model.Module.Appv, () => { Logoff(appvApp); });
+                _moduleErrorHandler.Handle(Model.Module.AppVApps, () => { Logoff(appvApp); });
             }
         }
 
@@ -332,7 +332,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             string cachePath = GetCachePath(appvApp);
             // Copy tasks are returned rather than awaited, so the package may still be downloading
             // when the caller gets the list back.
-            string file = _fileCache.Cache(appvApp.Path, cachePath, cache: false, out Task copyTask);
+            string file = _fileCache.Cache(appvApp.Path, cachePath, false, out Task copyTask);
             if (copyTask != null)
             {
                 backgroundDownloadTasks.Add(copyTask);
@@ -346,7 +346,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             string deploymentConfigurationFile = null;
             if (!String.IsNullOrEmpty(appvApp.DeploymentConfigurationFile))
             {
-                deploymentConfigurationFile = _fileCache.Cache(appvApp.DeploymentConfigurationFile, cachePath, cache: false, out Task copyTask2);
+                deploymentConfigurationFile = _fileCache.Cache(appvApp.DeploymentConfigurationFile, cachePath, false, out Task copyTask2);
                 if (copyTask2 != null)
                 {
                     backgroundDownloadTasks.Add(copyTask2);
@@ -362,7 +362,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             string userConfigurationFile = null;
             if (!String.IsNullOrEmpty(appvApp.UserConfigurationFile))
             {
-                userConfigurationFile = _fileCache.Cache(appvApp.UserConfigurationFile, cachePath, cache: false, out Task copyTask3);
+                userConfigurationFile = _fileCache.Cache(appvApp.UserConfigurationFile, cachePath, false, out Task copyTask3);
                 if (copyTask3 != null)
                 {
                     backgroundDownloadTasks.Add(copyTask3);
@@ -400,7 +400,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             var cachePath = GetCachePath(appvApp);
             // Here the cache is called with cache set to true and its task is discarded; a null
             // result falls back to the original path.
-            var file = _fileCache.Cache(appvApp.Path, cachePath, cache: true, out Task _) ?? appvApp.Path;
+            var file = _fileCache.Cache(appvApp.Path, cachePath, true, out Task _) ?? appvApp.Path;
 
             if (!_fileSystem.File.Exists(file))
             {
@@ -413,7 +413,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             var count = _fileCache.UsageCount(file, cachePath);
 
             // When the usage count is zero, the reversal runs with noReverseConfig set to true.
-            _appVExeCommand.Reverse(file, noReverseConfig: count == 0);
+            _appVExeCommand.Reverse(file, count == 0);
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 		#region logon
 		[Log(Level = MessageLevel.Info)]
 		protected void ProcessLogon(IList<PrivilegeElevation> privilegeElevations, IList<ApplicationRestriction> appRestrictions) {
-			_moduleErrorHandler.Handle( Model_ModuleEnum.BrisatecUserApp, ProcessLogon );
+			_moduleErrorHandler.Handle( Model_ModuleEnum.PrivilegeElevation, ProcessLogon );
 		}
 
 		[Log(Args = true)]

@@ -16,6 +16,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Threading.Tasks;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
@@ -79,7 +80,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             return driveMappings.Any(x => _filterModule.Process(x.Filter) && x.ProcessActionPostLogin == true);
         }
 
-        [Log(Level = MessageLevel.Verbose)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void Process(IList<DriveMapping> driveMappings, bool postLogon)
         {
             _logManager.WriteInfo("DriveMappingModule.Process start");

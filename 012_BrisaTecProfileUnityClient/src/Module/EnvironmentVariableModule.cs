@@ -64,7 +64,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             return true;
         }
 
-        [Log(Level = MessageLevel.Trace)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLogon(IList<EnvironmentVariable> environmentVariables, string ini)
         {
             _logManager.WriteInfo("EnvironmentVariableModule.ProcessLogon start");
@@ -102,7 +102,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _logManager.WriteInfo("EnvironmentVariableModule.ProcessLogon end");
         }
 
-        [Log(Level = MessageLevel.Trace)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessPostLogon()
         {
             _logManager.WriteInfo("EnvironmentVariableModule.ProcessPostLogon start");
@@ -147,7 +147,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
         #region Methods
 
-        public void ExpandConfigEnvVars(Common.Model.Configuration configuration, ILogManager logManager)
+        public void ExpandConfigEnvVars(Client.Common.Model.Configuration configuration, ILogManager logManager)
         {
             var stopwatch = new Stopwatch();
             stopwatch.Start();

@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.Ms.Common.Application;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
@@ -15,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
@@ -51,8 +51,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 {
                     SetNoNewAppAlert();
 
-                    _postFlightManager.Add(Model.Module.FileAssociations, runLevel: PostFlightTiming.RunOnce, useServiceUser: true,
-                        argument: ini);
+                    _postFlightManager.Add(Model.Module.FileAssociations, PostFlightTiming.RunOnce, true, ini);
                 }
             });
         }
@@ -73,7 +72,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             return fileAssociations.Any(x => _filterModule.Process(x.Filter));
         }
 
-        [Log(Level = MessageLevel.Trace)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLogon(IList<FileAssociation> fileAssociations)
         {
             var reorderedFileAssociations = fileAssociations.Where(x => x.Extension.Equals(".url", StringComparison.OrdinalIgnoreCase)).ToList();
@@ -166,7 +165,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
 
             if (fileAssociation.Extension.Equals(".url", StringComparison.InvariantCultureIgnoreCase)
-                & !Equals(_computerInfo.OsVersion, OsVersion.Ws2012))
+                & !Equals(_computerInfo.OsVersion, OsVersion.Win2012))
             {
                 _logManager.WriteDebug("extension is .url, will instead associate browser");
 
@@ -526,7 +525,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         {
             logManager = logManager ?? _logManager;
             LbrV2NativeApi.GrantAccess(
-                RootKey.HkeyCurrentUser,
+                RootKey.HKEY_CURRENT_USER,
                 @"SOFTWARE\Policies\Microsoft\Windows",
                 () =>
                 {

@@ -31,6 +31,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Threading;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.Sys.Io.Cloud.Azure;
 using BrisaTec.Sys.Io.Cloud.Cloud;
 using BrisaTec.Sys.Io.Cloud.AmazonS3;

@@ -6,6 +6,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

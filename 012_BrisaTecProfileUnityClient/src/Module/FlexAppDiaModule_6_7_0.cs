@@ -18,6 +18,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Threading;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {

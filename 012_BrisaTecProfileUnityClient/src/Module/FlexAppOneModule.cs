@@ -136,7 +136,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             var backgroundDownloadTasks = new List<Task>();
             // Layers are evaluated in parallel according to LayeredAppParallelEvaluation, and each
             // one runs inside the module error handler.
-            Framework.Sys.Threading.Tasks.Parallel.ForEach(flexAppOnes, flexAppOne => _moduleErrorHandler.Handle(Model.Module.FlexAppOne,
+            Framework.Sys.Threading.Tasks.Parallel.ForEach(flexAppOnes, flexAppOne => _moduleErrorHandler.Handle(Model.Module.FlexAppOnes,
                 () => Logon(flexAppOne, backgroundDownloadTasks)), _settingsManager.LayeredAppParallelEvaluation);
             _logManager.WriteDebug($"passing on {backgroundDownloadTasks.Count} {nameof(backgroundDownloadTasks)} to finish downloading later");
             return backgroundDownloadTasks;
@@ -255,7 +255,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         protected virtual void ProcessLogoff(IList<FlexAppOne> flexAppOnes)
         {
             List<Task> tasks = new List<Task>();
-            flexAppOnes.ToList().ForEach(flexAppOne => _moduleErrorHandler.Handle(Model.Module.FlexAppOne,
+            flexAppOnes.ToList().ForEach(flexAppOne => _moduleErrorHandler.Handle(Model.Module.FlexAppOnes,
                 () =>
                 {
                     var logoffTask = Logoff(flexAppOne);

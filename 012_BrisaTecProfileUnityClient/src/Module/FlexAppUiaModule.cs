@@ -10,7 +10,9 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Module.Inventory;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 #nullable disable
 namespace BrisaTec.ProfileUnity.Client.Module

@@ -5,19 +5,15 @@ using System.IO;
 using BrisaTec.ProfileUnity.Client.Framework.DirectoryServices;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
-	interface IFolderRedirectionModule
-	{
-        void Logon(IList<FolderRedirection> registries);
-	}
-
 	/// <summary>
 	/// Maps each shell folder type to a registry value name and a default path, then hands both to
 	/// FolderRedirectNt.
 	/// </summary>
-	class FolderRedirectionModule : IFolderRedirectionModule
+	class FolderRedirectionModule : FolderRedirection.IFolderRedirectionModule
 	{
 	    private readonly IFilterModule _filterModule;
 	    private readonly ILogManager _logManager;
@@ -33,7 +29,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 		/// <summary>
 		/// Performs a logon.
 		/// </summary>
-        public virtual void Logon(IList<FolderRedirection> folderRedirections)
+        public virtual void Logon(IList<Client.Common.Model.FolderRedirection> folderRedirections)
 		{
 		    // ShouldLogonBePerformed always returns false, so ProcessLogon is never reached from
 		    // here.
@@ -43,18 +39,26 @@ namespace BrisaTec.ProfileUnity.Client.Module
 		    }
 		}
 
-	    private bool ShouldLogonBePerformed(IEnumerable<FolderRedirection> folderRedirections)
+        /// <summary>
+        /// Logon redirects nothing (see ShouldLogonBePerformed), so there is nothing to undo.
+        /// </summary>
+        public virtual void Logoff(IList<Client.Common.Model.FolderRedirection> folderRedirections)
+        {
+            _logManager.WriteDebug("FolderRedirectionModule.Logoff: no redirection was applied at logon");
+        }
+
+	    private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.FolderRedirection> folderRedirections)
 	    {
             return false;
 	    }
 
         [Log(Level = MessageLevel.Info)]
-        protected virtual void ProcessLogon(IList<FolderRedirection> folderRedirections)
+        protected virtual void ProcessLogon(IList<Client.Common.Model.FolderRedirection> folderRedirections)
         {
         }
 
         [Log(Args=true)]
-        protected virtual void ProcessLogon(FolderRedirection folderRedirection)
+        protected virtual void ProcessLogon(Client.Common.Model.FolderRedirection folderRedirection)
         {
             _logManager.WriteDebug(folderRedirection);
 
@@ -337,7 +341,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                         if (MkDirVerify(currentTargetPath) && MkDirVerify(target))
                         {
-                            if (existingFiles != FolderRedirectFileTransferRuleType.No)
+                            if (existingFiles != FolderRedirectFileTransferRuleType.NoChange)
                             {
                                 File.Exists("");
                             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {

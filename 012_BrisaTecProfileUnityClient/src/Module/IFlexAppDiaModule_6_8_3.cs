@@ -1,5 +1,6 @@
 using BrisaTec.ProfileUnity.Client.Framework;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using System.Collections.Generic;
 
 namespace BrisaTec.ProfileUnity.Client.Module

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
@@ -8,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
     /// </summary>
     internal interface IFlexAppUiaModule
     {
-        void Logon(IList<Model.FlexAppUia> flexAppUias);
-        void Logoff(IList<Model.FlexAppUia> flexAppUias);
+        void Logon(IList<Client.Common.Model.FlexAppUia> flexAppUias);
+        void Logoff(IList<Client.Common.Model.FlexAppUia> flexAppUias);
     }
 }

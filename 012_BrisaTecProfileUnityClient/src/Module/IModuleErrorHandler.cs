@@ -1,4 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using System;
 using System.Diagnostics;
 

@@ -137,7 +137,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         sb.AppendLine("machine:     " + Environment.MachineName);
                         sb.AppendLine("module:      " + moduleError.Module);
                         // Only portability errors carry Arg, the archive UID, in the entry.
-                        if (moduleError.Module == Module.Portability)
+                        if (moduleError.Module == Module.PortabilitySettings)
                             sb.AppendLine(
                                 $"message:     {PortabilityErrorMessage}  Portability Archive UID: '{moduleError.Arg}'");
                         sb.AppendLine("error:       " + moduleError.Exception.GetType().Name + " " +
@@ -158,7 +158,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 // This is a bitwise test, so any log level that includes the Debug flag shows the
                 // summary.
-                if ((_logManager.LogLevel & MessageLevel.Debug) == MessageLevel.Debug)
+                if (((MessageLevel)_logManager.LogLevel & MessageLevel.Debug) == MessageLevel.Debug)
                 {
                     _logManager.WriteInfo("in debug mode, will display all errors");
                     var message = new StringBuilder();
@@ -187,7 +187,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         // The box is shown on a thread pool task, so this method does not wait for
                         // the user. The new TopMost form is the owner, which keeps the box above
                         // other windows during sign-in.
-                        Task.Run(() => MessageBox.Show(new Form { TopMost = true }, message.ToString(), title + " (Debug Mode)",
+                        Task.Run(() => System.Windows.Forms.MessageBox.Show(new Form { TopMost = true }, message.ToString(), title + " (Debug Mode)",
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Error));
                     }
@@ -211,10 +211,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 // Only portability failures are shown to the user here; other suppressed errors
                 // reach only the event log.
-                if (!ErrorCollection.Any(x => x.Module == Module.Portability))
+                if (!ErrorCollection.Any(x => x.Module == Module.PortabilitySettings))
                     return;
 
-                Task.Run(() => MessageBox.Show(new Form { TopMost = true }, PortabilityErrorMessage, title,
+                Task.Run(() => System.Windows.Forms.MessageBox.Show(new Form { TopMost = true }, PortabilityErrorMessage, title,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error));
             }

@@ -13,6 +13,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Threading.Tasks;
 using BrisaTec.ProfileUnity.Client.Module.FlexAppOnes;
 using BrisaTec.ProfileUnity.Client.Module.MsixModule;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 using Model_ModuleEnum = BrisaTec.ProfileUnity.Client.Model.Module;
 using Parallel = BrisaTec.ProfileUnity.Client.Framework.Sys.Threading.Tasks.Parallel;
 using Task = System.Threading.Tasks.Task;
@@ -149,7 +150,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			// Iterate msix apps
 			Parallel.ForEach(msixApps, msixApp => {
 				// Call the module error handler
-				_moduleErrorHandler.Handle( Model_ModuleEnum.MsixApp, () => {
+				_moduleErrorHandler.Handle( Model_ModuleEnum.MsixApps, () => {
 					Logon(msixApp, backgroundDownloadTasks);
 				} );
 			}, _settingsManager.LayeredAppParallelEvaluation);
@@ -171,7 +172,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 				// The "Global\\" mutex serializes every session on this machine working on the
 				// same path, so two logons never stage or add one package at once; the wait is
 				// limited to 60000 ms.
-				MutexUtil.MutexLock("Global\\MsixModule-" + aHashOfPath, millisecLimit: 60000, _logManager, () => {
+				MutexUtil.MutexLock("Global\\MsixModule-" + aHashOfPath, timeoutInMs: 60000, _logManager, () => {
 					backgroundDownloadTask = LogonInternal(msixApp);
 				});
 				if( backgroundDownloadTask != null ) {
@@ -208,7 +209,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			Task fileCacheTask;
 			// Cache returns null when no local copy is used, and the original path is used in that
 			// case.
-			var file = _fileCache.Cache( msixApp.Path, aCachePath, remove: false, out fileCacheTask ) ?? msixApp.Path;
+			var file = _fileCache.Cache( msixApp.Path, aCachePath, false, out fileCacheTask ) ?? msixApp.Path;
 			if( !_fileSystem.File.Exists( file ) ) {
 				_logManager.WriteWarning( $"file '{file}' does not exist, done." );
 				// The cache task is still returned when the file is missing so the caller can wait
@@ -232,7 +233,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			// Iterate msix apps
 			foreach( var msixApp in msixApps ) {
 				// Call the module error handler
-				_moduleErrorHandler.Handle( Model_ModuleEnum.MsixApp, () => {
+				_moduleErrorHandler.Handle( Model_ModuleEnum.MsixApps, () => {
 					Logoff( msixApp );
 				} );
 			}
@@ -245,7 +246,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			var aHashOfPath = _hashManager.HashString( msixApp.Path ?? "null" );
 			// Uses the same mutex name as logon so adding and removing one path never overlap
 			// between sessions.
-			MutexUtil.MutexLock("Global\\MsixModule-" + aHashOfPath, millisecLimit: 60000, _logManager, () => {
+			MutexUtil.MutexLock("Global\\MsixModule-" + aHashOfPath, timeoutInMs: 60000, _logManager, () => {
 				LogoffInternal( msixApp );
 			});
 		}
@@ -268,7 +269,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			Task fileCacheTask;
 			// remove: true asks the cache to drop its local copy; the file it returns may still be
 			// used for the removal below.
-			var file = _fileCache.Cache( msixApp.Path, aCachePath, remove: true, out fileCacheTask ) ?? msixApp.Path;
+			var file = _fileCache.Cache( msixApp.Path, aCachePath, true, out fileCacheTask ) ?? msixApp.Path;
 			if( !_fileSystem.File.Exists( file ) ) {
 				_logManager.WriteWarning( $"file '{file}' does not exist, done." );
 				return;

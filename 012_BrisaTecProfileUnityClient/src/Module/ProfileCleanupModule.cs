@@ -8,6 +8,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
@@ -118,7 +119,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     // The Last option matches the final day of the month. For example, that is the
                     // 29th in a leap-year February and the 30th in April.
                     shouldDeleteProfile = now.Day == (int) profileCleanup.DayOfMonth ||
-                                          (profileCleanup.DayOfMonth == ScheduleDayOfMonthType.Last &&
+                                          (profileCleanup.DayOfMonth == ScheduleDayOfMonthType.LastDayOfMonth &&
                                            now.Day == lastDayOfMonth.Day);
 
                     _logManager.WriteDebug(string.Format("ProfileCleanupScheduleType.MonthlyOnDay {0} == {1}",

@@ -18,6 +18,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module
 {
@@ -165,7 +166,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             // Loop through post-flight trigger points first and set flag that will trigger User Trigger at the end of client
             foreach (ClientArgs clientArg in clientArgs)
             {
-                if (clientArg.EventType == EventType.PostFlight)
+                if (clientArg.EventType == EventType.PostLogin)
                 {
                     // Add for Nodal module to be run at return from pofl client launch
 
@@ -180,7 +181,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
 
             // Filter out post-flight trigger points
-            clientArgs = clientArgs.Where(x => x.EventType != EventType.PostFlight).ToList();
+            clientArgs = clientArgs.Where(x => x.EventType != EventType.PostLogin).ToList();
 
             // If every point was post-flight, the post-flight runs are already queued, and no job
             // file is written.
@@ -226,7 +227,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     {
                         Module = triggerPoint.Module,
                         ModuleAsString = GetModuleFlagAsString(triggerPoint.Module),
-                        EventType = triggerPoint.Type,
+                        EventType = (EventType)triggerPoint.Type,
                         ProcessName = triggerPoint.ProcessName,
                         IntervalInSeconds = triggerPoint.IntervalInMinutes * 60,
                         DelayInSeconds = triggerPoint.DelayInSeconds,
@@ -289,7 +290,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         ProcessName = clientArg.ProcessName,
                         IntervalInSeconds = clientArg.IntervalInSeconds,
                         DelayInSeconds = clientArg.DelayInSeconds,
-                        JobType = JobType.Exe
+                        JobType = JobType.Trigger
                     };
 
                     commandLineJobs.Add(commandLineJob);
@@ -382,11 +383,11 @@ namespace BrisaTec.ProfileUnity.Client.Module
             List<ClientArgs> clientArgs = BuildClientArgs(triggerPoints);
 
             //only keep Vhdx, Ninja, Appv, MSIX, and flexapp one trigger points
-            clientArgs = clientArgs.Where(x => x.Module == Common.Model.TriggerPointModuleType.ClientWork ||
-                                               x.Module == Common.Model.TriggerPointModuleType.FlexAppClient ||
-                                               x.Module == Common.Model.TriggerPointModuleType.Appv ||
-                                               x.Module == Common.Model.TriggerPointModuleType.MSIX ||
-                                               x.Module == Common.Model.TriggerPointModuleType.FlexAppOne
+            clientArgs = clientArgs.Where(x => x.Module == Client.Common.Model.TriggerPointModuleType.ClientWork ||
+                                               x.Module == Client.Common.Model.TriggerPointModuleType.FlexAppClient ||
+                                               x.Module == Client.Common.Model.TriggerPointModuleType.Appv ||
+                                               x.Module == Client.Common.Model.TriggerPointModuleType.MSIX ||
+                                               x.Module == Client.Common.Model.TriggerPointModuleType.FlexAppOne
                                         ).ToList();
 
             if (clientArgs.Count == 0)
@@ -487,122 +488,122 @@ namespace BrisaTec.ProfileUnity.Client.Module
             switch (module)
             {
                 case TriggerPointModuleType.All:
-                    return Model.Module.Profile;
+                    return Model.Module.All;
 
                 case TriggerPointModuleType.Desktop:
-                    return Model.Module.Desktopicons;
+                    return Model.Module.Shortcuts;
 
                 case TriggerPointModuleType.ClientWork:
-                    return Model.Module.VHD;
+                    return Model.Module.VirtualDisks;
 
                 case TriggerPointModuleType.RegistrySettings:
                     return Model.Module.Registry;
 
                 case TriggerPointModuleType.LogOff:
-                    return Model.Module.Logoff;
+                    return Model.Module.Unassigned;
 
                 // LogOffSave runs the same Logoff module as LogOff.
                 case TriggerPointModuleType.LogOffSave:
-                    return Model.Module.Logoff;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Folders:
-                    return Model.Module.Folders;
+                    return Model.Module.FolderRedirection;
 
                 case TriggerPointModuleType.Permissions:
-                    return Model.Module.FolderPermissions;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Drives:
-                    return Model.Module.MapDrives;
+                    return Model.Module.DriveMapping;
 
                 case TriggerPointModuleType.Printers:
-                    return Model.Module.MapPrinters;
+                    return Model.Module.Printers;
 
                 case TriggerPointModuleType.ShellOptions:
-                    return Model.Module.ShellOptions;
+                    return Model.Module.WindowsOptions;
 
                 case TriggerPointModuleType.Outlook2010:
-                    return Model.Module.OutlookForms;
+                    return Model.Module.Outlook;
 
                 case TriggerPointModuleType.IniWriters:
-                    return Model.Module.IniWriters;
+                    return Model.Module.INIFiles;
 
                 case TriggerPointModuleType.Profile:
-                    return Model.Module.Portability;
+                    return Model.Module.PortabilitySettings;
 
                 case TriggerPointModuleType.Ie:
-                    return Model.Module.IE;
+                    return Model.Module.InternetExplorer;
 
                 case TriggerPointModuleType.Services:
-                    return Model.Module.Services;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.EnvironmentVariables:
-                    return Model.Module.EnvVariables;
+                    return Model.Module.EnvironmentVariables;
 
                 case TriggerPointModuleType.Odbc:
-                    return Model.Module.Odbc;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.TerminalAppCompat:
-                    return Model.Module.TerminalAppCompat;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.TerminalStartApp:
-                    return Model.Module.TerminalStartApp;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.DefaultPrinters:
-                    return Model.Module.DefaultPrinter;
+                    return Model.Module.Printers;
 
                 case TriggerPointModuleType.NetworkProjector:
-                    return Model.Module.NetworkProjector;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Files:
-                    return Model.Module.Files;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.FileAssociation:
-                    return Model.Module.FileAssociation;
+                    return Model.Module.FileAssociations;
 
                 case TriggerPointModuleType.StartMenu:
-                    return Model.Module.StartMenu;
+                    return Model.Module.DesktopStartMenus;
 
                 case TriggerPointModuleType.Events:
-                    return Model.Module.EventsFilters;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Sounds:
-                    return Model.Module.Sounds;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.EmailSignature:
-                    return Model.Module.EmailSignatures;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Shortcuts:
                     return Model.Module.Shortcuts;
 
                 case TriggerPointModuleType.FlexAppClient:
-                    return Model.Module.FlexAppClient;
+                    return Model.Module.FlexAppDIA;
 
                 case TriggerPointModuleType.ApplicationLauncher:
                     return Model.Module.ApplicationLauncher;
 
                 case TriggerPointModuleType.ApplicationRestrictions:
-                    return Model.Module.ApplicationRestrictions;
+                    return Model.Module.AppRestrictions;
 
                 case TriggerPointModuleType.PrivilegeElevation:
                     return Model.Module.PrivilegeElevation;
 
                 case TriggerPointModuleType.PortAndPolicies:
-                    return Model.Module.PortAndPolicies;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.HideDrives:
-                    return Model.Module.HideDrives;
+                    return Model.Module.Unassigned;
 
                 case TriggerPointModuleType.Appv:
-                    return Model.Module.Appv;
+                    return Model.Module.AppVApps;
 
                 case TriggerPointModuleType.FlexAppOne:
-                    return Model.Module.FlexAppOne;
+                    return Model.Module.FlexAppOnes;
 
                 case TriggerPointModuleType.MSIX:
-                    return Model.Module.MSIX;
+                    return Model.Module.MsixApps;
 
                 case TriggerPointModuleType.AzureFiles:
-                    return Model.Module.AzureFiles;
+                    return Model.Module.Unassigned;
 
                 default:
                     throw new Exception(string.Format("unexpected TriggerEventModuleType {0}", module));

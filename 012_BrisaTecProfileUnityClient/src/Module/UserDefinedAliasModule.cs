@@ -46,7 +46,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             if (!ShouldLoadBePerformed(userDefinedAliases)) return;
             // Failures while loading are routed to the module error handler under the
             // UserDefinedAlias module.
-            _moduleErrorHandler.Handle(Model.Module.UserDefinedAlias, () => ProcessLoad(userDefinedAliases));
+            _moduleErrorHandler.Handle(Model.Module.UserDefinedAliases, () => ProcessLoad(userDefinedAliases));
         }
 
         /// <inheritdoc />
@@ -85,7 +85,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         /// <summary>
         ///     Runs a series of post-load checks against all populated mappings to ensure the data is valid.
         /// </summary>
-        [Log(Level = MessageLevel.Verbose)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLoad(IList<UserDefinedAlias> userDefinedAliases)
         {
             _logManager.WriteInfo("UserDefinedAliasModule.ProcessLoad start");
@@ -180,7 +180,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     lastName = cnParts[1];
                 }
             }
-            else if (userDefinedAlias.NameFormat == UserDefinedAliasNameFormatType.FirstLastMiddle)
+            else if (userDefinedAlias.NameFormat == UserDefinedAliasNameFormatType.FirstMiddleLast)
             {
                 var cnParts = displayName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // Only exactly three parts are accepted. A two-part display name yields null for
@@ -261,33 +261,33 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return "description";
                 case UserDefinedAliasAdvancedFieldType.Office:
                     return "physicalDeliveryOfficeName";
-                case UserDefinedAliasAdvancedFieldType.TelephoneNumber:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberWork:
                     return "telephoneNumber";
                 case UserDefinedAliasAdvancedFieldType.Email:
                     return "mail";
                 case UserDefinedAliasAdvancedFieldType.WebPage:
                     return "wWWHomePage";
-                case UserDefinedAliasAdvancedFieldType.Address:
+                case UserDefinedAliasAdvancedFieldType.Street:
                     return "streetAddress";
-                case UserDefinedAliasAdvancedFieldType.POBox:
+                case UserDefinedAliasAdvancedFieldType.PoBox:
                     return "postOfficeBox";
                 case UserDefinedAliasAdvancedFieldType.City:
                     return "l";
-                case UserDefinedAliasAdvancedFieldType.State:
+                case UserDefinedAliasAdvancedFieldType.StateProvince:
                     return "st";
-                case UserDefinedAliasAdvancedFieldType.Zip:
+                case UserDefinedAliasAdvancedFieldType.ZipPostalCode:
                     return "postalCode";
-                case UserDefinedAliasAdvancedFieldType.Country:
+                case UserDefinedAliasAdvancedFieldType.CountryRegion:
                     return "co";
-                case UserDefinedAliasAdvancedFieldType.HomePhone:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberHome:
                     return "homePhone";
-                case UserDefinedAliasAdvancedFieldType.Pager:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberPager:
                     return "pager";
-                case UserDefinedAliasAdvancedFieldType.Mobile:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberMobile:
                     return "mobile";
-                case UserDefinedAliasAdvancedFieldType.Fax:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberFax:
                     return "facsimileTelephoneNumber";
-                case UserDefinedAliasAdvancedFieldType.IpPhone:
+                case UserDefinedAliasAdvancedFieldType.TelephoneNumberIpPhone:
                     return "ipPhone";
                 case UserDefinedAliasAdvancedFieldType.Notes:
                     return "info";

@@ -144,7 +144,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 // Each script runs inside the module error handler, so a throw from one script
                 // (including the unexpected-type exception below) does not stop the rest of the
                 // phase.
-                _moduleErrorHandler.Handle(Model.Module.UserDefinedScript, () => { Process(script); });
+                _moduleErrorHandler.Handle(Model.Module.UserDefinedScripts, () => { Process(script); });
             }
         }
 
@@ -254,7 +254,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         arguments = "/C \"" + file + "\"";
                         break;
                     }
-                case UserDefinedScriptType.PowershellFile:
+                case UserDefinedScriptType.PowerShell:
                     {
                         fileName = "powershell.exe";
                         // -executionpolicy bypass lets unsigned scripts run. -NoProfile keeps the
@@ -263,7 +263,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         arguments = "-executionpolicy bypass -windowstyle hidden -noninteractive -nologo -NoProfile -File \"" + file + "\"";
                         break;
                     }
-                case UserDefinedScriptType.VbsFile:
+                case UserDefinedScriptType.WshFile:
                     {
                         fileName = "cscript.exe";
                         // //B runs cscript in batch mode, which suppresses script errors and
@@ -328,7 +328,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                             _logManager.WriteDebug("attempting to cache file '" + userDefinedScript.File + "'");
                             // The returned path is only logged; this pass exists to place the file
                             // in the cache ahead of logoff.
-                            string file = _fileCache.Cache(userDefinedScript.File, System.Environment.ExpandEnvironmentVariables("%systemdrive%\\ProgramData\\Renvetor\\ProfileUnity\\Cache\\UDS"), cache: false, out Task backgroundTask);
+                            string file = _fileCache.Cache(userDefinedScript.File, System.Environment.ExpandEnvironmentVariables("%systemdrive%\\ProgramData\\Renvetor\\ProfileUnity\\Cache\\UDS"), false, out Task backgroundTask);
                             backgroundTask?.Wait();
                             _logManager.WriteDebug("file : " + file);
                         }

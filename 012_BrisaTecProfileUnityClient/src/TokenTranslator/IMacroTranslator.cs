@@ -1,6 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Framework.KnownFolder;
-using BrisaTec.ProfileUnity.Client.Framework.Macro;
-using BrisaTec.ProfileUnity.Client.Framework.ShellFolders;
 
 namespace BrisaTec.ProfileUnity.Client.TokenTranslator
 {

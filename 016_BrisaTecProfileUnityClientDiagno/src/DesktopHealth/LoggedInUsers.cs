@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Management;
 using System.ServiceProcess;
-using BrisaTec.ProfileUnity.Client.Diagnostic.Join.ServiceFacilityService;
-using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.DesktopHealth

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Path = System.IO.Path;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -17,7 +18,6 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.Interface;
 using BrisaTec.ProfileUnity.Client.License.Service.Messaging;
 using BrisaTec.Sys.Io.Cloud.Cloud;
-using BrisaTec.Sys.Io.Cloud.Ops.Compression;
 using Microsoft.Win32;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Diagnostic.ConfigSettings;
@@ -72,7 +72,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             ClientSettings retVal = null;
             // The settings manager is asked first; the registry search only runs when it returns
             // nothing.
-            retVal = clientSettingsManager.Get();
+            retVal = clientSettingsManager.Get(false);
             if (retVal == null)
             {
                 // check the registry
@@ -199,7 +199,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             IEnumerable<string> servers = new string[0];
 
             // 5. For MQ/Licensing types, parse into connection infos and rebuild "server:port" strings
-            ConnectionStringType connectionStringType = ConnectionStringType.Undefined;
+            ConnectionStringType connectionStringType = ConnectionStringType.Default;
             var mqTaskTypes = new[]
             {
                 DiagToolResources.MQConnectionString,
@@ -219,7 +219,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             };
 
             // Tasks whose names match none of the three lists keep an empty server list and type
-            // Undefined, so they pass with an empty results section.
+            // Default, so they pass with an empty results section.
             if (mqTaskTypes.Contains(taskName))
             {
                 // MQ needs the messageManagerClient in place
@@ -256,7 +256,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                         };
                     }
                 }
-                connectionStringType = ConnectionStringType.MQ;
+                connectionStringType = ConnectionStringType.MQConnectionString;
             }
             else if (licenseTaskTypes.Contains(taskName))
             {
@@ -270,7 +270,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                         ? parsedConnectionList.Select(x => $"{x.HostName}:{x.Port}").ToList()
                         : new List<string>();
                 }
-                connectionStringType = ConnectionStringType.Licensing;
+                connectionStringType = ConnectionStringType.LicensingConnectionString;
             }
             else if (flexTaskTypes.Contains(taskName))
             {
@@ -278,7 +278,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                 // credentials stay in the string passed on; only the logged and displayed copies
                 // are masked.
                 servers = decryptedString.Split(',');
-                connectionStringType = ConnectionStringType.Http;
+                connectionStringType = ConnectionStringType.FlexDiskConnectionString;
             }
 
             // 6. Now test connectivity to each host:port
@@ -423,13 +423,13 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                 host = connectionString;
                 switch (connectionStringType)
                 {
-                    case ConnectionStringType.Http:
+                    case ConnectionStringType.FlexDiskConnectionString:
                         port = 4443;  // flex disk
                         break;
-                    case ConnectionStringType.Licensing:
+                    case ConnectionStringType.LicensingConnectionString:
                         port = 443;   // licensing (certificate based)
                         break;
-                    case ConnectionStringType.MQ:
+                    case ConnectionStringType.MQConnectionString:
                         port = 5672;  // rabbit mq
                         break;
                     default:
@@ -439,7 +439,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             }
 
             // Only do the network test for the licensing server connection string.
-            if (connectionStringType == ConnectionStringType.Licensing)
+            if (connectionStringType == ConnectionStringType.LicensingConnectionString)
             {
                 try
                 {
@@ -491,8 +491,8 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             // cannot fail the task; anything else that reaches here counts as TimedOut.
             switch (connectionStringType)
             {
-                case ConnectionStringType.MQ:
-                case ConnectionStringType.Http:
+                case ConnectionStringType.MQConnectionString:
+                case ConnectionStringType.FlexDiskConnectionString:
                     return ConnectionTestStatus.Connected; // not tested, reported as connected
             }
             return ConnectionTestStatus.TimedOut;
@@ -605,7 +605,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                     return new TaskItem { Name = taskItemName, Passed = false, Value = "error: address=n/a" };
                 }
                 var tracertEntries = diagnosticManager.Tracert(ipAddress.ToString(), maxHops, timeout).ToList();
-                var returnItem = TracertEntriesToTaskItem("" + taskItemName, server, MiscSettings.TracertLogOnTaskSettings.Settings.HopThreshold, tracertEntries);
+                var returnItem = TracertEntriesToTaskItem("" + taskItemName, server, ConfigSettings.MiscSettings.TracertLogOnTaskSettings.Settings.HopThreshold, tracertEntries);
                 return returnItem;
             }
             catch
@@ -624,7 +624,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             var returnItem = new TaskItem
             {
                 Name = taskName,
-                Passed = tracertEntries.Count <= MiscSettings.TracertLogOnTaskSettings.Settings.HopThreshold,
+                Passed = tracertEntries.Count <= ConfigSettings.MiscSettings.TracertLogOnTaskSettings.Settings.HopThreshold,
                 Value = $"Tracing route to {serverName} [{tracertEntries.First().Address}]\r\n" +
                         string.Join("\r\n", (from x in tracertEntries where 1 == 1 select x.ToString()).ToArray())
             };
@@ -638,6 +638,27 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             return _configureComputer.GetConfigurations(iniFile)
                 .SelectMany(configuration => configuration.PortabilitySettings.Where(x => !string.IsNullOrWhiteSpace(x.SavePath)),
                     (configuration, portabilitySetting) => portabilitySetting.SavePath).Distinct();
+        }
+
+        /// <summary>
+        /// One item per log file (*.log) in the log path: its last lines. A missing log path gives one failed item.
+        /// </summary>
+        public static IEnumerable<TaskItem> GetLogLastLinesResult(ILogManager logManager, ICloudFileSystem fileSystem, string logPath, int lineCount)
+        {
+            var path = Environment.ExpandEnvironmentVariables(logPath ?? string.Empty);
+            var directory = (BrisaTec.Sys.Io.Cloud.IDirectory)fileSystem.Directory;
+            if (string.IsNullOrEmpty(path) || !directory.Exists(path))
+                return new List<TaskItem> { new TaskItem { Name = "User Logs", Passed = false, Value = "log path not found: " + path } };
+
+            var items = new List<TaskItem>();
+            foreach (var file in directory.GetFiles(path, "*.log", SearchOption.TopDirectoryOnly).OrderBy(x => x))
+            {
+                logManager.WriteDebug("GetLogLastLinesResult: " + file);
+                var lines = ((BrisaTec.Sys.Io.Cloud.IFile)fileSystem.File).ReadAllText(file).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                items.Add(new TaskItem { Name = Path.GetFileName(file), Value = string.Join("\r\n", lines.Skip(Math.Max(0, lines.Length - lineCount))) });
+            }
+
+            return items;
         }
 
         public static TaskItem ListFiles(

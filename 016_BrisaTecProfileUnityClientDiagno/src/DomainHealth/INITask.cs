@@ -9,6 +9,7 @@ using BrisaTec.ProfileUnity.Client.Interface;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Path = System.IO.Path;
 using System.IO.Compression;
 using System.Management;
 using BrisaTec.Sys.Io.Cloud;

@@ -2,7 +2,6 @@ using BrisaTec.ProfileUnity.Client.Interface;
 using BrisaTec.ProfileUnity.Client.Framework.Diagnostic;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
-using BrisaTec.ProfileUnity.Client.Diagnostic.Extensions;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using System.Collections.Generic;
 using System;

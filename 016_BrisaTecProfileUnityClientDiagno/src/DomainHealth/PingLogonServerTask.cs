@@ -1,5 +1,4 @@
 using BrisaTec.ProfileUnity.Client.Common.Credential;
-using BrisaTec.ProfileUnity.Client.Diagnostic.Extensions;
 using BrisaTec.ProfileUnity.Client.Framework.Diagnostic;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;

@@ -1,4 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Diagnostic.Extensions;
 using BrisaTec.ProfileUnity.Client.Framework.Diagnostic;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth

@@ -1,7 +1,4 @@
-using BrisaTec.ProfileUnity.Client.Common.Configuration;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Enum;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Extension;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using System;
 using System.Collections.Generic;

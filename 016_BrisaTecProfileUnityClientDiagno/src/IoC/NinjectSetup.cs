@@ -12,7 +12,6 @@ using BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth;
 using BrisaTec.ProfileUnity.Client.Diagnostic.Winsat;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.License.Service.Messaging;
-using SettingsManager = BrisaTec.ProfileUnity.Client.License.Service.SettingsManager;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.IoC
 {

@@ -144,7 +144,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
       try
       {
-        _vhdExeCommand.Unmount(fileName);
+        _vhdExeCommand.Unmount(fileName, false);
       }
       catch (Exception ex)
       {
@@ -187,7 +187,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
       try
       {
-        _vhdExeCommand.Unmount(childFileName);
+        _vhdExeCommand.Unmount(childFileName, false);
       }
       catch (Exception ex)
       {

@@ -8,9 +8,9 @@ using System.IO;
 using BrisaTec.ProfileUnity.Client.Framework.Diagnostic;
 using Microsoft.Win32;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.Info.OS;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
-using BrisaTec.ProfileUnity.Client.Framework.Sys.Info.OS;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 {

@@ -100,7 +100,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                                 if (!string.IsNullOrEmpty(server))
                                 {
                                     _logManager.WriteDebug("Pinging SERVER: " + server);
-                                    taskResult.Results.AddRange(Common.PingTask(taskItemName + " " + i.ToString(), server, DomainHealthSettings.PingLogOnTaskSettings.Settings.Threshold, _diagnosticManager));
+                                    taskResult.Results.AddRange(DomainHealth.Common.PingTask(taskItemName + " " + i.ToString(), server, ConfigSettings.DomainHealthSettings.PingLogOnTaskSettings.Settings.Threshold, _diagnosticManager));
                                     i++;
                                 }
                             }
@@ -117,7 +117,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                                 _logManager.WriteDebug("Tracert SERVER: " + server);
                                 if (!string.IsNullOrEmpty(server))
                                 {
-                                    taskResult.Results.Add(Common.TracertTask(taskItemName + " " + i.ToString(), server, MiscSettings.TracertLogOnTaskSettings.Settings.MaxHops, MiscSettings.TracertLogOnTaskSettings.Settings.Timeout, _diagnosticManager));
+                                    taskResult.Results.Add(DomainHealth.Common.TracertTask(taskItemName + " " + i.ToString(), server, ConfigSettings.MiscSettings.TracertLogOnTaskSettings.Settings.MaxHops, ConfigSettings.MiscSettings.TracertLogOnTaskSettings.Settings.Timeout, _diagnosticManager));
                                     i++;
                                 }
                             }
@@ -165,7 +165,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
             List<TaskItem> results = new List<TaskItem>();
             try
             {
-                var clientSettings = Common.GetClientSettings(_clientSettingsManager, _regManager, _logManager);
+                var clientSettings = DomainHealth.Common.GetClientSettings(_clientSettingsManager, _regManager, _logManager);
 
                 if (clientSettings != null)
                 {

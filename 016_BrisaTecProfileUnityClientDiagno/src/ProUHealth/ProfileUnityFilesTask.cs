@@ -36,7 +36,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
         private void HashProfileUnityResult(TaskResult taskResult)
         {
             // The whole listing goes into a single TaskItem, labelled with the path searched.
-            taskResult.Results.Add(Common.ListFiles("List files on " + DiagToolResources.proUFilePath, DiagToolResources.proUFilePath, _diagnosticManager, _safeFilesystemSearch, _fileSystem, true, true, false));
+            taskResult.Results.Add(DomainHealth.Common.ListFiles("List files on " + DiagToolResources.proUFilePath, DiagToolResources.proUFilePath, _diagnosticManager, _safeFilesystemSearch, _fileSystem, true, true, false));
         }
     }
 }

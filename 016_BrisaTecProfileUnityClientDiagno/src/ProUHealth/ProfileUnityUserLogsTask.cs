@@ -38,7 +38,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
         {
             // The log path is read again on every run, so a changed configuration takes effect
             // without restarting.
-            var result = Common.GetLogLastLinesResult(_logManager, _cloudFileSystem, _configFileManager.GetLogPath(), 50);
+            var result = DomainHealth.Common.GetLogLastLinesResult(_logManager, _cloudFileSystem, _configFileManager.GetLogPath(), 50);
             // Replaces the whole Results list rather than appending to it.
             taskResult.Results = result.ToList();
         }

@@ -3,12 +3,12 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Model.XmlObjects;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using System.Management;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth

@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using BrisaTec.ProfileUnity.Client.CmdService.Model;
-using BrisaTec.ProfileUnity.Client.Framework.Component.LogContext;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Xml;

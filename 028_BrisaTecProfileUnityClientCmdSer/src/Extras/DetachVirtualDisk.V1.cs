@@ -3,7 +3,6 @@ using System.Management;
 using BrisaTec.ProfileUnity.Client.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 
 namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 {

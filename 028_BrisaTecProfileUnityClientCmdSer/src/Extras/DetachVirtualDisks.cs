@@ -1,3 +1,4 @@
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using System;
 using BrisaTec.ProfileUnity.Client.CmdService.Service;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
@@ -40,7 +41,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
                 _inProgress = true;
 
                 // get all jobs we have for this user with this eventType
-                var matchingJobs = _jobManager.GetJobs(Model.EventType.SessionLogoff, Model.JobType.VirtualDisk,
+                var matchingJobs = _jobManager.GetJobs(EventType.SessionLogoff, JobType.VirtualDisk,
                     userName);
 
                 _logManager.WriteDebug($"setting DetachVirtualDisks.matchingJobs.Count = {matchingJobs.Count}");

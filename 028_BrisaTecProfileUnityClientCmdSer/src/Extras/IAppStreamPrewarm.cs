@@ -1,7 +1,6 @@
 using System;
 using BrisaTec.ProfileUnity.Client.Framework;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 
 namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 {

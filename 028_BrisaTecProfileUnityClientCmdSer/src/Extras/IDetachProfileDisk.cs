@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Common;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 using System;
 using System.ServiceProcess;
 

@@ -1,4 +1,3 @@
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 
 namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 {

@@ -1,7 +1,6 @@
 using System.IO.Pipes;
 using System.Security.Principal;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Common;
 

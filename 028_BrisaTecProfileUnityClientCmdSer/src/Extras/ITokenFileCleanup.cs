@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Interop;
 
 namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 {

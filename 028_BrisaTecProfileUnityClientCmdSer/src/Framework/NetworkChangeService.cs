@@ -187,7 +187,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                 // Shifting all ones right by the prefix and inverting gives the mask; Reverse puts
                 // it in network order on little-endian machines. For /16 this gives 255.255.0.0.
                 // At /32 the shift count wraps to 0 and the mask becomes zero.
-                subnetMask = BitConverter.GetBytes(~(UInt32.MaxValue >> reservedCidr)).Reverse().ToArray();
+                subnetMask = Enumerable.Reverse(BitConverter.GetBytes(~(UInt32.MaxValue >> reservedCidr))).ToArray();
             }
             else if (reservedIpAddressObject.AddressFamily == AddressFamily.InterNetworkV6)
             {

@@ -1,3 +1,4 @@
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -746,8 +747,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                         : new string(processCallbackInfo.ProcessName));
 
                     var changeType = processCallbackInfo.bCreate
-                        ? ProcessChangeType.Create
-                        : ProcessChangeType.Destroy;
+                        ? ProcessChangeType.Created
+                        : ProcessChangeType.Destroyed;
 
                     changes.Add(new ProcessChange
                     {

@@ -50,6 +50,11 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Model
 
         private EventHandler _commandLineJobsChanged;
 
+        public List<CommandLineJob> GetCommandLineJobs()
+        {
+            return _modelMapper.Map(_dataAccessService.GetCommandLineJobs());
+        }
+
         public void SaveCommandLineJobs(List<CommandLineJob> model)
         {
             var ccjModel = _modelMapper.Map(model);

@@ -1,3 +1,4 @@
+using EventType = BrisaTec.ProfileUnity.Client.Common.CmdService.EventType;
 using BrisaTec.ProfileUnity.Client.CmdService.Model;
 using System;
 using System.Collections.Generic;

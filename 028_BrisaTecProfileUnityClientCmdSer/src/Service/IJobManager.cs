@@ -1,4 +1,5 @@
 using BrisaTec.ProfileUnity.Client.CmdService.Model;
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using System;
 using System.Collections.Generic;
 

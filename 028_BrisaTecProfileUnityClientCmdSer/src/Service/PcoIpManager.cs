@@ -1,4 +1,6 @@
 using BrisaTec.ProfileUnity.Client.CmdService.Model;
+using EventType = BrisaTec.ProfileUnity.Client.Common.CmdService.EventType;
+using JobType = BrisaTec.ProfileUnity.Client.Common.CmdService.JobType;
 using BrisaTec.ProfileUnity.Client.Common.Services.ClientService;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;

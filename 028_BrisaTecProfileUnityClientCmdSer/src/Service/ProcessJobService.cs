@@ -1,5 +1,7 @@
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using BrisaTec.ProfileUnity.Client.CmdService.Framework;
 using BrisaTec.ProfileUnity.Client.CmdService.Model;
+using CommandLineJob = BrisaTec.ProfileUnity.Client.CmdService.Model.CommandLineJob;
 using System;
 using System.Collections.Generic;
 using System.Linq;

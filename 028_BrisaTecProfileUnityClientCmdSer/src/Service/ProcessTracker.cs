@@ -1,3 +1,4 @@
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +7,6 @@ using BrisaTec.ProfileUnity.Client.CmdService.Service;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.CmdService.Framework;
 using BrisaTec.ProfileUnity.Client.Framework.Diagnostic;
-using BrisaTec.ProfileUnity.Client.Framework.Extensions;
 
 namespace BrisaTec.ProfileUnity.Client.CmdService.Service
 {

@@ -9,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Io
     /// A FolderWatcher whose FolderChanged is raised once the folder has been quiet for the delay:
     /// a burst of writes gives one event.
     /// </summary>
-    public class FolderWatcherWithDelay
+    public class FolderWatcherWithDelay : IDisposable
     {
         private readonly FolderWatcher _folderWatcher;
         private readonly int _delayInMs;
@@ -45,6 +45,14 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Io
         {
             _logManager?.WriteDebug("folder change seen, raising in " + _delayInMs + " ms unless another comes");
             _timer.Change(_delayInMs, Timeout.Infinite);
+        }
+
+        /// <summary>Stops watching and drops a pending event.</summary>
+        public void Dispose()
+        {
+            _folderWatcher.FolderChanged -= OnFolderChanged;
+            _folderChanged = null;
+            _timer.Dispose();
         }
 
         private void OnTimer(object state)

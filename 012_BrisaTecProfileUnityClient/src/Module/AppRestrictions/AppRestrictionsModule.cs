@@ -16,6 +16,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Model;
 
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
 {
@@ -111,7 +112,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
         protected virtual void ProcessLogon(IList<ApplicationRestriction> appRestrictions)
         {
             // The body is empty, so at logon this step only goes through the error handler.
-            _moduleErrorHandler.Handle(Model.Module.AppRestriction, () =>
+            _moduleErrorHandler.Handle(Model.Module.AppRestrictions, () =>
             {
             });
         }
@@ -131,7 +132,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
             {
                 // Each application is wrapped on its own, so a failure cloaking one does not stop
                 // the rest.
-                _moduleErrorHandler.Handle(Model.Module.AppRestriction, () =>
+                _moduleErrorHandler.Handle(Model.Module.AppRestrictions, () =>
                 {
                     ProcessLogonHideApplication(appRestriction);
                 });
@@ -172,7 +173,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
         [Log(Level = MessageLevel.Info)]
         protected virtual void ProcessLogoff()
         {
-            _moduleErrorHandler.Handle(Model.Module.AppRestriction, () =>
+            _moduleErrorHandler.Handle(Model.Module.AppRestrictions, () =>
             {
                 var polFile = BuildPolFileNameAndPath();
                 if (File.Exists(polFile))
@@ -194,14 +195,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
             }
             foreach (var appRestriction in filteredApplicationRestrictions)
             {
-                _moduleErrorHandler.Handle(Model.Module.AppRestriction, () =>
+                _moduleErrorHandler.Handle(Model.Module.AppRestrictions, () =>
                 {
                     ProcessLogoffHideApplication(appRestriction);
                 });
             }
             // This runs after the per-application decloaks and even if some of them failed, so
             // anything left in the session, such as cloaked shortcuts, is still released.
-            _moduleErrorHandler.Handle(Model.Module.AppRestriction, () =>
+            _moduleErrorHandler.Handle(Model.Module.AppRestrictions, () =>
             {
                 var sessionId = Process.GetCurrentProcess().SessionId;
                 DecloakSession(sessionId);
@@ -341,15 +342,15 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppRestrictions
         {
             return new List<ApplicationRestriction>()
             {
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Signed, Value = "Renvetor Labs, Inc." },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Signed, Value = "Citrix Systems, Inc." },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Signed, Value = "VMware, Inc." },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Signed, Value = "Omnissa, LLC" },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Signed, Value = "Frame Platform, Inc." },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.StartsWith, Value = _computerInfo.EnvironmentSystemRoot },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Hash, Value = "decacebbb5855e69f70874836c69c90a4f589ea7b13772b90c90bd3c61da0edf" },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Hash, Value = "dc0493429fe28136fcb177a0e77c9875cbb3b0bff5f2f8eeba4df302e98cef76" },
-                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Whitelist, Match = PrivilegeElevationMatchType.Hash, Value = "561580b0be4b50c5ba00d992d615496131aa95faaa73e2b3e4269dc6c38e84f8" }
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Signed, Value = "Renvetor Labs, Inc." },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Signed, Value = "Citrix Systems, Inc." },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Signed, Value = "VMware, Inc." },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Signed, Value = "Omnissa, LLC" },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Signed, Value = "Frame Platform, Inc." },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.StartsWith, Value = _computerInfo.EnvironmentSystemRoot },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Hash, Value = "decacebbb5855e69f70874836c69c90a4f589ea7b13772b90c90bd3c61da0edf" },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Hash, Value = "dc0493429fe28136fcb177a0e77c9875cbb3b0bff5f2f8eeba4df302e98cef76" },
+                new ApplicationRestriction{ Action = PrivilegeElevationActionType.Allow, Match = PrivilegeElevationMatchType.Hash, Value = "561580b0be4b50c5ba00d992d615496131aa95faaa73e2b3e4269dc6c38e84f8" }
             };
         }
 

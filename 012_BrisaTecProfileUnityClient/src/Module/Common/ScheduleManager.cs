@@ -40,24 +40,24 @@ namespace BrisaTec.ProfileUnity.Client.Module.Common
             bool returnValue;
             switch (schedule)
             {
-                case ScheduleType.Always:
+                case ScheduleType.Everyday:
                     returnValue = true;
                     break;
 
-                case ScheduleType.WeekDay:
+                case ScheduleType.WeeklyOn:
                     // This relies on ScheduleDayOfWeekType's numeric values lining up with
                     // System.DayOfWeek (Sunday = 0).
                     returnValue = (int)nowDate.DayOfWeek == (int)dayOfWeek;
                     break;
 
-                case ScheduleType.MonthDay:
+                case ScheduleType.MonthlyOnDay:
                     var daysInMonth = new DateTime(nowDate.Year, nowDate.Month, DateTime.DaysInMonth(nowDate.Year, nowDate.Month));
                     // The Last option matches the final day of the current month, e.g. February 29
                     // in 2024 and February 28 in 2023.
-                    returnValue = nowDate.Day == (int)dayOfMonth || (dayOfMonth == ScheduleDayOfMonthType.Last && nowDate.Day == daysInMonth.Day);
+                    returnValue = nowDate.Day == (int)dayOfMonth || (dayOfMonth == ScheduleDayOfMonthType.LastDayOfMonth && nowDate.Day == daysInMonth.Day);
                     break;
 
-                case ScheduleType.Date:
+                case ScheduleType.SpecificDate:
                     // A null scheduleDateTime never equals a date, so a Date schedule without a
                     // date never runs.
                     returnValue = nowDate.Equals(scheduleDate);
@@ -89,19 +89,19 @@ namespace BrisaTec.ProfileUnity.Client.Module.Common
             bool returnValue;
             switch (frequency)
             {
-                case RunTimeFrequencyType.Always:
+                case RunTimeFrequencyType.EveryLogon:
                     returnValue = true;
                     break;
 
-                case RunTimeFrequencyType.Daily:
-                case RunTimeFrequencyType.DailyPerMachine:
+                case RunTimeFrequencyType.UserOncePerDay:
+                case RunTimeFrequencyType.ComputerOncePerDay:
                     // With no tracking file lastRunDate is null, so a Daily task runs. Otherwise
                     // it runs only when the recorded date is not today.
                     returnValue = !nowDate.Equals(lastRunDate);
                     break;
 
-                case RunTimeFrequencyType.Once:
-                case RunTimeFrequencyType.OncePerMachine:
+                case RunTimeFrequencyType.UserOneTime:
+                case RunTimeFrequencyType.ComputerOneTime:
                     // A Once task runs only when no readable date exists; a corrupt or unparsable
                     // tracking file therefore lets it run again.
                     returnValue = lastRunDate.Equals(null);
@@ -205,13 +205,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Common
             string fileName;
             switch (frequency)
             {
-                case RunTimeFrequencyType.DailyPerMachine:
-                case RunTimeFrequencyType.OncePerMachine:
+                case RunTimeFrequencyType.ComputerOncePerDay:
+                case RunTimeFrequencyType.ComputerOneTime:
                     fileName = _computerInfo.EnvironmentMachineName;
                     break;
 
-                case RunTimeFrequencyType.Daily:
-                case RunTimeFrequencyType.Once:
+                case RunTimeFrequencyType.UserOncePerDay:
+                case RunTimeFrequencyType.UserOneTime:
                     fileName = _computerInfo.EnvironmentUserName;
                     break;
 

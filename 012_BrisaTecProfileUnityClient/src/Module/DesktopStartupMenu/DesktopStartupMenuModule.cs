@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
 {
@@ -51,7 +52,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
         /// Does nothing unless at least one entry's filter passes; each entry is then checked again
         /// on its own, so filters run twice.
         /// </summary>
-        public virtual void Logon(IList<Model.DesktopStartMenu> options)
+        public virtual void Logon(IList<Client.Common.Model.DesktopStartMenu> options)
         {
             if (ShouldLogonBePerformed(options))
             {
@@ -59,7 +60,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
             }
         }
 
-        private bool ShouldLogonBePerformed(IEnumerable<Model.DesktopStartMenu> options)
+        private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.DesktopStartMenu> options)
         {
             // Any stops at the first passing filter. An empty list returns false, so nothing is
             // logged or written.
@@ -70,7 +71,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
         /// Main processing method for DesktopStartMenu module
         /// </summary>
         [Log(Level = MessageLevel.Info)]
-        protected virtual void ProcessLogon(IList<Model.DesktopStartMenu> options)
+        protected virtual void ProcessLogon(IList<Client.Common.Model.DesktopStartMenu> options)
         {
             _logManager.WriteInfo("DesktopStartMenuModule.ProcessLogon start");
             // Entries run in list order and each writes the same keys, so a later enabled or
@@ -86,7 +87,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
         }
 
         [Log(Args = true)]
-        protected virtual void ProcessLogon(Model.DesktopStartMenu option)
+        protected virtual void ProcessLogon(Client.Common.Model.DesktopStartMenu option)
         {
             // The filter is re-evaluated here because the outer check only shows that some entry
             // passed, not this one.
@@ -99,7 +100,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
             this.ProcessDesktopStartupOptions(option);
         }
 
-        private void ProcessDesktopStartupOptions(Model.DesktopStartMenu option)
+        private void ProcessDesktopStartupOptions(Client.Common.Model.DesktopStartMenu option)
         {
             // A state other than Enable or Disable writes nothing.
             if(option.State == DesktopStartMenuState.Enable)

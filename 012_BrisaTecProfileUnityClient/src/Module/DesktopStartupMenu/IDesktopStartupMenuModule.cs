@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
 {
@@ -32,6 +33,6 @@ namespace BrisaTec.ProfileUnity.Client.Module.DesktopStartupMenu
         /// <summary>
         /// Entries are applied in list order, and later matching entries win.
         /// </summary>
-        void Logon(IList<BrisaTec.ProfileUnity.Client.Model.DesktopStartMenu> _options);
+        void Logon(IList<BrisaTec.ProfileUnity.Client.Common.Model.DesktopStartMenu> _options);
     }
 }

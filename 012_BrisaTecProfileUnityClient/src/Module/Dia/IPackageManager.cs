@@ -1,6 +1,6 @@
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Infrastructure;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using System.Collections.Generic;
 using System.Security.Principal;
 

@@ -11,6 +11,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using Ninject;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Dia

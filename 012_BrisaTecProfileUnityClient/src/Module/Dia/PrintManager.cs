@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Dia {
     /// <summary>

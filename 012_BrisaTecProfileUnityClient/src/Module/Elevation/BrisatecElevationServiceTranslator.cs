@@ -25,11 +25,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             foreach (var privilegeElevation in privilegeElevations)
             {
                 List<BrisatecElevationServicePolicyItemXml> list;
-                if (privilegeElevation.Action == PrivilegeElevationActionType.White)
+                if (privilegeElevation.Action == PrivilegeElevationActionType.Allow)
                 {
                     list = xml.Policy.WhiteList;
                 }
-                else if (privilegeElevation.Action == PrivilegeElevationActionType.Black)
+                else if (privilegeElevation.Action == PrivilegeElevationActionType.Deny)
                 {
                     list = xml.Policy.BlackList;
                 }
@@ -58,7 +58,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             {
                 var privilegeElevation = new PrivilegeElevation();
                 list.Add(privilegeElevation);
-                privilegeElevation.Action = PrivilegeElevationActionType.White;
+                privilegeElevation.Action = PrivilegeElevationActionType.Allow;
                 TranslateFromXml(brisatecElevationServicePolicyItemXml, privilegeElevation);
             }
 
@@ -66,7 +66,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             {
                 var privilegeElevation = new PrivilegeElevation();
                 list.Add(privilegeElevation);
-                privilegeElevation.Action = PrivilegeElevationActionType.Black;
+                privilegeElevation.Action = PrivilegeElevationActionType.Deny;
                 TranslateFromXml(brisatecElevationServicePolicyItemXml, privilegeElevation);
             }
 
@@ -96,7 +96,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             {
                 brisatecElevationServicePolicyItemXml.EndsWith = escapedValue;
             }
-            else if (privilegeElevation.Match == PrivilegeElevationMatchType.Equal)
+            else if (privilegeElevation.Match == PrivilegeElevationMatchType.Equals)
             {
                 // Equal, Hash and Signed values are matched literally, so they skip escaping.
                 brisatecElevationServicePolicyItemXml.Equal = privilegeElevation.Value;
@@ -139,7 +139,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             }
             else if (!string.IsNullOrEmpty(brisatecElevationServicePolicyItemXml.Equal))
             {
-                privilegeElevation.Match = PrivilegeElevationMatchType.Equal;
+                privilegeElevation.Match = PrivilegeElevationMatchType.Equals;
                 privilegeElevation.Value = brisatecElevationServicePolicyItemXml.Equal;
             }
             else if (!string.IsNullOrEmpty(brisatecElevationServicePolicyItemXml.Hash))

@@ -67,12 +67,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             return privilegeElevations.Count() > 0;
         }
 
-        [Log(Level = MessageLevel.Developer)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLogon(IList<PrivilegeElevation> privilegeElevations)
         {
             _logManager.WriteInfo("ElevationModule.ProcessLogon start");
 
-            _moduleErrorHandler.Handle(Model.Module.Elevation, () =>
+            _moduleErrorHandler.Handle(Model.Module.PrivilegeElevation, () =>
             {
                 var privilegeElevations2 = new List<PrivilegeElevation>();
                 foreach (var item in privilegeElevations)
@@ -127,12 +127,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
             _logManager.WriteInfo("ElevationModule.ProcessLogon end");
         }
 
-        [Log(Level = MessageLevel.Developer)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLogoff(IList<PrivilegeElevation> privilegeElevations)
         {
             _logManager.WriteInfo("ElevationModule.ProcessLogoff start");
 
-            _moduleErrorHandler.Handle(Model.Module.Elevation, () =>
+            _moduleErrorHandler.Handle(Model.Module.PrivilegeElevation, () =>
             {
                 // Repeats the caller's check so this method also holds when called directly.
                 if (privilegeElevations.Count == 0)

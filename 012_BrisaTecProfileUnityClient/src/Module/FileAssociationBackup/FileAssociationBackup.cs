@@ -6,10 +6,11 @@ using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell.Commands.Script;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Threading;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Module.Common;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.FileAssociationBackup
 {

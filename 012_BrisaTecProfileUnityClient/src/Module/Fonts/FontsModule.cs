@@ -92,7 +92,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 			return retainUserInstalledFonts || retainSystemInstalledFonts;
 		}
 
-		[Log(Level = MessageLevel.Informational)]
+		[Log(Level = MessageLevel.Info)]
 		protected virtual void ProcessLogon(bool retainUserInstalledFonts, bool retainSystemInstalledFonts)
 		{
 			// Machine fonts are processed before user fonts; the two levels share the ini file
@@ -120,7 +120,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 			}
 		}
 
-		[Log(Level = MessageLevel.Informational)]
+		[Log(Level = MessageLevel.Info)]
 		protected virtual void ProcessLogoff(bool retainUserInstalledFonts, bool retainSystemInstalledFonts)
 		{
 			if (retainSystemInstalledFonts)

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Path = System.IO.Path;
 using LegacyInventory = BrisaTec.ProfileUnity.Client.Common.Model.Inventory;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Inventory
@@ -116,7 +117,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Inventory
             return inventories.Any(x => _filterModule.Process(x.Filter));
         }
 
-        [Log(MessageLevel.Info)]
+        [Log(Level = MessageLevel.Info)]
         protected virtual void ProcessLogon(IList<LegacyInventory> inventories)
         {
             foreach (var inv in inventories)
@@ -144,7 +145,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Inventory
             Populate(obj);
 
             // write to the upload path or a local temp file
-            var directory = inventory.Action == InventoryActionType.File
+            var directory = inventory.Action == InventoryActionType.XmlFile
                 ? inventory.UploadPath
                 : Path.GetTempPath();
 
@@ -161,7 +162,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Inventory
             new LegacyInventoryXmlSerializer().Serialize(obj, xmlFilePath);
 
             // http upload
-            if (inventory.Action == InventoryActionType.Server)
+            if (inventory.Action == InventoryActionType.ReportingServer)
             {
                 var url = inventory.ServerUrl;
                 // Strips one trailing slash before the base URL is handed to RestClient with the

@@ -5,6 +5,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Model;
+using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Module.Ini;
 using Microsoft.Win32;
 using System;
@@ -14,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Path = System.IO.Path;
 using ILogger = BrisaTec.ProfileUnity.Client.Framework.Logging.ILogManager;
 
 namespace BrisaTec.ProfileUnity.Client.Module.MAPIProfiles

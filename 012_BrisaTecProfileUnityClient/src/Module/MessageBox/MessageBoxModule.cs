@@ -71,13 +71,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.MessageBox
 			return messageBoxes.Any(x => _filterModule.Process(x.Filter));
 		}
 
-		[Log(Level = MessageLevel.Verbose)]
+		[Log(Level = MessageLevel.Debug)]
 		protected virtual void ProcessLogon(IList<MessageBoxModel> messageBoxes)
 		{
 			// The error handler wraps each box, so one failing box does not stop the boxes after
 			// it.
 			foreach (MessageBoxModel box in messageBoxes)
-				_moduleErrorHandler.Handle(ModuleType.MessageBox,
+				_moduleErrorHandler.Handle(ModuleType.MessageBoxes,
 					() => { ProcessLogon(box); });
 		}
 
@@ -126,7 +126,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.MessageBox
 				// With Always there is no tracking record, so the box appears at every logon where
 				// the schedule allows it. Other frequencies record this run so FrequencySaysRun
 				// can later suppress repeats.
-				if (messageBox.Frequency != RunTimeFrequencyType.Always)
+				if (messageBox.Frequency != RunTimeFrequencyType.EveryLogon)
 					_scheduleManager.WriteTrackingFile(messageBox.Frequency, messageBox.TrackingPath, messageBox.Uid,
 						nowDateTime);
 			}

@@ -26,7 +26,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.MessageBox
 				case MessageBoxStyleType.Error:
 					messageBoxIcon = MessageBoxIcon.Error;
 					break;
-				case MessageBoxStyleType.Information:
+				case MessageBoxStyleType.Informational:
 					messageBoxIcon = MessageBoxIcon.Information;
 					break;
 				case MessageBoxStyleType.Warning:

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
-using Windows.Management.Deployment.Preview;
 
 namespace BrisaTec.ProfileUnity.Client.Module.MsixModule
 {

@@ -181,7 +181,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.MsixModule
         this._cimExeCommand.Mount(vhdPath, volumeGuid, mountPath);
       }
       else
-        this._vhdExeCommand.Mount(vhdPath, mountPath, asCurUser: true);
+        this._vhdExeCommand.Mount(vhdPath, mountPath);
     }
 
     [Log(Args = true)]
@@ -193,7 +193,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.MsixModule
         this._cimExeCommand.Unmount(vhdPath, volumeGuid);
       }
       else
-        this._vhdExeCommand.Unmount(vhdPath);
+        this._vhdExeCommand.Unmount(vhdPath, false);
     }
 
     [Log(Args = true)]

@@ -66,7 +66,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.OfficeFileLocations
 			return fileLocationOptions.Any(x => _filterModule.Process(x.Filter));
 		}
 
-		[Log(Level = MessageLevel.Verbose)]
+		[Log(Level = MessageLevel.Debug)]
 		protected virtual void ProcessLogon(IList<OfficeFileLocation> fileLocationOptions)
 		{
 			_logManager.WriteInfo("IOfficeFileLocationsModule.ProcessLogon start");
@@ -78,7 +78,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.OfficeFileLocations
 			{
 				OfficeFileLocation fileLocationOption = fileLocationOptions[c];
 
-				_moduleErrorHandler.Handle(ModuleType.OfficeFileLocation, () => { ProcessLogon(fileLocationOption); });
+				_moduleErrorHandler.Handle(ModuleType.OfficeFileLocations, () => { ProcessLogon(fileLocationOption); });
 			}
 
 			_logManager.WriteInfo("IOfficeFileLocationsModule.ProcessLogon end");

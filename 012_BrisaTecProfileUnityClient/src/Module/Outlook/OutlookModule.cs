@@ -1,6 +1,5 @@
 namespace BrisaTec.ProfileUnity.Client.Module.Outlook
 {
-    using Client.Common.Infrastructure;
     using Client.Common.Model;
 
     using BrisaTec.ProfileUnity.Client.Framework.Logging;
@@ -79,7 +78,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                 Outlook fileLocationOption = outlookOptions[ctr];
                 // Each entry gets its own Handle call, tagged with the Outlook module, so entries
                 // are dispatched one at a time, not as a batch.
-                this._moduleErrorHandler.Handle(Client.Model.Module.OUTLOOK, () => this.ProcessLogon(fileLocationOption));
+                this._moduleErrorHandler.Handle(Client.Model.Module.Outlook, () => this.ProcessLogon(fileLocationOption));
             }
 
             this._logManager.WriteInfo(nameof(IOutlookModule) + "." + nameof(this.ProcessLogon) + " end");
@@ -140,27 +139,27 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         // passed on so the current day can decide the byte.
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this.modify_mapi_profile_Binary(
                                     "0a0d020000000000c000000000000046",
                                     "000b0115",
                                     new byte[] { 0x04 },
                                     RegistryValueKind.Binary);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this.modify_mapi_profile_Binary(
                                     "0a0d020000000000c000000000000046",
                                     "000b0115",
                                     new byte[] { 0x00 },
                                     RegistryValueKind.Binary);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 // The weekday value is passed through unchanged.
                                 // EmptyDeletedItemsFolder89 picks the byte to write from today's
                                 // weekday.
@@ -221,7 +220,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version8: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\8.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -229,7 +228,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\8.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -269,7 +268,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                 {
                                     switch (outlookOption.MessageFormat)
                                     {
-                                        case OutlookMessageFormatType.Plain:
+                                        case OutlookMessageFormatType.PlainText:
                                             this._regManager.SetValue(
                                                 @"HKEY_CURRENT_USER\Software\Microsoft\Office\8.0\Outlook\Options\Mail",
                                                 @"EditorPreference",
@@ -465,27 +464,27 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version9: EmptyDeleted");
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this.modify_mapi_profile_Binary(
                                     "0a0d020000000000c000000000000046",
                                     "000b0115",
                                     new byte[] { 0x04 },
                                     RegistryValueKind.Binary);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this.modify_mapi_profile_Binary(
                                     "0a0d020000000000c000000000000046",
                                     "000b0115",
                                     new byte[] { 0x00 },
                                     RegistryValueKind.Binary);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 this.EmptyDeletedItemsFolder89(outlookOption.EmptyDeleted);
                                 break;
                         }
@@ -582,7 +581,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version9: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 editorPreferenceValue = 0x00020000U | Convert.ToUInt32(flatPart);
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\9.0\Outlook\Options\Mail",
@@ -595,7 +594,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                             // clear bit 0 to low bits 2, not 0. Example: flatPart 0 gives
                             // 0x0003_0002 and flatPart 1 gives 0x0003_0001. flatPart can only be 0
                             // or 1, so one of the two assignments always runs.
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 if (flatPart == 0)
                                 {
                                     editorPreferenceValue = 0x0003_0002U;
@@ -830,7 +829,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         // version's Preferences key, no longer a value in each mail profile.
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\10.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -838,7 +837,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\10.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -846,13 +845,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 // Weekday values are checked by EmptyDeletedItemsFolder10 against
                                 // the current day at logon.
                                 this.EmptyDeletedItemsFolder10(outlookOption.EmptyDeleted);
@@ -964,7 +963,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version10: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 editorPreferenceValue = 0x00020000U | Convert.ToUInt32(flatPart);
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\10.0\Outlook\Options\Mail",
@@ -973,7 +972,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 // Same Rtf mapping as version 9: bit 0 clear gives 0x0003_0002 and
                                 // bit 0 set gives 0x0003_0001.
                                 if (flatPart == 0)
@@ -1216,7 +1215,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version11: EmptyDeleted");
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\11.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1224,7 +1223,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\11.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1232,13 +1231,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 this.EmptyDeletedItemsFolder11(outlookOption.EmptyDeleted);
                                 break;
                         }
@@ -1340,7 +1339,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version11: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 editorPreferenceValue = 0x00020000U | Convert.ToUInt32(flatPart);
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\11.0\Outlook\Options\Mail",
@@ -1349,7 +1348,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 if (flatPart == 0)
                                 {
                                     editorPreferenceValue = 0x0003_0002U;
@@ -1591,7 +1590,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version12: EmptyDeleted");
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\12.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1599,7 +1598,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\12.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1607,13 +1606,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 this.EmptyDeletedItemsFolder12(outlookOption.EmptyDeleted);
                                 break;
                         }
@@ -1695,7 +1694,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version12: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\12.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -1703,7 +1702,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\12.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -1865,7 +1864,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version14: EmptyDeleted");
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\14.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1873,7 +1872,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\14.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -1881,13 +1880,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 this.EmptyDeletedItemsFolder14(outlookOption.EmptyDeleted);
                                 break;
                         }
@@ -1965,7 +1964,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version14: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\14.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -1973,7 +1972,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\14.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -2135,7 +2134,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version15: EmptyDeleted");
                         switch (outlookOption.EmptyDeleted)
                         {
-                            case OutlookDeleteRuleType.Disable:
+                            case OutlookDeleteRuleType.Never:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\15.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -2143,7 +2142,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Enable:
+                            case OutlookDeleteRuleType.Always:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\15.0\Outlook\Preferences",
                                     @"EmptyTrash",
@@ -2151,13 +2150,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookDeleteRuleType.Mon:
-                            case OutlookDeleteRuleType.Tue:
-                            case OutlookDeleteRuleType.Wed:
-                            case OutlookDeleteRuleType.Thu:
-                            case OutlookDeleteRuleType.Fri:
-                            case OutlookDeleteRuleType.Sat:
-                            case OutlookDeleteRuleType.Sun:
+                            case OutlookDeleteRuleType.OnMonday:
+                            case OutlookDeleteRuleType.OnTuesday:
+                            case OutlookDeleteRuleType.OnWednesday:
+                            case OutlookDeleteRuleType.OnThursday:
+                            case OutlookDeleteRuleType.OnFriday:
+                            case OutlookDeleteRuleType.OnSaturday:
+                            case OutlookDeleteRuleType.OnSunday:
                                 this.EmptyDeletedItemsFolder15(outlookOption.EmptyDeleted);
                                 break;
                         }
@@ -2235,7 +2234,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                         this._logManager.WriteDebug("Setting Value_Version15: MessageFormat");
                         switch (outlookOption.MessageFormat)
                         {
-                            case OutlookMessageFormatType.Plain:
+                            case OutlookMessageFormatType.PlainText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\15.0\Outlook\Options\Mail",
                                     @"EditorPreference",
@@ -2243,7 +2242,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                                     RegistryValueKind.DWord,
                                     RegistryView.Default);
                                 break;
-                            case OutlookMessageFormatType.Rtf:
+                            case OutlookMessageFormatType.RichText:
                                 this._regManager.SetValue(
                                     @"HKEY_CURRENT_USER\Software\Microsoft\Office\15.0\Outlook\Options\Mail",
                                     @"EditorPreference",

@@ -1,5 +1,4 @@
 using BrisaTec.ProfileUnity.Client.Common.Model;
-using BrisaTec.ProfileUnity.Client.Module.Portability.V2.Sync;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability
 {
@@ -65,6 +64,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
         /// Skips making a file archive when there is nothing to put in it.
         /// </summary>
         bool PortabilitySkipFileArchiveCreationIfEmpty { get; }
+        bool SuppressErrors { get; }
         System.Diagnostics.ProcessPriorityClass BoostProcessPriority_InitialLogon { get; }
         /// <summary>
         /// Priority used while the compression tool runs.

@@ -9,6 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
     [Flags]
     public enum PortabilityFileVersion
     {
+        None = 0,
         V2 = 0b1,
         V3 = 0b10,
     }

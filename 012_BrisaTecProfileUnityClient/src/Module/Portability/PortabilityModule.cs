@@ -7,17 +7,10 @@ using BrisaTec.ProfileUnity.Client.Module.Portability.V2;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using System;
-using BrisaTec.Framework.DotNet;
-using BrisaTec.ProfileUnity.Client.Common.Extensions;
-using BrisaTec.ProfileUnity.Client.Common.Hardening;
-using BrisaTec.ProfileUnity.Client.Common.Model.Shims;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Extensions;
-using BrisaTec.ProfileUnity.Client.Framework.Module;
 using ILogManager = BrisaTec.ProfileUnity.Client.Framework.Logging.ILogManager;
 using LogAttribute = BrisaTec.ProfileUnity.Client.Framework.Logging.LogAttribute;
 using ClientModule = BrisaTec.ProfileUnity.Client.Model.Module;
 using BrisaTec.Sys.Io.Cloud;
-using BrisaTec.ProfileUnity.Client.Common.IO;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability
 {
@@ -75,7 +68,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
         public bool Logon(Configuration configuration, bool performMappedDriveRefresh,
             bool performDesktopRefresh, string ini)
         {
-            _moduleErrorHandler.Handle(ClientModule.Portability, () =>
+            _moduleErrorHandler.Handle(ClientModule.PortabilitySettings, () =>
             {
                 // Clears any failure marker left from an earlier session, so that a stale marker
                 // cannot make logoff skip the save.
@@ -129,7 +122,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
         public virtual bool PostLogon(Configuration configuration, bool performMappedDriveRefresh,
             bool performDesktopRefresh)
         {
-            _moduleErrorHandler.Handle(ClientModule.Portability, () =>
+            _moduleErrorHandler.Handle(ClientModule.PortabilitySettings, () =>
             {
                 try
                 {
@@ -173,7 +166,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
         /// </summary>
         public void Logoff(Configuration configuration)
         {
-            _moduleErrorHandler.Handle(ClientModule.Portability, () =>
+            _moduleErrorHandler.Handle(ClientModule.PortabilitySettings, () =>
             {
                 try
                 {
@@ -219,9 +212,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
             
             switch (_settingsManager.PortabilityFormat)
             {
-                case PortabilityFormat.Classic:
+                case PortabilityFormat.V2:
                     return _portabilityModuleV2;
-                case PortabilityFormat.Standard:
+                case PortabilityFormat.V3:
                 case PortabilityFormat.Extra:
                     return _portabilityModuleV3;
                 default:

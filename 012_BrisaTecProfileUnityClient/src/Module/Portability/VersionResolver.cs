@@ -1,7 +1,5 @@
-using BrisaTec.Framework.DotNet;
 using BrisaTec.ProfileUnity.Client.Common;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
-using BrisaTec.ProfileUnity.Client.Common.IO;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.Sys.Io.Cloud;

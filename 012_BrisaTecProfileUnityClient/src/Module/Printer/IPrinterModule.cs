@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Printer
 {
@@ -10,8 +9,8 @@ namespace BrisaTec.ProfileUnity.Client.Module.Printer
     /// </summary>
     interface IPrinterModule
     {
-        void Logon(IList<Common.Model.Printer> printers, bool optionRestartSpooler, bool optionReinstallPrinters, string ini);
-        void PostLogon(IList<Common.Model.Printer> printers, bool optionRestartSpooler, bool optionReinstallPrinters, string ini);
+        void Logon(IList<Client.Common.Model.Printer> printers, bool optionRestartSpooler, bool optionReinstallPrinters, string ini);
+        void PostLogon(IList<Client.Common.Model.Printer> printers, bool optionRestartSpooler, bool optionReinstallPrinters, string ini);
         /// <summary>
         /// Refresh takes no printer list, so it works only on printers already mapped.
         /// </summary>

@@ -1,8 +1,6 @@
 using BrisaTec.ProfileUnity.Client.Framework;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Common.Model;
-using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
-using BrisaTec.ProfileUnity.Client.Framework.Convert;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Printer
 {

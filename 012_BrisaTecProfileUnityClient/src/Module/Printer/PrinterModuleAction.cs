@@ -107,7 +107,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Printer
                         _logManager.WriteDebug("exporting HKEY_CURRENT_USER\\Printers\\Connections");
                         var regConnectionsHash = "";
                         _registryFileManager.Export("HKEY_CURRENT_USER\\Printers\\Connections", regConnectionsStream,
-                            Format.Native, out regConnectionsHash);
+                            Format.Lbr, out regConnectionsHash);
                         _logManager.WriteDebug("   regConnectionsHash = " + regConnectionsHash);
                     }
 
@@ -121,7 +121,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Printer
                         _logManager.WriteDebug("exporting HKEY_CURRENT_USER\\Printers\\Settings");
                         var regSettingsHash = "";
                         _registryFileManager.Export("HKEY_CURRENT_USER\\Printers\\Settings", regSettingsStream,
-                            Format.Native, out regSettingsHash);
+                            Format.Lbr, out regSettingsHash);
                         _logManager.WriteDebug("   regSettingsHash = " + regSettingsHash);
                     }
 
@@ -135,7 +135,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Printer
                         _logManager.WriteDebug("exporting HKEY_CURRENT_USER\\Software\\RICOH");
                         var regRicohHash = "";
                         _registryFileManager.Export("HKEY_CURRENT_USER\\Software\\RICOH", regRicohStream,
-                            Format.Native, out regRicohHash);
+                            Format.Lbr, out regRicohHash);
                         _logManager.WriteDebug("   regRicohHash = " + regRicohHash);
                     }
 

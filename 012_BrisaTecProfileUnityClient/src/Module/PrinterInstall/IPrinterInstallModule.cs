@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
 
 namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
 {
@@ -10,6 +9,6 @@ namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
     /// </summary>
     internal interface IPrinterInstallModule
     {
-        void Logon(IEnumerable<Common.Model.PrinterInstall> printerInstalls);
+        void Logon(IEnumerable<Client.Common.Model.PrinterInstall> printerInstalls);
     }
 }

@@ -7,7 +7,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
         /// <summary>
         /// Returns false when the install fails.
         /// </summary>
-        bool InstallPrinters(Common.Model.PrinterInstall printerInstalls);
+        bool InstallPrinters(Client.Common.Model.PrinterInstall printerInstalls);
         string Help();
     }
 }

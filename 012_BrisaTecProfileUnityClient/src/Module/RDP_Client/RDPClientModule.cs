@@ -7,6 +7,7 @@ using BrisaTec.ProfileUnity.Client;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Model;
+using Path = System.IO.Path;
 
 
 namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
@@ -35,7 +36,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             _settingsManager = settingsManager;
         }
 
-        public virtual void Logon(IList<Common.Model.RdpClient> rdps)
+        public virtual void Logon(IList<Client.Common.Model.RdpClient> rdps)
         {
 
             // Skips everything, including the start and end log lines, when no entry passes its
@@ -46,7 +47,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             }
         }
 
-        private bool ShouldLogonBePerformed(IEnumerable<Common.Model.RdpClient> rdps)
+        private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.RdpClient> rdps)
         {
             // Any() stops at the first entry whose filter passes, so later filters are not
             // evaluated here.
@@ -54,7 +55,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
         }
 
         [Log(Level = MessageLevel.Debug)]
-        protected virtual void ProcessLogon(IList<Common.Model.RdpClient> rdps) 
+        protected virtual void ProcessLogon(IList<Client.Common.Model.RdpClient> rdps) 
         {
             _logManager.WriteInfo("IRDPClientModule.ProcessLogon start");
             for (int i = 0; i < rdps.Count; i++)
@@ -68,7 +69,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
         }
 
         [Log(Args = true)]
-        protected virtual void ProcessLogon(Common.Model.RdpClient rdp)
+        protected virtual void ProcessLogon(Client.Common.Model.RdpClient rdp)
         {
             // Filters are evaluated a second time per entry, so an entry that fails its filter is
             // skipped while the others still run.
@@ -87,25 +88,25 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // the Quick Launch subpath appended below. An unlisted location leaves the name empty.
             switch (rdp.Location)
             {
-                case RdpLocationType.Desktop:
+                case RdpLocationType.UserDesktop:
                     sRegName = "Desktop";
                     break;
-                case RdpLocationType.Favorites:
+                case RdpLocationType.UserFavorites:
                     sRegName = "Favorites";
                     break;
-                case RdpLocationType.StartMenu:
+                case RdpLocationType.UserStartMenu:
                     sRegName = "Start Menu";
                     break;
-                case RdpLocationType.Programs:
+                case RdpLocationType.UserProgramsGroup:
                     sRegName = "Programs";
                     break;
-                case RdpLocationType.Startup:
+                case RdpLocationType.UserStartupGroup:
                     sRegName = "Startup";
                     break;
-                case RdpLocationType.SendTo:
+                case RdpLocationType.UserSendTo:
                     sRegName = "SendTo";
                     break;
-                case RdpLocationType.QuickLaunch:
+                case RdpLocationType.UserQuickLaunchBar:
                     sRegName = "AppData";
                     break;
             }
@@ -128,7 +129,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // expanded pass through unchanged.
             sRegValue = Environment.ExpandEnvironmentVariables(sRegValue);
 
-            if (rdp.Location == RdpLocationType.QuickLaunch)
+            if (rdp.Location == RdpLocationType.UserQuickLaunchBar)
             {
                 sRegValue += "\\Microsoft\\Internet Explorer\\Quick Launch";
                 _logManager.WriteDebug("Location QuickLaunch: "+sRegValue);
@@ -199,7 +200,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
         /// Builds the file as key:type:value lines, where i marks an integer and s a string. An
         /// enum value with no matching case writes no line for that key.
         /// </summary>
-        private void CreateRDPFile(string filePath, Common.Model.RdpClient rdp)
+        private void CreateRDPFile(string filePath, Client.Common.Model.RdpClient rdp)
         {
 
             var sb = new StringBuilder();
@@ -208,35 +209,35 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // Window Size
             switch (rdp.DesktopSize)
             {
-                case RdpDesktopSizeType.W640xH480:
+                case RdpDesktopSizeType.D640X480:
                     sb.AppendLine("screen mode id:i:1");
                     sb.AppendLine("desktopwidth:i:640");
                     sb.AppendLine("desktopheight:i:480");
                     break;
-                case RdpDesktopSizeType.W800xH600:
+                case RdpDesktopSizeType.D800X600:
                     sb.AppendLine("screen mode id:i:1");
                     sb.AppendLine("desktopwidth:i:800");
                     sb.AppendLine("desktopheight:i:600");
                     break;
-                case RdpDesktopSizeType.W1024xH768:
+                case RdpDesktopSizeType.D1024X768:
                     sb.AppendLine("screen mode id:i:1");
                     sb.AppendLine("desktopwidth:i:1024");
                     sb.AppendLine("desktopheight:i:768");
                     break;
-                case RdpDesktopSizeType.W1280xH1024:
+                case RdpDesktopSizeType.D1280X1024:
                     sb.AppendLine("screen mode id:i:1");
                     sb.AppendLine("desktopwidth:i:1280");
                     sb.AppendLine("desktopheight:i:1024");
                     break;
-                case RdpDesktopSizeType.W1600xH1200:
+                case RdpDesktopSizeType.D1600X1200:
                     sb.AppendLine("screen mode id:i:1");
                     sb.AppendLine("desktopwidth:i:1600");
                     sb.AppendLine("desktopheight:i:1200");
                     break;
-                case RdpDesktopSizeType.Fullscan:
+                case RdpDesktopSizeType.FullScreen:
                 // Full-screen modes use screen mode id 2. The width and height lines are still
                 // written with 640x480.
-                case RdpDesktopSizeType.de_Personalize:
+                case RdpDesktopSizeType.D80Percent:
                     // Must do 640x480 otherwise not full screen
                     sb.AppendLine("screen mode id:i:2");
                     sb.AppendLine("desktopwidth:i:640");
@@ -247,19 +248,19 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // Color Depth
             switch (rdp.ColorDepth)
             {
-                case RdpColorDepthType.F256_colors:
+                case RdpColorDepthType.D256Colors:
                     sb.AppendLine("session bpp:i:8");
                     break;
-                case RdpColorDepthType.F15_bit:
+                case RdpColorDepthType.D15Bit:
                     sb.AppendLine("session bpp:i:15");
                     break;
-                case RdpColorDepthType.F16_bit:
+                case RdpColorDepthType.D16Bit:
                     sb.AppendLine("session bpp:i:16");
                     break;
-                case RdpColorDepthType.F24_bit:
+                case RdpColorDepthType.D24Bit:
                     sb.AppendLine("session bpp:i:24");
                     break;
-                case RdpColorDepthType.F32_bit:
+                case RdpColorDepthType.D32Bit:
                     sb.AppendLine("session bpp:i:32");
                     break;
             }
@@ -272,13 +273,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // Apply keyboard shortcuts
             switch (rdp.Keyboard)
             {
-                case RdpKeyboardType.F_On_the_local_computer:
+                case RdpKeyboardType.Local:
                     sb.AppendLine("keyboardhook:i:0");
                     break;
-                case RdpKeyboardType.F_On_the_remote_computer:
+                case RdpKeyboardType.Remote:
                     sb.AppendLine("keyboardhook:i:1");
                     break;
-                case RdpKeyboardType.De_In_full_screen_mode_only_2:
+                case RdpKeyboardType.FullScreenOnly:
                     sb.AppendLine("keyboardhook:i:2");
                     break;
             }
@@ -286,20 +287,20 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             // Set Sound To Come
             switch (rdp.Sound)
             {
-                case RdpSoundType.F_Bring_to_this_computer:
+                case RdpSoundType.Local:
                     sb.AppendLine("audiomode:i:0");
                     break;
-                case RdpSoundType.F_Bring_to_remote_computer:
+                case RdpSoundType.Remote:
                     sb.AppendLine("audiomode:i:2");
                     break;
-                case RdpSoundType.F_Do_not_play:
+                case RdpSoundType.DoNotPlay:
                     sb.AppendLine("audiomode:i:1");
                     break;
             }
 
             // Every redirection key is written explicitly as 1 or 0, so an unset flag yields 0
             // rather than an absent key.
-            if ((rdp.Resources & RdpResourceType.Drives) == RdpResourceType.Drives)
+            if ((rdp.Resources & RdpResourceFlag.DiskDrives) == RdpResourceFlag.DiskDrives)
             {
                 sb.AppendLine("redirectdrives:i:1");
             }
@@ -307,7 +308,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("redirectdrives:i:0");
             }
-            if ((rdp.Resources & RdpResourceType.LocalPrinters) == RdpResourceType.LocalPrinters)
+            if ((rdp.Resources & RdpResourceFlag.Printers) == RdpResourceFlag.Printers)
             {
                 sb.AppendLine("redirectprinters:i:1");
             }
@@ -315,7 +316,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("redirectprinters:i:0");
             }
-            if ((rdp.Resources & RdpResourceType.SerialPorts) == RdpResourceType.SerialPorts)
+            if ((rdp.Resources & RdpResourceFlag.SerialPorts) == RdpResourceFlag.SerialPorts)
             {
                 sb.AppendLine("redirectcomports:i:1");
             }
@@ -323,7 +324,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("redirectcomports:i:0");
             }
-            if ((rdp.Resources & RdpResourceType.SmartCards) == RdpResourceType.SmartCards)
+            if ((rdp.Resources & RdpResourceFlag.SmartCards) == RdpResourceFlag.SmartCards)
             {
                 sb.AppendLine("redirectsmartcards:i:1");
             }
@@ -331,7 +332,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("redirectsmartcards:i:0");
             }
-            if ((rdp.Resources & RdpResourceType.Clipboard) == RdpResourceType.Clipboard)
+            if ((rdp.Resources & RdpResourceFlag.Clipboard) == RdpResourceFlag.Clipboard)
             {
                 sb.AppendLine("redirectclipboard:i:1");
             }
@@ -340,7 +341,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                 sb.AppendLine("redirectclipboard:i:0");
             }
             // The asterisk redirects all devices. An empty value redirects none.
-            if ((rdp.Resources & RdpResourceType.AllUsb) == RdpResourceType.AllUsb)
+            if ((rdp.Resources & RdpResourceFlag.WeposDevices) == RdpResourceFlag.WeposDevices)
             {
                 sb.AppendLine("devicestoredirect:s:*");
             }
@@ -348,7 +349,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("devicestoredirect:s:");
             }
-            if ((rdp.Resources & RdpResourceType.Pnp) == RdpResourceType.Pnp)
+            if ((rdp.Resources & RdpResourceFlag.PlugAndPlayDevices) == RdpResourceFlag.PlugAndPlayDevices)
             {
                 sb.AppendLine("redirectposdevices:i:1");
             }
@@ -401,7 +402,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 // The modem profile writes no connection type or networkautodetect line, unlike
                 // every other profile.
-                case RdpBandwidthType.F_Modem:
+                case RdpBandwidthType.Modem28K:
 
                     sb.AppendLine("disable wallpaper:i:1");
                     sb.AppendLine("disable full window drag:i:1");
@@ -412,7 +413,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("allow desktop composition:i:0");
                     sb.AppendLine("allow font smoothing:i:0");
                     break;
-                case RdpBandwidthType.D_Persistent_bitmap_caching:
+                case RdpBandwidthType.Modem56K:
                     sb.AppendLine("connection type:i:1");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:1");
@@ -424,7 +425,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.E_ISDN__dual_Channel_:
+                case RdpBandwidthType.LowSpeedBroadband:
                     sb.AppendLine("connection type:i:2");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:1");
@@ -436,7 +437,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.Auto_Detect_default_:
+                case RdpBandwidthType.Lan:
                     sb.AppendLine("connection type:i:6");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:0");
@@ -448,7 +449,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.F_Broadband_1_5mbps_to_8mbps:
+                case RdpBandwidthType.Broadband:
                     sb.AppendLine("connection type:i:2");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:1");
@@ -460,7 +461,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.A_Detect_Automatically_by_Adaptive_Graphics:
+                case RdpBandwidthType.Satellite:
                     sb.AppendLine("connection type:i:3");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:1");
@@ -472,7 +473,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.C_High_Speed_Broadband_2mbps_to_10mbps:
+                case RdpBandwidthType.HighSpeedBroadband:
                     sb.AppendLine("connection type:i:4");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:1");
@@ -484,7 +485,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("disable cursor setting:i:0");
                     sb.AppendLine("bitmapcachepersistenable:i:1");
                     break;
-                case RdpBandwidthType.B_Satellite:
+                case RdpBandwidthType.Wan:
                     sb.AppendLine("connection type:i:5");
                     sb.AppendLine("networkautodetect:i:0");
                     sb.AppendLine("disable wallpaper:i:0");
@@ -500,26 +501,26 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
 
             switch (rdp.Authentication)
             {
-                case RdpAuthenticationType.F_Connect_and_do_not_warn_if_authentication_fails:
+                case RdpAuthenticationType.AlwaysConnect:
                     sb.AppendLine("authentication level:i:0");
                     break;
-                case RdpAuthenticationType.F_Warn_if_authentication_fails:
+                case RdpAuthenticationType.WarnOnAuthenticationFail:
                     sb.AppendLine("authentication level:i:1");
                     break;
-                case RdpAuthenticationType.F_Do_not_connect_if_authentication_fails:
+                case RdpAuthenticationType.DisconnectOnAuthenticationFail:
                     sb.AppendLine("authentication level:i:2");
                     break;
             }
 
             switch (rdp.Gateway)
             {
-                case RdpGatewayType.F_DoNotUse:
+                case RdpGatewayType.DoNotUseTsGateway:
                     sb.AppendLine("gatewayhostname:s:");
                     sb.AppendLine("gatewayusagemethod:i:0");
                     sb.AppendLine("gatewaycredentialssource:i:4");
                     sb.AppendLine("gatewayprofileusagemethod:i:0");
                     break;
-                case RdpGatewayType.F_Manually:
+                case RdpGatewayType.UseTsGateway:
                     sb.AppendLine("gatewayhostname:s:" + rdp.GatewayName);
                     // A usagemethod of 2 bypasses the gateway for local addresses, while 1 always
                     // uses it.
@@ -535,19 +536,19 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     // for a manual gateway.
                     switch (rdp.Logon)
                     {
-                        case RdpLogonType.F_Allow_the_use_difference_of_RD_Gateway_credentials:
+                        case RdpLogonType.SmartCard:
                             sb.AppendLine("gatewaycredentialssource:i:0");
                             break;
-                        case RdpLogonType.F_Allow_users_to_select_gateway_credentials:
+                        case RdpLogonType.AskLater:
                             sb.AppendLine("gatewaycredentialssource:i:1");
                             break;
-                        case RdpLogonType.F_Allow_the_use_the_same_user_name_and_password_as_for_the_remote_computer:
+                        case RdpLogonType.Password:
                             sb.AppendLine("gatewaycredentialssource:i:2");
                             break;
                     }
                     sb.AppendLine("gatewayprofileusagemethod:i:1");
                     break;
-                case RdpGatewayType.F_UseSerttings:
+                case RdpGatewayType.Automatic:
                     sb.AppendLine("gatewayhostname:s:");
                     sb.AppendLine("gatewayusagemethod:i:0");
                     sb.AppendLine("gatewaycredentialssource:i:4");

@@ -11,7 +11,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
       /// <summary>
       /// Applies registry settings at logon, with the INI path.
       /// </summary>
-      void Logon(IList<Common.Model.Registry> registries, string ini);
-      void PostLogon(IList<Common.Model.Registry> registries, string ini);
+      void Logon(IList<Client.Common.Model.Registry> registries, string ini);
+      void PostLogon(IList<Client.Common.Model.Registry> registries, string ini);
    }
 }

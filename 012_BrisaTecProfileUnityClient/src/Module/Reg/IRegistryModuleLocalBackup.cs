@@ -9,9 +9,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
       /// <summary>
       /// Both sync and async versions are provided for logon and logoff.
       /// </summary>
-      void Logon(IEnumerable<Common.Model.Registry> registries, Model.Module module);
-      void Logoff(IEnumerable<Common.Model.Registry> registries, Model.Module module);
-      void LogonAsync(IEnumerable<Common.Model.Registry> registries, Model.Module module);
-      void LogoffAsync(IEnumerable<Common.Model.Registry> registries, Model.Module module);
+      void Logon(IEnumerable<Client.Common.Model.Registry> registries, Model.Module module);
+      void Logoff(IEnumerable<Client.Common.Model.Registry> registries, Model.Module module);
+      void LogonAsync(IEnumerable<Client.Common.Model.Registry> registries, Model.Module module);
+      void LogoffAsync(IEnumerable<Client.Common.Model.Registry> registries, Model.Module module);
    }
 }

@@ -32,7 +32,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             _moduleErrorHandler = moduleErrorHandler;
         }
 
-        public virtual void Logon(IList<Common.Model.Registry> registries, string ini)
+        public virtual void Logon(IList<Client.Common.Model.Registry> registries, string ini)
         {
             if (ShouldLogonBePerformed(registries)) Process(registries, false, ini);
 
@@ -42,23 +42,23 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 _postFlightManager.Add(Client.Model.Module.Registry, PostFlightTiming.Early, true, ini, null);
         }
 
-        public virtual void PostLogon(IList<Common.Model.Registry> registries, string ini)
+        public virtual void PostLogon(IList<Client.Common.Model.Registry> registries, string ini)
         {
             if (ShouldPostLogonBePerformed(registries)) Process(registries, true, ini);
         }
 
-        private bool ShouldLogonBePerformed(IEnumerable<Common.Model.Registry> registries)
+        private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.Registry> registries)
         {
             return registries.Any(x => _filterModule.Process(x.Filter));
         }
 
-        private bool ShouldPostLogonBePerformed(IEnumerable<Common.Model.Registry> registries)
+        private bool ShouldPostLogonBePerformed(IEnumerable<Client.Common.Model.Registry> registries)
         {
             return registries.Any(x => _filterModule.Process(x.Filter) && x.ProcessActionPostLogin);
         }
 
         [Log(Level = MessageLevel.Debug)]
-        protected virtual void Process(IList<Common.Model.Registry> registries, bool postLogon, string ini)
+        protected virtual void Process(IList<Client.Common.Model.Registry> registries, bool postLogon, string ini)
         {
             _logManager.WriteInfo("RegistryModule.Process start");
 
@@ -76,7 +76,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
         }
 
         [Log(Args = true)]
-        protected virtual void Process(Common.Model.Registry registry, bool postLogon)
+        protected virtual void Process(Client.Common.Model.Registry registry, bool postLogon)
         {
             _logManager.WriteDebug(registry);
 
@@ -100,7 +100,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             var key = GetFullKey(registry);
             _logManager.WriteDebug("key: " + key);
 
-            if (registry.Action == RegistryActionType.CreateKey)
+            if (registry.Action == RegistryActionType.AddKey)
             {
                 _logManager.WriteDebug("CreateSubKey...");
                 _registryManager.CreateSubKey(key);
@@ -115,17 +115,17 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 return;
             }
 
-            if (registry.Action == RegistryActionType.SetValue)
+            if (registry.Action == RegistryActionType.WriteValue)
             {
                 _logManager.WriteDebug("SetValue...");
                 object data;
                 if (registry.DataType == RegistryDataType.Binary)
                     data = BitConverter2.HexToBytes(CleanHexString(registry.Data));
-                else if (registry.DataType == RegistryDataType.DWord)
+                else if (registry.DataType == RegistryDataType.Dword)
                     data = Convert.ToInt32(CleanHexString(registry.Data), 16);
-                else if (registry.DataType == RegistryDataType.QWord)
+                else if (registry.DataType == RegistryDataType.Qword)
                     data = Convert.ToInt64(ReverseHexString(CleanHexString(registry.Data)), 16);
-                else if (registry.DataType == RegistryDataType.MultiString)
+                else if (registry.DataType == RegistryDataType.MultiSz)
                     data = registry.Data.Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
                 else
                     data = registry.Data;
@@ -177,11 +177,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
         internal static string ToHivePath(RegistryHiveType registryHiveType)
         {
             string hivePath;
-            if (registryHiveType == RegistryHiveType.Hkcr) hivePath = HKeyClassesRoot;
-            else if (registryHiveType == RegistryHiveType.Hkcu) hivePath = HKeyCurrentUser;
-            else if (registryHiveType == RegistryHiveType.Hklm) hivePath = HKeyLocalMachine;
-            else if (registryHiveType == RegistryHiveType.Hku) hivePath = HKeyUsers;
-            else if (registryHiveType == RegistryHiveType.Hkcc) hivePath = HKeyCurrentConfig;
+            if (registryHiveType == RegistryHiveType.ClassesRoot) hivePath = HKeyClassesRoot;
+            else if (registryHiveType == RegistryHiveType.CurrentUser) hivePath = HKeyCurrentUser;
+            else if (registryHiveType == RegistryHiveType.LocalMachine) hivePath = HKeyLocalMachine;
+            else if (registryHiveType == RegistryHiveType.Users) hivePath = HKeyUsers;
+            else if (registryHiveType == RegistryHiveType.CurrentConfig) hivePath = HKeyCurrentConfig;
             else
                 throw new ArgumentException(registryHiveType.GetType().Name + registryHiveType);
 
@@ -192,23 +192,23 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
         {
             Microsoft.Win32.RegistryValueKind registryValueKind;
             if (registryDataType == RegistryDataType.Binary) registryValueKind = Microsoft.Win32.RegistryValueKind.Binary;
-            else if (registryDataType == RegistryDataType.DWord) registryValueKind = Microsoft.Win32.RegistryValueKind.DWord;
-            else if (registryDataType == RegistryDataType.ExpandString) registryValueKind = Microsoft.Win32.RegistryValueKind.ExpandString;
-            else if (registryDataType == RegistryDataType.MultiString) registryValueKind = Microsoft.Win32.RegistryValueKind.MultiString;
-            else if (registryDataType == RegistryDataType.String) registryValueKind = Microsoft.Win32.RegistryValueKind.String;
-            else if (registryDataType == RegistryDataType.QWord) registryValueKind = Microsoft.Win32.RegistryValueKind.QWord;
+            else if (registryDataType == RegistryDataType.Dword) registryValueKind = Microsoft.Win32.RegistryValueKind.DWord;
+            else if (registryDataType == RegistryDataType.ExpandSz) registryValueKind = Microsoft.Win32.RegistryValueKind.ExpandString;
+            else if (registryDataType == RegistryDataType.MultiSz) registryValueKind = Microsoft.Win32.RegistryValueKind.MultiString;
+            else if (registryDataType == RegistryDataType.Sz) registryValueKind = Microsoft.Win32.RegistryValueKind.String;
+            else if (registryDataType == RegistryDataType.Qword) registryValueKind = Microsoft.Win32.RegistryValueKind.QWord;
             else
                 throw new ArgumentException(registryDataType.GetType().Name + " " + registryDataType);
 
             return registryValueKind;
         }
 
-        internal static string GetKey(Common.Model.Registry registry)
+        internal static string GetKey(Client.Common.Model.Registry registry)
         {
             return registry.Key.TrimStart('\\');
         }
 
-        internal static string GetFullKey(Common.Model.Registry registry)
+        internal static string GetFullKey(Client.Common.Model.Registry registry)
         {
             return GetFullKey(registry.Hive, registry.Key);
         }
@@ -226,7 +226,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
         /// A null, empty or "@" name means the key's default value, which is passed on as null. A
         /// quoted "\"@\"" is how to name a real value called "@".
         /// </summary>
-        internal static string GetValue(Common.Model.Registry registry)
+        internal static string GetValue(Client.Common.Model.Registry registry)
         {
             if (String.IsNullOrEmpty(registry.Value))
             {
@@ -246,7 +246,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             return registry.Value;
         }
 
-        internal static string GetFullKeyAndValue(Common.Model.Registry registry)
+        internal static string GetFullKeyAndValue(Client.Common.Model.Registry registry)
         {
             var key = GetFullKey(registry);
             var value = GetValue(registry);
@@ -255,7 +255,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             return value == null ? key : key.TrimEnd('\\') + "\\" + value;
         }
 
-        internal static string GetKeyAndValue(Common.Model.Registry registry)
+        internal static string GetKeyAndValue(Client.Common.Model.Registry registry)
         {
             var key = GetKey(registry);
             var value = GetValue(registry);

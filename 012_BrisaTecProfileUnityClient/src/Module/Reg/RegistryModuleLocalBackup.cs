@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Path = System.IO.Path;
 using LogAttribute = BrisaTec.ProfileUnity.Client.Framework.Logging.LogAttribute;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Reg
@@ -107,7 +108,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             Configuration.CompressionType = CompressionType.Zip;
             var portabilitySetting = new PortabilitySetting();
             Configuration.PortabilitySettings.Add(portabilitySetting);
-            portabilitySetting.Action = PortabilityActionFlag.Backup;
+            portabilitySetting.Action = PortabilityActionFlag.Save;
             portabilitySetting.ApplyRegistryRules = true;
             portabilitySetting.SavePath = Path.Combine(_computerInfo.EnvironmentUserProfile, ProfileUnityRegistryModuleLocalBackupSubFolder);
             portabilitySetting.Uid = LocalRestoreFileName + module.ToString();
@@ -159,7 +160,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 // To create archive, Configuration must have at least PortabilityRegistryRules,
                 // Otherwhise translator throws an error
                 var archives = _registryArchiveTranslator.Translate(
-                    Configuration.PortabilitySettings[0], Configuration).ToList();
+                    Configuration.PortabilitySettings[0], Configuration, true).ToList();
                 // The configuration has exactly one PortabilitySetting, so the translator is
                 // expected to return at most one archive.
                 if (archives.Count > 1)
@@ -200,7 +201,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             // Restore saved backup data
 
             var translatedArchives = _registryArchiveTranslator.Translate(
-                Configuration.PortabilitySettings[0], Configuration).ToList();
+                Configuration.PortabilitySettings[0], Configuration, false).ToList();
             // The archive is translated from the freshly initialised configuration, which has no
             // rules. Only its file path is used, and it is restored only when that file exists on
             // disk.
@@ -231,7 +232,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                     else if (deleteEntry.StartsWith("VALUE ") && deleteEntry.Length > 6)
                     {
                         string key = null, value = null;
-                        LbrCommon.SplitKeyValue(deleteEntry.Substring(6), ref key, ref value);
+                        LbrCommon.SplitKeyValue(deleteEntry.Substring(6), out key, out value);
                         _registryManager.DeleteValue(key, value);
                     }
                 }
@@ -274,7 +275,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             _logManager.WriteDebug($"key  : " + fullKey);
             _logManager.WriteDebug($"value: " + fullValue);
             // Key actions test for the key, and value actions test for the value under that key.
-            var keyOrValueExists = registry.Action == RegistryActionType.CreateKey || registry.Action == RegistryActionType.DeleteKey ? 
+            var keyOrValueExists = registry.Action == RegistryActionType.AddKey || registry.Action == RegistryActionType.DeleteKey ? 
                 _registryManager.HasKey(fullKey) : 
                 _registryManager.HasValue(fullKey, fullValue);
             Add(registry, keyOrValueExists);
@@ -287,16 +288,16 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             // nothing, so nothing is saved.
             if (keyOrValueExists)
             {
-                if (registry.Action == RegistryActionType.CreateKey)
+                if (registry.Action == RegistryActionType.AddKey)
                     // nothing to do
                     return;
                 else if (registry.Action == RegistryActionType.DeleteKey)
                     // backup tree
                     Backup(registry);
-                else if (registry.Action == RegistryActionType.DeleteKeyValuePair)
+                else if (registry.Action == RegistryActionType.DeleteValue)
                     // backup a single reg value
                     Backup(registry);
-                else if (registry.Action == RegistryActionType.SetKeyValuePair)
+                else if (registry.Action == RegistryActionType.WriteValue)
                     // backup key and value
                     Backup(registry);
                 else
@@ -304,7 +305,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             }
             else
             {
-                if (registry.Action == RegistryActionType.CreateKey)
+                if (registry.Action == RegistryActionType.AddKey)
                 {
                     // delete keys that do not exist
 
@@ -324,11 +325,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 {
                     // they key doesn't exist so don't do anything
                 }
-                else if (registry.Action == RegistryActionType.DeleteKeyValuePair)
+                else if (registry.Action == RegistryActionType.DeleteValue)
                 {
                     // they key doesn't exist so don't do anything
                 }
-                else if (registry.Action == RegistryActionType.SetKeyValuePair)
+                else if (registry.Action == RegistryActionType.WriteValue)
                 {
                     // delete keys that do not exist
                     var keyThatDoesntExist = FindFirstKeyThatDoesntExist(RegistryModule.GetFullKey(registry));
@@ -400,9 +401,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 {
                     Hive = ToPortabilityRegistryHiveType(registry.Hive),
                     Operation = RuleOperationType.Save, // always backup since entry already existed
-                    Path = registry.Action == RegistryActionType.DeleteKey || registry.Action == RegistryActionType.CreateKey ?
+                    Path = registry.Action == RegistryActionType.DeleteKey || registry.Action == RegistryActionType.AddKey ?
                         RegistryModule.GetKey(registry) : RegistryModule.GetKeyAndValue(registry),
-                    Scope = registry.Action == RegistryActionType.DeleteKey || registry.Action == RegistryActionType.CreateKey ? 
+                    Scope = registry.Action == RegistryActionType.DeleteKey || registry.Action == RegistryActionType.AddKey ? 
                         RegistryScopeType.Key : RegistryScopeType.KeyAndValue
                 }
             );
@@ -413,9 +414,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
             // Only the LocalMachine and CurrentUser hives are supported, and any other hive
             // throws.
             if (registryHiveType == RegistryHiveType.LocalMachine)
-                return PortabilityRegistryHiveType.HKLM;
+                return PortabilityRegistryHiveType.LocalMachine;
             else if (registryHiveType == RegistryHiveType.CurrentUser)
-                return PortabilityRegistryHiveType.HKCU;
+                return PortabilityRegistryHiveType.CurrentUser;
             else
                 throw new ArgumentException(registryHiveType.GetType().Name + " " + registryHiveType);
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using BrisaTec.ProfileUnity.Client.Framework;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
@@ -12,7 +11,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
     /// </summary>
     interface IThinAppModule
     {
-        void Logon(IList<Common.Model.ThinApp> thinApps);
-        void Logoff(IList<Common.Model.ThinApp> thinapps);
+        void Logon(IList<Client.Common.Model.ThinApp> thinApps);
+        void Logoff(IList<Client.Common.Model.ThinApp> thinapps);
     }
 }

@@ -39,7 +39,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         /// Runs only when some rule is in scope or may need removing. Failures go to the module
         /// error handler instead of escaping to the caller.
         /// </summary>
-        public virtual void Logon(IList<Common.Model.ThinApp> thinapps)
+        public virtual void Logon(IList<Client.Common.Model.ThinApp> thinapps)
         {
             if (ShouldLogonBePerformed(thinapps))
             {
@@ -50,7 +50,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         /// <summary>
         /// ProcessLogoff is empty, so logoff only evaluates the filters.
         /// </summary>
-        public virtual void Logoff(IList<Common.Model.ThinApp> thinapps)
+        public virtual void Logoff(IList<Client.Common.Model.ThinApp> thinapps)
         {
             if (ShouldLogoffBePerformed(thinapps))
             {
@@ -66,7 +66,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         /// Network and Sync rules with RemoveWhenOutOfScope count even when their filter fails,
         /// since ProcessLogon may turn them into removals. An empty list gives false.
         /// </summary>
-        private bool ShouldLogonBePerformed(IEnumerable<Common.Model.ThinApp> thinApps)
+        private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.ThinApp> thinApps)
         {
             foreach (var app in thinApps)
             {
@@ -86,7 +86,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
             return false;
         }
 
-        private bool ShouldLogoffBePerformed(IEnumerable<Common.Model.ThinApp> thinApps)
+        private bool ShouldLogoffBePerformed(IEnumerable<Client.Common.Model.ThinApp> thinApps)
         {
             return thinApps.Any(x => _filterModule.Process(x.Filter));
         }
@@ -96,7 +96,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         #region Methods
 
         [LogAttribute(Level = MessageLevel.Info)]
-        protected virtual void ProcessLogon(IList<Common.Model.ThinApp> thinapps)
+        protected virtual void ProcessLogon(IList<Client.Common.Model.ThinApp> thinapps)
         {
             // Must be set before any Sync rule runs, because ThinAppSync copies thinreg here and
             // runs rsync from here.
@@ -139,7 +139,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         }
 
         [LogAttribute]
-        protected virtual void ProcessLogon(Common.Model.ThinApp thinApp)
+        protected virtual void ProcessLogon(Client.Common.Model.ThinApp thinApp)
         {
             //If filter is null we evaluate to true and process profile, if we have filter defined By User we need
             //filter.Process to return true.
@@ -152,7 +152,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
         }
 
         [LogAttribute]
-        protected virtual void ProcessThinApp(Common.Model.ThinApp thinApp)
+        protected virtual void ProcessThinApp(Client.Common.Model.ThinApp thinApp)
         {
             _logManager.WriteDebug(thinApp);
 

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
 {
@@ -191,7 +192,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
             {
                 kbps = bandwithAmount / 8.0;  //  8 bit = 1 byte;  1 MB = 2^20 bytes;  one megabit = 1.024 * 1000 / 8 ~=  125 KB
             }
-            else if (unit == BandwidthSizeType.KBps)
+            else if (unit == BandwidthSizeType.Kbps)
             {
                 kbps = bandwithAmount * 125.0;
             }

@@ -3,7 +3,6 @@ using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Model;
 using BrisaTec.ProfileUnity.Client.Module.Inventory;
-using BrisaTec.ProfileUnity.Client.Module.Logging;
 
 namespace BrisaTec.ProfileUnity.Client.Module.TimeSync
 {

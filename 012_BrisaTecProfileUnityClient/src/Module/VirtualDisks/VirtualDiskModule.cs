@@ -4,7 +4,6 @@ using BrisaTec.ProfileUnity.Client.Common.Credential;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Common.Tools;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Common.Utils;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
@@ -22,6 +21,7 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
 {
@@ -74,7 +74,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
             // filtered again later, in the per-disk ProcessLogon.
             if (ShouldLogonBePerformed(virtualDisks))
             {
-                _moduleErrorHandler.Handle(Model.Module.VirtualDisk, () => ProcessLogon(virtualDisks, iniFileName));
+                _moduleErrorHandler.Handle(Model.Module.VirtualDisks, () => ProcessLogon(virtualDisks, iniFileName));
             }
         }
 
@@ -82,7 +82,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
         {
             if (ShouldLogoffBePerformed(virtualDisks))
             {
-                _moduleErrorHandler.Handle(Model.Module.VirtualDisk, () => ProcessLogoff(virtualDisks));
+                _moduleErrorHandler.Handle(Model.Module.VirtualDisks, () => ProcessLogoff(virtualDisks));
             }
         }
 
@@ -109,7 +109,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
 
                 // The loop index is passed on only so the default label numbers disks by their
                 // place in the list. The first disk becomes "VHD 1".
-                _moduleErrorHandler.Handle(Model.Module.VirtualDisk, () => ProcessLogon(virtualDisk, commandLineJobs, index));
+                _moduleErrorHandler.Handle(Model.Module.VirtualDisks, () => ProcessLogon(virtualDisk, commandLineJobs, index));
             }
 
             // No job file is written when nothing was mounted or when no ini name was given.
@@ -136,7 +136,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
         {
             foreach (VirtualDisk virtualDisk in virtualDisks)
             {
-                _moduleErrorHandler.Handle(Model.Module.VirtualDisk, () => ProcessLogoff(GetProcessedVirtualDiskFieldsBeforeMount(virtualDisk)));
+                _moduleErrorHandler.Handle(Model.Module.VirtualDisks, () => ProcessLogoff(GetProcessedVirtualDiskFieldsBeforeMount(virtualDisk)));
             }
         }
 
@@ -514,7 +514,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
 
             // Folder mounts need an existing, empty folder, so any existing folder is deleted with
             // its contents and then recreated.
-            if (mountType == DiskMountLocationType.FolderPath)
+            if (mountType == DiskMountLocationType.Path)
             {
                 if (Directory.Exists(mountPath))
                 {
@@ -779,7 +779,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
                 return;
             }
 
-            if (mountType == DiskMountLocationType.FolderPath)
+            if (mountType == DiskMountLocationType.Path)
             {
                 TrySetVolumeLabel(label, mountPath);
                 return;
@@ -894,7 +894,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
             {
                 mountPath = virtualDisk.DriveLetter + ":";
             }
-            else if (virtualDisk.MountLocation == DiskMountLocationType.FolderPath)
+            else if (virtualDisk.MountLocation == DiskMountLocationType.Path)
             {
                 mountPath = virtualDisk.MountPath ?? "";
                 // Trailing backslash is stripped. "C:\Mnt\" becomes "C:\Mnt", and a null MountPath

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ProcessStart;
 
 namespace BrisaTec.ProfileUnity.Client.Module.WindowsOptions
 {

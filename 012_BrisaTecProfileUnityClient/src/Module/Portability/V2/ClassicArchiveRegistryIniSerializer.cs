@@ -4,11 +4,7 @@ using BrisaTec.ProfileUnity.Client.Common.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrisaTec.Framework.DotNet;
-using BrisaTec.ProfileUnity.Client.Common.IO;
-using BrisaTec.ProfileUnity.Client.Common.Model.Shims;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.Module;
 using BrisaTec.Sys.Io.Cloud;
 using File = System.IO.File;
 

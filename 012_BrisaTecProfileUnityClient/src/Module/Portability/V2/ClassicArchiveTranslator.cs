@@ -9,6 +9,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
 {
@@ -124,12 +125,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             toClassicArchive.Compression = fromConfiguration.CompressionType;
             // A settings override replaces the configuration's compression. Values with no case
             // here keep the configuration default.
-            if (_settingsManager.PortabilityCompression != PortabilityCompression.Unspecified)
+            if (_settingsManager.PortabilityCompression != PortabilityCompression.Unassigned)
             {
                 //test override
                 switch (_settingsManager.PortabilityCompression)
                 {
-                    case PortabilityCompression.None:
+                    case PortabilityCompression.NoCompression:
                         toClassicArchive.Compression = CompressionType.None;
                         break;
                     case PortabilityCompression.Lzo:
@@ -329,12 +330,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             // keys and the product's own keys are never carried in the archive, even if an include
             // rule covers them.
             var exclusions = toClassicArchive.RegistryArchive.TreesToExclude;
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKCU) + "\\Software\\Renvetor Labs");
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKCU) + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Policies");
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKCU) + "\\Software\\Policies");
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKLM) + "\\Software\\Renvetor Labs");
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKLM) + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Policies");
-            exclusions.Add(ToFullName(PortabilityRegistryHiveType.HKLM) + "\\Software\\Policies");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.CurrentUser) + "\\Software\\Renvetor Labs");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.CurrentUser) + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Policies");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.CurrentUser) + "\\Software\\Policies");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.LocalMachine) + "\\Software\\Renvetor Labs");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.LocalMachine) + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Policies");
+            exclusions.Add(ToFullName(PortabilityRegistryHiveType.LocalMachine) + "\\Software\\Policies");
 
             toClassicArchive.RegistryArchive.KeysToExclude = fromPortabilitySetting
                 .PortabilityRuleset
@@ -413,9 +414,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
         {
             switch (portabilityRegistryHiveType)
             {
-                case PortabilityRegistryHiveType.HKLM:
+                case PortabilityRegistryHiveType.LocalMachine:
                     return "HKEY_LOCAL_MACHINE";
-                case PortabilityRegistryHiveType.HKCU:
+                case PortabilityRegistryHiveType.CurrentUser:
                     return "HKEY_CURRENT_USER";
                 default:
                     throw new ArgumentException("Unexpected portabilityRegistryHiveType = " + portabilityRegistryHiveType);
@@ -430,9 +431,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
         {
             switch (portabilityRegistryHiveType)
             {
-                case PortabilityRegistryHiveType.HKLM:
+                case PortabilityRegistryHiveType.LocalMachine:
                     return "HKEY_LOCAL_MACHINE" + "\\";
-                case PortabilityRegistryHiveType.HKCU:
+                case PortabilityRegistryHiveType.CurrentUser:
                     return "";
                 default:
                     throw new ArgumentException("Unexpected portabilityRegistryHiveType = " + portabilityRegistryHiveType);
@@ -449,7 +450,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             string registryKeyResource;
             switch (filesystemFolderType)
             {
-                case FilesystemFolderType.AppData:
+                case FilesystemFolderType.ApplicationData:
                     registryKeyResource = "AppData";
                     break;
                 case FilesystemFolderType.Cookies:
@@ -464,10 +465,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case FilesystemFolderType.History:
                     registryKeyResource = filesystemFolderType.ToString();
                     break;
-                case FilesystemFolderType.Personal:
+                case FilesystemFolderType.MyDocuments:
                     registryKeyResource = "Personal";
                     break;
-                case FilesystemFolderType.Programs:
+                case FilesystemFolderType.ProgramGroup:
                     registryKeyResource = "Programs";
                     break;
                 case FilesystemFolderType.Recent:
@@ -479,13 +480,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case FilesystemFolderType.StartMenu:
                     registryKeyResource = "Start Menu";
                     break;
-                case FilesystemFolderType.Startup:
+                case FilesystemFolderType.StartupGroup:
                     registryKeyResource = "Startup";
                     break;
                 case FilesystemFolderType.UserProfile:
                     registryKeyResource = "%userprofile%";
                     break;
-                case FilesystemFolderType.LocalAppData:
+                case FilesystemFolderType.LocalApplicationData:
                     registryKeyResource = "Local AppData";
                     break;
                 case FilesystemFolderType.ProgramFiles:
@@ -561,12 +562,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             // "User Shell Folders" is tried before "Shell Folders". Registry values are returned
             // unchanged, with no trailing separator added. If neither value exists, the result is
             // null.
-            var value1 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", registryKeyResource, null);
+            var value1 = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", registryKeyResource, null);
             if (value1 != null)
             {
                 return value1.ToString();
             }
-            var value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders", registryKeyResource, null);
+            var value2 = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders", registryKeyResource, null);
             if (value2 != null)
             {
                 return value2.ToString();
@@ -583,7 +584,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             string name;
             switch (filesystemFolderType)
             {
-                case FilesystemFolderType.AppData:
+                case FilesystemFolderType.ApplicationData:
                     name = "AppData";
                     break;
                 case FilesystemFolderType.Cookies:
@@ -598,10 +599,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case FilesystemFolderType.History:
                     name = filesystemFolderType.ToString();
                     break;
-                case FilesystemFolderType.Personal:
+                case FilesystemFolderType.MyDocuments:
                     name = "Personal";
                     break;
-                case FilesystemFolderType.Programs:
+                case FilesystemFolderType.ProgramGroup:
                     name = "Programs";
                     break;
                 case FilesystemFolderType.Recent:
@@ -613,13 +614,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case FilesystemFolderType.StartMenu:
                     name = filesystemFolderType.ToString();
                     break;
-                case FilesystemFolderType.Startup:
+                case FilesystemFolderType.StartupGroup:
                     name = "Startup";
                     break;
                 case FilesystemFolderType.UserProfile:
                     name = "UserProfile";
                     break;
-                case FilesystemFolderType.LocalAppData:
+                case FilesystemFolderType.LocalApplicationData:
                     name = "LocalAppData";
                     break;
                 case FilesystemFolderType.ProgramFiles:
@@ -685,7 +686,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             switch (folderName)
             {
                 case "AppData":
-                    return FilesystemFolderType.AppData;
+                    return FilesystemFolderType.ApplicationData;
                 case "Cookies":
                     return FilesystemFolderType.Cookies;
                 case "Desktop":
@@ -695,9 +696,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case "History":
                     return FilesystemFolderType.History;
                 case "Personal":
-                    return FilesystemFolderType.Personal;
+                    return FilesystemFolderType.MyDocuments;
                 case "Programs":
-                    return FilesystemFolderType.Programs;
+                    return FilesystemFolderType.ProgramGroup;
                 case "Recent":
                     return FilesystemFolderType.Recent;
                 case "SendTo":
@@ -705,11 +706,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 case "StartMenu":
                     return FilesystemFolderType.StartMenu;
                 case "Startup":
-                    return FilesystemFolderType.Startup;
+                    return FilesystemFolderType.StartupGroup;
                 case "UserProfile":
                     return FilesystemFolderType.UserProfile;
                 case "LocalAppData":
-                    return FilesystemFolderType.LocalAppData;
+                    return FilesystemFolderType.LocalApplicationData;
                 case "ProgramFiles":
                     return FilesystemFolderType.ProgramFiles;
                 case "SystemDrive":

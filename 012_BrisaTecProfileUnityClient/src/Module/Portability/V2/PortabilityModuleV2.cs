@@ -1,5 +1,4 @@
 using BrisaTec.ProfileUnity.Client.Common.Model;
-using BrisaTec.ProfileUnity.Client.Framework.Diagnostics;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Model;
@@ -10,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Path = System.IO.Path;
 using PortabilityModule = BrisaTec.ProfileUnity.Client.Model.Module;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
@@ -48,7 +48,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
 
         #region methods
 
-        public virtual bool Logon(Common.Model.Configuration configuration, bool performMappedDriveRefresh,
+        public virtual bool Logon(Client.Common.Model.Configuration configuration, bool performMappedDriveRefresh,
             bool performDesktopRefresh, string ini)
         {
             var logonPerformed = false;
@@ -63,7 +63,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             return logonPerformed;
         }
 
-        public virtual void Logoff(Common.Model.Configuration configuration)
+        public virtual void Logoff(Client.Common.Model.Configuration configuration)
         {
             if (ShouldLogoffBePerformed(configuration.PortabilitySettings))
             {
@@ -71,7 +71,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
             }
         }
 
-        public virtual bool PostLogon(Common.Model.Configuration configuration, bool performMappedDriveRefresh,
+        public virtual bool PostLogon(Client.Common.Model.Configuration configuration, bool performMappedDriveRefresh,
             bool performDesktopRefresh)
         {
             // V2 does not support post login
@@ -91,7 +91,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
         }
 
         [Log(Level = MessageLevel.Debug)]
-        protected virtual bool ProcessLogon(Common.Model.Configuration configuration)
+        protected virtual bool ProcessLogon(Client.Common.Model.Configuration configuration)
         {
             // The manifest is read from the user profile, because WriteLrts always writes a copy
             // there. If the variable is unset, the path falls back to a bare relative file name.
@@ -115,7 +115,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
         }
 
         [Log(Level = MessageLevel.Debug)]
-        protected virtual void ProcessLogoff(Common.Model.Configuration configuration)
+        protected virtual void ProcessLogoff(Client.Common.Model.Configuration configuration)
         {
             // file system provider filesystemObject already cleaned so we must redefine this to delete old archive files
             var possibleFiles = new List<string>();
@@ -147,7 +147,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
 
         [Log]
         protected virtual bool ProcessLogon(PortabilitySetting portabilitySetting,
-            Common.Model.Configuration configuration, ArchiveLrts userProfileArchiveLrts)
+            Client.Common.Model.Configuration configuration, ArchiveLrts userProfileArchiveLrts)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                     throw;
                 }
 
-                ModuleErrorHandler.AddHandledModuleError(PortabilityModule.PortabilityModuleV2, e, portabilitySetting.Uid);
+                ModuleErrorHandler.AddHandledModuleError(Model.Module.PortabilitySettings, e, portabilitySetting.Uid);
                 _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                 _logManager.WriteError(e);
                 return (true);
@@ -186,7 +186,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
 
         [Log]
         protected virtual ClassicArchive ProcessLogoff(PortabilitySetting portabilitySetting,
-            Common.Model.Configuration configuration, List<string> possibleFiles)
+            Client.Common.Model.Configuration configuration, List<string> possibleFiles)
         {
             try
             {
@@ -228,7 +228,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                     throw;
                 }
 
-                ModuleErrorHandler.AddHandledModuleError(PortabilityModule.PortabilityModuleV2, e,
+                ModuleErrorHandler.AddHandledModuleError(Model.Module.PortabilitySettings, e,
                     portabilitySetting.Uid);
                 _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                 _logManager.WriteError(e);
@@ -268,7 +268,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
         }
 
         [Log]
-        protected virtual void DeleteOldArchives(ArchiveLrts archiveLrts, Common.Model.Configuration configuration,
+        protected virtual void DeleteOldArchives(ArchiveLrts archiveLrts, Client.Common.Model.Configuration configuration,
             List<string> possibleFiles, List<PortabilitySetting> writtenPortabilitySettings)
         {
             // list directory filesystemObject

@@ -106,7 +106,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                 // and de-elevation is on; every other combination asks for a separate elevated
                 // process.
                 var executeModuleInSeparateProcessWithElevatedRights = _settingsManager.SyncModule && _settingsManager.PortabilityDeelevate ? false : true;
-                _postFlightManager.Add(BrisaTec.ProfileUnity.Client.Model.Module.Portability, PostFlightTiming.Early, executeModuleInSeparateProcessWithElevatedRights, ini, null);
+                _postFlightManager.Add(BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings, PostFlightTiming.Early, executeModuleInSeparateProcessWithElevatedRights, ini, null);
             }
 
             return result;
@@ -165,7 +165,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
             return portabilitySetting.Any(x => _filterModule.Process(x.Filter));
         }
 
-        [Log(Level = MessageLevel.Config)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual bool ProcessLogon(Configuration configuration, bool postLogon)
         {
             // The module runs in this process only when it is already the sync child or
@@ -310,7 +310,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                             throw;
                         }
 
-                        ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.Portability, exception, portabilitySetting.Uid);
+                        ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings, exception, portabilitySetting.Uid);
 
                         _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                         _logManager.WriteError(exception);
@@ -348,7 +348,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                             throw;
                         }
 
-                        ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.Portability, exception, portabilitySetting.Uid);
+                        ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings, exception, portabilitySetting.Uid);
 
                         _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                         _logManager.WriteError(exception);
@@ -390,7 +390,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
             return caughtErrorDuringLogon;
         }
 
-        [Log(Level = MessageLevel.Config)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void ProcessLogoff(Configuration configuration)
         {
             // Same hand-off rule as at logon: with de-elevation on and this not being the sync
@@ -532,7 +532,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                                 throw;
                             }
 
-                            ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.Portability, exception, portabilitySetting.Uid);
+                            ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings, exception, portabilitySetting.Uid);
 
                             _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                             _logManager.WriteError(exception);
@@ -578,7 +578,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                                 throw;
                             }
 
-                            ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.Portability, exception, portabilitySetting.Uid);
+                            ModuleErrorHandler.AddHandledModuleError(BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings, exception, portabilitySetting.Uid);
 
                             _logManager.WriteError("An otherwise fatal error has been caught (processing will continue).  The error was:");
                             _logManager.WriteError(exception);
@@ -908,7 +908,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
             return false;
         }
 
-        [Log(Level = MessageLevel.Config)]
+        [Log(Level = MessageLevel.Debug)]
         protected virtual void LaunchModuleInSeparateSyncProcess()
         {
             var exe = _appPaths.ProfileUnityNetClientExe;
@@ -933,7 +933,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
 
             _logManager.WriteDebug(" newModeAsString : " + baseModeAsString);
 
-            var args = $"/LogPerModule False /Mode {baseModeAsString} /Module {BrisaTec.ProfileUnity.Client.Model.Module.Portability} /SyncModule True /Ini \"{ini}\"";
+            var args = $"/LogPerModule False /Mode {baseModeAsString} /Module {BrisaTec.ProfileUnity.Client.Model.Module.PortabilitySettings} /SyncModule True /Ini \"{ini}\"";
 
             _logManager.WriteDebug("exe  : " + exe);
             _logManager.WriteDebug("args : " + args);

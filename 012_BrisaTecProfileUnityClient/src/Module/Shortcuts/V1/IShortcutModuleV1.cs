@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework;
-using Shell32;
-using BrisaTec.ProfileUnity.Client.Framework.ShellFolders;
-using BrisaTec.ProfileUnity.Client.Framework.Convert;
-using BrisaTec.ProfileUnity.Client.FileProcessing;
 using BrisaTec.ProfileUnity.Client.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1
@@ -15,7 +11,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1
         /// <summary>
         /// V1 implementation of the same logon and post-logon contract.
         /// </summary>
-        void Logon(IList<Common.Model.Shortcut> shortcuts, string ini);
-        void PostLogon(IList<Common.Model.Shortcut> shortcuts);
+        void Logon(IList<Client.Common.Model.Shortcut> shortcuts, string ini);
+        void PostLogon(IList<Client.Common.Model.Shortcut> shortcuts);
     }
 }

@@ -7,19 +7,18 @@ using System.Threading;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Common.Tools;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
-using BrisaTec.ProfileUnity.Client.Framework.Extensions;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using Module = BrisaTec.ProfileUnity.Client.Model.Module;
-using ShortcutV5 = BrisaTec.ProfileUnity.Client.Entity.V5.Shortcut;
 
 using IWshRuntimeLibrary;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using System.Text;
 using System.Runtime.InteropServices;
+using Path = System.IO.Path;
 using static BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1.ShortcutModuleV1.Win32Native;
 
 using ShortcutPinnedItemLocationType = BrisaTec.ProfileUnity.Client.Common.Model.ShortcutPinnedItemLocationType;
@@ -127,8 +126,8 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
         /// </summary>
         private static readonly string Marker = "Created by ProfileUnity™ Shortcut Module";
 
-        public virtual void Logon(IList<Common.Model.Shortcut> shortcuts, string ini) {
-            _moduleErrorHandler.Handle(Module.Shortcut, () => {
+        public virtual void Logon(IList<Client.Common.Model.Shortcut> shortcuts, string ini) {
+            _moduleErrorHandler.Handle(Model.Module.Shortcuts, () => {
 
                 // Must run before anything reads ProcessActionPostLogin. It rewrites that flag on
                 // the caller's objects, and both the logon filter check and the post-flight
@@ -142,13 +141,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
                 // A one-time post-flight run is registered when any rule is deferred, even if that
                 // rule's filter would fail. Filters are checked again in that pass.
                 if (shortcuts.Any(x => x.ProcessActionPostLogin)) {
-                    _postFlightManager.Add(Module.Shortcut, PostFlightTiming.RunOnce, true, ini);
+                    _postFlightManager.Add(Model.Module.Shortcuts, PostFlightTiming.RunOnce, true, ini);
                 }
             });
         }
 
-        public virtual void PostLogon(IList<Common.Model.Shortcut> shortcuts) {
-            _moduleErrorHandler.Handle(Module.Shortcut, () => {
+        public virtual void PostLogon(IList<Client.Common.Model.Shortcut> shortcuts) {
+            _moduleErrorHandler.Handle(Model.Module.Shortcuts, () => {
 
                 // The same override is applied again so the post-logon pass splits the rules the
                 // same way the logon pass did.
@@ -170,30 +169,30 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             });
         }
 
-        private bool ShouldLogonBePerformed(IEnumerable<Common.Model.Shortcut> shortcuts) {
+        private bool ShouldLogonBePerformed(IEnumerable<Client.Common.Model.Shortcut> shortcuts) {
             return shortcuts.Any(x => _filterModule.Process(x.Filter));
         }
 
-        private bool ShouldPostLogonBePerformed(IEnumerable<Common.Model.Shortcut> shortcuts) {
+        private bool ShouldPostLogonBePerformed(IEnumerable<Client.Common.Model.Shortcut> shortcuts) {
             return shortcuts.Any(x => _filterModule.Process(x.Filter) && x.ProcessActionPostLogin);
         }
 
         [Log(Level = MessageLevel.Info)]
-        protected virtual void Process(IList<Common.Model.Shortcut> shortcuts, bool postLogon) {
+        protected virtual void Process(IList<Client.Common.Model.Shortcut> shortcuts, bool postLogon) {
             _logManager.WriteInfo("ShortcutModule.ProcessLogon start");
 
             // Rules are grouped by Type, and within each type by PinnedLocation in descending
             // order, so a whole group is handled together. Each rule is wrapped in its own error
             // handler, so a failure in one rule does not stop the rest.
-            foreach (Common.Model.Shortcut shortcut in shortcuts.OrderBy(x => x.Type).ThenByDescending(x=>x.PinnedLocation).ToList()) {
+            foreach (Client.Common.Model.Shortcut shortcut in shortcuts.OrderBy(x => x.Type).ThenByDescending(x=>x.PinnedLocation).ToList()) {
 
                 _logManager.WriteInfo("Procesing Shortcut:");
-                _logManager.WriteDebug("   " + shortcut.Type.ToString() + " " + (shortcut.Type == ShortcutType.Pinned ? shortcut.PinnedLocation.ToString() : shortcut.Location.ToString()));
+                _logManager.WriteDebug("   " + shortcut.Type.ToString() + " " + (shortcut.Type == ShortcutType.PinnedItem ? shortcut.PinnedLocation.ToString() : shortcut.Location.ToString()));
 
 
                 // The lambda captures this local, which holds the current rule.
-                Common.Model.Shortcut shortcut1 = shortcut;
-                _moduleErrorHandler.Handle(Module.Shortcut, () => {
+                Client.Common.Model.Shortcut shortcut1 = shortcut;
+                _moduleErrorHandler.Handle(Model.Module.Shortcuts, () => {
                     Process(shortcut1, postLogon);
                 });
             }
@@ -202,7 +201,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
 
         [Log]
-        protected virtual void Process(Common.Model.Shortcut shortcut, bool postLogon) {
+        protected virtual void Process(Client.Common.Model.Shortcut shortcut, bool postLogon) {
 
             if (!_filterModule.Process(shortcut.Filter)) {
                 _logManager.WriteDebug("Filter == false, will not process");
@@ -219,7 +218,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
             _logManager.WriteDebug(shortcut);
 
-            if (shortcut.Type == ShortcutType.Pinned) {
+            if (shortcut.Type == ShortcutType.PinnedItem) {
                 ProcessPinnedItem(shortcut);
             } else {
                 ProcessNotPinnedItem(shortcut);
@@ -227,7 +226,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
         }
 
         [Log]
-        protected virtual  void ProcessPinnedItem(Common.Model.Shortcut shortcut) {
+        protected virtual  void ProcessPinnedItem(Client.Common.Model.Shortcut shortcut) {
 
             // ParseTarget returns a null target when Target is empty, so only null is rejected
             // here.
@@ -243,14 +242,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             // becomes the expanded temp path without quotes.
             string expandedStartIn = Environment.ExpandEnvironmentVariables(shortcut.StartIn.Replace("\"", ""));
 
-            bool isPinned = shortcut.Action == Common.Model.ActionType.Pinned;
-            bool isStartMenu = shortcut.PinnedLocation == Common.Model.ShortcutPinnedItemLocationType.StartMenu;
+            bool isPinned = shortcut.Action == Client.Common.Model.ActionType.Create;
+            bool isStartMenu = shortcut.PinnedLocation == Client.Common.Model.ShortcutPinnedItemLocationType.StartMenu;
 
             _logManager.WriteDebug("Target: " + (parsedTarget));
 
             if (shortcut.PinnedLocation == ShortcutPinnedItemLocationType.QuickAccess) {
                 switch (shortcut.Action) {
-                    case Common.Model.ActionType.Pinned:
+                    case Client.Common.Model.ActionType.Create:
                         _logManager.WriteDebug("Pinning Quick Access");
                         // The folder icon is written before pinning, so the new Quick Access entry
                         // picks it up.
@@ -259,7 +258,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
                         }
                         AddFolderToQuickAccess(parsedTarget);
                         break;
-                    case Common.Model.ActionType.UnPinned:
+                    case Client.Common.Model.ActionType.Delete:
                         _logManager.WriteDebug("Unpinning Quick Access");
                         // Quick Access rules return after this switch. DeleteAll and DeleteAllProU
                         // do nothing for this location.
@@ -274,23 +273,23 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             // store, settings
             if (!File.Exists(parsedTarget) && !Directory.Exists(parsedTarget) && !parsedTarget.EndsWith(".exe")) {
                 switch (shortcut.Action) {
-                    case Common.Model.ActionType.Pinned:
+                    case Client.Common.Model.ActionType.Create:
                         _logManager.WriteDebug("Pinning Modern App");
-                        _pinnerExe.Pin(parsedTarget, true, isStartMenu ? PinLocation.StartMenu : PinLocation.Taskbar, true, PinnerWaitAfterwardsInMs);
+                        _pinnerExe.Pin(parsedTarget, true, isStartMenu ? PinLocation.StartMenu : PinLocation.TaskBar, true, PinnerWaitAfterwardsInMs);
                         break;
-                    case Common.Model.ActionType.UnPinned:
+                    case Client.Common.Model.ActionType.Delete:
                         _logManager.WriteDebug("Unpinning Modern App");
-                        _pinnerExe.Pin(parsedTarget, false, isStartMenu ? PinLocation.StartMenu : PinLocation.Taskbar, true, PinnerWaitAfterwardsInMs);
+                        _pinnerExe.Pin(parsedTarget, false, isStartMenu ? PinLocation.StartMenu : PinLocation.TaskBar, true, PinnerWaitAfterwardsInMs);
                         break;
-                    case Common.Model.ActionType.DeleteAll:
+                    case Client.Common.Model.ActionType.DeleteAll:
                         _logManager.WriteDebug("Unpinning All Modern Apps");
                         // DeleteAll unpins every entry that is read from the current start layout,
                         // at the location this rule selects.
                         PinTaskUtils.ParseStartLayout(_logManager, _commandLineManager).ForEach(x => {
-                            _pinnerExe.Pin(x, false, isStartMenu ? PinLocation.StartMenu : PinLocation.Taskbar, true, PinnerWaitAfterwardsInMs);
+                            _pinnerExe.Pin(x, false, isStartMenu ? PinLocation.StartMenu : PinLocation.TaskBar, true, PinnerWaitAfterwardsInMs);
                         });
                         break;
-                    case Common.Model.ActionType.DeleteAllProU:
+                    case Client.Common.Model.ActionType.DeleteAllProU:
                         _logManager.WriteWarning("unexpected actiontype.DeleteAllProU in ProcessPinnedItem, shouldnt get here");
                         break;
                 }
@@ -319,9 +318,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
             // Any window style other than maximized or minimized falls back to Normal.
             ProcessWindowStyle winodowStyle = (ProcessWindowStyle)(
-                    shortcut.WindowStyle == ShortcutWindowStyleType.MaximizedWindow ? ProcessWindowStyle.Maximized :
-                    shortcut.WindowStyle == ShortcutWindowStyleType.MinimizedWindow ? ProcessWindowStyle.Minimized :
-                    shortcut.WindowStyle == ShortcutWindowStyleType.NormalWindow ? ProcessWindowStyle.Normal : ProcessWindowStyle.Normal);
+                    shortcut.WindowStyle == ShortcutWindowStyleType.Maximized ? ProcessWindowStyle.Maximized :
+                    shortcut.WindowStyle == ShortcutWindowStyleType.Minimized ? ProcessWindowStyle.Minimized :
+                    shortcut.WindowStyle == ShortcutWindowStyleType.Normal ? ProcessWindowStyle.Normal : ProcessWindowStyle.Normal);
 
             // Both pin and unpin go through here. The cleanup below runs only after an unpin.
             _shortcutExe.PinUnpin(parsedTarget, parsedArguments, shortcut.Name, expandedStartIn,
@@ -331,7 +330,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             // After an unpin, leftover links with the same name are also removed from the Start
             // Menu root, the pinned folders and the placeholder folder. Each delete runs only if
             // the file exists.
-            if (shortcut.Action == Common.Model.ActionType.UnPinned) {
+            if (shortcut.Action == Client.Common.Model.ActionType.Delete) {
                 if (isStartMenu) {
                     if (File.Exists(startMenuLink)) File.Delete(startMenuLink);  // Cleanup Link in Start Menu Root as well
                     string userTaskBarLink = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Internet Explorer\\Quick Launch\\User Pinned\\StartMenu" + "\\" + (string.IsNullOrEmpty(shortcut.Name) ? currentDefaultLink : shortcut.Name + ".lnk");
@@ -360,7 +359,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
         /// Arguments is given, the target is only trimmed, and its outer quotes are removed only if
         /// it both starts and ends with one.
         /// </summary>
-        internal static void ParseTarget(Common.Model.Shortcut shortcut, out string outTarget, out string outArguments) {
+        internal static void ParseTarget(Client.Common.Model.Shortcut shortcut, out string outTarget, out string outArguments) {
 
             outTarget = null;
             outArguments = null;
@@ -422,7 +421,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
 
         [Log]
-        protected virtual void ProcessNotPinnedItem(Common.Model.Shortcut shortcut) {
+        protected virtual void ProcessNotPinnedItem(Client.Common.Model.Shortcut shortcut) {
 
             if (shortcut.Target == null) {
                 _logManager.WriteWarning("shortcut.Target == null, will not process");
@@ -432,7 +431,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             string location = string.Empty;
             // GetLocation throws when a folder path comes back empty, and it is retried with these
             // arguments before giving up.
-            Retry.Action(_logManager, 10, 1000, action: () => { location = GetLocation(shortcut.Location); });
+            Retry.Action(_logManager, 10, 1000, true, () => { location = GetLocation(shortcut.Location); });
             bool locationExists = Directory.Exists(location);
             _logManager.WriteDebug("location       : " + location);
             _logManager.WriteDebug("location null  : " + (location == null).ToString());
@@ -449,7 +448,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
             // Shortcut rules produce .lnk files, and every other type reaching here produces .url
             // files. The file name is shortcut.Name plus that extension.
-            string fileExt = shortcut.Type == ShortcutType.Shortcut ? ".lnk" : ".url";
+            string fileExt = shortcut.Type == ShortcutType.ShellShortcut ? ".lnk" : ".url";
             string file = Path.Combine(location, shortcut.Name + fileExt);
             bool fileExists = File.Exists(file);
             bool folderExists = File.Exists(file);
@@ -471,7 +470,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             _logManager.WriteDebug("targetFolderExists : " + targetFolderExists.ToString());
 
             switch (shortcut.Action) {
-                case ActionType.Pinned:
+                case ActionType.Create:
 
                     // With Overwrite set, an existing file is deleted and then recreated. Without
                     // it, an existing file is left untouched.
@@ -482,7 +481,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
                     if (!fileExists || shortcut.Overwrite) {
                         _logManager.WriteDebug("creating file");
 
-                        if (shortcut.Type == ShortcutType.Shortcut) {
+                        if (shortcut.Type == ShortcutType.ShellShortcut) {
                             // Marker is stored as the link's description, and that is what
                             // DeleteAllProU later matches on. Web links get no marker, so that
                             // sweep never removes them.
@@ -500,7 +499,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
                         }
                     }
                     return;
-                case ActionType.UnPinned:
+                case ActionType.Delete:
                     if (fileExists) {
                         _logManager.WriteDebug("deleting file");
                         PinTaskUtils.DeleteFile(file);
@@ -520,38 +519,38 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
 
 
-        private string GetLocation(ShortcutLocationType shortcutLocationType) {
+        protected string GetLocation(ShortcutLocationType shortcutLocationType) {
             string result = string.Empty;
             // We should always grab the needed data again, just in case that it changed during the session (like a mapped drive does)
             switch (shortcutLocationType) {
 
-                case ShortcutLocationType.Desktop:
+                case ShortcutLocationType.UserDesktop:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     break;
-                case ShortcutLocationType.Favorites:
+                case ShortcutLocationType.UserFavorites:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
                     break;
-                case ShortcutLocationType.StartMenu:
+                case ShortcutLocationType.UserStartMenu:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
                     break;
-                case ShortcutLocationType.AllUsersProgramsMenu:
+                case ShortcutLocationType.UserProgramsGroup:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
                     break;
-                case ShortcutLocationType.Startup:
+                case ShortcutLocationType.UserStartupGroup:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
                     break;
-                case ShortcutLocationType.SendTo:
+                case ShortcutLocationType.UserSendTo:
                     result = Environment.GetFolderPath(Environment.SpecialFolder.SendTo);
                     break;
-                case ShortcutLocationType.QuickLaunch:
+                case ShortcutLocationType.UserQuickLaunchBar:
                     result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Internet Explorer\Quick Launch");
                     break;
-                case ShortcutLocationType.Downloads:
+                case ShortcutLocationType.UserLinks:
                     // This is a literal with a variable in it. It is expanded at the end of this
                     // method, and not by the shell API.
                     result = @"%USERPROFILE%\Links";
                     break;
-                case ShortcutLocationType.Network:
+                case ShortcutLocationType.UserNetworkPlaces:
                     result = Win32Native.GetSpecialFolder(SpecialFolderCSIDL.CSIDL_NETHOOD);
                     break;
                 case ShortcutLocationType.AllUsersDesktop:
@@ -574,14 +573,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
         }        
 
         // Force to true for Win 11 project (oscode 14)
-        private void OverridePinningBehavior(IList<Common.Model.Shortcut> shortcuts) {
+        private void OverridePinningBehavior(IList<Client.Common.Model.Shortcut> shortcuts) {
 
             // On these three OS versions, every rule is moved to the post-logon pass. On all
             // others, only Start Menu pins are changed, and they are forced into the logon pass.
             // Both branches change the caller's objects.
-            if (_computerInfo.OsVersion == OsVersion.WinServer2022 || 
-                _computerInfo.OsVersion == OsVersion.WinTen2004 ||
-                _computerInfo.OsVersion == OsVersion.WinTen21H2) {
+            if (_computerInfo.OsVersion == OsVersion.Win2022 || 
+                _computerInfo.OsVersion == OsVersion.Win10 ||
+                _computerInfo.OsVersion == OsVersion.Win10) {
                 foreach (var shortcut in shortcuts) {
                     shortcut.ProcessActionPostLogin = true;
                 }
@@ -589,7 +588,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             else {
 
                 foreach (var shortcut in shortcuts) {
-                    if (shortcut.Type == ShortcutType.Pinned && shortcut.PinnedLocation == ShortcutPinnedItemLocationType.StartMenu) {
+                    if (shortcut.Type == ShortcutType.PinnedItem && shortcut.PinnedLocation == ShortcutPinnedItemLocationType.StartMenu) {
                         _logManager.WriteDebug("forcing a shortcut to not be postflight (on win10/2016 pins to start will not be processed postflight cause it seems to cause some kind of stuttering bug with extra pinnings occuring)");
                         shortcut.ProcessActionPostLogin = false;
                     }
@@ -603,20 +602,20 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
 
             // If any lookup here throws, the whole sweep stops before anything is deleted.
             var folders = new List<string> {
-                GetLocation(ShortcutLocationType.Desktop),
-                GetLocation(ShortcutLocationType.Favorites),
-                GetLocation(ShortcutLocationType.StartMenu),
-                GetLocation(ShortcutLocationType.AllUsersProgramsMenu),
-                GetLocation(ShortcutLocationType.Startup),
-                GetLocation(ShortcutLocationType.SendTo),
-                GetLocation(ShortcutLocationType.QuickLaunch),
-                GetLocation(ShortcutLocationType.Downloads),
+                GetLocation(ShortcutLocationType.UserDesktop),
+                GetLocation(ShortcutLocationType.UserFavorites),
+                GetLocation(ShortcutLocationType.UserStartMenu),
+                GetLocation(ShortcutLocationType.UserProgramsGroup),
+                GetLocation(ShortcutLocationType.UserStartupGroup),
+                GetLocation(ShortcutLocationType.UserSendTo),
+                GetLocation(ShortcutLocationType.UserQuickLaunchBar),
+                GetLocation(ShortcutLocationType.UserLinks),
                 GetLocation(ShortcutLocationType.AllUsersDesktop),
                 GetLocation(ShortcutLocationType.AllUsersStartMenu)
             };
 
             var networkFolders = new List<string>() {
-                GetLocation(ShortcutLocationType.Network)
+                GetLocation(ShortcutLocationType.UserNetworkPlaces)
             };
 
             var lnks = new List<string>();
@@ -720,7 +719,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
         private void AddFolderToQuickAccess(string target) {
             // The pin is not verified, and the fixed 2000 ms wait lets the shell settle before the
             // next step.
-            _pinnerExe.Pin(target, true, PinLocation.QuickAccess, verifyPinWorked: false, sleepForMsAfter: 2000);
+            _pinnerExe.Pin(target, true, PinLocation.QuickAccess, false, 2000);
         }
 
         private void RemoveFolderFromQuickAccess(string target) {

@@ -1,17 +1,14 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
-using BrisaTec.ProfileUnity.Client.Framework.Convert;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ShellFolders;
 using BrisaTec.ProfileUnity.Client.Model;
-using Shell32;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V2
 {
    interface IShortcutModuleV2
    {
-      void Logon(IList<Common.Model.Shortcut> shortcuts, string ini);
-      void PostLogon(IList<Common.Model.Shortcut> shortcuts);
+      void Logon(IList<Client.Common.Model.Shortcut> shortcuts, string ini);
+      void PostLogon(IList<Client.Common.Model.Shortcut> shortcuts);
       /// <summary>
       /// Returns the paths where V2 places shortcuts.
       /// </summary>

@@ -15,6 +15,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
         Postflight = 8,
         Trigger = 16,
         // Members the client code names (settled from its uses, issue 8).
+        Unknown = 0,
         AutodetectPortability = 32,
         GPOConfigure = 64,
         GPOLogOff = 128,

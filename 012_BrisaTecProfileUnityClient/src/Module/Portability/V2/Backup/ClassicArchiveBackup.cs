@@ -1,10 +1,11 @@
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
     using System;
     using System.IO;
-    using Common.Model;
+    using BrisaTec.ProfileUnity.Client.Common.Model;
     using Framework.Compression;
     using Framework.Logging;
     using Framework.Sys.Security.Cryptography;
+    using Path = System.IO.Path;
 
     /// <summary>
     /// Runs a full save of one archive: gathers filesystem and registry data into staging, compares
@@ -38,7 +39,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
             classicArchive.Md5 = null;
 
             // no action? done.
-            if ( (classicArchive.Action & Actions.Save) != Actions.Save ) {
+            if ( (classicArchive.Action & PortabilityActionFlag.Save) != PortabilityActionFlag.Save ) {
                 _logManager.WriteDebug("skipping archive creation, action != save");
                 return false;
             }
@@ -126,7 +127,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
                 }
 
                 // compress files
-                var compressionLevel = classicArchive.Compression == CompressionType.LzoLzop || classicArchive.Compression == CompressionType.SevenZip ? CompressionLevel.Optimal : CompressionLevel.Store;
+                var compressionLevel = classicArchive.Compression == CompressionType.LzoLzop || classicArchive.Compression == CompressionType.SevenZip ? CompressionLevel.Normal : CompressionLevel.None;
 
                 // local modification to use 7zip for lzo
                 var archiveFile = classicArchive.Compression == CompressionType.LzoLzop
@@ -140,7 +141,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
                     _logManager.WriteDebug("   StagingPath " + classicArchive.StagingPath);
                     _logManager.WriteDebug("   archiveFile " + archiveFile);
                     _logManager.WriteDebug("   compressionLevel " + compressionLevel);
-                    _compressionManager.CompressDirectory(classicArchive.StagingPath, archiveFile, OutArchiveFormat.SevenZip, compressionLevel, includeEmptyDirectories: false);
+                    _compressionManager.CompressDirectory(classicArchive.StagingPath, archiveFile, OutArchiveFormat.SevenZip, compressionLevel);
                 } else {
                     _logManager.WriteDebug("creating empty archive");
                     _logManager.WriteDebug("   archiveFile " + archiveFile);

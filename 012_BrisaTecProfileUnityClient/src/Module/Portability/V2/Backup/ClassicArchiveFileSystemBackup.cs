@@ -106,9 +106,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
 
                 // An empty list is passed as a single empty name so an archive file is still
                 // written for the rule.
-                _compressionManager.CompressFiles(folderArchive.StagingFile, OutArchiveFormat.SevenZip, CompressionLevel.Optimal, compressList.Count == 0 ? new[] {""} : compressList.ToArray());
+                _compressionManager.CompressFiles(folderArchive.StagingFile, OutArchiveFormat.SevenZip, CompressionLevel.Normal, compressList.Count == 0 ? new[] {""} : compressList.ToArray());
 
-                if ( folderArchive.Folder == Common.Model.FilesystemFolderType.SpecialFoldersHack ) {
+                if ( folderArchive.Folder == Client.Common.Model.FilesystemFolderType.SpecialFoldersHack ) {
                     File.WriteAllText(folderArchive.StagingPathFile, folderArchive.FolderPath);
                 }
 

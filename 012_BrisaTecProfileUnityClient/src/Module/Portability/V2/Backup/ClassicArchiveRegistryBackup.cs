@@ -79,7 +79,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup
 				classicArchive.RegistryArchive.TreesToExclude,
 				classicArchive.RegistryArchive.KeysToExclude,
 				classicArchive.RegistryArchive.ValuesToExclude,
-				classicArchive.RegistryArchive.File, Format.Reg13, out _);
+				classicArchive.RegistryArchive.File, Format.Reg, out _);
 			if (!bOk)
 			{
 				_logManager.WriteDebug("no registry items to export, skipping");

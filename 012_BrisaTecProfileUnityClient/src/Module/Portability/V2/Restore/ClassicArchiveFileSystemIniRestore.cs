@@ -1,9 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
+using Path = System.IO.Path;
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 {
 	internal class ClassicArchiveFileSystemIniRestore
@@ -48,14 +50,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 						//
 						string curPath;
 						string curPattern;
-						if (deletePattern.Key == FilesystemFolderType.CustomDefinedPath && pattern.Contains('|'))
+						if (deletePattern.Key == FilesystemFolderType.Custom && pattern.Contains('|'))
 						{
 							var encoded = pattern.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
 							backPath = curPath = encoded[0];
 							curPattern = encoded[1];
 						}
-						else if (deletePattern.Key == FilesystemFolderType.CustomDefinedPath && !pattern.Contains('|'))
+						else if (deletePattern.Key == FilesystemFolderType.Custom && !pattern.Contains('|'))
 						{
 							curPath = pattern;
 							curPattern = "";

@@ -4,6 +4,7 @@ using System.Linq;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 {
@@ -52,7 +53,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 			//
 			// figure out the path from the folder type
 			//
-			var dstination = frontFolderType == FilesystemFolderType.CustomDefinedPath
+			var dstination = frontFolderType == FilesystemFolderType.Custom
 				? File.ReadAllText(file + ".path")
 				: ClassicArchiveTranslator.ToPath(frontFolderType);
 

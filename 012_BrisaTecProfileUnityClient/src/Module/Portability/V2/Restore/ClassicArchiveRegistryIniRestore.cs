@@ -77,7 +77,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 					_logManager.WriteDebug("valueToDelete = " + valueToDelete);
 					try
 					{
-						_registryManager.SplitRegistryKeyValue(ExpandRegistryPath(valueToDelete), ref key, ref value);
+						_registryManager.SplitRegistryKeyValue(ExpandRegistryPath(valueToDelete), out key, out value);
                         _registryManager.DeleteValue(key, value, RegistryView.Default);
 					}
 					catch (Exception)

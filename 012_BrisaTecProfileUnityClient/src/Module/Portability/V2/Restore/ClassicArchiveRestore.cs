@@ -4,6 +4,7 @@ using System.IO;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Compression;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
+using Path = System.IO.Path;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 {
@@ -40,7 +41,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 		public virtual void Restore(ClassicArchive classicArchive, ArchiveLrts userProfileArchiveLrts)
 		{
 			// make sure this archive is supposed to be restored
-			if ((classicArchive.Action & ClassicArchive.ArchiveAction.Restore) != ClassicArchive.ArchiveAction.Restore)
+			if ((classicArchive.Action & PortabilityActionFlag.Restore) != PortabilityActionFlag.Restore)
 			{
 				_logManager.WriteDebug("skipping archive restoration, action != restore");
 				return;

@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Module.Portability.V3.FileManager.Model;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Model;
 
 #endregion

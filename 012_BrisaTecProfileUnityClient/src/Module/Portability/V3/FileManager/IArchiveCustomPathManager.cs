@@ -1,8 +1,6 @@
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Config.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.Net;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Model;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.FileManager

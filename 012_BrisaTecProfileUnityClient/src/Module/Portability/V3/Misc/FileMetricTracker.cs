@@ -80,6 +80,24 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Misc
             }
         }
 
+        /// <summary>
+        /// Logs each timed file with its elapsed time, grouped by folder.
+        /// </summary>
+        public void Log()
+        {
+            lock (Locker)
+            {
+                foreach (var folder in System.Linq.Enumerable.GroupBy(FilesAndStopWatches, GetEntryDirectory))
+                {
+                    _logManager.WriteDebug("file metrics for " + folder.Key);
+                    foreach (var entry in folder)
+                    {
+                        _logManager.WriteDebug("   " + entry.Key + " : " + entry.Value.Elapsed);
+                    }
+                }
+            }
+        }
+
         #endregion
     }
 }

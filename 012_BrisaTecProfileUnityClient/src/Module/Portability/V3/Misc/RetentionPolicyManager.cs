@@ -30,7 +30,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Misc
             _archiveFileSystem = archiveFileSystem;
         }
 
-        [Log(Level = MessageLevel.Information)]
+        [Log(Level = MessageLevel.Info)]
         public virtual void Process(ArchiveManifest archiveManifest, int copiesToRetain)
         {
             // A negative count is treated as 0, which removes all retention folders instead of

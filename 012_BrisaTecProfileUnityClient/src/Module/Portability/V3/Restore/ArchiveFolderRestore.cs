@@ -10,7 +10,6 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Info;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Io;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
-using BrisaTec.ProfileUnity.Client.Framework.Utility;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Misc;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Model;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator;

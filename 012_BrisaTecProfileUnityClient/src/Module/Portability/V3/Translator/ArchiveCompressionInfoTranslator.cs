@@ -1,6 +1,5 @@
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou;
-using BrisaTec.ProfileUnity.Client.Helper;
 using BrisaTec.ProfileUnity.Client.Model;
 using System;
 using System.Collections.Generic;
@@ -122,7 +121,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
 
                 case CompressionType.Extreme:
                     archiveFormat = ArchiveFormat.SevenZip;
-                    compressionLevel = CompressionLevel.Lou;
+                    compressionLevel = CompressionLevel.Ultra;
                     break;
 
                 default:
@@ -131,7 +130,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
 
             // A local PortabilityCompression other than UseDefault replaces the configuration's
             // choice completely, including setting the level for Extreme.
-            if (this._settingsManager.PortabilityCompression != PortabilityCompression.UseDefault)
+            if (this._settingsManager.PortabilityCompression != PortabilityCompression.Unassigned)
             {
                 switch (_settingsManager.PortabilityCompression)
                 {
@@ -145,7 +144,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
 
                     case PortabilityCompression.Extreme:
                         archiveFormat = ArchiveFormat.SevenZip;
-                        compressionLevel = CompressionLevel.Lou;
+                        compressionLevel = CompressionLevel.Ultra;
                         break;
 
                     default:

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Compression;
 using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator

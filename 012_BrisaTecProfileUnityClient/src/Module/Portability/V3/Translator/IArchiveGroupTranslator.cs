@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework;
-using BrisaTec.ProfileUnity.Client.Framework.Config.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
-using BrisaTec.ProfileUnity.Client.Framework.ShellFolders;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.FileManager;
 using BrisaTec.ProfileUnity.Client.Module.Portability.V3.Model;
-using BrisaTec.ProfileUnity.Client.ProtectDll;
 using BrisaTec.ProfileUnity.Client.TokenTranslator;
 
 namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator

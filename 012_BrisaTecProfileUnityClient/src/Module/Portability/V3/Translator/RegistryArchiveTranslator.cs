@@ -290,22 +290,22 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                 .Select(rule => ToFullName(rule.Hive) + @"\" + rule.Path).ToList();
 
             var fileExtensionForReg = ".lbr";
-            var regFormat = Format.Binary;
-            // An Xml setting is written as binary ".lbr". Any other value outside the three cases
+            var regFormat = Format.Lbr;
+            // An unset (blank) setting is written as binary ".lbr". Any other value outside the three cases
             // throws.
             switch (_settingsManager.PortabilityRegFormat)
             {
-                case Format.Binary:
+                case Format.Lbr:
                     fileExtensionForReg = ".lbr";
-                    regFormat = Format.Binary;
+                    regFormat = Format.Lbr;
                     break;
-                case Format.Registry:
+                case Format.Reg:
                     fileExtensionForReg = ".reg";
-                    regFormat = Format.Registry;
+                    regFormat = Format.Reg;
                     break;
-                case Format.Xml:
+                case Format.Unassigned:
                     fileExtensionForReg = ".lbr";
-                    regFormat = Format.Binary;
+                    regFormat = Format.Lbr;
                     break;
                 default:
                     throw new Exception("unexpected RegFormat " + _settingsManager.PortabilityRegFormat);

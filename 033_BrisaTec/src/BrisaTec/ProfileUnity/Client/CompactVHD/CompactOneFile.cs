@@ -342,7 +342,8 @@ namespace BrisaTec.ProfileUnity.Client.CompactVHD
             path = path.Trim();
             if (path.Length >= 2 && path[1] == ':')
             {
-                DriveInfo di = new DriveInfo(path.Substring(0, 1));
+                // The root of the full path, as in CompactVHDs.CompactFiles: the drive on Windows.
+                DriveInfo di = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(path)));
                 return di.AvailableFreeSpace;
             }
             else if (path.StartsWith(@"\\"))
@@ -568,7 +569,7 @@ namespace BrisaTec.ProfileUnity.Client.CompactVHD
             vhdProc.StartInfo.CreateNoWindow = true;
             vhdProc.StartInfo.FileName = CompactVHDs.GetFilenameOfVhdExe();
             // Must run on the detached file.
-            vhdProc.StartInfo.Arguments = "/kompact /path \"" + workfn + "\" /log \"" + _fileInfo.WorkSubDir + "\"";
+            vhdProc.StartInfo.Arguments = "/compact /path \"" + workfn + "\" /log \"" + _fileInfo.WorkSubDir + "\"";
             _logManager.WriteDebug("Starting: " + vhdProc.StartInfo.FileName + " " + vhdProc.StartInfo.Arguments);
             vhdProc.Start();
             vhdProc.WaitForExit();

@@ -289,11 +289,11 @@ namespace BrisaTec.ProfileUnity.Client.CompactVHD
                 // Modify the file list to include only the given starting letters
                 allVHD.RemoveAll(fn =>
                     {
-                        // Compares only the path below VHDDir, with leading backslashes removed.
+                        // Compares only the path below VHDDir, with leading separators removed.
                         // Each bound is compared against as many leading characters as it has.
                         // Example: "A-C" keeps "Bob\..." because "B" is from "A" to "C"; "M" keeps
                         // "Mary\..." but not "Nina\...".
-                        fn = fn.Substring(_settingsManager.VHDDir.Length).TrimStart('\\');
+                        fn = fn.Substring(_settingsManager.VHDDir.Length).TrimStart('\\', Path.DirectorySeparatorChar);
                         return !loHi.Any(r =>
                             string.Compare(fn.Substring(0, r.Lo.Length), r.Lo, StringComparison.OrdinalIgnoreCase) >= 0
                             && string.Compare(fn.Substring(0, r.Hi.Length), r.Hi, StringComparison.OrdinalIgnoreCase) <= 0);
@@ -502,7 +502,9 @@ namespace BrisaTec.ProfileUnity.Client.CompactVHD
             // Find our how much free space there is in the work directory
             //
             var drive = _settingsManager.WorkDir.Substring(0, 1);
-            var driveInfo = new DriveInfo(drive);
+            // The root of the work dir's full path: its drive on Windows, and under Mono (where
+            // DriveInfo knows no drive letters and "X:\..." is a folder) the file system holding it.
+            var driveInfo = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(_settingsManager.WorkDir)));
             var availableFreeSpace = driveInfo.AvailableFreeSpace;
             // Clamps to zero so the space checks below compare against a non-negative value.
             if (availableFreeSpace < 0)

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests build the service's kernel as Program does.
+[assembly: InternalsVisibleTo("Tests")]

@@ -1,0 +1,7 @@
+namespace BrisaTec.ProfileUnity.Client.Diagnostic
+{
+    public interface IDiagnostic
+    {
+        void Run(string[] args);
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BrisaTec.ProfileUnity.Client.CmdService.Framework;
+using BrisaTec.ProfileUnity.Client.CmdService.IoC;
+using BrisaTec.ProfileUnity.Client.CmdService.Properties;
+using BrisaTec.ProfileUnity.Client.CmdService.Service;
+using BrisaTec.ProfileUnity.Client.Common.CmdService;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.Xml;
+using Microsoft.Win32;
+using Ninject;
+using Xunit;
+
+namespace Tests.P028
+{
+    /// <summary>
+    /// The service as Program builds it (its kernel), fed the session events its OnSessionChange
+    /// gets from the service control manager; the jobs' commands write to a file.
+    /// </summary>
+    [Collection("P028 settings")]
+    public class CmdServiceTests : IDisposable
+    {
+        private const int Session = 3;
+        private readonly string _folder = Programs.TempFolder();
+        private readonly string _data;
+        private readonly string _output;
+        private ICmdService _service;
+
+        public CmdServiceTests()
+        {
+            _data = Path.Combine(_folder, "data");
+            _output = Path.Combine(_folder, "out.txt");
+            Directory.CreateDirectory(_data);
+            Settings.Default.DataFolder = _data;
+            Settings.Default.DataWatcherDelayInMs = 200;
+            Settings.Default.LogLevel = "Error";
+            Settings.Default.LogPath = _folder;
+            Settings.Default.LogName = "cmdservice.log";
+        }
+
+        /// <summary>A trigger job of this machine's user (the one user of every session here).</summary>
+        private CommandLineJob Job(EventType eventType, string text, int? interval = null) => new CommandLineJob
+        {
+            UserName = Environment.UserName,
+            DomainName = Environment.MachineName,
+            EventType = eventType,
+            IntervalInSeconds = interval,
+            CommandLineExe = new List<string> { "/bin/sh" },
+            CommandLineArgs = new List<string> { "-c \"echo " + text + " >> '" + _output + "'\"" }
+        };
+
+        private void WriteJobs(string name, params CommandLineJob[] jobs) =>
+            XmlSerialization.Save(jobs.ToList(), Path.Combine(_data, name + ".CmdService.xml"));
+
+        private void Start()
+        {
+            _service = IoCStartup.Startup().Get<ICmdService>();
+            _service.OnStart(new string[0]);
+        }
+
+        private void Event(SessionSwitchReason reason) => _service.OnSessionChange(new SessionChangeEventArgs(reason, Session));
+
+        private string[] Output() => File.Exists(_output) ? File.ReadAllLines(_output) : new string[0];
+
+        private bool WaitFor(Func<bool> condition, int ms = 15000)
+        {
+            for (var waited = 0; waited < ms; waited += 100)
+            {
+                if (condition()) return true;
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        public void Dispose() => _service?.OnStop();
+
+        [Fact]
+        public void ALogonRunsTheUsersLogonJobInTheSession()
+        {
+            WriteJobs("jobs", Job(EventType.SessionLogon, "logon"), Job(EventType.SessionLock, "lock"));
+            Start();
+
+            Event(SessionSwitchReason.SessionLogon);
+
+            Assert.True(WaitFor(() => Output().Contains("logon")));
+            Assert.DoesNotContain("lock", Output());
+        }
+
+        [Fact]
+        public void AnIntervalJobRunsOnItsIntervalWhileItsUserIsLoggedOn()
+        {
+            WriteJobs("jobs", Job(EventType.Interval, "tick", 1));
+            Start();
+
+            Event(SessionSwitchReason.SessionLogon);
+            Assert.True(WaitFor(() => Output().Count(x => x == "tick") >= 2));
+            Event(SessionSwitchReason.SessionLogoff);
+            Thread.Sleep(1500);
+            var ticks = Output().Length;
+            Thread.Sleep(2500);
+
+            Assert.Equal(ticks, Output().Length);
+        }
+
+        [Fact]
+        public void AJobFileThatChangesIsReadAgain()
+        {
+            WriteJobs("jobs", Job(EventType.SessionLogon, "logon"));
+            Start();
+
+            WriteJobs("more", Job(EventType.SessionUnlock, "unlock"));
+            Thread.Sleep(2000);
+            Event(SessionSwitchReason.SessionUnlock);
+
+            Assert.True(WaitFor(() => Output().Contains("unlock")));
+        }
+
+        [Fact]
+        public void AMalformedJobFileIsReportedAndLeavesNoJobs()
+        {
+            WriteJobs("jobs", Job(EventType.SessionLogon, "logon"));
+            File.WriteAllText(Path.Combine(_data, "broken.CmdService.xml"), "<ArrayOfCommandLineJob><CommandLineJob>");
+            Start();
+
+            Event(SessionSwitchReason.SessionLogon);
+            Thread.Sleep(2000);
+
+            Assert.Empty(Output());
+            Assert.Contains("JobManager.Reload failed to read the job files", File.ReadAllText(Path.Combine(_folder, "cmdservice.log")));
+        }
+    }
+}
