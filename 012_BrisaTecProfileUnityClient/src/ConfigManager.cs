@@ -427,11 +427,13 @@ namespace BrisaTec.ProfileUnity.Client
         /// </summary>
         internal static string CachePath()
         {
+            // Mono on Linux takes the backslashes as part of a folder name in some calls only,
+            // so they are turned into its separator (no change on Windows).
             return Environment.ExpandEnvironmentVariables(
                 Path.Combine(
                     @"%systemdrive%\ProgramData\Renvetor\ProfileUnity\Ini",
                     "%username%")
-            );
+            ).Replace('\\', Path.DirectorySeparatorChar);
         }
     }
 

@@ -78,6 +78,21 @@ namespace SevenZip
             args.AddRange(files.Select(f => root == null ? f : f.Substring(root.Length).TrimStart(Path.DirectorySeparatorChar)));
             if (File.Exists(archiveName))
                 File.Delete(archiveName);
+            if (files.Length == 0)
+            {
+                // No names would make 7z add its whole working folder: an empty archive is made
+                // from an empty folder instead.
+                var empty = SevenZipTool.TempDirectory();
+                try
+                {
+                    SevenZipTool.Run(empty, args.ToArray());
+                }
+                finally
+                {
+                    Directory.Delete(empty, true);
+                }
+                return;
+            }
             SevenZipTool.Run(root, args.ToArray());
         }
 

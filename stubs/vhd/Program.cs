@@ -98,6 +98,12 @@ namespace VhdStandIn
                 result = File.Exists(path) ? 0 : 2;
                 message = result == 0 ? $"compacted '{path}'" : $"disk '{path}' not found";
             }
+            else if (Has("/flexdisk"))
+            {
+                // The FlexDisk pass of the native tool has no disk of its own to act on here.
+                result = 0;
+                message = "flexdisk";
+            }
             else
             {
                 result = 1;

@@ -812,3 +812,147 @@ int RegSetValueExW(uintptr_t key, const wchar16 *value_name, int reserved, unsig
     return 0;
 }
 int RegSetValueEx(uintptr_t key, const wchar16 *value_name, int reserved, unsigned type, const unsigned char *data, int cb) { return RegSetValueExW(key, value_name, reserved, type, data, cb); }
+
+/* mpr: network drive connections. The session's table of "local<TAB>remote" lines is kept in
+ * $HOME/.mpr-connections; a connection with no local name (deviceless) is only accepted. */
+typedef struct { unsigned scope, type, display_type, usage; char *local_name, *remote_name, *comment, *provider; } net_resource;
+static void mpr_file(char *file, size_t size) { snprintf(file, size, "%s/.mpr-connections", getenv("HOME") ? getenv("HOME") : "."); }
+/* Copies the table without the line of the local name into a new string; *found tells whether it was there. */
+static char *mpr_without(const char *local_name, int *found, char **remote)
+{
+    char file[4096], line[8192], *out = calloc(1, 1);
+    size_t size = 1, n = strlen(local_name);
+    FILE *f;
+    mpr_file(file, sizeof file);
+    *found = 0;
+    if (!(f = fopen(file, "r"))) return out;
+    while (fgets(line, sizeof line, f)) {
+        if (!strncasecmp(line, local_name, n) && line[n] == '\t') {
+            *found = 1;
+            if (remote) { *remote = strdup(line + n + 1); (*remote)[strcspn(*remote, "\n")] = 0; }
+            continue;
+        }
+        out = realloc(out, size += strlen(line));
+        strcat(out, line);
+    }
+    fclose(f);
+    return out;
+}
+static void mpr_write(const char *text)
+{
+    char file[4096];
+    FILE *f;
+    mpr_file(file, sizeof file);
+    if ((f = fopen(file, "w"))) { fputs(text, f); fclose(f); }
+}
+int WNetAddConnection2(net_resource *resource, const char *password, const char *user_name, unsigned flags)
+{
+    int found;
+    char *text;
+    if (!resource->local_name || !*resource->local_name) return 0;
+    text = mpr_without(resource->local_name, &found, NULL);
+    if (found) { free(text); return 85; } /* ERROR_ALREADY_ASSIGNED */
+    text = realloc(text, strlen(text) + strlen(resource->local_name) + strlen(resource->remote_name) + 3);
+    sprintf(text + strlen(text), "%s\t%s\n", resource->local_name, resource->remote_name);
+    mpr_write(text);
+    free(text);
+    return 0;
+}
+int WNetCancelConnection2(const char *name, unsigned flags, int force)
+{
+    int found;
+    char *text = mpr_without(name, &found, NULL);
+    if (found) mpr_write(text);
+    free(text);
+    return found ? 0 : 2250; /* ERROR_NOT_CONNECTED */
+}
+/* Mono marshals the LPTStr strings of this call as UTF-8 on Linux. */
+int WNetGetConnectionW(const char *local_name, char *remote_name, int *length)
+{
+    int found;
+    char *remote = NULL;
+    free(mpr_without(local_name, &found, &remote));
+    if (!found) return 2250;
+    if ((int)strlen(remote) + 1 > *length) { *length = (int)strlen(remote) + 1; free(remote); return 234; } /* ERROR_MORE_DATA */
+    strcpy(remote_name, remote);
+    free(remote);
+    return 0;
+}
+int WNetGetConnection(const char *local_name, char *remote_name, int *length) { return WNetGetConnectionW(local_name, remote_name, length); }
+
+/* winspool: the user's printer connections, one name a line in $HOME/.winspool-connections, and the
+ * default printer in $HOME/.winspool-default. Mono marshals these CharSet.Auto strings as UTF-8. */
+static void spool_file(char *file, size_t size, const char *name) { snprintf(file, size, "%s/.winspool-%s", getenv("HOME") ? getenv("HOME") : ".", name); }
+int AddPrinterConnection(const char *name)
+{
+    char file[4096], line[4096];
+    FILE *f;
+    spool_file(file, sizeof file, "connections");
+    if ((f = fopen(file, "r"))) {
+        while (fgets(line, sizeof line, f)) { line[strcspn(line, "\n")] = 0; if (!strcasecmp(line, name)) { fclose(f); return 1; } }
+        fclose(f);
+    }
+    if (!(f = fopen(file, "a"))) return 0;
+    fprintf(f, "%s\n", name);
+    fclose(f);
+    return 1;
+}
+int AddPrinterConnectionA(const char *name) { return AddPrinterConnection(name); }
+/* Level 2 (PRINTER_INFO_2: 13 pointers, then 8 DWORDs) of each connection: its name, and the server
+ * and share of a \\server\share name; the strings follow the structures in the buffer. */
+int EnumPrinters(unsigned flags, const char *name, unsigned level, unsigned char *buffer, unsigned size, unsigned *needed, unsigned *returned)
+{
+    enum { info_size = 13 * sizeof(void *) + 8 * 4 };
+    char file[4096], line[4096], names[64][4096];
+    unsigned count = 0, i, total;
+    unsigned char *strings;
+    FILE *f;
+    spool_file(file, sizeof file, "connections");
+    if ((f = fopen(file, "r"))) {
+        while (count < 64 && fgets(line, sizeof line, f)) { line[strcspn(line, "\n")] = 0; if (*line) strcpy(names[count++], line); }
+        fclose(f);
+    }
+    total = count * info_size;
+    for (i = 0; i < count; i++) total += 2 * (strlen(names[i]) + 1);
+    *needed = count ? total : 0;
+    *returned = 0;
+    if (!buffer || size < total) { errno = 122; return count == 0; } /* ERROR_INSUFFICIENT_BUFFER */
+    memset(buffer, 0, total);
+    strings = buffer + count * info_size;
+    for (i = 0; i < count; i++) {
+        char **info = (char **)(buffer + i * info_size), *share;
+        strcpy((char *)strings, names[i]); info[1] = (char *)strings; strings += strlen(names[i]) + 1;
+        strcpy((char *)strings, names[i]);
+        share = names[i][0] == '\\' && names[i][1] == '\\' ? strchr((char *)strings + 2, '\\') : NULL;
+        if (share) { *share = 0; info[0] = (char *)strings; info[2] = share + 1; }
+        strings += strlen(names[i]) + 1;
+    }
+    *returned = count;
+    return 1;
+}
+int EnumPrintersA(unsigned flags, const char *name, unsigned level, unsigned char *buffer, unsigned size, unsigned *needed, unsigned *returned) { return EnumPrinters(flags, name, level, buffer, size, needed, returned); }
+int GetDefaultPrinter(char *buffer, int *size)
+{
+    char file[4096], name[4096] = "";
+    FILE *f;
+    spool_file(file, sizeof file, "default");
+    if ((f = fopen(file, "r"))) { if (!fgets(name, sizeof name, f)) *name = 0; fclose(f); }
+    name[strcspn(name, "\n")] = 0;
+    if (!*name) { errno = 2; return 0; } /* ERROR_FILE_NOT_FOUND */
+    if (!buffer || *size < (int)strlen(name) + 1) { *size = (int)strlen(name) + 1; errno = 122; return 0; }
+    strcpy(buffer, name);
+    *size = (int)strlen(name) + 1;
+    return 1;
+}
+int GetDefaultPrinterA(char *buffer, int *size) { return GetDefaultPrinter(buffer, size); }
+int SetDefaultPrinter(const char *name)
+{
+    char file[4096];
+    FILE *f;
+    spool_file(file, sizeof file, "default");
+    if (!(f = fopen(file, "w"))) return 0;
+    fprintf(f, "%s\n", name ? name : "");
+    fclose(f);
+    return 1;
+}
+int SetDefaultPrinterA(const char *name) { return SetDefaultPrinter(name); }

@@ -174,7 +174,7 @@ namespace Tests.P012
             return Logon(new string[0], module, items);
         }
 
-        private static string Logon(string[] switches, string module, string[] items)
+        internal static string Logon(string[] switches, string module, string[] items)
         {
             var folder = ClientTests.LayOut(ClientTests.Config(items));
             Program.Kernel = IoCStartup.Startup();

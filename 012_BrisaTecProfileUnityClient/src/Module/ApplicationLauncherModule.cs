@@ -162,6 +162,9 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         filespec = "\"" + filespec;
                     if (!filespec.EndsWith("\""))
                         filespec = filespec + "\"";
+                    // Mono's process start keeps the quotes as part of the file name (Windows strips them).
+                    if (Type.GetType("Mono.Runtime") != null)
+                        filespec = filespec.Trim('"');
 
                     // If RunAsync is false, logon processing waits here until the program
                     // finishes.
@@ -174,7 +177,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 // The run is recorded right after the program starts (async) or finishes (sync).
                 // If the launch throws, nothing is recorded, so the program is retried at the next
                 // logon.
-                if (applicationLauncher.Frequency != RunTimeFrequencyType.None)
+                if (applicationLauncher.Frequency != RunTimeFrequencyType.EveryLogon)
                     _scheduleManager.WriteTrackingFile(applicationLauncher.Frequency,
                         applicationLauncher.TrackingPath,
                         applicationLauncher.Uid,

@@ -233,7 +233,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 Reverse(appvApp);
             }
-            else if (appvApp.Action == AppvAppActionType.LocalCache || appvApp.Action == AppvAppActionType.LocalCache)
+            else if (appvApp.Action == AppvAppActionType.Network || appvApp.Action == AppvAppActionType.LocalCache)
             {
                 backgroundDownloadTasks = Replay(appvApp);
             }

@@ -408,8 +408,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 {
                     string exe = commandLineJob.CommandLineExe[i];
                     string args = commandLineJob.CommandLineArgs[i];
-                    // The jobs run one after another, in the order the groups were built.
-                    _commandLineManager.Run(exe, args, ProcessPriorityClass.Normal);
+                    // The jobs run one after another, in the order the groups were built. The exe is
+                    // quoted for the job file; Windows' process start drops such quotes, Mono's does
+                    // not, so they are taken off here.
+                    _commandLineManager.Run(exe.Trim('"'), args, ProcessPriorityClass.Normal);
                 }
             }
         }

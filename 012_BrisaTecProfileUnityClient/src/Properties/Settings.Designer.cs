@@ -560,7 +560,7 @@ namespace BrisaTec.ProfileUnity.Client.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("V3")]
         public string PortabilityFormat {
             get {
                 return ((string)(this["PortabilityFormat"]));
