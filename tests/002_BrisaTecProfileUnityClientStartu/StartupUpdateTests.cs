@@ -36,6 +36,9 @@ namespace Tests.P002
             };
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             startInfo.EnvironmentVariables["TEMP"] = startInfo.EnvironmentVariables["temp"] = Temp;
+            // A registry of the run's own: the uninstall removes the product's keys.
+            startInfo.EnvironmentVariables["HOME"] = Temp;
+            startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Temp, "registry");
             using (var process = Process.Start(startInfo))
             {
                 var error = process.StandardError.ReadToEndAsync();

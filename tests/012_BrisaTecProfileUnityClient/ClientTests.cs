@@ -185,8 +185,16 @@ namespace Tests.P012
             var ini = Path.GetFileName(folder) + ".ini";
             File.Copy(Path.Combine(folder, "ini", "test.ini"), ini);
 
-            Assert.Equal(0, Main(new[] { "/Ini", ini, "/Mode", "Logon", "/Module", module, "/PostflightEarlyViaKix", "True", "/AsyncModule", "False",
-                "/LogLevel", "Info", "/LogPath", folder + "/log" }.Concat(switches).ToArray()));
+            try
+            {
+                Assert.Equal(0, Main(new[] { "/Ini", ini, "/Mode", "Logon", "/Module", module, "/PostflightEarlyViaKix", "True", "/AsyncModule", "False",
+                    "/LogLevel", "Info", "/LogPath", folder + "/log" }.Concat(switches).ToArray()));
+            }
+            finally
+            {
+                // The switches are mapped onto the program's static settings.
+                BrisaTec.ProfileUnity.Client.Properties.Settings.Default.SuppressErrors = false;
+            }
             return folder;
         }
 

@@ -68,7 +68,14 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
         public Stream OpenReadFileStream(string path)
         {
             CPath.Parse(path, out _, out string bucket, out string key);
-            return Store.OpenRead(bucket, key);
+            var stream = Store.OpenRead(bucket, key);
+            if (stream.CanSeek) return stream;
+            // A file stream can seek (the archive readers check a file's signature, then rewind),
+            // a store's response stream can't: it is read into memory.
+            var memory = new MemoryStream();
+            using (stream) stream.CopyTo(memory);
+            memory.Position = 0;
+            return memory;
         }
 
         public bool Exists(string path)

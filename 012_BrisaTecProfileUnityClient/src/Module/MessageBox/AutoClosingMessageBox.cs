@@ -7,18 +7,18 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 namespace BrisaTec.ProfileUnity.Client.Module.MessageBox
 {
     /// <summary>
-    /// A message box that closes itself after a timeout (0 or less: stays until answered), and
+    /// A message box that closes itself after a timeout in milliseconds (0 or less: stays until answered), and
     /// helpers that find an open box by its caption.
     /// </summary>
     public static class AutoClosingMessageBox
     {
-        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, int timeoutInSeconds, ILogManager logManager)
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, int timeoutInMilliseconds, ILogManager logManager)
         {
             using (var owner = new Form { TopMost = true, ShowInTaskbar = false })
             using (var timer = new System.Threading.Timer(_ => CloseWindowWithCaption(caption, logManager), null,
-                       timeoutInSeconds > 0 ? timeoutInSeconds * 1000 : Timeout.Infinite, Timeout.Infinite))
+                       timeoutInMilliseconds > 0 ? timeoutInMilliseconds : Timeout.Infinite, Timeout.Infinite))
             {
-                logManager?.WriteDebug("message box '" + caption + "', timeout " + timeoutInSeconds + "s");
+                logManager?.WriteDebug("message box '" + caption + "', timeout " + timeoutInMilliseconds + "ms");
                 return System.Windows.Forms.MessageBox.Show(owner, text, caption, buttons, icon);
             }
         }
