@@ -134,7 +134,9 @@ namespace BrisaTec.ProfileUnity.Client
             _logManager.WriteDebug("message : " + message);
             // The pipe name includes the user SID, so each user's client reaches only that user's
             // splash server.
-            var name = "Splash-" + WindowsIdentity.GetCurrent().User.ToString();
+            // Mono has no WindowsIdentity.User (it throws); there the user name stands in for the
+            // SID, as in the splash's own pipe name.
+            var name = "Splash-" + (Type.GetType("Mono.Runtime") == null ? WindowsIdentity.GetCurrent().User.ToString() : WindowsIdentity.GetCurrent().Name);
             try
             {
                 using(var pipeClient = new NamedPipeClientStream(".", name, PipeDirection.Out, PipeOptions.Asynchronous))
