@@ -311,9 +311,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 			foreach (var fontRegValueName in fontRegValueNames)
 			{
 				var data = _registryManager.GetValue(windowsFontsKey, fontRegValueName);
-				// The fields are crossed here: data holds the registry value name and name holds
-				// the value data.
-				fontRegDatas.Add(new {data = fontRegValueName, name = data});
+				fontRegDatas.Add(new {data = data, name = fontRegValueName});
 			}
 
 			_logManager.WriteDebug($"fontRegDatas         : ");
@@ -328,12 +326,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 
 				foreach (var fontRegData in fontRegDatas)
 				{
-					// Because of that crossing, this matches the registry value name against the
-					// file name.
+					// The value's data (the font's path) names the new file.
 					if (fontRegData.data.EndsWith(fileName))
 					{
-						// Fields are crossed again: data is the full file path, name the file
-						// name, file the registry value name.
+						// data is the full file path, name the file name, file the value's data.
 						netNewFonts.Add(new { data = netNewFontFile, name = fileName, fileName = fontRegData.name, file = fontRegData.data });
 					}
 				}
@@ -359,8 +355,6 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 			foreach (var netNewFont in netNewFonts)
 			{
 				string source = netNewFont.file;
-                // Source is the registry value name, so the copy only works when that string holds
-                // the full font path.
                 string target = netNewFont.file.Replace(fontsDirectory, stagingDirectory);
 
 				_logManager.WriteDebug($"   copying {source} to {target}");
