@@ -168,6 +168,8 @@ namespace Tests.P015
                 Assert.True(loggedOut.Wait(20000));
                 Assert.Same(denied, logoutFailed);
                 Assert.Equal("License does not exist to update.", logoutFailed.Tag);
+                // The stand-in's output reaches this process after its answer.
+                for (var i = 0; i < 100 && !server.Output.Contains("\"Action\":\"logout\""); i++) Thread.Sleep(100);
                 Assert.Contains("\"Action\":\"logout\"", server.Output);
                 service.OnStop();
             }
