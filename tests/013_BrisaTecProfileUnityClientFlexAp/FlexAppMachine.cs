@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -47,24 +48,10 @@ namespace Tests.P013
         /// <summary>Starts the program as the README does, in the folder, with its log named log.</summary>
         public (int ExitCode, string Output) Run(string exe, string arguments, string log)
         {
-            var startInfo = new ProcessStartInfo("mono", $"\"{exe}\" {arguments} /LogName {log}")
+            return Programs.Run(exe, $"{arguments} /LogName {log}", Folder, new Dictionary<string, string>
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = Folder
-            };
-            startInfo.Environment["MONO_IOMAP"] = "all";
-            startInfo.Environment["SystemDrive"] = "c:";
-            startInfo.Environment["TEMP"] = Temp;
-            startInfo.Environment["Temp"] = Temp;
-            using (var process = Process.Start(startInfo))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return (process.ExitCode, output + error.Result);
-            }
+                ["SystemDrive"] = "c:", ["TEMP"] = Temp, ["Temp"] = Temp
+            });
         }
 
         private void Link(string name, string target)

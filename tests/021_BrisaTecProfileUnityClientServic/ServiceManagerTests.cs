@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -16,18 +17,10 @@ namespace Tests.P021
 
         private (int ExitCode, string Output) Run(string arguments)
         {
-            var startInfo = new ProcessStartInfo("mono", "\"" + _exe + "\" " + arguments)
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = _folder };
-            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-            startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_folder, "registry");
-            startInfo.EnvironmentVariables["TEMP"] = Path.Combine(_folder, "temp");
-            using (var process = Process.Start(startInfo))
+            return Programs.Run(_exe, arguments, _folder, new Dictionary<string, string>
             {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return (process.ExitCode, output + error.Result);
-            }
+                ["MONO_REGISTRY_PATH"] = Path.Combine(_folder, "registry"), ["TEMP"] = Path.Combine(_folder, "temp")
+            });
         }
 
         [Fact]
