@@ -95,6 +95,36 @@ int64_t WritePrivateProfileString(const wchar16 *section, const wchar16 *key, co
     return WritePrivateProfileStringW(section, key, value, file);
 }
 
+/* kernel32: the key=value lines of [section] of the INI file into the buffer, each ended by '\0' and the list
+ * by one more; gives the count written without that last '\0' (size - 2 when they do not fit). Mono marshals
+ * this CharSet.Auto call's strings as UTF-8. */
+unsigned GetPrivateProfileSection(const char *section, char *buffer, unsigned size, const char *file)
+{
+    char path[4096], line[4096];
+    unsigned n = 0;
+    int in_section = 0;
+    FILE *f;
+    if (!section || !file || size < 2) return 0;
+    snprintf(path, sizeof path, "%s", file);
+    for (char *p = path; *p; p++) if (*p == '\\') *p = '/';
+    if ((f = fopen(path, "rb"))) {
+        while (fgets(line, sizeof line, f)) {
+            size_t ll;
+            line[strcspn(line, "\r\n")] = 0;
+            if (line[0] == '[') { in_section = strncasecmp(line + 1, section, strlen(section)) == 0 && line[1 + strlen(section)] == ']'; continue; }
+            if (!in_section || !*line) continue;
+            ll = strlen(line) + 1;
+            if (n + ll > size - 2) { memcpy(buffer + n, line, size - 2 - n); n = size - 2; break; }
+            memcpy(buffer + n, line, ll);
+            n += ll;
+        }
+        fclose(f);
+    }
+    buffer[n] = buffer[n + 1] = 0;
+    return n;
+}
+unsigned GetPrivateProfileSectionA(const char *section, char *buffer, unsigned size, const char *file) { return GetPrivateProfileSection(section, buffer, size, file); }
+
 /* msi: the installer session calls a custom action makes, for a host (standing in for msiexec) that opens a
  * session, sets its properties and runs the action. Handles index a table of sessions (property lists) and
  * records (field lists); messages are written to the log file that MsiEnableLog names. */

@@ -133,7 +133,8 @@ namespace BrisaTec.ProfileUnity.Client.IoC
             Bind<IConfigManager>().To<ConfigManager>();
 
             Bind<IConfigureComputer>().To<ConfigureComputer>();
-            Bind<IAzureTenants>().To<AzureTenants>();
+            // One list: the configuration reader fills it, the filters read it.
+            Bind<IAzureTenants>().To<AzureTenants>().InSingletonScope();
             Bind<IAzureCommon>().To<AzureCommon.AzureCommon>();
             Bind<IFileCache>().To<FileCache>();
             Bind<ILayeredAppUserTokenManager>().To<LayeredAppUserTokenManager>();

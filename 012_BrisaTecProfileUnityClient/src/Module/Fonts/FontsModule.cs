@@ -341,9 +341,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 			// delete staging directory
 			if (Directory.Exists(stagingDirectory))
 			{
-				// Directory.Delete without recursion throws if the folder still holds files or
-				// subfolders.
-				Directory.Delete(stagingDirectory);
+				Directory.Delete(stagingDirectory, true);
 			}
 
 			// create staging directory
@@ -361,9 +359,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Fonts
 
                 File.Copy(source, target);
 
-				_logManager.WriteDebug($"   writing ini {netNewFont.name} | {netNewFont.data}");
+				_logManager.WriteDebug($"   writing ini {netNewFont.fileName} | {netNewFont.file}");
 
-                _iniParser.Write(fontIniFile, netNewFont.data, netNewFont.name, fontIniSection);
+                _iniParser.Write(fontIniFile, netNewFont.fileName, netNewFont.file, fontIniSection);
             }
 		}
 
