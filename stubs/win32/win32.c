@@ -34,6 +34,19 @@ int ShowWindow(void *hwnd, int cmd) { return 1; }
 /* kernel32: the console's output code page, UTF-8. */
 unsigned GetConsoleOutputCP(void) { return 65001; }
 
+/* An INI file's Windows path as this machine's (backslashes to '/'). */
+static void ini_path(char *path, size_t size, const char *file)
+{
+    snprintf(path, size, "%s", file);
+    for (char *p = path; *p; p++) if (*p == '\\') *p = '/';
+}
+
+/* Whether the line is the header "[section]" (the name in any case). */
+static int is_section(const char *line, const char *section)
+{
+    return line[0] == '[' && strncasecmp(line + 1, section, strlen(section)) == 0 && line[1 + strlen(section)] == ']';
+}
+
 /* kernel32: writes key=value into [section] of the INI file, adding the section or key when missing. */
 static int64_t write_profile_string(const char *section, const char *key, const char *value, const char *file)
 {
@@ -42,8 +55,7 @@ static int64_t write_profile_string(const char *section, const char *key, const 
     int in_section = 0, section_found = 0, written = 0;
     FILE *f;
     if (!section || !key || !value || !file) return 0;
-    snprintf(path, sizeof path, "%s", file);
-    for (char *p = path; *p; p++) if (*p == '\\') *p = '/';
+    ini_path(path, sizeof path, file);
     if ((f = fopen(path, "rb"))) {
         fseek(f, 0, SEEK_END); len = ftell(f); fseek(f, 0, SEEK_SET);
         text = calloc(len + 1, 1);
@@ -60,7 +72,7 @@ static int64_t write_profile_string(const char *section, const char *key, const 
         ll = next - line;
         if (line[0] == '[') {
             if (in_section && !written) { sprintf(out + strlen(out), "%s=%s\r\n", key, value); written = 1; }
-            in_section = strncasecmp(line + 1, section, strlen(section)) == 0 && line[1 + strlen(section)] == ']';
+            in_section = is_section(line, section);
             if (in_section) section_found = 1;
         } else if (in_section && !written && strncasecmp(line, key, strlen(key)) == 0 && line[strlen(key)] == '=') {
             sprintf(out + strlen(out), "%s=%s\r\n", key, value);
@@ -105,13 +117,12 @@ unsigned GetPrivateProfileSection(const char *section, char *buffer, unsigned si
     int in_section = 0;
     FILE *f;
     if (!section || !file || size < 2) return 0;
-    snprintf(path, sizeof path, "%s", file);
-    for (char *p = path; *p; p++) if (*p == '\\') *p = '/';
+    ini_path(path, sizeof path, file);
     if ((f = fopen(path, "rb"))) {
         while (fgets(line, sizeof line, f)) {
             size_t ll;
             line[strcspn(line, "\r\n")] = 0;
-            if (line[0] == '[') { in_section = strncasecmp(line + 1, section, strlen(section)) == 0 && line[1 + strlen(section)] == ']'; continue; }
+            if (line[0] == '[') { in_section = is_section(line, section); continue; }
             if (!in_section || !*line) continue;
             ll = strlen(line) + 1;
             if (n + ll > size - 2) { memcpy(buffer + n, line, size - 2 - n); n = size - 2; break; }
@@ -123,7 +134,6 @@ unsigned GetPrivateProfileSection(const char *section, char *buffer, unsigned si
     buffer[n] = buffer[n + 1] = 0;
     return n;
 }
-unsigned GetPrivateProfileSectionA(const char *section, char *buffer, unsigned size, const char *file) { return GetPrivateProfileSection(section, buffer, size, file); }
 
 /* msi: the installer session calls a custom action makes, for a host (standing in for msiexec) that opens a
  * session, sets its properties and runs the action. Handles index a table of sessions (property lists) and

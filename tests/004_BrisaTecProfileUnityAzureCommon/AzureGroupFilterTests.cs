@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -25,9 +24,7 @@ namespace Tests.P004
         private static string Config()
         {
             var secret = ProfileUnityAesUtil.EncryptStringToStringAes("{\"tenantId\": \"t1\", \"clientId\": \"app\", \"clientSecret\": \"s3cret\"}");
-            return string.Join("\r\n", "; test configuration", "; laid out by the tests", ";", "; Test configuration", "; Comment: test",
-                "$scriptstart_global_field = \"enable_require_group\", \"require_group_name\"",
-                "$scriptstart_global_0 = \"0\", \"\", \"0\", \"0\", \"0\", \"0\", \"Lzma\", \"\", \"1\"",
+            return string.Join("\r\n", ClientTests.Header.Concat(new[] {
                 "$scriptstart_filter_id = \"1\", \"2\"",
                 "$scriptstart_filter_name = \"All\"", "$scriptstart_filter_name = \"Other\"",
                 "$scriptstart_filter_aggregate = \"0\", \"0\"",
@@ -37,7 +34,7 @@ namespace Tests.P004
                 $"$scriptstart_filter_secret = \"{secret}\"",
                 ClientTests.RegistryField,
                 "$scriptstart_registry_1 = \"1\", \"0\", \"1\", \"4\", \"Software\\P004\", \"4\", \"All\", \"yes\", \"\"",
-                "$scriptstart_registry_2 = \"2\", \"0\", \"1\", \"4\", \"Software\\P004\", \"4\", \"Other\", \"yes\", \"\"") + "\r\n";
+                "$scriptstart_registry_2 = \"2\", \"0\", \"1\", \"4\", \"Software\\P004\", \"4\", \"Other\", \"yes\", \"\"" })) + "\r\n";
         }
 
         // A post-flight run of the registry items for the user whoami names, with the sign-in and
@@ -45,15 +42,8 @@ namespace Tests.P004
         private static (string Folder, string Output) Postflight(string upn)
         {
             var folder = ClientTests.LayOut(Config());
-            var variables = ClientTests.Environment(folder);
-            var bin = Path.Combine(Path.GetFullPath(folder), "bin");
-            System.IO.Directory.CreateDirectory(bin);
             // Windows' cmd.exe /c and whoami.exe /UPN, as shell scripts.
-            foreach (var program in new[] { ("cmd.exe", "shift; exec \"$@\""), ("whoami.exe", "echo " + upn) })
-            {
-                File.WriteAllText(Path.Combine(bin, program.Item1), "#!/bin/sh\n" + program.Item2 + "\n");
-                Process.Start("chmod", "+x \"" + Path.Combine(bin, program.Item1) + "\"").WaitForExit();
-            }
+            var variables = SettingsModulesTests.Environment(folder, ("cmd.exe", "shift; exec \"$@\""), ("whoami.exe", "echo " + upn));
             File.WriteAllText(Path.Combine(folder, "directory.json"), Directory);
 
             var server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.GetFullPath(Path.Combine(Programs.Path("stubs", ""), "..", "..", "entra-server", "entra_server.py"))}\" directory.json 1")
@@ -72,7 +62,6 @@ namespace Tests.P004
                     process.WaitForExit();
                 }
 
-                variables["PATH"] = bin + ":" + Environment.GetEnvironmentVariable("PATH");
                 variables["https_proxy"] = "http://127.0.0.1:" + port;
                 variables["GraphBaseUrl"] = "http://127.0.0.1:" + port + "/v1.0";
                 var result = Programs.Run(Programs.Path("012_BrisaTecProfileUnityClient", "BrisaTec.ProfileUnity.Client.exe"),

@@ -23,22 +23,26 @@ namespace Tests.P012
     {
         private const string Exe = "BrisaTec.ProfileUnity.Client.exe";
 
-        // Configuration text of the legacy format: header lines, global settings, two filters
-        // (1 matches every user: "user is not nosuchuser"; 2 matches no user) and the items.
+        // Configuration text of the legacy format: header lines and global settings, then filters and items.
+        internal static readonly string[] Header =
+        {
+            "; test configuration", "; laid out by the tests", ";", "; Test configuration", "; Comment: test",
+            "$scriptstart_global_field = \"enable_require_group\", \"require_group_name\"",
+            "$scriptstart_global_0 = \"0\", \"\", \"0\", \"0\", \"0\", \"0\", \"Lzma\", \"\", \"1\"",
+        };
+
+        // Two filters (1 matches every user: "user is not nosuchuser"; 2 matches no user) and the items.
         internal static string Config(params string[] items)
         {
-            return string.Join("\r\n", new[]
+            return string.Join("\r\n", Header.Concat(new[]
             {
-                "; test configuration", "; laid out by the tests", ";", "; Test configuration", "; Comment: test",
-                "$scriptstart_global_field = \"enable_require_group\", \"require_group_name\"",
-                "$scriptstart_global_0 = \"0\", \"\", \"0\", \"0\", \"0\", \"0\", \"Lzma\", \"\", \"1\"",
                 "$scriptstart_filter_id = \"1\", \"2\"",
                 "$scriptstart_filter_name = \"Everyone\"", "$scriptstart_filter_name = \"Nobody\"",
                 "$scriptstart_filter_aggregate = \"0\", \"0\"",
                 "$scriptstart_filter_type = \"3\"", "$scriptstart_filter_type = \"3\"",
                 "$scriptstart_filter_match = \"1\"", "$scriptstart_filter_match = \"0\"",
                 "$scriptstart_filter_value = \"nosuchuser\"", "$scriptstart_filter_value = \"nosuchuser\"",
-            }.Concat(items)) + "\r\n";
+            }).Concat(items)) + "\r\n";
         }
 
         internal const string RegistryField = "$scriptstart_registry_field = \"filter_id\", \"registry_action\", \"process_action_post_login\", \"registry_hive\", \"registry_key\", \"registry_type\", \"registry_value\", \"registry_data\", \"registry_notes\"";

@@ -7,7 +7,8 @@ namespace BrivoTra.Properties
         /// <summary>
         /// Mono's settings provider gives user-scoped settings their defaults over the exe.config's
         /// userSettings values while no user.config exists, so a setting still at its default takes
-        /// the exe.config's value here.
+        /// the exe.config's value here. (007's ExeConfigUserSettings does the same for the parts
+        /// that reference it; this program references no other part.)
         /// </summary>
         public Settings()
         {

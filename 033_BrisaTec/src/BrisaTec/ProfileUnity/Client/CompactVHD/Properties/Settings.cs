@@ -1,28 +1,16 @@
-using System.Configuration;
+using BrisaTec.ProfileUnity.Client.Framework.Misc;
 
 namespace BrisaTec.ProfileUnity.Client.CompactVHD.Properties
 {
     internal sealed partial class Settings
     {
         /// <summary>
-        /// Mono's settings provider gives user-scoped settings their defaults over the exe.config's
-        /// userSettings values while no user.config exists, so a setting still at its default takes
-        /// the exe.config's value here (the SMTPPass that /SetSMTPPass stores).
+        /// Under Mono the exe.config's userSettings (the SMTPPass that /SetSMTPPass stores) are read
+        /// here (see ExeConfigUserSettings).
         /// </summary>
         public Settings()
         {
-            SettingsLoaded += (sender, e) =>
-            {
-                var section = ConfigurationManager.GetSection("userSettings/" + GetType().FullName) as ClientSettingsSection;
-                foreach (SettingElement setting in section?.Settings ?? new SettingElementCollection())
-                {
-                    var value = PropertyValues[setting.Name];
-                    if (value != null && Equals(value.SerializedValue, value.Property.DefaultValue))
-                    {
-                        value.SerializedValue = setting.Value.ValueXml.InnerText;
-                    }
-                }
-            };
+            ExeConfigUserSettings.Read(this, "userSettings/" + GetType().FullName);
         }
     }
 }
