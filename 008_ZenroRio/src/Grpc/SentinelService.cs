@@ -116,6 +116,9 @@ namespace ZenroRio.Grpc
                 });
             }
             
+            // Running is read before the progress, so a reply that says the job has ended carries
+            // its final progress.
+            var running = job.Running;
             // Progress is completed offsets over total offsets, rounded to two places, so 1 of 3
             // gives 33.33. With no offsets the division is 0/0 and gives NaN.
             var percent = Math.Round(((double)job.CompletedOffsets.Count / job.Offsets.Count) * 100, 2);
@@ -124,7 +127,7 @@ namespace ZenroRio.Grpc
             {
                 Error = job.Errors,
                 ErrorMessage = string.Join(Environment.NewLine, job.ErrorMessages),
-                Running = job.Running,
+                Running = running,
                 ProgressPercent = (float)percent,
                 DiskPath = job.DiskShadow.LocalPath,
                 RemoteKind = job.DiskShadow.Kind.ToString(),
