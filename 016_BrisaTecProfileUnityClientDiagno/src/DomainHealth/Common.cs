@@ -149,6 +149,11 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             {
                 decryptedString = ProfileUnityAesUtil.DecryptStringFromStringAes(connectionString);
             }
+            catch (FormatException)
+            {
+                // Not Base-64: a plain string, as the installer writes it, is tested as it is.
+                decryptedString = connectionString;
+            }
             catch (Exception ex)
             {
                 logManager.WriteDebug("ParseConnectionStringResult: " + taskName
@@ -193,8 +198,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                     : rawMaskedDecryptedString;
             logManager.WriteDebug("ParseConnectionStringResult maskedDecryptedString : " + rawMaskedDecryptedString);
 
-            // If decryption gives back its input unchanged, the string is reported as not
-            // encrypted; this relies on the decrypt helper returning plain text as it is.
+            // A plain string passes through decryption unchanged and is reported as not encrypted.
             var isStringEncrypted = !connectionString.Equals(decryptedString);
             IEnumerable<string> servers = new string[0];
 

@@ -168,7 +168,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             try
             {
                 _logManager.WriteDebug("ConnectionStringResults connectionStrings: BrivoTraExeConfig.GetMqConnectionString(" + _appPaths.BrivoTraExeConfig + ");");
-                return _clientSettingsManager.Get(false, null);
+                return _clientSettingsManager.Get(false, null) ?? new ClientSettings();
             }
             catch
             {
