@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,7 +18,7 @@ namespace Tests.P016
     /// </summary>
     public class DiagnosticTests
     {
-        private static (int ExitCode, string Output, string Folder) Run(string arguments, string profileListSubKey = null, bool trigger = false)
+        private static (int ExitCode, string Output, string Folder) Run(string arguments, string profileListSubKey = null, bool trigger = false, string licenseString = null)
         {
             var folder = Programs.TempFolder();
             LayOutFolder(folder, @"C:\Windows\Temp");
@@ -34,6 +37,12 @@ namespace Tests.P016
                 var key = Path.Combine(folder, "reg/LocalMachine/software/microsoft/windows nt/currentversion/profilelist", profileListSubKey);
                 Directory.CreateDirectory(key);
                 File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"ProfileImagePath\" type=\"string\">C:\\Users\\x</value></values>");
+            }
+            if (licenseString != null)
+            {
+                var key = Path.Combine(folder, "reg/LocalMachine/software/renvetor labs/profileunity");
+                Directory.CreateDirectory(key);
+                File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"LicenseServerConnectionString\" type=\"string\">" + licenseString + "</value></values>");
             }
 
             var variables = new Dictionary<string, string>
@@ -101,6 +110,55 @@ namespace Tests.P016
             Assert.Contains("\"title\": \"ProfileUnity Health\"", html);
         }
 
+        /// <summary>The report /JsonConsoleOutput writes between the log lines.</summary>
+        private static JArray ConsoleReport(string output)
+        {
+            var json = output.Substring(output.IndexOf("\n[") + 1);
+            return JArray.Parse(json.Substring(0, json.IndexOf("\n]") + 2));
+        }
+
+        /// <summary>The ConnectionStringTask's rows for the registry's licence string, on a port that listens here.</summary>
+        private static JToken ConnectionStringRows(bool encrypt)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var server = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                var licenseString = "https://" + server;
+                var run = Run("/Task ConnectionStringTask /Report None /JsonConsoleOutput /Elevate false",
+                    licenseString: encrypt ? ProfileUnityAesUtil.EncryptStringToStringAes(licenseString) : licenseString);
+                Assert.Equal(0, run.ExitCode);
+                var rows = ConsoleReport(run.Output)[0]["Tasks"][0]["Results"];
+                Assert.Equal("Licensing Connection String (Registry)", (string)rows[1]["Name"]);
+                Assert.True((bool)rows[1]["Passed"]);
+                Assert.EndsWith("Server " + server + "\r\nIs Connection String Encrypted? " + encrypt + "\r\nReply from " + server + ": Connected Successfully",
+                    (string)rows[1]["Value"]);
+                return rows;
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectionStringTaskTestsTheRegistryStringWithNoSettingsFile()
+        {
+            var rows = ConnectionStringRows(true);
+
+            // No client settings file: its row reports no string, and passes.
+            Assert.Equal("Licensing Connection String", (string)rows[0]["Name"]);
+            Assert.True((bool)rows[0]["Passed"]);
+            Assert.Equal("No connection string found for Licensing Connection String", (string)rows[0]["Value"]);
+        }
+
+        [Fact]
+        public void ConnectionStringTaskTestsAPlainRegistryStringAsItIs()
+        {
+            ConnectionStringRows(false);
+        }
+
         [Fact]
         public void TaskListRunsJustThoseTasksAndSkipsUnknownNames()
         {
@@ -108,8 +166,7 @@ namespace Tests.P016
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("invalid task name = NoSuchTask", run.Output);
-            var json = run.Output.Substring(run.Output.IndexOf("\n[") + 1);
-            var report = JArray.Parse(json.Substring(0, json.IndexOf("\n]") + 2));
+            var report = ConsoleReport(run.Output);
             Assert.Equal(new[] { "CheckRegeditKeyValuesTask", "LicenseFileTask" }, report.Select(x => (string)x["Name"]));
             var rows = report[0]["Tasks"][0]["Results"];
             Assert.Contains(rows, x => (string)x["Name"] == @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\s-1-5-21-1\ProfileImagePath"
