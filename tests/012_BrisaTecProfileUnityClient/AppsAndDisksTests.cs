@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Threading.Tasks;
 using BrisaTec.ProfileUnity.Client;
 using BrisaTec.ProfileUnity.Client.Common.CmdService;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
@@ -35,6 +34,28 @@ namespace Tests.P012
         public new string EnvironmentSystemDrive => "C:";
 
         public new string EnvironmentTemp => Path.GetTempPath();
+    }
+
+    /// <summary>The container service stand-in (stubs/ContainerService) on localhost:9072/api: the requests it was sent.</summary>
+    internal sealed class ContainerService : IDisposable
+    {
+        private readonly string _file = Path.Combine(Programs.TempFolder(), "requests.log");
+        private readonly Process _process;
+
+        public ContainerService()
+        {
+            _process = Process.Start(new ProcessStartInfo("mono", $"\"{Programs.Path("stubs/ContainerService", "ContainerService.exe")}\" \"{_file}\"")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            _process.StandardOutput.ReadLine();
+        }
+
+        public List<string> Requests => File.Exists(_file) ? File.ReadAllLines(_file).ToList() : new List<string>();
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.Dispose();
+        }
     }
 
     /// <summary>
@@ -165,32 +186,6 @@ namespace Tests.P012
             Assert.True(File.Exists(record), result.Log);
             var call = Assert.Single(File.ReadAllLines(record));
             Assert.Contains("//Module FlexAppDIA //Mode GPOLogOff,Support", call);
-        }
-
-        /// <summary>The container service's local REST api (localhost:9072/api): records the requests.</summary>
-        private sealed class ContainerService : IDisposable
-        {
-            private readonly HttpListener _listener = new HttpListener();
-            public readonly List<string> Requests = new List<string>();
-
-            public ContainerService()
-            {
-                _listener.Prefixes.Add("http://localhost:9072/api/");
-                _listener.Start();
-                Task.Run(() =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        var context = _listener.GetContext();
-                        using (var reader = new StreamReader(context.Request.InputStream))
-                            lock (Requests) Requests.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + reader.ReadToEnd());
-                        context.Response.StatusCode = 200;
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose() => _listener.Close();
         }
 
         [Fact]
