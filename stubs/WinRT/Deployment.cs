@@ -35,7 +35,8 @@ namespace Windows.Foundation
         private AsyncOperationWithProgressCompletedHandler<TResult, TProgress> _completed;
         private TResult _result;
 
-        internal AsyncOperation(Func<TResult> work)
+        // A failed operation's result is made from its error, as WinRT's result carries the error text.
+        internal AsyncOperation(Func<TResult> work, Func<Exception, TResult> failed)
         {
             Task.Run(() =>
             {
@@ -47,6 +48,7 @@ namespace Windows.Foundation
                 }
                 catch (Exception ex)
                 {
+                    _result = failed(ex);
                     Finish(AsyncStatus.Error, ex, out handler);
                 }
                 handler?.Invoke(this, Status);
@@ -190,7 +192,7 @@ namespace Windows.Management.Deployment
                     Save(packages);
                 }
                 return new DeploymentResult { ErrorText = "" };
-            });
+            }, ex => new DeploymentResult { ErrorText = ex.Message });
         }
 
         public IEnumerable<Package> FindPackages()
@@ -229,7 +231,7 @@ namespace Windows.Management.Deployment
                     Save(packages);
                 }
                 return new DeploymentResult { ErrorText = "" };
-            });
+            }, ex => new DeploymentResult { ErrorText = ex.Message });
         }
 
         private static Package ReadManifest(string path)

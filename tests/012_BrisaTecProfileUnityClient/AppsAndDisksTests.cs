@@ -277,6 +277,22 @@ namespace Tests.P012
         }
     
         [Fact]
+        public void MsixLogoff_RemovesThePackagesTheLogonAdded()
+        {
+            // A configuration with layered apps has the logoff start the vhd tool's FlexDisk wait;
+            // the logoff ends with the flusher on the user's registry.
+            Programs.LayOut(Environment.CurrentDirectory, AppPaths.VhdExe, Programs.Path(Path.Combine("stubs", "vhd"), "vhd.exe"));
+            Recorder(Path.Combine(AppPaths.ProfileUnityToolsPath, "flusher.exe"), Path.GetFullPath(Path.Combine("p012", "flusher.txt")));
+            var (name, items) = LogonTests.MsixPackage();
+            Run("Logon", "MsixApps", items);
+            Assert.Contains(new Windows.Management.Deployment.PackageManager().FindPackagesForUser(""), x => x.Id.Name == name);
+
+            Run("Logoff", "MsixApps", items);
+
+            Assert.DoesNotContain(new Windows.Management.Deployment.PackageManager().FindPackagesForUser(""), x => x.Id.Name == name);
+        }
+
+        [Fact]
         public void FlexAppDiaLogon_HandsTheFilteredPackagesToTheFlexAppManagersUpToTheUsersSidLookup()
         {
             var folder = Path.GetFullPath(Path.Combine("p012", Guid.NewGuid().ToString("N")));

@@ -108,6 +108,22 @@ namespace Tests.P012
         }
 
         [Fact]
+        public void Postflight_ReportsAnEntraFilterWithoutSecretAndAppliesTheOtherItems()
+        {
+            // Filter 2 ("Nobody") made an Entra group rule (79), with no filter_secret line.
+            var folder = LayOut(Config(RegistryField,
+                "$scriptstart_registry_1 = \"1\", \"0\", \"1\", \"4\", \"Software\\P012\", \"4\", \"Applied\", \"yes\", \"\"",
+                "$scriptstart_registry_2 = \"2\", \"0\", \"1\", \"4\", \"Software\\P012\", \"4\", \"Entra\", \"yes\", \"\"")
+                .Replace("$scriptstart_filter_type = \"3\"\r\n$scriptstart_filter_match", "$scriptstart_filter_type = \"79\"\r\n$scriptstart_filter_match"));
+
+            var result = Run(folder, "/Ini ini /Mode Postflight /Module Registry /LogLevel Info /LogPath log");
+
+            Assert.Contains("is missing the filter_secret for Filter name Nobody", result.Output);
+            Assert.Equal("yes", UserRegistryValue(folder, @"Software\P012", "Applied"));
+            Assert.Null(UserRegistryValue(folder, @"Software\P012", "Entra"));
+        }
+
+        [Fact]
         public void Logoff_KeepsTheLockKeysOfTheWindowsOptions()
         {
             var folder = LayOut(Config(WindowsField,
@@ -267,19 +283,27 @@ namespace Tests.P012
             Assert.EndsWith(path, (string)Registry.GetValue(@"HKEY_CURRENT_USER\Environment", "Path", ""));
         }
 
-        [Fact]
-        public void Logon_AddsTheMsixPackagesTheFiltersLetThrough()
+        // An MSIX package file, named otherwise than its package, and the configuration items of
+        // it for every user; gives the package's name.
+        internal static (string Name, string[] Items) MsixPackage()
         {
             var name = "P012.App" + Guid.NewGuid().ToString("N");
-            var package = Path.GetFullPath(Path.Combine("p012", name + ".msix"));
+            var package = Path.GetFullPath(Path.Combine("p012", Guid.NewGuid().ToString("N") + ".msix"));
             Directory.CreateDirectory(Path.GetDirectoryName(package));
             using (var zip = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
             using (var writer = new StreamWriter(zip.CreateEntry("AppxManifest.xml").Open()))
                 writer.Write($"<Package xmlns=\"http://schemas.microsoft.com/appx/manifest/foundation/windows10\"><Identity Name=\"{name}\" Publisher=\"CN=P012\" Version=\"1.2.3.4\" ProcessorArchitecture=\"x64\" /></Package>");
+            return (name, new[] { "$scriptstart_msixapp_field = \"filter_id\", \"msixapp_path\", \"msixapp_action\", \"msixapp_localcacheoverridepath\"", $"$scriptstart_msixapp_1 = \"1\", \"{package}\", \"0\", \"\"" });
+        }
+
+        [Fact]
+        public void Logon_AddsTheMsixPackagesTheFiltersLetThrough()
+        {
+            var (name, items) = MsixPackage();
 
             // The layered apps run in the client's async child pass (/AsyncModule True), which the
             // logon starts for them.
-            Logon(new[] { "/AsyncModule", "True" }, "MsixApps", new[] { "$scriptstart_msixapp_field = \"filter_id\", \"msixapp_path\", \"msixapp_action\", \"msixapp_localcacheoverridepath\"", $"$scriptstart_msixapp_1 = \"1\", \"{package}\", \"0\", \"\"" });
+            Logon(new[] { "/AsyncModule", "True" }, "MsixApps", items);
 
             Assert.Contains(new Windows.Management.Deployment.PackageManager().FindPackagesForUser(""), x => x.Id.Name == name && x.Id.Version.Build == 3);
         }

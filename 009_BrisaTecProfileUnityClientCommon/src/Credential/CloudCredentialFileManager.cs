@@ -107,9 +107,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential
         }
 
         /// <summary>
-        /// Keeps the selected Azure credential but replaces its configuration with one that has SAS
-        /// turned off. The cached Azure configuration is read, which fills the cache, but its value
-        /// is not returned.
+        /// Keeps the selected Azure credential, with a copy of its configuration that has SAS
+        /// turned off.
         /// </summary>
         public CloudCredentials GetReadWrite(bool azurePrimary)
         {
@@ -117,7 +116,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential
             var s3Configuration = GetS3Configuration();
             var azurePrimaryCredential = GetAzureCredential(azurePrimary);
             var azurePrimaryConfiguration = GetAzureConfiguration(azurePrimary);
-            var azureConfiguration = new AzureConfiguration {UseSas = false};
+            var azureConfiguration = WithSas(azurePrimaryConfiguration, false);
 
             return new CloudCredentials
             {
@@ -140,7 +139,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential
             var s3Configuration = GetS3Configuration();
             var azurePrimaryCredential = GetAzureCredential(azurePrimary);
             var azurePrimaryConfiguration = GetAzureConfiguration(azurePrimary);
-            var azureConfiguration = new AzureConfiguration { UseSas = !string.IsNullOrEmpty(azurePrimaryCredential.AzureSasUri) };
+            var azureConfiguration = WithSas(azurePrimaryConfiguration, !string.IsNullOrEmpty(azurePrimaryCredential.AzureSasUri));
 
             return new CloudCredentials
             {
@@ -150,6 +149,23 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential
                 AzureConfiguration = azureConfiguration,
                 GoogleCredential = GetGoogleCredential(),
                 GoogleConfiguration = GetGoogleConfiguration()
+            };
+        }
+
+        /// <summary>
+        /// A copy of the configuration with UseSas set; the cached one is shared by the read-only
+        /// and read-write file systems, which set it differently.
+        /// </summary>
+        private static AzureConfiguration WithSas(AzureConfiguration configuration, bool useSas)
+        {
+            return new AzureConfiguration
+            {
+                UseSas = useSas,
+                EndpointProtocol = configuration.EndpointProtocol,
+                EndpointSuffix = configuration.EndpointSuffix,
+                MaximumConcurrency = configuration.MaximumConcurrency,
+                InitialTransferSizeMb = configuration.InitialTransferSizeMb,
+                MaximumTransferSizeMb = configuration.MaximumTransferSizeMb
             };
         }
 

@@ -127,10 +127,10 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                 var updateSettingsBuilder = false;
                 foreach (var rule in filter.FilterRules)
                 {
-                    if (rule.ConditionType == FilterConditionType.AzureGroupMembership && filter.AzureSettingsGraphBuilder == null)
+                    // Without credentials on any filter the rule stays as it is, and the reader
+                    // reports the filter's missing filter_secret.
+                    if (rule.ConditionType == FilterConditionType.AzureGroupMembership && filter.AzureSettingsGraphBuilder == null && azureSettingsGraphBuilder != null)
                     {
-                        // This assumes some filter supplied credentials; if none did, the shared
-                        // builder is null here.
                         rule.Value = $"{azureSettingsGraphBuilder.TenantId}|{rule.Value}";
                         updateSettingsBuilder = true;
                     }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using BrisaTec.ProfileUnity.Client.Common.Credential;
 using BrisaTec.ProfileUnity.Client.Common.Model;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
@@ -305,8 +307,18 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 			if (_msixAppAttach.IsAppAttach(file)) {
 				_msixAppAttach.ProcessLogoff(file, packageName);
 			} else {
-				_msixUtil.RemovePackage(file);
+				_msixUtil.RemovePackage(GetPackageFullName(file));
 			}
+		}
+
+		// A package is removed by its full name, whose publisher id Windows derives; so the user's
+		// package with the name and publisher of the file's manifest gives it.
+		private string GetPackageFullName(string file) {
+			XElement identity;
+			using( var zip = ZipFile.OpenRead( file ) )
+			using( var stream = zip.GetEntry( "AppxManifest.xml" ).Open() )
+				identity = XDocument.Load( stream ).Root.Elements().First( x => x.Name.LocalName == "Identity" );
+			return _msixUtil.GetPackagesForUser()?.FirstOrDefault( x => x.Id.Name == (string)identity.Attribute( "Name" ) && x.Id.Publisher == (string)identity.Attribute( "Publisher" ) )?.Id.FullName;
 		}
 
 		#endregion
