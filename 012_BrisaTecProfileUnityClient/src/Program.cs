@@ -102,7 +102,9 @@ namespace BrisaTec.ProfileUnity.Client
                     return 0;
                 }
 
-                if (settingsManager.IsLogon)
+                // The container service's status is read only when it is installed, as
+                // LicenseServiceManager does; a machine without it goes on with the logon.
+                if (settingsManager.IsLogon && Kernel.Get<IServiceManager>().IsInstalled("BrisatecContainerService"))
                 {
                     var serviceContainerStatus = Kernel.Get<IServiceManager>().GetStatus("BrisatecContainerService");
                     logManager.WriteDebug($"BrisatecContainerService Status: {serviceContainerStatus}");

@@ -147,12 +147,10 @@ namespace BrisaTec.ProfileUnity.Client
                     pipeClient.Connect(timeOut);
                     var data = Encoding.UTF8.GetBytes(message);
                     Thread.Sleep(10);
-                    // The write and flush are not awaited, and the using block may dispose the
-                    // pipe before they finish.
                     pipeClient.WriteAsync(data,
                                           0,
-                                          data.Length);
-                    pipeClient.FlushAsync();
+                                          data.Length).Wait();
+                    pipeClient.FlushAsync().Wait();
                 }
             }
             catch(Exception e)

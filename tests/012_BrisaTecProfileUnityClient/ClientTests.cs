@@ -108,6 +108,29 @@ namespace Tests.P012
         }
 
         [Fact]
+        public void Logon_AppliesTheItemsAndItsPostflightPassThroughTheTrigger()
+        {
+            var folder = LayOut(Config(RegistryField,
+                "$scriptstart_registry_1 = \"1\", \"0\", \"0\", \"4\", \"Software\\P012\", \"4\", \"Applied\", \"yes\", \"\"",
+                "$scriptstart_registry_2 = \"2\", \"0\", \"0\", \"4\", \"Software\\P012\", \"4\", \"Filtered\", \"no\", \"\"",
+                "$scriptstart_registry_3 = \"1\", \"0\", \"1\", \"4\", \"Software\\P012\", \"4\", \"Later\", \"yes\", \"\""));
+            // The configuration as a name without folders: the post-flight pass gets its path in Windows form.
+            File.Copy(Path.Combine(folder, "ini", "test.ini"), Path.Combine(folder, "test.ini"));
+            Programs.LayOut(folder, @"c\Program Files\ProfileUnity/FlexApp/brisatec_userapp_trigger64.exe", Programs.Path("stubs/userapp_trigger", "brisatec_userapp_trigger64.exe"));
+
+            var result = Run(folder, "/Ini test.ini /Mode Logon /LogLevel Info");
+
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Equal("yes", UserRegistryValue(folder, @"Software\P012", "Applied"));
+            Assert.Null(UserRegistryValue(folder, @"Software\P012", "Filtered"));
+            // The trigger notes the pass's exit code once it has ended; the logon has closed the pass's output by then.
+            var trigger = Path.Combine(folder, "temp", "ProfileUnity", "trigger.log");
+            for (var i = 0; i < 600 && !(File.Exists(trigger) && File.ReadAllText(trigger).Contains("->")); i++) System.Threading.Thread.Sleep(100);
+            Assert.EndsWith("-> 0", File.ReadAllText(trigger).Trim());
+            Assert.Equal("yes", UserRegistryValue(folder, @"Software\P012", "Later"));
+        }
+
+        [Fact]
         public void Logoff_KeepsTheLockKeysOfTheWindowsOptions()
         {
             var folder = LayOut(Config(WindowsField,
@@ -172,7 +195,7 @@ namespace Tests.P012
         }
 
         // A logon of the configuration items for one module, from the program's start and its
-        // kernel (with the service manager that Mono lacks).
+        // kernel.
         private static string Logon(string module, params string[] items)
         {
             return Logon(new string[0], module, items);
@@ -182,8 +205,6 @@ namespace Tests.P012
         {
             var folder = ClientTests.LayOut(ClientTests.Config(items));
             Program.Kernel = IoCStartup.Startup();
-            Program.Kernel.Unbind<IServiceManager>();
-            Program.Kernel.Bind<IServiceManager>().To<RunningServiceManager>();
             // The post-flight arg file carries the configuration path with backslashes (Windows
             // form), so the configuration file is given by a name without folders.
             var ini = Path.GetFileName(folder) + ".ini";

@@ -1,23 +1,26 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Pipes;
-using System.Security.Principal;
 using System.Text;
 using System.Threading;
+using BrisaTec.ProfileUnity.Client;
+using BrisaTec.ProfileUnity.Client.IoC;
+using Ninject;
 using Xunit;
 
 namespace Tests.P022
 {
     /// <summary>
     /// Splash.exe started as the client's SplashExeCommand starts it (/LogLevel /LogPath), on the
-    /// X display the tests run under (xvfb-run), fed the messages the client's SplashClient writes.
+    /// X display the tests run under (xvfb-run), fed the messages by the client's SplashClient
+    /// (from the client's kernel, on a logon with /Splash).
     /// </summary>
     public class SplashTests : IDisposable
     {
         private readonly string folder = Programs.TempFolder();
         private readonly StringBuilder output = new StringBuilder();
         private readonly Process splash;
+        private readonly ISplashClient client;
 
         public SplashTests()
         {
@@ -31,6 +34,11 @@ namespace Tests.P022
             splash.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             splash.BeginOutputReadLine();
             Assert.True(WaitFor("starting to listen"), Output);
+            // Made before /Splash is on, so the client starts no splash of its own (the one here is
+            // at no installed path).
+            BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Mode = "Logon";
+            client = IoCStartup.Startup().Get<ISplashClient>();
+            BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Splash = true;
         }
 
         private string Output { get { lock (output) return output.ToString(); } }
@@ -39,17 +47,6 @@ namespace Tests.P022
         {
             for (var i = 0; i < 300 && !Output.Contains(text); i++) Thread.Sleep(100);
             return Output.Contains(text);
-        }
-
-        /// <summary>As SplashClient.AsyncSend: one message a connection, on Splash-user (the user's SID on Windows).</summary>
-        private static void Send(string message)
-        {
-            using (var pipe = new NamedPipeClientStream(".", "Splash-" + WindowsIdentity.GetCurrent().Name, PipeDirection.Out))
-            {
-                pipe.Connect(5000);
-                var data = Encoding.UTF8.GetBytes(message);
-                pipe.Write(data, 0, data.Length);
-            }
         }
 
         [Fact]
@@ -62,8 +59,8 @@ namespace Tests.P022
         [Fact]
         public void MessagesFromTheClientAreShownOneAfterAnother()
         {
-            Send("user.ini|||Drive Mapping|||40");
-            Send("user.ini|||Printers|||70");
+            client.Send("Drive Mapping", 40, "user.ini");
+            client.Send("Printers", 70, "user.ini");
             Assert.True(WaitFor("messageData : user.ini|||Printers|||70"), Output);
             Assert.Contains("messageData : user.ini|||Drive Mapping|||40", Output);
             Assert.DoesNotContain("Error casting", Output);
@@ -72,14 +69,16 @@ namespace Tests.P022
         [Fact]
         public void APercentThatIsNoNumberFillsTheBarAndTheSplashListensOn()
         {
-            Send("user.ini|||Registry|||abc");
+            // A message holding the delimiter puts its own text where the percent goes.
+            client.Send("Registry|||abc", 5, "user.ini");
             Assert.True(WaitFor("Error casting string to int: messageData[2]abc"), Output);
-            Send("user.ini|||Path|||50");
+            client.Send("Path", 50, "user.ini");
             Assert.True(WaitFor("messageData : user.ini|||Path|||50"), Output);
         }
 
         public void Dispose()
         {
+            BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Splash = false;
             if (!splash.HasExited) splash.Kill();
             splash.WaitForExit();
         }

@@ -298,7 +298,15 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Logging
                 // the repository do not write to this file or console.
                 var customerLogger = (Logger)log4NetHierarchy.GetLogger(loggerName);
                 customerLogger.AddAppender(GetRollingFileLogger());
-                customerLogger.AddAppender(GetColoredConsoleLogger());
+                try
+                {
+                    customerLogger.AddAppender(GetColoredConsoleLogger());
+                }
+                catch (IOException)
+                {
+                    // A program whose output is closed (started by a parent that has ended) has
+                    // no console to write to; the file still gets the log.
+                }
                 // Marks the repository as configured even though no log4net configuration file was
                 // read.
                 log4NetHierarchy.Configured = true;
