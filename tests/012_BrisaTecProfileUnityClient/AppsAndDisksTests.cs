@@ -48,6 +48,8 @@ namespace Tests.P012
         private static IKernel NewKernel()
         {
             var kernel = IoCStartup.Startup();
+            kernel.Unbind<IServiceManager>();
+            kernel.Bind<IServiceManager>().To<RunningServiceManager>();
             kernel.Unbind<IComputerInfo>();
             kernel.Bind<IComputerInfo>().To<WindowsComputerInfo>();
             return kernel;

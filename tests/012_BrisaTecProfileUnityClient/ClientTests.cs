@@ -175,8 +175,8 @@ namespace Tests.P012
     using Xunit;
 
     /// <summary>
-    /// Mono has no service control manager (ServiceController.Status throws), so the logon's
-    /// check of the container service reads Running from this one; all else is 007's.
+    /// Mono has no service control manager (ServiceController.Status throws), so the app delivery
+    /// modules' check of the container service reads Running from this one; all else is 007's.
     /// </summary>
     public class RunningServiceManager : ServiceManager, IServiceManager
     {
