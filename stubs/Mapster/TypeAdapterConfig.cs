@@ -1,7 +1,7 @@
 // Stand-in for Mapster's TypeAdapterConfig / TypeAdapterSetter / Adapt extensions, with only what
 // part 028's ModelMapper calls: explicit member maps (NewConfig<S, D>().Map(d => d.X, s => s.Y)),
 // Compile(), and Adapt to a new or an existing object. Members are set through their setters,
-// private ones included, as Mapster does for explicitly mapped members.
+// private ones included, as Mapster does; members of the same name are mapped by convention.
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -36,6 +36,13 @@ namespace Mapster
             Compile();
             if (!_maps.TryGetValue(Tuple.Create(source, destination), out var members))
                 throw new InvalidOperationException($"No mapping from {source} to {destination}");
+            // By convention first: each member with a setter (private too) takes the source's readable member of its name and type.
+            foreach (var property in destination.GetProperties())
+            {
+                var get = source.GetProperty(property.Name)?.GetGetMethod();
+                if (property.GetSetMethod(true) != null && get != null && property.PropertyType.IsAssignableFrom(get.ReturnType))
+                    property.GetSetMethod(true).Invoke(to, new[] { get.Invoke(from, null) });
+            }
             foreach (var member in members) member(from, to);
         }
     }

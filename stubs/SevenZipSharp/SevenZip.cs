@@ -62,14 +62,19 @@ namespace SevenZip
     {
         public OutArchiveFormat ArchiveFormat { get; set; } = OutArchiveFormat.SevenZip;
         public CompressionLevel CompressionLevel { get; set; } = CompressionLevel.Normal;
-        /// <summary>Keep the folders below the files' common folder; when false only file names are stored.</summary>
+        /// <summary>Keep the folders below the files' common folder (CompressDirectory: the folder given); when false only file names are stored.</summary>
         public bool DirectoryStructure { get; set; } = true;
         public bool FastCompression { get; set; }
 
         public void CompressFiles(string archiveName, params string[] fileFullNames)
         {
             var files = fileFullNames.Where(f => f != "").Select(Path.GetFullPath).ToArray();
-            var root = DirectoryStructure ? CommonFolder(files) : null;
+            Compress(archiveName, DirectoryStructure ? CommonFolder(files) : null, files);
+        }
+
+        /// <summary>Entries are named relative to root (a folder is added with all it holds, empty ones too).</summary>
+        private void Compress(string archiveName, string root, string[] files)
+        {
             var args = new List<string> { "a" };
             args.AddRange(Switches());
             if (!DirectoryStructure)
@@ -114,7 +119,10 @@ namespace SevenZip
         public void CompressDirectory(string directory, string archiveName)
         {
             var folder = Path.GetFullPath(directory);
-            CompressFiles(archiveName, Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
+            if (DirectoryStructure)
+                Compress(archiveName, folder, Directory.GetFileSystemEntries(folder));
+            else
+                CompressFiles(archiveName, Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
         }
 
         /// <summary>Each key is the entry's name in the archive, each stream its content.</summary>

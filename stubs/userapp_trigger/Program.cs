@@ -52,6 +52,6 @@ namespace TriggerStandIn
             }
         }
 
-        private static string Quote(string arg) => arg.Contains(' ') ? "\"" + arg + "\"" : arg;
+        private static string Quote(string arg) => arg.Contains(' ') || arg.Contains('\\') ? "\"" + arg.Replace("\\", "\\\\") + "\"" : arg;
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for vhd.exe, the product's native virtual disk tool, which the Framework's VhdExeCommand
-// runs. No disk is attached here: a child disk is a file naming its parent, and a mount is a
-// mounted.txt file in the mount folder plus a "<disk>.mounted" file naming that folder, which
+// and 024's VhdHandler run. No disk is attached here: a child disk is a file naming its parent, a
+// disk made by /c a file holding the command line that made it, and a mount is a mounted.txt file
+// in the mount folder plus a "<disk>.mounted" file naming that folder (empty for /attachonly), which
 // /unmount removes; /return N exits with N, /findparent writes a child's parent path (empty for
-// none) to a file, /upgradefrom copies the disk (a conversion), /compact leaves it as it is. Every run is appended to vhd.log in the /log folder.
+// none) to a file, /upgradefrom copies the disk (a conversion), /compact and /y (merge) leave it as
+// it is. The disk is /path (or 024's /p). Every run is appended to vhd.log in the /log folder.
 using System;
 using System.IO;
 using System.Linq;
@@ -20,7 +22,7 @@ namespace VhdStandIn
             }
             bool Has(string name) => args.Any(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
 
-            var path = Value("/path");
+            var path = Value("/path") ?? Value("/p");
             int result;
             string message;
             if (Has("/createchild"))
@@ -40,6 +42,14 @@ namespace VhdStandIn
                     message = $"created child '{path}' of '{parent}'";
                 }
             }
+            else if (Has("/c"))
+            {
+                var dir = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+                File.WriteAllText(path, string.Join(" ", args));
+                result = 0;
+                message = $"created '{path}'";
+            }
             else if (Has("/unmount"))
             {
                 var mounted = path + ".mounted";
@@ -51,7 +61,7 @@ namespace VhdStandIn
                 else
                 {
                     var mountDir = File.ReadAllText(mounted);
-                    File.Delete(Path.Combine(mountDir, "mounted.txt"));
+                    if (mountDir != "") File.Delete(Path.Combine(mountDir, "mounted.txt"));
                     File.Delete(mounted);
                     result = 0;
                     message = $"unmounted '{path}' from '{mountDir}'";
@@ -74,6 +84,12 @@ namespace VhdStandIn
                     message = $"mounted '{path}' on '{mountDir}'";
                 }
             }
+            else if (Has("/attachonly"))
+            {
+                result = File.Exists(path) ? 0 : 2;
+                if (result == 0) File.WriteAllText(path + ".mounted", "");
+                message = result == 0 ? $"attached '{path}'" : $"disk '{path}' not found";
+            }
             else if (Value("/return") != null)
             {
                 result = int.Parse(Value("/return"));
@@ -93,10 +109,10 @@ namespace VhdStandIn
                 result = 0;
                 message = $"converted '{Value("/upgradefrom")}' to '{path}'";
             }
-            else if (Has("/compact"))
+            else if (Has("/compact") || Has("/y"))
             {
                 result = File.Exists(path) ? 0 : 2;
-                message = result == 0 ? $"compacted '{path}'" : $"disk '{path}' not found";
+                message = result == 0 ? $"{(Has("/y") ? "merged" : "compacted")} '{path}'" : $"disk '{path}' not found";
             }
             else if (Has("/flexdisk"))
             {

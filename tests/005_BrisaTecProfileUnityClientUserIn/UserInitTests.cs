@@ -48,7 +48,7 @@ namespace Tests.P005
             return File.ReadAllLines(Started);
         }
 
-        private const string Client = "BrisaTec.ProfileUnity.Client.exe /Ini ";
+        private const string Client = @"BrisaTec.ProfileUnity.Client.exe /Ini c:\ini\user.ini ";  // as the trigger hands it on
         private const string Splash = "BrisaTec.ProfileUnity.Client.Splash.exe /LogLevel";
         private const string Init = "UserInit.exe ";
 

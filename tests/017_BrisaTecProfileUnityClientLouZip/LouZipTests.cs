@@ -20,15 +20,17 @@ namespace Tests.P017
             return Programs.Run(Exe, arguments, folder, new Dictionary<string, string> { ["temp"] = Path.Combine(folder, "temp") });
         }
 
-        private static string[] Files(string root) =>
-            Directory.GetFiles(root, "*", SearchOption.AllDirectories).Select(f => f.Substring(root.Length) + "=" + File.ReadAllText(f)).OrderBy(f => f).ToArray();
+        private static string[] Files(string root) => Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories)
+            .Select(f => f.Substring(root.Length) + "=" + (File.Exists(f) ? File.ReadAllText(f) : "")).OrderBy(f => f).ToArray();
 
         [Fact]
         public void ZipsAFolderToLouAnd7zAndUnzipsEachBackToTheSameFiles()
         {
+            // All files in one subfolder (kept as a level of its own) and an empty folder.
             var input = Path.Combine(folder, "in");
             Directory.CreateDirectory(Path.Combine(input, "sub"));
-            File.WriteAllText(Path.Combine(input, "a.txt"), "hello");
+            Directory.CreateDirectory(Path.Combine(input, "empty"));
+            File.WriteAllText(Path.Combine(input, "sub", "a.txt"), "hello");
             File.WriteAllText(Path.Combine(input, "sub", "b.txt"), "world");
 
             foreach (var archive in new[] { "x.lou", "x.7z" })

@@ -15,17 +15,16 @@ namespace Tests.P024
         private readonly string folder = Programs.TempFolder();
         private string Events => Path.Combine(folder, "events.log");
 
+        private static string VhdStandIn => Programs.Path("stubs/vhd", "vhd.exe");
+        private bool Attached(string disk) => File.Exists(Path.Combine(folder, disk + ".mounted"));
+
         private string Install(string diskMode = "FlexDisk", string vhdTool = null)
         {
             var built = Path.GetDirectoryName(Programs.Path("024_BrivoTra", ExeName));
             foreach (var file in Directory.GetFiles(built)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
             var config = Path.Combine(folder, ExeName + ".config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("<value>FlexDisk</value>", $"<value>{diskMode}</value>"));
-            if (vhdTool != null)
-            {
-                File.WriteAllText(Path.Combine(folder, "vhd.exe"), "#!/bin/sh\n" + vhdTool + "\n");
-                System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(folder, "vhd.exe") + "\"").WaitForExit();
-            }
+            if (vhdTool != null) Programs.LayOut(folder, "vhd.exe", vhdTool);
             return Path.Combine(folder, ExeName);
         }
 
@@ -89,21 +88,41 @@ namespace Tests.P024
         [Fact]
         public void VhdModeCreatesAttachesAndRecordsTheUsersDisk()
         {
-            var exe = Install("Vhd", "echo \"$@\" >> vhd-calls.log");
+            var exe = Install("Vhd", VhdStandIn);
             var run = Programs.Run(exe, "-s S-1-5-21-7-2002 -u alice -v disks/%username%.vhdx -q 9 -f Fixed -c false", folder);
             Assert.Equal(0, run.ExitCode);
-            var calls = File.ReadAllLines(Path.Combine(folder, "vhd-calls.log"));
-            Assert.StartsWith("/c /p disks/alice.vhdx /s 9G /d Profile-alice /sid S-1-5-21-7-2002 /log ", calls[0]);
-            Assert.EndsWith(" /f", calls[0]);
-            Assert.StartsWith("/p disks/alice.vhdx /attachonly", calls[1]);
+            var created = File.ReadAllText(Path.Combine(folder, "disks", "alice.vhdx")); // the stand-in's disk: its command line
+            Assert.StartsWith("/c /p disks/alice.vhdx /s 9G /d Profile-alice /sid S-1-5-21-7-2002 /log ", created);
+            Assert.EndsWith(" /f", created);
+            Assert.True(Attached("disks/alice.vhdx"));
             using (var key = Registry.LocalMachine.OpenSubKey(@"Software\Renvetor Labs\ProfileDisk\S-1-5-21-7-2002"))
                 Assert.Equal("disks/alice.vhdx", key.GetValue("ProfileVhdPath"));
         }
 
         [Fact]
+        public void InMultiSessionTheLastChildIsDetachedMergedAndReplacedByANewAttachedOne()
+        {
+            var exe = Install("Vhd", VhdStandIn);
+            const string arguments = "-s S-1-5-21-7-2006 -u fay -v disks/%username%.vhdx --multisession";
+            Assert.Equal(0, Programs.Run(exe, arguments, folder).ExitCode);
+            var first = Directory.GetFiles(Path.Combine(folder, "disks"), "fay-*.vhdx").Single();
+            Assert.True(Attached("disks/" + Path.GetFileName(first)));
+
+            var run = Programs.Run(exe, arguments, folder);
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains("Detach result (1 is success): True.", run.Output);
+            Assert.Contains("Merge finished successfully.", run.Output);
+            var second = Directory.GetFiles(Path.Combine(folder, "disks"), "fay-*.vhdx").Single();
+            Assert.NotEqual(first, second);
+            Assert.True(Attached("disks/" + Path.GetFileName(second)));
+        }
+
+        [Fact]
         public void AFailingVhdToolFailsTheRun()
         {
-            var exe = Install("Vhd", "exit 5");
+            var failing = Path.Combine(folder, "failing.sh");
+            File.WriteAllText(failing, "#!/bin/sh\nexit 5\n");
+            var exe = Install("Vhd", failing);
             var run = Programs.Run(exe, "-s S-1-5-21-7-2003 -u carol -v disks/carol.vhdx", folder);
             Assert.Equal(1, run.ExitCode);
             Assert.Contains("Unable to create VHD file at path: disks/carol.vhdx", run.Output);
@@ -112,12 +131,13 @@ namespace Tests.P024
         [Fact]
         public void OfSeveralVhdPathsTheOneHoldingTheUsersDiskIsUsed()
         {
-            var exe = Install("Vhd", "echo \"$@\" >> vhd-calls.log");
+            var exe = Install("Vhd", VhdStandIn);
             Directory.CreateDirectory(Path.Combine(folder, "b"));
             File.WriteAllText(Path.Combine(folder, "b", "dave.vhd"), "");
             var run = Programs.Run(exe, "-s S-1-5-21-7-2004 -u dave -v a/%username%.vhd,b/%username%.vhd", folder);
             Assert.Equal(0, run.ExitCode);
-            Assert.StartsWith("/p b/dave.vhd /attachonly", File.ReadAllText(Path.Combine(folder, "vhd-calls.log")));
+            Assert.True(Attached("b/dave.vhd"));
+            Assert.False(File.Exists(Path.Combine(folder, "a", "dave.vhd")));
         }
 
         [Fact]
@@ -141,10 +161,10 @@ namespace Tests.P024
                 disk.Position = 1 << 30;
                 disk.Write(footer, 0, 512);
             }
-            var exe = Install("Vhd", "echo \"$@\" >> vhd-calls.log");
+            var exe = Install("Vhd", VhdStandIn);
 
             Assert.Equal(0, Programs.Run(exe, "-s S-1-5-21-7-2005 -u erin -v disks/%username%.vhd -q 1", folder).ExitCode);
-            Assert.Equal(new[] { "/p disks/erin.vhd /attachonly /log " }, File.ReadAllLines(Path.Combine(folder, "vhd-calls.log")).Select(l => l.Substring(0, 35)));
+            Assert.True(Attached("disks/erin.vhd"));
 
             var grow = Programs.Run(exe, "-s S-1-5-21-7-2005 -u erin -v disks/%username%.vhd -q 2", folder);
             Assert.Contains("Attempting to increase VHD size to: 2 GB. Current capacity: 1 GB.", grow.Output);

@@ -109,8 +109,6 @@ namespace Tests.P025
         [InlineData("GS")]
         public void DirCopyToLocalDownloadsTheMatchingFilesOfTheTree(string store)
         {
-            // The downloads write into folders that are there (the library's Download makes none).
-            Directory.CreateDirectory(Local("out/sub"));
             var (exitCode, output) = Run($"/Cmd DirCopyToLocal /Source {store}://{_stores.Bucket}/cfg /Destination out /SearchPattern *.ini /SearchOption AllDirectories");
 
             Assert.True(exitCode == 0, output);

@@ -118,6 +118,21 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void AProcessJobKeepsItsProcessNameAndAVirtualDiskJobItsPaths()
+        {
+            var process = Job(EventType.ProcessCreated, "started");
+            process.ProcessName = "Notepad.exe";
+            WriteJobs("jobs", process, new CommandLineJob { UserName = "ann", EventType = EventType.SessionLogoff, JobType = JobType.VirtualDisk,
+                MountPath = "m", ParentPath = "p", ChildPath = "c", CloudPath = "S3://b/c" });
+            var jobs = IoCStartup.Startup().Get<IJobManager>();
+            jobs.Load();
+
+            Assert.Equal("Notepad.exe", jobs.GetJobs(EventType.ProcessCreated, JobType.Trigger).Single().ProcessName);
+            var disk = jobs.GetJobs(EventType.SessionLogoff, JobType.VirtualDisk, "ann").Single();
+            Assert.Equal(new[] { "m", "p", "c", "S3://b/c" }, new[] { disk.MountPath, disk.ParentPath, disk.ChildPath, disk.CloudPath });
+        }
+
+        [Fact]
         public void AMalformedJobFileIsReportedAndLeavesNoJobs()
         {
             WriteJobs("jobs", Job(EventType.SessionLogon, "logon"));

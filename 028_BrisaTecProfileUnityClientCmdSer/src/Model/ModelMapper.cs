@@ -19,8 +19,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Model
         static ModelMapper()
         {
             Config = new TypeAdapterConfig();
-            // Every field is listed explicitly in both directions; a new field on either type is
-            // not copied until it is added to both maps.
+            // Every field is listed explicitly in both directions; fields not listed (ProcessName,
+            // JobType and the disk paths) are copied by Mapster's same-name convention.
             Config.NewConfig<CommandLineJob, Common.CmdService.CommandLineJob>()
                 .Map(d => d.UserName, s => s.UserName)
                 .Map(d => d.DomainName, s => s.DomainName)

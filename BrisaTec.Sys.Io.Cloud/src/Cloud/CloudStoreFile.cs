@@ -38,15 +38,17 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
         }
 
         /// <summary>
-        /// Opens the object before the local file, so a missing object leaves no empty file behind.
+        /// Opens the object before the local file (and its folder, made where missing), so a missing
+        /// object leaves no empty file behind.
         /// </summary>
         public void Download(string sourceFileName, string destFileName, bool overwrite)
         {
             Log?.Debug("download '" + sourceFileName + "' to '" + destFileName + "'");
             using (Stream reader = OpenReadFileStream(sourceFileName))
-            using (Stream writer = new FileStream(destFileName, overwrite ? FileMode.Create : FileMode.CreateNew))
             {
-                reader.CopyTo(writer);
+                System.IO.Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destFileName)));
+                using (Stream writer = new FileStream(destFileName, overwrite ? FileMode.Create : FileMode.CreateNew))
+                    reader.CopyTo(writer);
             }
         }
 
