@@ -26,7 +26,8 @@ namespace TriggerStandIn
                 var rest = args.Skip(1).Where((a, i) => !string.Equals(a, "/async", StringComparison.OrdinalIgnoreCase)).ToList();
                 var at = rest.FindIndex(a => string.Equals(a, "/log", StringComparison.OrdinalIgnoreCase));
                 if (at >= 0) rest.RemoveRange(at, Math.Min(2, rest.Count - at));
-                result = rest.Count == 0 ? 1 : Start(rest[0], string.Join(" ", rest.Skip(1).Select(Quote)), async);
+                // Mono's parser of the command line reads a backslash as an escape: each is doubled.
+                result = rest.Count == 0 ? 1 : Start(rest[0], string.Join(" ", rest.Skip(1).Select(Quote)).Replace("\\", "\\\\"), async);
             }
             else
                 result = (mode == "/assoc" && args.Length == 3) || (mode == "/browser" && args.Length == 2) ? 0 : 1;
@@ -52,6 +53,6 @@ namespace TriggerStandIn
             }
         }
 
-        private static string Quote(string arg) => arg.Contains(' ') || arg.Contains('\\') ? "\"" + arg.Replace("\\", "\\\\") + "\"" : arg;
+        private static string Quote(string arg) => arg.Contains(' ') || arg.Contains('\\') ? "\"" + arg + "\"" : arg;
     }
 }
