@@ -16,6 +16,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using BrisaTec.ProfileUnity.Client.Startup.Apps;
 using BrisaTec.ProfileUnity.Client.Startup.Base;
 using BrisaTec.ProfileUnity.Client.Startup.v2.Utility;
+using BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc;
 using Microsoft.Win32;
 
 namespace BrisaTec.ProfileUnity.Client.Startup
@@ -91,6 +92,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup
         private readonly IStartMenuManager _startMenuManager;
         private readonly IValidTargetsFileManager _validTargetsFileManager;
         private readonly IFileInstaller _fileInstaller;
+        private readonly IStandAloneRegSettings _standAloneRegSettings;
+        private readonly IStandAloneLogoffScripting _standAloneLogoffScripting;
+        private readonly ISourceCleanup _sourceCleanup;
 
         public StartupManager(
             IComputerOptimizer computerOptimizer,
@@ -115,7 +119,10 @@ namespace BrisaTec.ProfileUnity.Client.Startup
             IValidTargetsFileManager validTargetsFileManager,
             IPhotonAgentService photonAgentService,
             ICommandLineManager commandLineManager,
-            IFileInstaller fileInstaller
+            IFileInstaller fileInstaller,
+            IStandAloneRegSettings standAloneRegSettings,
+            IStandAloneLogoffScripting standAloneLogoffScripting,
+            ISourceCleanup sourceCleanup
         )
         {
             _computerOptimizer = computerOptimizer;
@@ -141,6 +148,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup
             _photonAgentService = photonAgentService;
             _commandLineManager = commandLineManager;
             _fileInstaller = fileInstaller;
+            _standAloneRegSettings = standAloneRegSettings;
+            _standAloneLogoffScripting = standAloneLogoffScripting;
+            _sourceCleanup = sourceCleanup;
         }
 
         /// <summary>
@@ -326,8 +336,13 @@ namespace BrisaTec.ProfileUnity.Client.Startup
 
             _addRemoveProgramsManager.Deploy();
 
-            // Runs last, after every component has been deployed.
+            // Runs after every component has been deployed.
             RunIcaclsOptimization();
+
+            // The installer options (registry settings, logoff script), then /CleanupSource.
+            _standAloneRegSettings.Install();
+            _standAloneLogoffScripting.Install();
+            _sourceCleanup.Run();
         }
 
         /// <summary>
@@ -341,6 +356,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup
             var destinationTempPath = Path.Combine(destinationPath, TempSubFolder);
             _logManager.WriteDebug("destinationPath: " + destinationPath);
             _logManager.WriteDebug("destinationTempPath: " + destinationTempPath);
+
+            _standAloneLogoffScripting.Uninstall();
+            _standAloneRegSettings.Uninstall();
 
             // Client Dot Net "Services" (tray application, agent service, and userinit service)
             _clientDotNetManager.ReverseDeploy();

@@ -376,7 +376,8 @@ namespace BrisaTec.ProfileUnity.Client.CustomAction
                 { "XML_DEPLOY_VALUE", "InstallFlexApp_FlexAppSandboxInstall" },
             };
 
-            var doc = new XmlDocument();
+            // Whitespace kept, so an empty <value></value> is saved empty and not as an indented pair.
+            var doc = new XmlDocument { PreserveWhitespace = true };
             // A malformed file throws here. The caller catches that and continues.
             doc.Load(configFile);
 

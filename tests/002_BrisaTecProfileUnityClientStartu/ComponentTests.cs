@@ -1,9 +1,12 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using BrisaTec.ProfileUnity.Client.Startup.Apps;
 using BrisaTec.ProfileUnity.Client.Startup.IoC;
+using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Startup.Properties;
+using BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc;
 using Ninject;
 using Xunit;
 
@@ -40,6 +43,35 @@ namespace Tests.P002
             var elevation = Path.Combine(folder, "dst", "Elevation");
             Assert.Equal("7.0", File.ReadAllText(Path.Combine(elevation, "version_7.0")));
             Assert.Contains($"<log path=\"{Path.Combine(folder, "Temp\\ProfileUnity")}\" />", File.ReadAllText(Path.Combine(elevation, "brisatec_elevation_service.xml")));
+        }
+
+        [Fact]
+        public void TheInstallerOptionsReachTheRegistryAndCleanupSourceRemovesTheSource()
+        {
+            var source = Directory.CreateDirectory(Path.Combine(folder, "src")).FullName;
+            Environment.SetEnvironmentVariable("temp", folder);
+            Settings.Default.SourcePath = source;
+            Settings.Default.DestinationPath = Path.Combine(folder, "dst");
+            Settings.Default.LogPath = folder;
+            // The values 014 writes from the MSI's E, USERINI and SYSINI, and its /CleanupSource.
+            Settings.Default.EnableProUClient = "1";
+            Settings.Default.UserINIPath = @"\\srv\share\user.ini";
+            Settings.Default.INIPath = @"\\srv\share\system.ini";
+            Settings.Default.CleanupSource = true;
+            var kernel = IoCStartup.Startup();
+
+            // As Deploy ends; the batch file that removes the source only Windows runs.
+            kernel.Get<IStandAloneRegSettings>().Install();
+            kernel.Get<IStandAloneLogoffScripting>().Install();
+            Assert.Throws<Win32Exception>(() => kernel.Get<ISourceCleanup>().Run());
+
+            // The values 005 UserInit and 032 Logoff read.
+            const string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Renvetor Labs\ProfileUnity";
+            var registry = kernel.Get<IRegistryManager>();
+            Assert.Equal("1", registry.GetValue(key, "Enabled"));
+            Assert.Equal(@"\\srv\share\user.ini", registry.GetValue(key, "UserINIPath"));
+            Assert.Equal(@"\\srv\share\system.ini", registry.GetValue(key, "INIPath"));
+            Assert.Contains($"RMDIR /s /q \"{source}\"", File.ReadAllText(Path.Combine(folder, "prousourcecleanup.bat")));
         }
     }
 }

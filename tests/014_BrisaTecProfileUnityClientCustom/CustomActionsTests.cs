@@ -30,7 +30,7 @@ namespace Tests.P014
 
         private string Setting(string name)
         {
-            var doc = new System.Xml.XmlDocument();
+            var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
             doc.Load(Path.Combine(folder, Updater + ".config"));
             return doc.SelectSingleNode($"//setting[@name='{name}']/value").InnerText;
         }
@@ -47,6 +47,20 @@ namespace Tests.P014
             Assert.Contains("Setting 'GoogleStorageCreds' not found in config, cannot apply property GSCRED", Log);
             // Mono has no WMI: the launch is reached and ends there.
             Assert.Contains($"Command line: \"{Path.Combine(folder, Updater)}\" /CleanupSource", Log);
+        }
+
+        [Fact]
+        public void OptionsTheMsiDoesNotSetStayEmptyInTheUpdatersShippedConfig()
+        {
+            using (var session = OpenSession(true, "USERINI", @"\\server\share\user.ini"))
+            {
+                File.Copy(Programs.Path("002_BrisaTecProfileUnityClientStartu", Updater + ".config"), Path.Combine(folder, Updater + ".config"), true);
+                CustomActions.ProfileUnityInstall(session);
+            }
+            Assert.Equal(@"\\server\share\user.ini", Setting("UserINIPath"));
+            // Empty, not an indented pair of tags whose whitespace 002 would take as a value.
+            Assert.Equal("", Setting("INIPath"));
+            Assert.Equal("", Setting("EnableProUClient"));
         }
 
         [Fact]

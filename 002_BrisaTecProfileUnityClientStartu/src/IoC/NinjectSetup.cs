@@ -45,6 +45,10 @@ namespace BrisaTec.ProfileUnity.Client.Startup.IoC
             // The v2 pieces the v1 managers call.
             Bind<IFileInstaller>().To<FileInstaller>().InSingletonScope();
             Bind<IUpdateAgentsJson>().To<UpdateAgentsJson>().InSingletonScope();
+            // The v2 steps that read the installer options 014 writes; Deploy runs them last.
+            Bind<IStandAloneRegSettings>().To<StandAloneRegSettings>().InSingletonScope();
+            Bind<IStandAloneLogoffScripting>().To<StandAloneLogoffScripting>().InSingletonScope();
+            Bind<ISourceCleanup>().To<SourceCleanup>().InSingletonScope();
             // Common's config file the FlexApp step edits; Common's own module leaves it unbound.
             Bind<IVirtFsServiceExeConfig>().To<VirtFsServiceExeConfig>();
 
