@@ -7,6 +7,7 @@ using BrisaTec.ProfileUnity.Client.Startup.IoC;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Startup.Properties;
 using BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc;
+using Microsoft.Win32;
 using Ninject;
 using Xunit;
 
@@ -15,9 +16,19 @@ namespace Tests.P002
     /// <summary>
     /// The components Deploy reaches after the Temp folder's ACL (which Mono can't set), through the program's own kernel.
     /// </summary>
-    public class ComponentTests
+    public class ComponentTests : IDisposable
     {
         private readonly string folder = Programs.TempFolder();
+        private readonly string temp = Environment.GetEnvironmentVariable("temp");
+
+        /// <summary>Later tests start programs that read the process's temp and the machine's ProfileUnity values.</summary>
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("temp", temp);
+            foreach (var key in new[] { @"SOFTWARE\Renvetor Labs\ProfileUnity", @"Software\Wow6432Node\Renvetor Labs\ProfileUnity" })
+                foreach (var name in new[] { "Enabled", "UserINIPath", "INIPath" })
+                    Registry.LocalMachine.OpenSubKey(key, true)?.DeleteValue(name, false);
+        }
 
         [Fact]
         public void TheElevationFilesFollowTheAppFlagAndItsServiceTheServiceFlag()
