@@ -40,13 +40,13 @@ namespace build_common
                 var output = new StringBuilder();
                 var error = new StringBuilder();
 
-                // Stays 0 for async runs, so here an async run reports exit code 0 rather than
-                // null.
-                int exitCode = 0;
-                using (var process = new Process
+                // Stays null for async runs, since the process may still be running. The process
+                // is not disposed then, so its output keeps reaching the log.
+                int? exitCode = null;
+                var process = new Process
                 {
                     StartInfo = startInfo
-                })
+                };
                 {
                     // These handlers run on pool threads. Each lock keeps its builder and log
                     // writes in order. At end of stream Data is null, which appends an empty line.
@@ -80,6 +80,7 @@ namespace build_common
                         process.WaitForExit();
                         exitCode = process.ExitCode;
                         command.Log?.WriteLine($"exitCode : {exitCode}");
+                        process.Dispose();
                     }
                 }
 
@@ -93,8 +94,8 @@ namespace build_common
                     }
                 }
             }
-            // Output is redirected but never read here, so a child that writes a lot can fill the
-            // pipe and stall.
+            // Output is redirected but not kept here. Synchronous runs drain and discard it, and
+            // close stdin, so the child cannot stall on a full pipe or on input.
             using (var process = new Process
             {
                 StartInfo = startInfo
@@ -104,6 +105,9 @@ namespace build_common
 
                 if (!command.Async)
                 {
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+                    process.StandardInput.Close();
                     process.WaitForExit();
                     return new CommandOutput(process.ExitCode, null, null);
                 }
