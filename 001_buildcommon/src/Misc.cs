@@ -76,7 +76,7 @@ namespace build_common
 
             var fileShort = sourceFile.Substring(rootIndex);
 
-            var destinationPath = Path.Combine(destinationFolder, fileShort);
+            var destinationPath = Path.Combine(destinationFolder, fileShort.TrimStart('\\', '/'));
 
             var destinationDir = Path.GetDirectoryName(destinationPath) ?? "";
 
