@@ -429,7 +429,7 @@ namespace build_common
 				return o.ExitCode ?? -1;
 			}
 
-			command = new Command(advInstallerCom, $@"/execute {aipFile} {iniFile}");
+			command = new Command(advInstallerCom, $@"/execute ""{aipFile}"" ""{iniFile}""");
 			o = command.Run();
 			if (o.ExitCode != 0)
 			{
