@@ -62,8 +62,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                     }
                     else
                     {
-                        var sourceVersion = new Version(source.FileVersion);
-                        var targetVersion = new Version(target.FileVersion);
+                        var sourceVersion = new Version(source.FileMajorPart, source.FileMinorPart, source.FileBuildPart, source.FilePrivatePart);
+                        var targetVersion = new Version(target.FileMajorPart, target.FileMinorPart, target.FileBuildPart, target.FilePrivatePart);
 
                         // Any difference triggers a copy, so an older incoming file also replaces
                         // a newer installed one.
