@@ -75,9 +75,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base {
                 shouldExit = true;
             }
 
-            // A missing archive throws even when the OS check or version file already said to
-            // skip.
-            if (!FileManager.Exists(sourceZipFileNameAndPath)) {
+            // A missing archive throws only when the OS check and version file did not already
+            // say to skip.
+            if (!shouldExit && !FileManager.Exists(sourceZipFileNameAndPath)) {
                 LogManager.WriteDebug(name + " exiting, sourceZipFileNameAndPath does not exist.");
                 throw new FileNotFoundException("elevation.zip missing");
             }
@@ -95,16 +95,11 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base {
                 LogManager.WriteDebug("DirectoryManager TryDeleteFiles DeleteSubFolders Running...");
                 DirectoryManager.Purge(DestinationPath);
 
-                LogManager.WriteDebug("FileManager WriteAllText destinationVersionFileNameAndPath Running...");
-                // The version file is written before extraction, so a failed extraction still
-                // counts as deployed on the next run.
-                FileManager.WriteAllText(destinationVersionFileNameAndPath, appVersion);
-
                 var retryCount = ConfigurationManager.DecompressZipRetryCount;
                 var verificationSucceeded = false;
                 var numTries = 0;
-                // A retry count of zero or less skips extraction entirely, yet the call still
-                // reports success.
+                // A retry count of zero or less skips extraction entirely, and the call then
+                // reports failure.
                 while (!verificationSucceeded && numTries < retryCount) {
                     numTries++;
 
@@ -117,7 +112,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base {
                     List<string> missingFiles;
                     List<string> missingFolders;
                     // After the last failed try the loop simply ends; the failure is logged and
-                    // the method still returns true.
+                    // the method returns false.
                     verificationSucceeded = _compressionManager.VerifyDecompression(sourceZipFileNameAndPath, DestinationPath, out missingFiles, out missingFolders);
 
                     if (!verificationSucceeded || missingFiles.Count > 0 || missingFolders.Count > 0) {
@@ -139,6 +134,14 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base {
                         LogManager.WriteInfo("verified successful extraction");
                     }
                 }
+
+                if (!verificationSucceeded) {
+                    LogManager.WriteError(name + " extraction could not be verified.");
+                    return false;
+                }
+
+                LogManager.WriteDebug("FileManager WriteAllText destinationVersionFileNameAndPath Running...");
+                FileManager.WriteAllText(destinationVersionFileNameAndPath, appVersion);
 
                 // Runs after extraction so the files just written lose any downloaded-zone mark.
                 BlankOutZoneIdentifiers(DestinationPath);
