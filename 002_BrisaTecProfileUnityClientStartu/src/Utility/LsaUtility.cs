@@ -170,7 +170,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 			if (!flag)
 			{
 				// Only the second lookup's result is checked; a failed first call is expected.
-				num = GetLastError();
+				num = Marshal.GetLastWin32Error();
 				IfErrorThrowErrorMessage(num, "LookupAccountName failed: " + num);
 			}
 			else
@@ -208,7 +208,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 					}
 					LsaClose(PolicyHandle);
 				}
-				FreeSid(intPtr);
+				Marshal.FreeHGlobal(intPtr);
 			}
 			// Returns 0 on success; any nonzero code has already been thrown above.
 			return num;
@@ -279,7 +279,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 			{
 				LsaClose(PolicyHandle);
 			}
-			FreeSid(sid);
+			Marshal.FreeHGlobal(sid);
 			return list;
 		}
 
