@@ -135,8 +135,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.Utility
 
 			_logManager.WriteDebug("copying files");
 			
-			// Starts true and is cleared by any missing source or missing destination file; the
-			// loop still copies the remaining files before failing.
+			// Starts true and is cleared by any missing source file, failed recopy or missing
+			// destination file; the loop still copies the remaining files before failing.
 			var verified = true;
 			foreach (var fileName in fileNames)
 			{
@@ -180,6 +180,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.Utility
 						catch (Exception exception3)
 						{
 							_logManager.WriteError("failed copying file '" + destinationPath + "', " + exception3.Message);
+							verified = false;
 						}
 					}
 				}
