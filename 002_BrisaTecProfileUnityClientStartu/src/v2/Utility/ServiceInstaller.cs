@@ -231,6 +231,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.Utility
                 if (!GiveUserLogOnAsAServiceRights(domain, username))
                 {
                     _logManager.WriteWarning("could not give user logon as a service rights, will not update creds");
+                    if (status == ServiceControllerStatus.Running || status == ServiceControllerStatus.StartPending)
+                        Start(serviceData);
                     return;
                 }
                 UpdateServiceCredsImpersonated(serviceData, domain, username, password);
