@@ -97,6 +97,12 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc
                 _registryManager.SetValue(keyName, keyValue, valueToRestore, valueKind);
                 _registryManager.DeleteValue(LocalMachineProfileUnityRegistryKeyName, keyValue);
             }
+            else if (currentValue.Trim() == "1")
+            {
+                _logManager.WriteDebug("ComputerOptimizer.ReverseValue removing value without backup: " + keyValue);
+
+                _registryManager.DeleteValue(keyName, keyValue);
+            }
         }
     }
 }
