@@ -197,7 +197,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV
 
             try
             {
-                _appConfig.IsEnabled(out isEnabled);
+                _appConfig?.IsEnabled(out isEnabled);
             }
 			catch (COMException ex) when (ex.HResult == unchecked((int)0x8004E001))
 			{
@@ -220,7 +220,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV
             try
             {
                 
-                _appConfig.IsRebootRequired(out isRequired);
+                _appConfig?.IsRebootRequired(out isRequired);
             }
 			catch (COMException ex) when (ex.HResult == unchecked((int)0x8004E001))
 			{
@@ -243,7 +243,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV
             {
                 // COM failures are logged only at debug level; callers cannot tell whether
                 // enabling worked.
-                _appConfig.Enable(AppmanServiceConfiguration.AppmanServiceConfig_None);
+                _appConfig?.Enable(AppmanServiceConfiguration.AppmanServiceConfig_None);
             }
             catch (COMException e)
             {
@@ -264,7 +264,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV
 
             try
             {
-                _appConfig.Disable();
+                _appConfig?.Disable();
             }
             catch (COMException e)
             {
@@ -449,6 +449,10 @@ namespace BrisaTec.ProfileUnity.Client.AppV
                     _logManager.WriteInfo($"App-V Remove failed: {e.Message}");
                 }
             }
+            catch (System.Reflection.TargetInvocationException e)
+            {
+                _logManager.WriteInfo($"App-V Remove failed: {e.InnerException?.Message ?? e.Message}");
+            }
         }
         #endregion
 
@@ -501,6 +505,10 @@ namespace BrisaTec.ProfileUnity.Client.AppV
                 {
                     _logManager.WriteInfo($"App-V Remove failed: {e.Message}");
                 }
+            }
+            catch (System.Reflection.TargetInvocationException e)
+            {
+                _logManager.WriteInfo($"App-V Remove failed: {e.InnerException?.Message ?? e.Message}");
             }
 
             // This line is logged even when both removal attempts failed.
