@@ -41,13 +41,13 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Common.Config
 
         public string GetLogLevel()
         {
-            // Throws NullReferenceException when the default config file does not exist, because
+            // Returns null when the default config file does not exist, because
             // Load returns null in that case.
-            return Load().LogLevel;
+            return Load()?.LogLevel;
         }
         public string GetLogPath()
         {
-            return Load().LogPath;
+            return Load()?.LogPath;
         }
 
         /// <summary>
