@@ -52,6 +52,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Framework.Logging
         #region Member varibles
 
         private static readonly object DepthLocker = new object();
+        private static readonly object FileLocker = new object();
         private bool _loaded;
         private string _loggerName;
         private string _logPath;
@@ -259,7 +260,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Framework.Logging
             // Only single-level names are accepted: the parsed flag picks the cumulative mask, and
             // any other value that parses, such as a combined value, throws.
             LogLevel logLevel;
-            if (Enum.TryParse(logLevelString.Trim(), out logLevel))
+            if (Enum.TryParse(logLevelString.Trim(), true, out logLevel))
             {
                 switch (logLevel)
                 {
@@ -340,16 +341,19 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Framework.Logging
             Console.WriteLine(message);
 
             // Write message to log file
-            var path = Path.GetDirectoryName(_logPath) ?? "";
-            // The directory is created on demand for each write, so a log path whose folder does
-            // not exist yet still works.
-            if (!Directory.Exists(path))
+            lock (FileLocker)
             {
-                Directory.CreateDirectory(path);
-            }
+                var path = Path.GetDirectoryName(_logPath) ?? "";
+                // The directory is created on demand for each write, so a log path whose folder does
+                // not exist yet still works.
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
 
-            // Appends a CRLF-terminated line, opening and closing the file on every call.
-            File.AppendAllText(_logPath, message + "\r\n");
+                // Appends a CRLF-terminated line, opening and closing the file on every call.
+                File.AppendAllText(_logPath, message + "\r\n");
+            }
         }
 
         /// <summary>
@@ -382,8 +386,7 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Framework.Logging
         }
 
         /// <summary>
-        /// The exception argument is not included in this output; only the indented message is
-        /// written, and args are not applied.
+        /// The indented, formatted message is written followed by the exception details.
         /// </summary>
         protected void WriteMessage(LogLevel logLevel, Exception exception, string message, params object[] args)
         {
@@ -392,7 +395,8 @@ namespace BrisaTec.ProfileUnity.Client.AppV.Framework.Logging
             //If the current log level does not have the requested flag, return.
             if (!LogLevel.HasFlag(logLevel)) return;
 
-            message = "".PadRight(Depth * Indent, ' ') + message;
+            var outputMessage = args == null || args.Length == 0 ? message : string.Format(message, args);
+            message = "".PadRight(Depth * Indent, ' ') + outputMessage + (exception == null ? "" : Environment.NewLine + Sanitize(exception, true, true));
             WriteMessage(message, logLevel);
         }
 
