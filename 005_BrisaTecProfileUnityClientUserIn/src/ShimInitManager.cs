@@ -340,8 +340,8 @@ namespace BrisaTec.ProfileUnity.Client.UserInit
                 if (!string.IsNullOrEmpty(iniPath))
                 {
                     var iniPathTranslated = Environment.ExpandEnvironmentVariables(iniPath);
-                    var iniFileExists = TryFileExists(iniPath);
-                    var iniDirectoryExists = TryDirectoryExists(iniPath);
+                    var iniFileExists = TryFileExists(iniPathTranslated);
+                    var iniDirectoryExists = TryDirectoryExists(iniPathTranslated);
                     var iniDirectoryIniCount = iniDirectoryExists ? IniCount(iniPathTranslated) : 0;
 
                     _logManager.WriteDebug(" config.HkcuIniPath   : " + config?.HkcuIniPath);
