@@ -84,7 +84,8 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutImporter
                 if (!string.IsNullOrEmpty(targetPath))
                 {
                     // Copy the shortcut to the user's Start Menu programs folder.
-                    CreateShortcut(targetPath, shortcutToPin, null, null);
+                    var sourceLnk = (IWshShortcut)new WshShell().CreateShortcut(Path.GetFullPath(Environment.ExpandEnvironmentVariables(shortcutToPin)));
+                    CreateShortcut(targetPath, shortcutToPin, sourceLnk.Arguments, sourceLnk.WorkingDirectory);
                     // Single quotes are doubled because PowerShell treats '' as a literal quote
                     // inside a single-quoted string, so a path such as C:\Bob's App\app.exe
                     // becomes 'C:\Bob''s App\app.exe' and cannot end the argument early.
@@ -190,10 +191,11 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutImporter
             var proc = new Process { StartInfo = startInfo };
             proc.Start();
 
-            // Standard output is read to the end before standard error; if the script writes
-            // enough to fill the error pipe first, both processes can block each other.
+            // Standard error is drained in the background while standard output is read, so
+            // neither pipe can fill and block the script.
+            var errorTask = proc.StandardError.ReadToEndAsync();
             Console.WriteLine(proc.StandardOutput.ReadToEnd());
-            Console.WriteLine(proc.StandardError.ReadToEnd());
+            Console.WriteLine(errorTask.Result);
 
             // Reading both streams to the end means PowerShell has exited by this point, so the
             // script file is no longer in use when it is deleted.
