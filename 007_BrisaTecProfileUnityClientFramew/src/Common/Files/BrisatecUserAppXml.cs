@@ -25,11 +25,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common.Files
         }
 
         /// <summary>
-        /// The throwError flag is accepted here but is not passed on to the write.
+        /// The throwError flag is passed on to the locked write.
         /// </summary>
         public void Set(BrisatecUserAppXmlSettings settings, bool throwError)
         {
-            Set(_appPaths.BrisatecUserAppXml, settings);
+            Set(_appPaths.BrisatecUserAppXml, settings, throwError);
         }
 
         /// <summary>
