@@ -393,8 +393,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common.Vhd.Vhd2
             // The named mutex serializes the before/after volume comparison across processes.
             // Otherwise a disk attached at the same moment by another session could show up as the
             // new volume.
-            using (new Mutex(true, "BRISATEC.AttachVDiskAndGetDriveLetter"))
+            using (var mutex = new Mutex(false, "BRISATEC.AttachVDiskAndGetDriveLetter"))
             {
+                mutex.WaitOne();
+                try
+                {
                 var before = process.IssueCommandAndGetResponseLines("list volume");
                 process.IssueCommandAndGetResponseLines("attach vdisk");
 
@@ -423,6 +426,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common.Vhd.Vhd2
                 if (words.Count < 3 || words[0] != "Volume" || words[2].Length != 1)
                     throw new Exception("AttachVDiskAndGetDriveLetter can't find new drive letter in " + row);
                 return words[2][0];
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
         #endregion
@@ -578,6 +586,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common.Vhd.Vhd2
             {
                 try
                 {
+                    _process.StandardInput.Close();
                     standardOutput = _process.StandardOutput.ReadToEnd();
                     standardError = _process.StandardError.ReadToEnd();
                     _process.WaitForExit();
