@@ -204,6 +204,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Compression.Lou
                         _logManager.WriteInfo("extract successful");
                         return;
                     }
+                    throw new Exception("7-Zip extraction failed, exit code = " + rtn7zExe);
                 }
                 else if (archiveFormat == ArchiveFormat.Lou)
                 {
