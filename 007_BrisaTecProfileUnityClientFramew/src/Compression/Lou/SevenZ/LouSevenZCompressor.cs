@@ -75,7 +75,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Compression.Lou.SevenZ
         #region Private Methods
 
         /// <summary>
-        /// Every accepted format maps to the SevenZip output format. The Lou format and others
+        /// Every accepted format maps to the matching SevenZip output format. The Lou format and others
         /// throw.
         /// </summary>
         private static SevenZip.OutArchiveFormat Convert(ArchiveFormat archiveFormat)
@@ -89,11 +89,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Compression.Lou.SevenZ
                     break;
 
                 case ArchiveFormat.Zip:
-                    sevenZipArchiveFormat = SevenZip.OutArchiveFormat.SevenZip;
+                    sevenZipArchiveFormat = SevenZip.OutArchiveFormat.Zip;
                     break;
 
                 case ArchiveFormat.Tar:
-                    sevenZipArchiveFormat = SevenZip.OutArchiveFormat.SevenZip;
+                    sevenZipArchiveFormat = SevenZip.OutArchiveFormat.Tar;
                     break;
 
                 default:
