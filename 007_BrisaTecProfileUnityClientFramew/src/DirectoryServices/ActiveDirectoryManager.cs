@@ -536,13 +536,12 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
 
             if (domainGroupEntries.Count > 0)
             {
-                // Only the final entry is checked and at most one entry is removed. When prefix
-                // stripping is on, both copies of a group share the SID key and the final entry is
-                // the unprefixed copy.
-                if (domainGroupEntries[domainGroupEntries.Count - 1].Key.Equals("S-1-5-32-544", StringComparison.InvariantCultureIgnoreCase))
+                // Every entry keyed by the Administrators SID is removed. When prefix stripping is
+                // on, both copies of a group share the SID key, so both copies go.
+                if (domainGroupEntries.Any(x => x.Key.Equals("S-1-5-32-544", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     _logManager.WriteDebug("removing S-1-5-32-544 | BUILTIN\\Administrators from group list, because elevation");
-                    domainGroupEntries.RemoveAt(domainGroupEntries.Count - 1);
+                    domainGroupEntries.RemoveAll(x => x.Key.Equals("S-1-5-32-544", StringComparison.InvariantCultureIgnoreCase));
                 }
             }
 
