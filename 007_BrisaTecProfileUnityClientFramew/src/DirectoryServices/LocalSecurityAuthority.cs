@@ -20,12 +20,12 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
         [DllImport("kernel32.dll")]
         private static extern int GetLastError();
         [DllImport("advapi32.dll")]
-        private static extern int LsaNtStatusToWinError(long status);
+        private static extern int LsaNtStatusToWinError(uint status);
 
         [DllImport("advapi32.dll")]
         private static extern uint LsaOpenPolicy(ref LSA_UNICODE_STRING systemName, ref LSA_OBJECT_ATTRIBUTES objectAttributes, int desiredAccess, out IntPtr policyHandle);
         [DllImport("advapi32.dll", SetLastError = true)]
-        private static extern uint LsaAddAccountRights(IntPtr policyHandle, IntPtr accountSid, LSA_UNICODE_STRING[] userRights, long countOfRights);
+        private static extern uint LsaAddAccountRights(IntPtr policyHandle, IntPtr accountSid, LSA_UNICODE_STRING[] userRights, uint countOfRights);
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern uint LsaEnumerateAccountRights(IntPtr policyHandle, IntPtr accountSid, out IntPtr userRightsPtr, out int countOfRights);
 
@@ -59,6 +59,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
             sid = Marshal.AllocHGlobal(sidSize);
 
             var lookupResult = LookupAccountName(string.Empty, accountName, sid, ref sidSize, domainName, ref domainNameSize, ref sidNameUser);
+            // The error is read at once, before the logging below can change it.
+            lastWin32Error = Marshal.GetLastWin32Error();
 
             _logManager.WriteDebug("LookupAccountName result = " + lookupResult);
             // IsValidSid is called before lookupResult is checked, so on a failed lookup this logs
@@ -68,9 +70,6 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
 
             if (!lookupResult)
             {
-                // GetLastError is read only after the debug logging above, so any call in between
-                // could change the value read here.
-                lastWin32Error = GetLastError();
                 IfErrorThrowErrorMessage(lastWin32Error, "LookupAccountName failed: " + lastWin32Error);
             }
             else
@@ -143,7 +142,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
                     LsaClose(policyHandle);
                 }
 
-                FreeSid(sid);
+                Marshal.FreeHGlobal(sid);
             }
 
             // Returns 0 on success; every nonzero code throws before reaching here.
@@ -248,7 +247,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
             }
 
             // Runs only when no exception is thrown, after the policy handle is closed.
-            FreeSid(sid);
+            Marshal.FreeHGlobal(sid);
 
             return result;
         }
