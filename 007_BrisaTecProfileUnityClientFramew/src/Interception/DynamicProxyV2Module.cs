@@ -77,7 +77,6 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Interception
 			var interceptor = new DynamicProxyV2Wrapper(Kernel, context, reference.Instance);
 
 
-			var requestedType = context.Request.Service;
 			// Uses the first public constructor as reflection returns it; a type with several
 			// constructors gets whichever comes first, and a type with none throws here.
 			var ctorArgs = reference.Instance.GetType().GetConstructors().First().GetParameters().ToList();
@@ -116,9 +115,9 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Interception
 				}
 			}
 			
-			// An interface request still proxies the concrete class, so class-level virtual
-			// members are intercepted and the proxy is assignable to the implementation.
-			var onType = requestedType.IsInterface ? reference.Instance.GetType() : requestedType;
+			// The proxy is always built on the concrete class, so class-level virtual members are
+			// intercepted, the constructor arguments match and the proxy is assignable to the implementation.
+			var onType = reference.Instance.GetType();
 			reference.Instance = this._generator.CreateClassProxy(onType, ProxyOptions, finalArgs.ToArray(), interceptor);
 		}
 
@@ -228,7 +227,15 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Interception
 
 				var request = this.CreateRequest(castleInvocation);
 				Ninject.Extensions.Interception.IInvocation invocation = this.CreateInvocation(request);
-				invocation.Proceed();
+				try
+				{
+					invocation.Proceed();
+				}
+				finally
+				{
+					InvocationTargetTypeName = null;
+					InvocationMethodName = null;
+				}
 				castleInvocation.ReturnValue = invocation.ReturnValue;
 				// Injected properties are invoked on the target, not the proxy, so no inner call
 				// arrives to clear the marker and it is cleared here.
