@@ -37,7 +37,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Logging {
 		private LogInterceptorState GetState() {
 			lock ( this ) {
 				int threadId = Thread.CurrentThread.ManagedThreadId;
-				if ( !_state.ContainsKey( threadId ) ) {
+				if ( !_state.ContainsKey( threadId ) || _state[ threadId ].Stopwatch.IsRunning ) {
 					_state[ threadId ] = new LogInterceptorState();
 				}
 
