@@ -100,9 +100,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Misc
                 else
                 {
                     // Used when no logger is available; if "temp" is unset the path becomes
-                    // relative to the ProfileUnity folder, and the folder must already exist or
-                    // this throws out of Main.
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("temp") ?? "", "ProfileUnity"), LastChanceLogName),
+                    // relative to the ProfileUnity folder, and the folder is created if it does
+                    // not already exist.
+                    string lastChanceFolder = System.IO.Path.Combine(Environment.GetEnvironmentVariable("temp") ?? "", "ProfileUnity");
+                    System.IO.Directory.CreateDirectory(lastChanceFolder);
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(lastChanceFolder, LastChanceLogName),
                         e.ToString());
                 }
 
