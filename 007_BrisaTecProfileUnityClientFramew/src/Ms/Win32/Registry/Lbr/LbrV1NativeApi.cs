@@ -66,7 +66,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
             int cbData
         );
 
-        [DllImport("advapi32.dll", SetLastError = true)]
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern int RegCreateKeyEx(RootKey hKey, string lpSubKey, int reserved, string lpClass, int dwOptions,
             int samDesired, IntPtr lpSecurityAttributes, ref UIntPtr phkResult, out int lpdwDisposition);
 
@@ -458,7 +458,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
                         {
                             // some names might not be accessible, and lead to a null being returned for the hKey
                             // so do a quick test access for each name, and only if successful is it ok to use the name
-                            string newKey = subKey == "" ? keyName.ToString() : subKey + "\\" + keyName;
+                            string newKey = subKey == "" ? keyName.ToString() : (subKey.EndsWith("\\") ? subKey + keyName : subKey + "\\" + keyName);
                             int openKeyTypeBasic = access32BitRegistry ? KEY_WOW64_32KEY | KEY_QUERY_VALUE : KEY_QUERY_VALUE;
                             if (RegOpenKeyEx(
                                 rootKey,
@@ -686,11 +686,12 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
                 }
             }
 
-            // The closed handle value is not reset here; the open or create call below overwrites
-            // it.
+            // The closed handle value is reset here, so a failed open or create leaves no handle
+            // behind.
             if (hKey != UIntPtr.Zero)
             {
                 RegCloseKey(hKey);
+                hKey = UIntPtr.Zero;
             }
             {
                 {
@@ -714,10 +715,10 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
                     }
                     else // key not found, create it
                     {
-                        lastRootKey = rootKey;
-                        lastSubKey = subKey;
                         if (RegCreateKey(rootKey, subKey, ref hKey, access32BitRegistry) == ERROR_NONE)
                         {
+                            lastRootKey = rootKey;
+                            lastSubKey = subKey;
                             int dataSize = data == null ? 0 : data.Length;
                             if (RegSetValueEx(hKey, value, 0, dwType, data, dataSize) == ERROR_NONE)
                             {
