@@ -210,9 +210,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
                     var registryKey = LbrV2NativeApi.ReadValue(keyToInclude, value);
                     if (registryKey != null)
                     {
-                        // Matches on the subkey only, ignoring the root, so the same subkey under
-                        // a different root counts as a match.
-                        var keyAlreadyExists = data.Find(x => string.Equals(x.Key, registryKey.Key, StringComparison.InvariantCultureIgnoreCase));
+                        // Matches on both the root and the subkey.
+                        var keyAlreadyExists = data.Find(x => x.RootKey == registryKey.RootKey && string.Equals(x.Key, registryKey.Key, StringComparison.InvariantCultureIgnoreCase));
                         if (keyAlreadyExists != null)
                         {
                             var valueAlreadyExists = keyAlreadyExists.Values.FirstOrDefault(x => x.Name == value);
@@ -236,9 +235,9 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
             {
                 foreach (var registryKeyFilter in treesToExclude)
                 {
-                    // Substring match: excluding "Software\A" also drops "Software\AB" and
-                    // everything below.
-                    data.RemoveAll(x => x.FullKey.ToLowerInvariant().Contains(registryKeyFilter.ToLowerInvariant()));
+                    // Whole path-segment match: excluding "Software\A" drops that key and
+                    // everything below, but not "Software\AB".
+                    data.RemoveAll(x => ("\\" + x.FullKey.ToLowerInvariant() + "\\").Contains("\\" + registryKeyFilter.ToLowerInvariant().Trim('\\') + "\\"));
                 }
             }
 
