@@ -229,9 +229,9 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
 
         internal static RegistrySecurity GetKeyRegistrySecurity(RootKey rootKey, string key)
         {
-            // ChangePermissions is the right needed to read and replace the key's access control.
+            // ReadPermissions and ChangePermissions are the rights needed to read and replace the key's access control.
             // A null result means the key is missing or cannot be opened.
-            using (RegistryKey registryKey = GetHive(rootKey).OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ChangePermissions))
+            using (RegistryKey registryKey = GetHive(rootKey).OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ChangePermissions | RegistryRights.ReadPermissions))
             {
                 if (registryKey == null) throw new Exception("registryKey is null");
                 return registryKey.GetAccessControl();
