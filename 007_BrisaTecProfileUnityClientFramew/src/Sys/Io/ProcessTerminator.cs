@@ -3,6 +3,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Io
     using System;
     using System.Diagnostics;
     using System.Threading;
+    using System.Threading.Tasks;
 
     using BrisaTec.ProfileUnity.Client.Framework.Logging;
 
@@ -71,6 +72,9 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Io
 
                 p.Start();
 
+                Task<string> stdoutTask = p.StandardOutput.ReadToEndAsync();
+                Task<string> stderrTask = p.StandardError.ReadToEndAsync();
+
                 // If taskkill itself hangs, it is ended so it does not linger. A failed Kill is
                 // ignored because taskkill may have exited in the meantime.
                 if (!p.WaitForExit(timeoutMs))
@@ -91,8 +95,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Io
                 return new TaskKillOutcome
                 {
                     ExitCode = p.ExitCode,
-                    StandardOutput = p.StandardOutput.ReadToEnd(),
-                    StandardError = p.StandardError.ReadToEnd(),
+                    StandardOutput = stdoutTask.Result,
+                    StandardError = stderrTask.Result,
                 };
             }
         }
