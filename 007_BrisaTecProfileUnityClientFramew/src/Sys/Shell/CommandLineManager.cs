@@ -168,8 +168,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Shell
             // as a full command line. Neither input nor output is logged.
             var shellCommand = new Command("cmd", "/c " + command);
             shellCommand.LogInput = false;
-            shellCommand.LogOutput = false;
-            return RunCommand(shellCommand).Output;
+            shellCommand.LogOutput = true;
+            return RunProcess(shellCommand).Output;
         }
 
         #endregion
@@ -290,8 +290,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Shell
                 startInfo.WorkingDirectory = command.WorkingDirectory;
             }
 
-            // Only in this branch are stdout and stderr read. In the other branch they are
-            // redirected but never drained, so a process that writes heavily to them may block.
+            // Only in this branch are stdout and stderr kept. In the other branch they are
+            // drained and discarded, so a process that writes heavily to them does not block.
             if (command.LogOutput)
             {
                 // The event handlers run on pool threads, so each buffer has its own lock.
@@ -369,6 +369,8 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Shell
                 using (var process = new Process { StartInfo = startInfo })
                 {
                     process.Start();
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     if (!command.Async)
                     {
                         if (command.TimeoutMs.HasValue)
