@@ -236,8 +236,8 @@ namespace ZenroRio.DiskShadow
                     backingTimings.Add(new Tuple<IDiskShadow, TimeSpan>(backingToTest, backingWatch.Elapsed));
                 }
 
-                // Backings has not been cleared at this point, so this checks the original list.
-                // If every backing fails the test, Backings ends up empty after the Clear below,
+                // Backings has not been replaced at this point, so this checks the original list.
+                // If every backing fails the test, Backings ends up empty after the assignment below,
                 // and later calls to GetShadow return null.
                 if (Backings.Count < 1)
                 {
@@ -246,16 +246,16 @@ namespace ZenroRio.DiskShadow
                 }
 
                 var orderedTimings = backingTimings.OrderBy(tuple => tuple.Item2);
-                // Backings is cleared and refilled in place, so any list shared with CreateFor
-                // copies is reordered as well.
-                Backings.Clear();
+                // A new list is built and then assigned, so the list passed in is left untouched.
+                var orderedBackings = new List<IDiskShadow>();
                 foreach (var timingPair in orderedTimings)
                 {
                     Logger.Debug(
                         $"Adding backing: [{timingPair.Item1.Kind}] " +
-                        $"[{timingPair.Item1.RemotePath}] in position: [{Backings.Count}].");
-                    Backings.Add(timingPair.Item1);
+                        $"[{timingPair.Item1.RemotePath}] in position: [{orderedBackings.Count}].");
+                    orderedBackings.Add(timingPair.Item1);
                 }
+                Backings = orderedBackings;
    
             }
         }
@@ -295,9 +295,9 @@ namespace ZenroRio.DiskShadow
 
         public IDiskShadow CreateFor(string remotePathExe, bool metadataOnly = false)
         {
-            // Reuses the same backing list instance and ignores remotePathExe, so the copy runs
-            // its own speed test on the shared list.
-            return new CompositeDiskShadow(FileCacheManager, LocalPath, Backings, BlockSize,
+            // Creates each backing for remotePathExe, and the copy runs its own speed test on them.
+            return new CompositeDiskShadow(FileCacheManager, LocalPath,
+                Backings.Select(b => b.CreateFor(remotePathExe, metadataOnly)).ToList(), BlockSize,
                 MemCache.MaxSizeBytes / Convert.ToUInt64(1048576.0));
         }
 
