@@ -73,6 +73,8 @@ namespace ZenroRio.DiskShadow
                         try
                         {
                             var backingShadow = DiskShadowFactory.CreateDiskShadow(cacheManager, backingSpec);
+                            if (backingShadow == null)
+                                throw new ArgumentException($"Unknown disk shadow kind: {backingSpec.Kind}");
                             backingList.Add(backingShadow);
                         }
                         catch (Exception e)
