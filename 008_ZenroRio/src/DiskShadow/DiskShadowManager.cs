@@ -195,16 +195,25 @@ namespace ZenroRio.DiskShadow
 
             var shadowShortDir = FsPath.GetShortPath(shadowDir);
 
-            // Rules are removed using a "*.*" mask, while Add registered the directory and a "*"
-            // mask.
-            var rule = shadowDir + "\\*.*";
-            var shortRule = shadowShortDir + "\\*.*";
+            // Rules are removed for the directory and the "*" mask that Add registered, unless
+            // another shadow in the same directory still relies on them.
+            var rule = shadowDir + "\\*";
+            var shortRule = shadowShortDir + "\\*";
 
-            _filter.DeleteFilterRule(rule, -1, -1, -1);
+            var dirShared = _diskShadows.Keys.Any(k =>
+                !string.Equals(k, localPath, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(Path.GetDirectoryName(k), shadowDir, StringComparison.OrdinalIgnoreCase));
 
-            if (shadowShortDir != shadowDir)
+            if (!dirShared)
             {
-               _filter.DeleteFilterRule(shortRule, -1, -1, -1);
+                _filter.DeleteFilterRule(rule, -1, -1, -1);
+                _filter.DeleteFilterRule(shadowDir, -1, -1, -1);
+
+                if (!string.IsNullOrEmpty(shadowShortDir) && !shadowShortDir.Equals(shadowDir, StringComparison.OrdinalIgnoreCase))
+                {
+                   _filter.DeleteFilterRule(shortRule, -1, -1, -1);
+                   _filter.DeleteFilterRule(shadowShortDir, -1, -1, -1);
+                }
             }
            
 
@@ -377,11 +386,14 @@ namespace ZenroRio.DiskShadow
                                  $"Eof: {results.Eof}");
                 }
 
-                // A read error is only logged; the request is still completed with whatever
-                // ReadCount and Eof say.
-                if (results.ReadError)
+                // A read error that is not end of file completes the request with a read fault
+                // code and no data.
+                if (results.ReadError && !results.Eof)
                 {
-                    Logger.Warn("Detected read error. Read block will be empty.");
+                    Logger.Warn("Detected read error. Request will fail.");
+                    args.ResultCode = 30; // ERROR_READ_FAULT
+                    args.ProcessRequest = false;
+                    return;
                 }
 
                 // return eof
@@ -404,9 +416,11 @@ namespace ZenroRio.DiskShadow
             }
             catch (Exception ex)
             {
-                // If an exception is thrown, ProcessRequest has not been cleared on that path, so
-                // the request falls through to the stub file.
+                // If an exception is thrown, the request is completed with a read fault code
+                // instead of falling through to the stub file.
                 Logger.Error($"I/O error attempting to read file: {filename}. Error: {ex}");
+                args.ResultCode = 30; // ERROR_READ_FAULT
+                args.ProcessRequest = false;
             }
 
                sw.Stop();
