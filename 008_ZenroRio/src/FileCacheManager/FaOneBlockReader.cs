@@ -91,6 +91,7 @@ namespace ZenroRio.DiskShadow
 					// force to block boundary
 					blockIndex -= blockIndex % (int)numBlocks;
 
+					cachedBuffer = null;
 					try
 					{
 						cachedBuffer = cacheManager.Cache.GetBytes(cacheKey, localBlockOffset, (int)curBlkReadSize);
