@@ -20,7 +20,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files
             var settingsNodes = xmlFile.Descendants("userSettings").First().Descendants($@"{"BrisaTec.ProfileUnity.Client.License.Service.Properties.Settings"}").First();
 
             // The message queue and license mode values are stored as "" when null; the license
-            // server value is passed through, and SetSettingValue maps null to "" only when the
+            // server value is passed through, and SetSettingValue maps null to "" whether or not the
             // setting already exists.
             SetSettingValue(settingsNodes, "MqConnectionString", clientSettings.MqConnectionString ?? "");
 
@@ -54,7 +54,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files
                 settingsNode.Add(setting);
 
                 var value2 = new XElement("value");
-                value2.Value = value;
+                value2.Value = value ?? "";
                 setting.Add(value2);
 
                 return;
