@@ -292,7 +292,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files
 
             // The disk path goes in the element text, not an attribute; a null path leaves the
             // element empty.
-            assignmentElement.Value = notifierAssignment.Path;
+            assignmentElement.Value = notifierAssignment.Path ?? "";
 
             assignmentsElement.Add(assignmentElement);
         }
