@@ -152,9 +152,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files
             var xDoc = XDocument.Load(file);
             var xElements =
                 xDoc.Descendants("applicationSettings").First().Descendants("VirtFsService.Properties.Settings").First().Descendants("setting").ToList(); 
-            // GetSettingValues returns null when the setting is missing, and ToList() on null then
-            // throws ArgumentNullException.
-            var monitoredProcesses = GetSettingValues(xElements, "MonitoredProcesses").ToList();
+            // GetSettingValues returns null when the setting is missing, so an empty list is used
+            // in that case.
+            var monitoredProcesses = (GetSettingValues(xElements, "MonitoredProcesses") ?? new string[0]).ToList();
             // Contains is case-sensitive, so "Taskmgr" and "taskmgr" are stored as two entries.
             if (monitoredProcesses.Contains(monitoredProcess))
             {
