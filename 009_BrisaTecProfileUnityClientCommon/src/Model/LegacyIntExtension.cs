@@ -201,7 +201,8 @@ public static class LegacyIntExtension
 			{ 4096, 72 },
 			{ 8192, 76 },
 			{ 65536, 83 },
-			{ 16384, 77 }
+			{ 16384, 77 },
+			{ (int)OperatingSystemFlag.Win2025, 85 }
 		};
 		_legacyEnumOffset.Add(typeof(OperatingSystemFlag), value5);
 		IDictionary<int, int> value6 = new Dictionary<int, int>
