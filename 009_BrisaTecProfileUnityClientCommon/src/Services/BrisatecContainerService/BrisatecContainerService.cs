@@ -377,7 +377,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Services.BrisatecContainerService
             }
             catch (WebException wex)
             {
-                HttpStatusCode statusCode = ((HttpWebResponse)wex.Response).StatusCode;
+                HttpStatusCode? statusCode = (wex.Response as HttpWebResponse)?.StatusCode;
                 if (statusCode == HttpStatusCode.Forbidden)
                 {
                     _logManager.WriteWarning($"response was Forbidden, will treat as valid. {wex.GetType().Name} {wex.Message}");
