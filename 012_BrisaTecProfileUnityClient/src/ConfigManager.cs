@@ -345,8 +345,8 @@ namespace BrisaTec.ProfileUnity.Client
                 {
                     _logManager.WriteDebug("adding to ini list file = " + accessibleFilePath);
                     pathIsAccessible = true;
-                    // The original path is added here, not the resolved secondary file path.
-                    files.Add(path);
+                    // The resolved secondary file path is added here.
+                    files.Add(accessibleFilePath);
                 }
                 else
                 {
