@@ -87,13 +87,13 @@ namespace BrisaTec.ProfileUnity.Client.IoC
 
             // The whole run logs to one file when exactly one module is requested and it is not
             // SettingsManager, or when OneLog is set. An empty Module list with OneLog set still
-            // counts as single-log, and the next line then indexes Module[0].
+            // counts as single-log, and then no module is taken from the list.
             var isSingleLog = (_settingsManager.Module.Count == 1 &&
                                !_settingsManager.Module.Contains(Model.Module.Unassigned))
                               || _settingsManager.OneLog;
             // In single-log mode the shared ILogManager is tied to the first listed module. For
             // example, a Module list of just Printers makes the shared log the Printers log.
-            var uniqueLogPerModule = isSingleLog
+            var uniqueLogPerModule = isSingleLog && _settingsManager.Module.Count > 0
                 ? (Model.Module?) _settingsManager.Module[0] 
                 : null;
 
