@@ -113,9 +113,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             private const string FieldLine = "$scriptstart_admx_field = \"filter_id\", \"registry_action\", \"process_action_post_login\", \"registry_hive\", \"registry_key\", \"registry_type\", \"registry_value\", \"registry_data\", \"registry_notes\", \"registry_client_extension\"";
 
             /// <summary>
-            /// This passes 9 although the header lists ten fields and ArrayToObject reads array[9].
+            /// The 10 passed to the base is the field count of this header.
             /// </summary>
-            public AdministrativeTemplateReader687(string[] configFileLines, Configuration configuration) : base("scriptstart_admx", 9, configFileLines, configuration)
+            public AdministrativeTemplateReader687(string[] configFileLines, Configuration configuration) : base("scriptstart_admx", 10, configFileLines, configuration)
             {
             }
 
