@@ -48,11 +48,13 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
 				// split into lines and extract $scriptstart_global line
 				var globalLines = new List<string>();
+				var allLines = new List<string>();
 				using (var sr = new System.IO.StringReader(mergedConfigurations))
 				{
 					string line;
 					while ((line = sr.ReadLine()) != null)
 					{
+						allLines.Add(line);
 						if (line.StartsWith("$scriptstart_global")) { globalLines.Add(line); }
 					}
 				}
@@ -82,9 +84,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 				var groupIdString = string.Empty;
 				try
 				{
-					// Takes everything after the first '='; with no '=', IndexOf gives -1 and the
-					// whole line is kept, for example "$scriptstart_global g1" stays unchanged.
-					groupIdString = scriptStartName.Substring(scriptStartName.IndexOf('=') + 1).Trim();
+					// Takes everything after the header and its space or '=' separator, for example
+					// "$scriptstart_global g1" and "$scriptstart_global=g1" both give "g1".
+					groupIdString = scriptStartName.Substring("$scriptstart_global".Length).TrimStart(' ', '=').Trim();
 				}
 				catch (ArgumentNullException ex)
 				{
@@ -94,9 +96,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
 				var r = new Regex(@"(""[^""]*"")|('[^']*')");  // get everything in double-quotes or single-quotes
 				var fieldNames = r.Matches(scriptStartFields).Cast<Match>().Select(x => x.Value.StartsWith("\"") ? x.Value.Trim('\"') : x.Value.Trim('\''));
-				// The first global line starting with the group id supplies the values; each
+				// The first line starting with the group id supplies the values; each
 				// quoted value is matched to a field name by position.
-				var groupString = globalLines.First(x => x.StartsWith(groupIdString));
+				var groupString = allLines.First(x => x.StartsWith(groupIdString));
 				var fieldValues = r.Matches(groupString).Cast<Match>().Select(x => x.Value.StartsWith("\"") ? x.Value.Trim('\"') : x.Value.Trim('\'')).ToArray();
 
 				var fieldValueCount = fieldValues.Count();
@@ -116,11 +118,11 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 
 					// check if type is bool
 					PropertyInfo property = globalSettings.GetType().GetProperty(name);
-					// Only boolean properties are set; a name with no matching property makes
-					// property null and ends the whole parse with an exception.
-					if (property.PropertyType == typeof(Boolean))
+					// Only boolean properties are set; a name with no matching property is
+					// skipped.
+					if (property != null && property.PropertyType == typeof(Boolean))
 					{
-						string fieldValue = fieldValues[i];
+						string fieldValue = fieldPair.Value ?? string.Empty;
 						bool outValue = false;
 						// "1" or a case-insensitive "true" count as true; anything else, including
 						// an empty string, gives false.
@@ -148,9 +150,8 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
 			}
 
 			var iniContents = _fileSystem.File.ReadAllText(iniPath);
-			// The file contents, not the path, are passed on, and SetGlobalSettings then treats
-			// them as a path.
-			SetGlobalSettings(iniContents);
+			// The path is passed on, and SetGlobalSettings hands it to GetConfigurations.
+			SetGlobalSettings(iniPath);
 		}
 	}
 
