@@ -103,7 +103,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
                         value = value.Substring(0, value.Length - 1);
                 }
 
-                var pieces = value.Split(new[] {"\", \""}, StringSplitOptions.RemoveEmptyEntries);
+                var pieces = value.Split(new[] {"\", \""}, StringSplitOptions.None);
 
                 for (var i = 0; i < pieces.Length; i++)
                     pieces[i] = ScrubString(pieces[i]);
