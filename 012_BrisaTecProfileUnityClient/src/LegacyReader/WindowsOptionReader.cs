@@ -64,7 +64,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             const string FieldLine = "$scriptstart_windows_field = \"filter_id\", \"rename_my_computer\", \"rename_network_places\", \"windows_wallpaper\", \"windows_wallpaper_style\", \"command_prompt_here\", \"tab_auto_complete\", \"desktop_cleanup\", \"remove_shortcut_prefix\", \"windows_personal_menus\", \"windows_sort_menu\", \"volume\", \"caps_lock\", \"num_lock\", \"scroll_lock\", \"user_installed_fonts\", \"system_installed_fonts\", \"user_file_associations\", \"mapped_drive_refresh\", \"desktop_refresh\", \"restart_spooler\", \"printer_refresh\"";
 
             public WindowsOptionReader685(string[] configFileLines, Client.Common.Model.Configuration configuration)
-                : base("scriptstart_windows", 18, configFileLines, configuration)
+                : base("scriptstart_windows", 22, configFileLines, configuration)
             {
 
             }
@@ -128,7 +128,7 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             const string FieldLine = "$scriptstart_windows_field = \"filter_id\", \"rename_my_computer\", \"rename_network_places\", \"windows_wallpaper\", \"windows_wallpaper_style\", \"command_prompt_here\", \"tab_auto_complete\", \"desktop_cleanup\", \"remove_shortcut_prefix\", \"windows_personal_menus\", \"windows_sort_menu\", \"volume\", \"caps_lock\", \"num_lock\", \"scroll_lock\"";
 
             public WindowsOptionReader67(string[] configFileLines, Client.Common.Model.Configuration configuration)
-                : base("scriptstart_windows", 11, configFileLines, configuration)
+                : base("scriptstart_windows", 15, configFileLines, configuration)
             {
 
             }
