@@ -418,7 +418,7 @@ namespace Tests.P012
             Assert.True(result.ExitCode == 0, result.Log);
             Assert.Contains("/flexdisk /log", result.Log);
             Assert.Null(Microsoft.Win32.Registry.GetValue(policies, "DelayedDesktopSwitchTimeout", null));
-            Assert.Equal(0, Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Policies\System", "HideLogoffScripts", null));
+            Assert.Equal(1, Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Policies\System", "HideLogoffScripts", null));
         }
     }
 }

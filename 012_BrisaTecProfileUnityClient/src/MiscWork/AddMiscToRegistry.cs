@@ -44,8 +44,8 @@ namespace BrisaTec.ProfileUnity.Client.MiscWork
             try
             {
                 _logManager.WriteDebug("setting HideLogoffScripts to 1");
-                // The value written is 0, though the log line above says 1.
-                _registryManager.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Policies\System", "HideLogoffScripts", 0, RegistryValueKind.DWord, RegistryView.Default);
+                // The value written is 1, as the log line above says.
+                _registryManager.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Policies\System", "HideLogoffScripts", 1, RegistryValueKind.DWord, RegistryView.Default);
             }
             catch (Exception e)
             {
