@@ -271,8 +271,10 @@ namespace BrisaTec.ProfileUnity.Client.MiscWork
             foreach (var identityReference in identityReferenceCollection)
             {
                 // Each group is translated to an account name as well as a SID; an untranslatable
-                // group throws here and aborts the check.
-                var currentGroupName = identityReference.Translate(typeof(NTAccount)).Value;
+                // group name falls back to the raw SID value for logging.
+                string currentGroupName;
+                try { currentGroupName = identityReference.Translate(typeof(NTAccount)).Value; }
+                catch (SystemException) { currentGroupName = identityReference.Value; }
 
                 var currentGroupSid = ((SecurityIdentifier)identityReference.Translate(typeof(SecurityIdentifier))).ToString();
 
