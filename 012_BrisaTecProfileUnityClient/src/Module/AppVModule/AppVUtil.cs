@@ -213,7 +213,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppVModule
 
 			try
 			{
-				_appConfig.IsEnabled(out retval);
+				_appConfig?.IsEnabled(out retval);
 			}
 			catch (COMException ex)
 			{
@@ -243,7 +243,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppVModule
 
 			try
 			{
-				_appConfig.IsRebootRequired(out retval);
+				_appConfig?.IsRebootRequired(out retval);
 			}
 			catch (COMException ex)
 			{
@@ -273,7 +273,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppVModule
 			{
 					// None asks only to enable the feature, without the StartService or
 					// RegisterInboxTemplates flags.
-					_appConfig.Enable(AppmanServiceConfiguration.AppmanServiceConfig_None);
+					_appConfig?.Enable(AppmanServiceConfiguration.AppmanServiceConfig_None);
 			}
 			catch (COMException ex)
 			{
@@ -298,7 +298,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppVModule
 			try
 			{
 
-					_appConfig.Disable();
+					_appConfig?.Disable();
 			}
 			catch (COMException ex)
 			{
@@ -467,6 +467,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.AppVModule
 						_logManager.WriteInfo("App-V Remove failed: " + ex.Message);
 					}
 				}
+			}
+			catch (TargetInvocationException ex)
+			{
+				_logManager.WriteInfo("App-V Remove failed: " + (ex.InnerException ?? ex).Message);
 			}
 			catch (ClientException ex)
 			{
