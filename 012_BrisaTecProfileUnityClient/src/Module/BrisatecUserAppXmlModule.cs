@@ -48,7 +48,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
 				return;
 			
 			//process
-			ProcessLogon();
+			ProcessLogon( privilegeElevations, appRestrictions );
 		}
 		
 		/// <summary>
