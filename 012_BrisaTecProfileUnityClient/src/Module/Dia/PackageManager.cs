@@ -397,7 +397,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Dia
                     }
                     throw;
                 }
-                File.Move(tmp, fileLocal); //if it gets interrupted it won't exist, meaning we'll try to download again later
+                if (File.Exists(fileLocal))
+                {
+                    File.Replace(tmp, fileLocal, null);
+                }
+                else
+                {
+                    File.Move(tmp, fileLocal); //if it gets interrupted it won't exist, meaning we'll try to download again later
+                }
             }
             finally
             {
