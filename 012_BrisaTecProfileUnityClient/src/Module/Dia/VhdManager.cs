@@ -413,6 +413,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Dia
             {
                 _logManager.WriteError(
                     $"unmount child error '{package.ChildVhdFile}', error '{e.GetType().Name}' '{e.Message}'");
+                throw;
             }
         }
 
