@@ -85,8 +85,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Elevation
                 .Replace("\\#", "#")
                 .Replace("\\ ", " ")
                 .Replace("]", "\\]")
-                .Replace("}", "\\}")
-                .Replace("\\*", "*");
+                .Replace("}", "\\}");
 
             if (privilegeElevation.Match == PrivilegeElevationMatchType.Contains)
             {
