@@ -142,7 +142,9 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
             string rawApplicationName = fileAssociation.Executable; //example:  "C:\Program Files\Google\Chrome\Application\chrome.exe"  "%1"
 
-            string executablePart = rawApplicationName.Trim('\"');
+            string executablePart = rawApplicationName.StartsWith("\"") && rawApplicationName.IndexOf('\"', 1) > 0
+                ? rawApplicationName.Substring(1, rawApplicationName.IndexOf('\"', 1) - 1)
+                : rawApplicationName.Trim('\"');
 
             string myProgId = executablePart;
 
