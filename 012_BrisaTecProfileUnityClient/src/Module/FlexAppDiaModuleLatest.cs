@@ -2013,7 +2013,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return;
                 }
 
-                successfulPackages.Add(package);
+                lock (successfulPackages)
+                {
+                    successfulPackages.Add(package);
+                }
             });
 
             if (_diaMountWaitAfter > 0)
@@ -2130,7 +2133,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return;
                 }
 
-                successfulPackages.Add(package);
+                lock (successfulPackages)
+                {
+                    successfulPackages.Add(package);
+                }
             });
 
             if (_diaCreateChildWaitAfter > 0)
