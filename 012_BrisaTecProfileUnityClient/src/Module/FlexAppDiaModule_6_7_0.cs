@@ -306,7 +306,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 _logManager.WriteDebug("   creating child vhd");
                 if (Directory.Exists(data.ChildVhdDir))
                 {
-                    Directory.Delete(data.ChildVhdDir);
+                    Directory.Delete(data.ChildVhdDir, true);
                 }
 
                 Directory.CreateDirectory(data.ChildVhdDir);
