@@ -326,7 +326,11 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 successfulChildVhds = MountChildVhds(successfulChildVhds);
             }
 
-            if (_diaReplayInBulk == 1)
+            if (_diaMountInBulk <= 1)
+            {
+                ForEach(_diaReplayBatchSize, _diaReplayBatchWait, successfulChildVhds.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+            }
+            else if (_diaReplayInBulk == 1)
             {
                 ReplayPackagesInBulkFromRoot(successfulChildVhds);
             }
@@ -1426,7 +1430,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return;
                 }
 
-                successfulPackages.Add(package);
+                lock (successfulPackages) { successfulPackages.Add(package); }
             });
 
             if (_diaMountWaitAfter > 0) Thread.Sleep(_diaMountWaitAfter);
@@ -1501,7 +1505,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return;
                 }
 
-                sucessfulPackages.Add(package);
+                lock (sucessfulPackages) { sucessfulPackages.Add(package); }
             });
 
             if (_diaCreateChildWaitAfter > 0) Thread.Sleep(_diaCreateChildWaitAfter);
