@@ -403,7 +403,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             packagexmls.ForEach(x =>
             {
                 _logManager.WriteDebug($"   {x.DisplayName}");
-                x.Links.ForEach(y => { _logManager.WriteDebug($"      {y.Location}"); });
+                x.Links?.ForEach(y => { _logManager.WriteDebug($"      {y.Location}"); });
             });
 
             _flexAppDiaShortcutManager.AddToValidTargets(packagexmls);
@@ -1372,13 +1372,22 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 foreach (var batch in Batch(bulkMountPackages, _diaMountInBulk))
                 {
-                    Framework.Common.Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true,
-                        () => _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir),
-                        () =>
-                        {
-                            foreach (var package in batch)
-                                _vhdExeCommand.Unmount(package.ChildVhdFile);
-                        });
+                    try
+                    {
+                        Framework.Common.Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true,
+                            () => _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir),
+                            () =>
+                            {
+                                foreach (var package in batch)
+                                    _vhdExeCommand.Unmount(package.ChildVhdFile);
+                            });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logManager.WriteWarning(
+                            $"MountChildVhdsInBulk {bulkMountDir} {ex.GetType().Name} {ex.Message}");
+                        continue;
+                    }
                     goodpackages.AddRange(batch);
                 }
             }
@@ -1407,7 +1416,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
                         return;
                     }
 
-                    successfulPackages.Add(package);
+                    lock (successfulPackages)
+                        successfulPackages.Add(package);
                 });
 
             if (_diaMountWaitAfter > 0)
@@ -1475,7 +1485,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
                     return;
                 }
 
-                successfulPackages.Add(package);
+                lock (successfulPackages)
+                    successfulPackages.Add(package);
             });
 
             if (_diaCreateChildWaitAfter > 0)
