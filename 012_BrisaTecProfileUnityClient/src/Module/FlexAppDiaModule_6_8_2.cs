@@ -1400,13 +1400,19 @@ namespace BrisaTec.ProfileUnity.Client.Module
 				Directory.CreateDirectory(bulkMountDir);
 
 				foreach (var batch in Batch(bulkPackages, _diaMountInBulk)) {
-					Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true, () => {
-						_vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
-					}, () => {
-						foreach (var package in batch) _vhdExeCommand.Unmount(package.ChildVhdFile);
-					});
-					// A batch counts as successful only when Retry.Action returns, so a throw
-					// stops the loop and leaves later batches unmounted.
+					try {
+						Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true, () => {
+							_vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
+						}, () => {
+							foreach (var package in batch) _vhdExeCommand.Unmount(package.ChildVhdFile);
+						});
+					}
+					catch (Exception ex) {
+						_logManager.WriteWarning("MountChildVhdsInBulk " + bulkMountDir + " " + ex.GetType().Name + " " + ex.Message);
+						continue;
+					}
+					// A batch counts as successful only when Retry.Action returns; a failed batch
+					// is left out and the loop moves on to later batches.
 					successfulPackages.AddRange(batch);
 				}
 			}
@@ -1422,8 +1428,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 		protected virtual List<Package> MountChildVhds(List<Package> packages)
 		{
 			var successfulPackages = new List<Package>();
-			// ForEach may run this body in parallel, so adding to the result list from here is
-			// only sequential when batchsize is negative.
+			// ForEach may run this body in parallel, so adds to the result list are locked.
 			ForEach(_diaMountBatchSize, _diaMountBatchWait, packages, package => {
 				try {
 					MountChildVhd(package);
@@ -1433,7 +1438,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 					return;
 				}
 
-				successfulPackages.Add(package);
+				lock (successfulPackages) successfulPackages.Add(package);
 			});
 
 			if (_diaMountWaitAfter > 0) {
@@ -1502,7 +1507,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 					return;
 				}
 
-				successfulPackages.Add(package);
+				lock (successfulPackages) successfulPackages.Add(package);
 			});
 
 			if (_diaCreateChildWaitAfter > 0) {
