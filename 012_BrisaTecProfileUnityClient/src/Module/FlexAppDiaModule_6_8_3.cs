@@ -1291,7 +1291,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _playerExeCommand.ReplayAsync(dir, GetSessionLock());
 
             stopwatch.Stop();
-            _replayTimes.Add(new Tuple<string, float>(dir, stopwatch.ElapsedMilliseconds));
+            lock (_replayTimes)
+            {
+                _replayTimes.Add(new Tuple<string, float>(dir, stopwatch.ElapsedMilliseconds));
+            }
         }
 
         [Log(Level = MessageLevel.Info, Args = true)]
@@ -1440,7 +1443,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 });
 
             stopwatch.Stop();
-            _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), stopwatch.ElapsedMilliseconds));
+            lock (_mountTimes)
+            {
+                _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), stopwatch.ElapsedMilliseconds));
+            }
         }
 
         [Log(Level = MessageLevel.Info)]
@@ -1585,7 +1591,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
 
             stopwatch.Stop();
-            _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, stopwatch.ElapsedMilliseconds));
+            lock (_createChildTimes)
+            {
+                _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, stopwatch.ElapsedMilliseconds));
+            }
         }
 
         [Log]
