@@ -1731,7 +1731,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             } catch {
                 _logManager.WriteWarning("unable to delete file");
             }
-            TryDelete(package.ChildVhdDir, false);
+            _logManager.WriteDebug("realLogoff == false, keeping child vhd dir");
         }
 
         [LogAttribute(Level = MessageLevel.Info)]
