@@ -163,7 +163,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 if (bgDownloadTasks != null)
                 {
-                    backgroundDownloadTasks.AddRange(bgDownloadTasks);
+                    lock (backgroundDownloadTasks)
+                    {
+                        backgroundDownloadTasks.AddRange(bgDownloadTasks);
+                    }
                 }
             }
             catch (Exception ex)
