@@ -178,8 +178,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                     // report statistics
                     ReportStatistics(flexAppUia);
-                    // Both reports build the database path from DriveLetter even when the disk was
-                    // mounted to a folder.
+                    // Both reports build the database path from the mount location of the disk.
                     ReportInventory(flexAppUia);
                     return true;
                 });
@@ -193,7 +192,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         protected virtual void ReportStatistics(FlexAppUia flexAppUia)
         {
             var regKey = @"HKEY_CURRENT_USER\Software\Renvetor Labs\ProfileUnity\" + _settingsManager.ScriptName;
-            var flexAppDbFileNameAndPath = flexAppUia.DriveLetter + @":\" + flexAppUia.RootFolder + @"\flexapp.db";
+            var flexAppDbFileNameAndPath = new Data(flexAppUia).VhdCapDirectory + @"\flexapp.db";
             _logManager.WriteDebug(
                 $"setting regkey {regKey}|FlexAppDb with value {flexAppDbFileNameAndPath} ");
             _registryManager.SetValue(regKey, "FlexAppDb", flexAppDbFileNameAndPath, RegistryValueKind.String);
@@ -207,7 +206,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         [Log]
         protected virtual void ReportInventory(FlexAppUia flexAppUia)
         {
-            var flexAppDbFileNameAndPath = flexAppUia.DriveLetter + @":\" + flexAppUia.RootFolder + @"\flexapp.db";
+            var flexAppDbFileNameAndPath = new Data(flexAppUia).VhdCapDirectory + @"\flexapp.db";
             if (!File.Exists(flexAppDbFileNameAndPath))
             {
                 _logManager.WriteWarning(
