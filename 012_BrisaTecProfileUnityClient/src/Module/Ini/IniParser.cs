@@ -34,9 +34,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Ini
         public string[] ReadSection(string filePath, string section)
         {
             string[] names;
-            // The size is in characters, and the buffer is allocated as that many bytes.
+            // The size is in characters, and the buffer is allocated as that many characters.
             uint MAX_BUFFER = 32767;
-            IntPtr pReturnedString = System.Runtime.InteropServices.Marshal.AllocCoTaskMem((int)MAX_BUFFER);
+            IntPtr pReturnedString = System.Runtime.InteropServices.Marshal.AllocCoTaskMem((int)MAX_BUFFER * System.Runtime.InteropServices.Marshal.SystemDefaultCharSize);
             // The returned count excludes the final terminating null, so the buffer holds entries
             // separated by nulls with one extra null at the end.
             uint bytesReturned = GetPrivateProfileSection(section, pReturnedString, MAX_BUFFER, filePath);
