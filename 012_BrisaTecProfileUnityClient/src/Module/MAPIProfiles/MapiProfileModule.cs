@@ -189,7 +189,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.MAPIProfiles
                     foreach(var subKey in subKeys1){
                         if (subKey != defaultProfile)
                         {
-                            DeleteRegKey(subKey);
+                            DeleteRegKey(Path.Combine(MapiRoot, subKey));
                         }
                     }
                     break;
