@@ -28,7 +28,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.OfficeOptions
             // Distinct keeps first-seen order, so Word's version wins when present; a missing
             // executable contributes 0, so with no Word the next found version is used, and with
             // none found the result is "0.0". PowerPoint is not part of the vote.
-            var officeVersion = majorVersions.Distinct().FirstOrDefault();
+            var officeVersion = majorVersions.Where(v => v != 0).Distinct().FirstOrDefault();
             return officeVersion + ".0";
         }
 
