@@ -87,14 +87,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
 
                     bool logonError = false;
 
-                    // When both bits are set, the V3 result overwrites the V2 result. A V2 failure
-                    // is recorded only if V3 also reports an error.
+                    // When both bits are set, an error from either the V2 or the V3 restore
+                    // is recorded.
                     if ((fileSystemArchiveVersion & PortabilityFileVersion.V2) == PortabilityFileVersion.V2)
                         logonError = _portabilityModuleV2.Logon(configuration, performMappedDriveRefresh,
                             performDesktopRefresh, ini);
 
                     if ((fileSystemArchiveVersion & PortabilityFileVersion.V3) == PortabilityFileVersion.V3)
-                        logonError = _portabilityModuleV3.Logon(configuration, performMappedDriveRefresh,
+                        logonError |= _portabilityModuleV3.Logon(configuration, performMappedDriveRefresh,
                             performDesktopRefresh, ini);
 
                     // The failure marker written here is what makes Logoff skip saving, unless
@@ -129,7 +129,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
                     var fileSystemArchiveVersion = _versionResolver.GetArchiveFilesVersion(configuration);
 
                     // Despite this message, both the V2 and V3 post-logon run when both bits are
-                    // set. As in Logon, only the V3 error result is kept.
+                    // set. As in Logon, an error from either is kept.
                     if (fileSystemArchiveVersion == (PortabilityFileVersion.V2 | PortabilityFileVersion.V3))
                         _logManager.WriteInfo(
                             "a mix of v2 and v3 archives have been detected, but only v3 will actually run.");
@@ -141,7 +141,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability
                             performDesktopRefresh);
 
                     if ((fileSystemArchiveVersion & PortabilityFileVersion.V3) == PortabilityFileVersion.V3)
-                        logonError = _portabilityModuleV3.PostLogon(configuration, performMappedDriveRefresh,
+                        logonError |= _portabilityModuleV3.PostLogon(configuration, performMappedDriveRefresh,
                             performDesktopRefresh);
 
                     if (logonError)
