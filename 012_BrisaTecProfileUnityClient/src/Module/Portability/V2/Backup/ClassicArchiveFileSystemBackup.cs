@@ -64,12 +64,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Backup {
 
                 // Look for excludes and their subfolder/files after excluding
                 var excludesAfterMatch = new List<string>();
-                // A path is dropped when it contains any excluded path as a substring, so
-                // everything below an excluded folder goes too; the check is by plain substring,
-                // not by path segment.
+                // A path is dropped when it lies below any excluded path, so everything below an
+                // excluded folder goes too; the check is by path segment.
                 foreach ( var compress in compressList ) {
                     foreach ( var exclude in excludeList ) {
-                        if ( compress.Contains(exclude) ) {
+                        if ( compress.StartsWith(exclude.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal) ) {
                             excludesAfterMatch.Add(compress);
                         }
                     }
