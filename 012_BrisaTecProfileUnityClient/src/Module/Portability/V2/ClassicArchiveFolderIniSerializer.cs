@@ -41,7 +41,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 var value = split[1];
 
                 // An empty pattern list rejects the whole file. Serialize writes "*" for empty
-                // patterns, so its output never hits this.
+                // patterns and no line for a folder type without any, so its output never hits this.
                 if(string.IsNullOrEmpty(value)) return null;
 
                 FilesystemFolderType filesystemFolderType;
@@ -92,6 +92,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
                 var values = deletePattern.Value.Select(x => x ?? "*").Select(x => x == "" ? "*" : x);
 
                 var value = string.Join("\t", values.ToArray());
+                if (value == "") continue;
 
                 lines.AppendLine(key + "=" + value);
             }
