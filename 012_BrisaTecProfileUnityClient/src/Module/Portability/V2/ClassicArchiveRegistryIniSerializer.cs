@@ -39,9 +39,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2
 
             foreach (var line in lines)
             {
-                var split = line.Split('=');
-                // A value containing '=' yields more than two parts and rejects the whole file, as
-                // does any unknown key.
+                var split = line.Split(new[] {'='}, 2);
+                // Only the first '=' separates key from value. A line without '=' rejects the whole
+                // file, as does any unknown key.
                 if (split.Length != 2) return null;
 
                 var key = split[0];
