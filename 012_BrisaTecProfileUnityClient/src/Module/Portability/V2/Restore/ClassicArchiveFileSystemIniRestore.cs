@@ -55,7 +55,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 							var encoded = pattern.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
 							backPath = curPath = encoded[0];
-							curPattern = encoded[1];
+							curPattern = encoded.Length > 1 ? encoded[1] : "";
 						}
 						else if (deletePattern.Key == FilesystemFolderType.Custom && !pattern.Contains('|'))
 						{
