@@ -260,11 +260,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                             //replace savepath in the configuration
                             foreach (var portabilitySetting in configuration.PortabilitySettings)
                             {
-                                // Every setting is moved to the path of the first entry in the
-                                // manifest that was found, not to a path derived from that
-                                // setting's own save path, so all settings end up at a single
-                                // location.
-                                var secondarySavePath = archiveArchiveManifest.Data[0].Path;
+                                // Each setting's own save path is mapped to the secondary
+                                // location at the same index.
+                                var secondarySavePath = _secondaryPath.Get(portabilitySetting.SavePath, index);
 
                                 _logManager.WriteDebug("   original savepath : " + portabilitySetting.SavePath);
                                 _logManager.WriteDebug("   new savepath      : " + secondarySavePath);
@@ -462,7 +460,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                                     //replace savepath in the configuration
                                     foreach (var portabilitySetting in configuration.PortabilitySettings)
                                     {
-                                        // Unlike logon, each setting's own save path is mapped to
+                                        // As at logon, each setting's own save path is mapped to
                                         // the secondary location at the same index.
                                         var secondarySavePath = _secondaryPath.Get(portabilitySetting.SavePath, index);
 
@@ -518,7 +516,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3
                                     // Only settings that really wrote an archive are added here.
                                     // DeleteOldArchives removes stale files only for these
                                     // settings.
-                                    writtenPortabilitySettings.Add(portabilitySetting);
+                                    lock (writtenPortabilitySettings)
+                                    {
+                                        writtenPortabilitySettings.Add(portabilitySetting);
+                                    }
                                 }
                             }, x =>
                             {
