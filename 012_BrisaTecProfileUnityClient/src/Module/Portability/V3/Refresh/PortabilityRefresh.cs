@@ -57,12 +57,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Refresh
             DesktopRefresh(performDesktopRefresh);
             // The wait has a time limit so a hanging network call cannot block sign-in. When it
             // expires the task keeps running in the background and Refresh returns. The limit is 2
-            // × DriveMappingMapTimeoutInMs, passed to FromSeconds, so a value of 5000 gives 10000
+            // × DriveMappingMapTimeoutInMs milliseconds, so a value of 5000 gives 10
             // seconds.
             Task.Run(() =>
             {
                 MappedDrivesRefresh(performMappedDriveRefresh);
-            }).Wait(TimeSpan.FromSeconds(2 * _settingsManager.DriveMappingMapTimeoutInMs));
+            }).Wait(TimeSpan.FromMilliseconds(2 * _settingsManager.DriveMappingMapTimeoutInMs));
         }
 
         [Log(Args = true)]
@@ -87,7 +87,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Refresh
                 Task.Run(() =>
                 {
                     MappedDriveRefresh(mapped_drive_key);
-                }).Wait(TimeSpan.FromSeconds(_settingsManager.DriveMappingMapTimeoutInMs));
+                }).Wait(TimeSpan.FromMilliseconds(_settingsManager.DriveMappingMapTimeoutInMs));
             }
         }
 
