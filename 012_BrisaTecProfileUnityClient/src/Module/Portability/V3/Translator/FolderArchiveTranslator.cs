@@ -196,10 +196,12 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                         directories = new List<string>();
                     }
 
-                    // A substring match removes an excluded directory and anything whose path
-                    // contains it.
+                    // A path match removes an excluded directory and anything beneath it.
                     foreach (var absoluteExcludePath in GetPathsForPattern(absoluteBasePath, folderArchive.ExcludePatterns, false, true))
-                        directories.RemoveAll(x => x.Contains(absoluteExcludePath));
+                    {
+                        var excludePath = absoluteExcludePath.TrimEnd('\\');
+                        directories.RemoveAll(x => x == excludePath || x.StartsWith(excludePath + "\\", StringComparison.Ordinal));
+                    }
 
 
                     //if its a wildcard, need an archive for parent directory items and each subdirectory item
