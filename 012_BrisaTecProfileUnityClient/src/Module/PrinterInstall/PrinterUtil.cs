@@ -599,11 +599,19 @@ namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
         {
             logManager.WriteDebug("Entered uninstall routine for printer driver: " + driverName + " - env: " + environment + ".");
             
-            // Null server and environment pointers target the local machine and its current
-            // environment, so the environment argument is used only in the log line.
-            if (!DeletePrinterDriverEx(IntPtr.Zero, IntPtr.Zero, driverName, 0x00000004, 0))
+            // A null server pointer targets the local machine; a null environment selects its
+            // current environment.
+            var pEnvironment = Marshal.StringToHGlobalUni(environment);
+            try
             {
-                return false;
+                if (!DeletePrinterDriverEx(IntPtr.Zero, pEnvironment, driverName, 0x00000004, 0))
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pEnvironment);
             }
 
             return true;
