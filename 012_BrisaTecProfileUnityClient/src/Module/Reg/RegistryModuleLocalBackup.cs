@@ -244,10 +244,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Reg
                 }
             }
 
-            // Removing the whole folder also clears files from other modules, and it makes
+            // The folder is removed only once no module has files left in it, and that makes
             // ShouldLogoffBePerformed return false until the next sign-in writes a backup.
             var folder = Path.Combine(_computerInfo.EnvironmentUserProfile, ProfileUnityRegistryModuleLocalBackupSubFolder);
-            if (Directory.Exists(folder))
+            if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
             {
                 _logManager.WriteDebug($"deleting folder " + folder);
                 Directory.Delete(folder, true);
