@@ -345,7 +345,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
             else
                 cmdArgs += " \"" + thinAppExe + "\"";
 
-            if (async)
+            if (async && !localThinAppExeExists)
             {
                 _cmdManager.RunAsync(thinRegExe, cmdArgs);
             }
@@ -354,7 +354,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
                 _cmdManager.RunAndLogOutput(thinRegExe, cmdArgs);
             }
 
-            // With async set, the deletion does not wait for thinreg to finish.
+            // A cached copy is unregistered synchronously, so the deletion waits for thinreg.
             if (localThinAppExeExists)
             {
                 _logManager.WriteDebug("deleting localThinAppExe");
