@@ -256,7 +256,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 // for ninja and sneakers the logoff should always process because there can be multiple delays on logoff
                 // also need to skip sneakers for the same reason because there can be multiple instances
-                return forceLogoff ? x.IniPath ?? "" : ((int) x.IntervalInSeconds + x.DelayInSeconds + (int) x.EventType).ToString() + x.IniPath + x.ProcessName;
+                return forceLogoff ? x.IniPath ?? "" : string.Join("|", x.IntervalInSeconds, x.DelayInSeconds, (int) x.EventType, x.IniPath, x.ProcessName);
             }, x => x).ToDictionary(x => x.Key, x => x.ToList());
 
             List<CommandLineJob> commandLineJobs = new List<CommandLineJob>();
