@@ -165,7 +165,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         {
             // This guard keeps the name parsing below from running for Advanced aliases.
             if (userDefinedAlias.AliasType != UserDefinedAliasType.Simple) throw new InvalidOperationException();
-            var displayName = _activeDirectoryManager.GetProperty("displayName");
+            var displayName = _activeDirectoryManager.GetProperty("displayName") ?? string.Empty;
             string firstname = null;
             string lastName = null;
             string middleinitial = null;
