@@ -294,7 +294,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
         protected virtual void TryUploadVhd(string cloudVhd, string tempLocalVhd)
         {
             // The upload happens only for a cloud source with an existing local temp copy.
-            // Afterwards the temp copy is deleted.
+            // After a successful upload the temp copy is deleted.
             if (cloudVhd == null)
             {
                 _logManager.WriteDebug("cloudVhd is null, done");
@@ -318,7 +318,16 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
                 _logManager.WriteWarning("tempLocalVhd does not exist, done");
                 return;
             }
-            TryLog(() => _fileSystem.File.Upload(tempLocalVhd, cloudVhd, true));
+            try
+            {
+                _fileSystem.File.Upload(tempLocalVhd, cloudVhd, true);
+            }
+            catch (Exception e)
+            {
+                _logManager.WriteWarning("upload failed, keeping tempLocalVhd");
+                _logManager.WriteWarning(e);
+                return;
+            }
 
             if (File.Exists(tempLocalVhd) == false)
             {
@@ -478,8 +487,17 @@ namespace BrisaTec.ProfileUnity.Client.Module.VirtualDisks
                 return;
             }
 
-            // The child is deleted after the merge attempt. Merge errors are only logged.
-            TryLog(() => _vhdExeCommand.Merge(childVhd, true, false));
+            // The child is deleted only after a successful merge. On a merge error it is kept.
+            try
+            {
+                _vhdExeCommand.Merge(childVhd, true, false);
+            }
+            catch (Exception e)
+            {
+                _logManager.WriteWarning("merge failed, keeping childVhd");
+                _logManager.WriteWarning(e);
+                return;
+            }
 
             _logManager.WriteDebug("deleting childVhd");
             TryLog(() =>
