@@ -284,7 +284,7 @@ namespace BrisaTec.ProfileUnity.Client
                 // parsed.
                 content = content.AesDecrypt();
 
-                argFileProcessingMessage += "  ArgFile content is '" + content + "'.";
+                argFileProcessingMessage += "  ArgFile content decrypted, length " + content.Length + ".";
 
                 content = content.Replace("\"", "");
 
