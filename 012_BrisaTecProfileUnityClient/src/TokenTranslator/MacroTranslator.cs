@@ -37,7 +37,7 @@ namespace BrisaTec.ProfileUnity.Client.TokenTranslator
         readonly IWmiManager _wmiManager;
 
         //Details here: http://www.ss64.com/nt/kix_macros.html
-        static readonly Dictionary<string, Func<string>> MacroMappings = new Dictionary<string, Func<string>>();
+        readonly Dictionary<string, Func<string>> MacroMappings = new Dictionary<string, Func<string>>();
 
         static readonly object Locker = new object();
 
@@ -65,7 +65,7 @@ namespace BrisaTec.ProfileUnity.Client.TokenTranslator
 
         /// <summary>
         /// This overload lets callers fix the clock so date macros can be predicted. No log manager
-        /// is set here, so a FullName fallback would reach a null _logManager.
+        /// is set here, so a FullName fallback logs nothing.
         /// </summary>
         public MacroTranslator(Func<DateTime> dateTimeNowFunc, IComputerInfo computerInfo, IWmiManager wmiManager,
             IDirectoryManager directoryManager, IActiveDirectoryManager activeDirectoryManager)
@@ -111,13 +111,11 @@ namespace BrisaTec.ProfileUnity.Client.TokenTranslator
 
         private void InitializeMacroMappings()
         {
-            // The lock only covers the constructors rebuilding the table against each other.
-            // Replace enumerates it without the lock, so a constructor running at the same time as
-            // Replace can make enumeration throw.
+            // The lock guards the table while it is built.
+            // Replace enumerates it without the lock.
             lock (Locker)
             {
-                // Clearing first is required because Add throws on a key that is already present,
-                // and the table survives from earlier instances.
+                // Clearing first is required because Add throws on a key that is already present.
                 MacroMappings.Clear();
 
                 MacroMappings.Add("@ADDRESS", Address);
@@ -274,14 +272,14 @@ namespace BrisaTec.ProfileUnity.Client.TokenTranslator
             {
                 // The first failure is logged and the native display-name lookup is tried. The
                 // macro ends up empty rather than throwing into Replace.
-                _logManager.WriteWarning($"error calling CurrentUserPrincipal.DisplayName {unexpectedException.GetType().Name} {unexpectedException.Message}");
+                _logManager?.WriteWarning($"error calling CurrentUserPrincipal.DisplayName {unexpectedException.GetType().Name} {unexpectedException.Message}");
                 try
                 {
                     return CurrentUserFullName();
                 }
                 catch (Exception ex)
                 {
-                    _logManager.WriteWarning($"error calling GetUserNameEx {ex.GetType().Name} {ex.Message}, will return empty string");
+                    _logManager?.WriteWarning($"error calling GetUserNameEx {ex.GetType().Name} {ex.Message}, will return empty string");
                     return "";
                 }
             }
