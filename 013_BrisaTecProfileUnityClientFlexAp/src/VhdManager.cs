@@ -421,6 +421,7 @@ namespace BrisaTec.ProfileUnity.Client.FlexApp {
             } catch (Exception ex) {
                 _logManager.WriteError("mount child error '" + package.ChildVhdFile + "', error '" +
                                        ex.GetType().Name + "' '" + ex.Message + "'");
+                throw;
             }
         }
 
