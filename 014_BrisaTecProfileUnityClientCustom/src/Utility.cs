@@ -54,9 +54,8 @@ namespace BrisaTec.ProfileUnity.Client.CustomAction
                 msiProcess.StartInfo.CreateNoWindow = true;
                 msiProcess.StartInfo.Verb = "runas";
                 msiProcess.Start();
-                // The wait is capped at 90 seconds. If msiexec is still running, reading ExitCode
-                // throws.
-                msiProcess.WaitForExit(90000);
+                // Wait for msiexec to finish so that ExitCode can be read.
+                msiProcess.WaitForExit();
                 exitCode = msiProcess.ExitCode;
                 msiProcess.Close();
             }
