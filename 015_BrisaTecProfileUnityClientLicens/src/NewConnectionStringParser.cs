@@ -98,9 +98,9 @@ namespace BrisaTec.ProfileUnity.Client.License.Service
 
             // Check for prefix scheme
             var ich = work.IndexOf(':');
-            // A colon at positions 1 to 9 ends a scheme prefix. A leading colon or a later one is
-            // left for the port check.
-            if (ich > 0 && ich < 10)
+            // A colon at positions 1 to 9 ends a scheme prefix, unless a numeric port follows it.
+            // A leading colon, a later one or one before a port is left for the port check.
+            if (ich > 0 && ich < 10 && !IsPortPrefix(work.Substring(ich + 1)))
             {
                 conn.Scheme = work.Substring(0, ich).ToLowerInvariant();
                 work = work.Substring(ich + 1);
@@ -151,6 +151,16 @@ namespace BrisaTec.ProfileUnity.Client.License.Service
             // What's left is the hostname
             conn.HostName = work;
             return conn;
+        }
+
+        /// <summary>
+        /// True when the text up to the first slash (or the end) is a non-empty run of digits
+        /// </summary>
+        private static bool IsPortPrefix(string rest)
+        {
+            var end = rest.IndexOf('/');
+            var port = end < 0 ? rest : rest.Substring(0, end);
+            return port.Length > 0 && port.All(char.IsDigit);
         }
 
         #endregion
