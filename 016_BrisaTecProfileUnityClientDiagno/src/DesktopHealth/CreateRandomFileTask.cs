@@ -318,13 +318,13 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DesktopHealth
                         }
 
                         var portabilityPaths = DomainHealth.Common.GetPortabilityPaths(localPath, _regManager, _configureComputer);
-                        // The first INI with no portability paths adds one item and returns, so
-                        // INI files after it are not listed.
+                        // An INI with no portability paths adds one item and the loop moves on to
+                        // the next INI file.
                         if (portabilityPaths == null || portabilityPaths.Count() == 0)
                         {
                             taskResult.Results.Add(
                                 new TaskItem { Name = "List files for portability path", Passed = true, Value = "no portability paths found" });
-                            return;
+                            continue;
                         }
 
                         var i = 1;
