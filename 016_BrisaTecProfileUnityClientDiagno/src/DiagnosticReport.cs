@@ -355,9 +355,12 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic
                         this._logManager.WriteDebug("launching html report");
                         try
                         { 
-                            // The report is opened by file name from %TEMP%, not from the Reports
-                            // folder it was written to. A failure to open it is only logged.
-                            Process.Start(Path.Combine(Environment.ExpandEnvironmentVariables(@"%TEMP%"), Path.GetFileName(_reportFileNameAndPath)));
+                            // The report is copied to %TEMP% and opened from there, since the
+                            // Reports folder is deleted at the end of the run. A failure to open it
+                            // is only logged.
+                            var launchFileNameAndPath = Path.Combine(Environment.ExpandEnvironmentVariables(@"%TEMP%"), Path.GetFileName(_reportFileNameAndPath));
+                            File.Copy(_reportFileNameAndPath, launchFileNameAndPath, true);
+                            Process.Start(launchFileNameAndPath);
                         }
                         catch(Exception)
                         {
@@ -578,9 +581,9 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic
             newArgs.Add("/Elevate");
             newArgs.Add("false");
 
-            // Arguments are joined with single spaces and no quoting, so an argument containing
-            // spaces is split in the child.
-            var arguments = string.Join(" ", newArgs.ToArray());
+            // Arguments are joined with single spaces, and an argument containing spaces is
+            // wrapped in double quotes so the child sees it as one argument.
+            var arguments = string.Join(" ", newArgs.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a).ToArray());
 
             this._command.RunElevatedAsync(exe, arguments, false);
         }
