@@ -81,6 +81,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                 // Walks the Group Policy startup script keys, two levels deep, looking for the
                 // client startup executable to find the settings folder.
                 var keys = registryManager.GetSubKeys(startupLocation);
+                if (keys != null)
                 foreach (var key in keys)
                 {
                     var newStartupLocation = startupLocation + @"\" + key;
@@ -372,14 +373,14 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                 return;
             }
 
-            var str = mongoConnStr.Split('/', '@')
+            var atIndex = mongoConnStr.IndexOf('@');
+            var str = atIndex < 0 ? null : mongoConnStr.Substring(0, atIndex).Split('/', '@')
                 .Where(x => x.Contains(":") && !x.EndsWith(":"))
                 .FirstOrDefault();
 
             var parts = str?.Split(':');
-            // With no credentials the first match may be "host:port", which would return the host
-            // as user and the port as password; callers get null for both only when no piece
-            // qualifies.
+            // Only the part before the '@' is searched, so "host:port" is never taken as
+            // credentials; callers get null for both when no piece qualifies.
             if (parts != null && parts.Length >= 2)
             {
                 // Empty parts stay null rather than empty strings, so "user:" never counts as an
@@ -588,7 +589,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                             string.Join("\r\n", (from x in pingReplies where 1 == 1 select $"Reply from {x.Address.ToString()}: " +
                                 $"bytes={x.Buffer.Length.ToString()} " +
                                 $"time={x.RoundtripTime.ToString()}ms " +
-                                $"TTL={x.Options.Ttl.ToString()}").ToArray())
+                                $"TTL={x.Options?.Ttl.ToString()}").ToArray())
             };
             return returnItem;
         }
