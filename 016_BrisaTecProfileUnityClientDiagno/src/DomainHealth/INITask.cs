@@ -70,10 +70,11 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
 
             try
             {
-                // Filters are read before copying; CopyInis does not change filterTask, so the
-                // null check afterwards still concerns only the filter lookup.
-                filterTask.Results = GetFiltersEnabled();
+                // The INI files are copied before the filters are read, so a file that fails to
+                // parse still reaches the bundle; CopyInis does not change filterTask, so the null
+                // check afterwards still concerns only the filter lookup.
                 CopyInis();
+                filterTask.Results = GetFiltersEnabled();
                 // A null list means no INI path was found; throwing sends the task to the catch so
                 // the report shows the reason instead of an empty result.
                 if (filterTask.Results == null)
@@ -172,10 +173,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                     _logManager.WriteDebug("Getting Filters From Ini File: " + path);
                     var name = _fileSystem.Path.GetFileName(path);
                     var downloadPath = Path.Combine(tempIniFolderPath, name);
-                    if (!File.Exists(downloadPath))
-                    {
-                        _fileSystem.File.Download(path, downloadPath, true);
-                    }
+                    _fileSystem.File.Download(path, downloadPath, true);
                     // Parses the downloaded local copy, not the source path.
                     var configs = _configureComputer.GetConfigurations(downloadPath);
 
@@ -201,6 +199,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             catch (Exception e)
             {
                 _logManager.WriteDebug("GetFiltersEnabled Broke: " + e.Message);
+                throw;
             }
 
             return taskItems;
@@ -230,12 +229,9 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
                     _logManager.WriteDebug("Getting Ini File: " + path);
                     var name = _fileSystem.Path.GetFileName(path);
                     // INI files with the same name from different folders collide here, and only
-                    // the first one found is kept.
+                    // the last one found is kept.
                     var downloadPath = Path.Combine(tempIniFolderPath, name);
-                    if (!File.Exists(downloadPath))
-                    {
-                        _fileSystem.File.Download(path, downloadPath, true);
-                    }
+                    _fileSystem.File.Download(path, downloadPath, true);
                 }
             }
             catch (Exception e)
