@@ -423,7 +423,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.HtmlHelpers
             htmlWriter.Write("\t\t\t");
             // A folder node shows only the tables of its children; a leaf shows only its own table
             // and scrolls to the top.
-            htmlWriter.Write("\t\t\t\t    if" + " (node.data.isfolder) {");
+            htmlWriter.Write("\t\t\t\t    if" + " (node.data.isFolder) {");
             htmlWriter.Write("\t\t\t\t\t\t  $('#contents>div').hide();");
             htmlWriter.Write("    for (var i = 0; i < node.childList.length; i++) {");
             // A tree title becomes a class selector such as ".DiskSpace", matching the class that
