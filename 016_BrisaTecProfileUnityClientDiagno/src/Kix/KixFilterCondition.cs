@@ -15,6 +15,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Kix
         /// Static cache shared by all instances; filled on first Get and never refreshed.
         /// </summary>
         private static Dictionary<string, string> _kixValues;
+        private static bool _tempExisted;
         private const string Kixtart = "kixtart.kix";
         private const string Kix32 = "kix32.exe";
         private const string Iconv = "iconv.exe";
@@ -41,6 +42,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Kix
         /// </summary>
         private static void WriteResources()
         {
+            _tempExisted = Directory.Exists("Temp");
             DeleteResources();
             File.WriteAllBytes(Kixtart, Properties.Resources.kixtartfiltercondition);
             File.WriteAllBytes(Kix32, Properties.Resources.KIX32);
@@ -52,8 +54,8 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Kix
         private static void DeleteResources()
         {
             // The Temp folder under the current directory is deleted recursively along with the
-            // extracted files.
-            if (Directory.Exists("Temp"))
+            // extracted files, unless it existed before the resources were written.
+            if (!_tempExisted && Directory.Exists("Temp"))
             {
                 Directory.Delete("Temp", true);
             }
