@@ -132,10 +132,14 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
       _logManager.WriteDebug("Getting Port Paths..");
       var iniFiles = DomainHealth.Common.GetIniFiles(_filesystemSearch, _registryConfigurationManager, _logManager);
 
-      // With no INI files the method returns null instead of a group, and the results collected
-      // above are dropped.
+      group.Tasks.Add(task);
+
+      // With no INI files the results collected above are tallied and returned as they are.
       if (iniFiles == null)
-        return null;
+      {
+        Utilities.TallyResults(group);
+        return group;
+      }
 
       // INI files are copied into a fixed folder under %TEMP% so they can be parsed locally.
       var tempPath = Path.Combine(Environment.ExpandEnvironmentVariables("%TEMP%"), "tempFileNamesAndPaths");
@@ -152,10 +156,8 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
             var filename = _fileSystem.Path.GetFileName(gpoPath);
             var target = _fileSystem.Path.Combine(tempPath, filename);
 
-            // An existing copy is reused rather than downloaded again, so a stale file of the same
-            // name is read.
-            if (!File.Exists(target))
-              _fileSystem.File.Download(gpoPath, target, true);
+            // The file is downloaded again each time, overwriting any earlier copy of the same name.
+            _fileSystem.File.Download(gpoPath, target, true);
 
             var portPaths = DomainHealth.Common.GetPortabilityPaths(target, _regManager, _configureComputer).ToList();
 
@@ -193,9 +195,6 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
                 }
               }
             }
-            // The same task object is added once per INI file, so several INI files put it into
-            // the group several times.
-            group.Tasks.Add(task);
           }
           catch (UnauthorizedAccessException)
           {
