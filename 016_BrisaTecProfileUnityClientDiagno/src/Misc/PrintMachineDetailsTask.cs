@@ -478,9 +478,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
                     creationClassName.Value = obj["CreationClassName"].ToString();
                     lstRtn.Add(creationClassName);
                 }
-                // This sets the property to null on the in-memory WMI object before it is read, so
-                // the check below always fails and clock speed is never reported.
-                obj["CurrentClockSpeed"] = null;
+                // Clock speed is read from the WMI object as returned, like the other properties.
                 if (TryGetProperty(obj, "CurrentClockSpeed") != null)
                 {
                     TaskItem currentClockSpeed = new TaskItem();
@@ -751,9 +749,10 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
             string value;
             RegistryKey installedSoftwareRootKeyCurrentUser = Registry.CurrentUser.OpenSubKey(DiagToolResources.installedSoftwareKey); // Get all keys under this
+            if (installedSoftwareRootKeyCurrentUser != null)
             foreach (string keyName in installedSoftwareRootKeyCurrentUser.GetSubKeyNames())
             {
-                value = installedSoftwareRootKeyCurrentUser.OpenSubKey(keyName).GetValue(DiagToolResources.DisplayName) as string;
+                value = installedSoftwareRootKeyCurrentUser.OpenSubKey(keyName)?.GetValue(DiagToolResources.DisplayName) as string;
                 if (p_name.Equals(value, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
@@ -761,9 +760,10 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
             }
 
             RegistryKey installedSoftwareRootKeyLocal = Registry.LocalMachine.OpenSubKey(DiagToolResources.installedSoftwareKeyHKLM);
+            if (installedSoftwareRootKeyLocal != null)
             foreach (string keyName in installedSoftwareRootKeyLocal.GetSubKeyNames())
             {
-                value = installedSoftwareRootKeyLocal.OpenSubKey(keyName).GetValue(DiagToolResources.DisplayName) as string;
+                value = installedSoftwareRootKeyLocal.OpenSubKey(keyName)?.GetValue(DiagToolResources.DisplayName) as string;
                 if (p_name.Equals(value, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
@@ -771,9 +771,10 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
             }
 
             RegistryKey installedSoftwareRootKeyLocalMachine = Registry.LocalMachine.OpenSubKey(DiagToolResources.installedSoftwareKey64);
+            if (installedSoftwareRootKeyLocalMachine != null)
             foreach (string keyName in installedSoftwareRootKeyLocalMachine.GetSubKeyNames())
             {
-                value = installedSoftwareRootKeyLocalMachine.OpenSubKey(keyName).GetValue(DiagToolResources.DisplayName) as string;
+                value = installedSoftwareRootKeyLocalMachine.OpenSubKey(keyName)?.GetValue(DiagToolResources.DisplayName) as string;
                 if (p_name.Equals(value, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
