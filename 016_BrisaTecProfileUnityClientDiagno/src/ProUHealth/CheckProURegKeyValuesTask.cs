@@ -4,6 +4,7 @@ using BrisaTec.ProfileUnity.Client.Diagnostic.Properties;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
 {
@@ -74,11 +75,19 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                 taskItem.Value = "Key Not Found";
             }
 
-            // A RunOnce value that is null or empty passes. Any non-empty value fails, and its
+            // RunOnce entries that are all null or empty pass. Any non-empty entry fails, and its
             // text is shown.
-            if (_regManager.HasValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion", "RunOnce", RegistryView.Default))
+            string[] runOnceNames = null;
+            string runOnceText = null;
+            using (var runOnceKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce"))
             {
-                var val = _regManager.GetValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion", "RunOnce", RegistryView.Default);
+                runOnceNames = runOnceKey?.GetValueNames();
+                if (runOnceNames != null && runOnceNames.Length > 0)
+                    runOnceText = String.Join("; ", Array.ConvertAll(runOnceNames, n => Convert.ToString(runOnceKey.GetValue(n))).Where(s => !String.IsNullOrEmpty(s)));
+            }
+            if (runOnceNames != null && runOnceNames.Length > 0)
+            {
+                var val = runOnceText;
                 if (String.IsNullOrEmpty(val))
                 {
                     taskItem.Passed = true;
