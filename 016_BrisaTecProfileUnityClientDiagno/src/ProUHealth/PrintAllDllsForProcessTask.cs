@@ -49,10 +49,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                         Passed = false,
                         Value = string.Empty
                     });
-                    taskResult.Name = processName;
-                    taskResult.Description = processName;
                     taskResult.Passed = false;
-                    group.Tasks.Add(taskResult);
                 }
             }
             group.Tasks.Add(taskResult);
@@ -67,8 +64,20 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
             TaskItem retVal = new TaskItem();
             retVal.Name = theprocess.ProcessName;
 
+            ProcessModuleCollection modules;
+            try
+            {
+                modules = theprocess.Modules;
+            }
+            catch (Exception)
+            {
+                retVal.Value = "Unable to Process Information about Process: " + retVal.Name;
+                retVal.Passed = false;
+                return retVal;
+            }
+
             // Iterate all DLLs associated with process.
-            foreach (ProcessModule _pm in theprocess.Modules)
+            foreach (ProcessModule _pm in modules)
             {
                 string module = string.Empty;
                 string version = string.Empty;
