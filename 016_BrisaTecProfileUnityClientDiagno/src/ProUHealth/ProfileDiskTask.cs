@@ -57,6 +57,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                 Description = "ProfileDisk Settings"
             };
 
+            _group.Tasks.Clear();
             _group.Tasks.Add(taskResult);
 
             var taskItemName = "ProfileDisk Setting";
