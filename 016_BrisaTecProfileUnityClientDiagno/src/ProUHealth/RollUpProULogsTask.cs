@@ -420,7 +420,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
                 string errOutput = string.Empty;
                 // Each channel is exported on its own, so a channel that does not exist on this
                 // machine only affects its own file.
-                _cmdManager.Run("cmd.exe", "/c wevtutil epl " + eventLogCommand, out stdOutput, out errOutput);
+                _cmdManager.Run("cmd.exe", "/c wevtutil epl " + eventLogCommand + " /ow:true", out stdOutput, out errOutput);
             }
         }
 
@@ -996,7 +996,8 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
             //process sub folders
             for (int folderNumber = 1; folderNumber <= subFolders.Count; folderNumber++)
             {
-                ProcessTaskFolder(subFolders[folderNumber]);
+                var subFolderResult = ProcessTaskFolder(subFolders[folderNumber]);
+                stringBuilder.Append(subFolderResult.Substring(subFolderResult.IndexOf(Environment.NewLine) + Environment.NewLine.Length));
             }
 
             return stringBuilder.ToString();
