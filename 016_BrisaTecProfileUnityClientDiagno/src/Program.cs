@@ -30,8 +30,9 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic
             catch (Exception ex)
             {
                 // If the failure came from seeding or kernel startup, _kernel is still null and
-                // this line throws instead of logging.
-                _kernel.Get<ILogManager>().WriteFatal(ex.GetType().Name + " " + ex.Message + " " + ex.StackTrace);
+                // nothing is logged here; the exception is still rethrown.
+                if (_kernel != null)
+                    _kernel.Get<ILogManager>().WriteFatal(ex.GetType().Name + " " + ex.Message + " " + ex.StackTrace);
                 throw;
             }
         }
