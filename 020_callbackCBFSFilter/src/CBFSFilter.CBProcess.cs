@@ -24,8 +24,8 @@ public class CBFSFilterCbprocessException : CBFSFilterException {
 /// </summary>
 public class Cbprocess : Component, cbf200__P._kL {
   /// <summary>
-  /// Every public member forwards to this object; if the constructor's call failed it stays null
-  /// and each later member throws.
+  /// Every public member forwards to this object; if the constructor's call fails the constructor
+  /// throws.
   /// </summary>
   private cbf200__P._DH obj;
   private object syncObj;
@@ -41,8 +41,8 @@ public class Cbprocess : Component, cbf200__P._kL {
   }
 
   public Cbprocess(string rtk) {
-    // A failure inside the underlying object is swallowed here, so construction never throws;
-    // errors surface on first use instead.
+    // A failure inside the underlying object is raised here as CBFSFilterCbprocessException,
+    // so construction fails at once.
     try {
       syncObj = new object();
       obj = new cbf200__P._DH(this, syncObj, rtk);
@@ -52,7 +52,8 @@ public class Cbprocess : Component, cbf200__P._kL {
       obj._0c(false);
       obj._fb(false);
       obj._zp(0L);
-    } catch (cbf200__P._ci) {
+    } catch (cbf200__P._ci ex) {
+      throw new CBFSFilterCbprocessException(ex);
     }
   }
 
