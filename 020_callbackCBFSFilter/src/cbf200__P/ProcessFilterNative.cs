@@ -337,9 +337,10 @@ namespace cbf200__P {
             if ((self == null) || (self._owner == null)) {
                 return (0);
             }
-            // Thread affinity is held while the owner's handlers run, and it is released only on
-            // the normal path. If a handler throws, EndThreadAffinity is skipped.
+            // Thread affinity is held while the owner's handlers run, and it is released on every
+            // path. An exception from a handler is stored as the event error.
             System.Threading.Thread.BeginThreadAffinity();
+            try {
             switch (eventId) {
                 case 500: {
                     System.IO.Stream stream = self.GetStreamAt(*parameters);
@@ -498,7 +499,13 @@ namespace cbf200__P {
                     break;
                 }
             }
-            System.Threading.Thread.EndThreadAffinity();
+            }
+            catch (Exception ex) {
+                self.SetEventError((ex as _ci) ?? new _ci(-1, ex.Message));
+            }
+            finally {
+                System.Threading.Thread.EndThreadAffinity();
+            }
             // The event error code the owner stored through SetEventError is what native code sees
             // as this callback's result.
             return (self.GetEventErrorCode(self._handle));
