@@ -363,6 +363,8 @@ internal class _jJ : IDisposable
 		// Keeps the handler on the current OS thread until the EndThreadAffinity call below,
 		// because the native side invokes this callback on its own worker threads.
 		System.Threading.Thread.BeginThreadAffinity();
+		try
+		{
 		switch(eventId)
 		{
 			case 500:
@@ -1019,7 +1021,15 @@ internal class _jJ : IDisposable
 			case 505:
 			break;
 		}
-		System.Threading.Thread.EndThreadAffinity();
+		}
+		catch (Exception e)
+		{
+			instance._ae(e as _ci ?? new _ci(-1, e.Message));
+		}
+		finally
+		{
+			System.Threading.Thread.EndThreadAffinity();
+		}
 		// The native side receives the event error code, not a handler result. It is non-zero only
 		// when a handler recorded an error through _ae during this callback.
 		return instance.ReadEventErrorCode(instance.handle);
