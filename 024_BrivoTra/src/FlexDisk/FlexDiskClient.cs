@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using FlexDiskMessages.Extensions;
 using FlexDiskMessages.Vmware;
 using Ninject.Extensions.Logging;
@@ -27,7 +28,21 @@ namespace BrivoTra.FlexDisk
             }
 
             //This will allow us to trust FlexDisk self-signed certs.
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => true;
+            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
+            {
+                if (sslPolicyErrors == SslPolicyErrors.None)
+                {
+                    return true;
+                }
+
+                var webRequest = sender as HttpWebRequest;
+                if (webRequest == null || webRequest.RequestUri == null)
+                {
+                    return false;
+                }
+
+                return _flexDiskUris.Any(u => string.Equals(u.Host, webRequest.RequestUri.Host, StringComparison.OrdinalIgnoreCase));
+            };
         }
 
         public bool SendUserEvent(UserStateChangeMessage eventInformation)
