@@ -316,12 +316,12 @@ namespace BrisaTec.ProfileUnity.Client.Cloud
       }
 
       /// <summary>
-      /// All output goes to the log manager at Info level, so it only appears where that logger
-      /// writes.
+      /// All output goes to the log manager at Info level once it exists, so it then only appears
+      /// where that logger writes. Before that, output goes to the console.
       /// </summary>
       private static void ConsoleWriteLine(string message)
       {
-         _logManager.WriteInfo(message);
+         if (_logManager != null) _logManager.WriteInfo(message); else Console.WriteLine(message);
       }
    }
 }
