@@ -35,15 +35,15 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Common.Config
 
         public string GetLogLevel()
         {
-            // Load returns null when the file is missing, so this throws rather than returning
-            // null. The same applies to GetLogPath.
-            var result = Load().LogLevel;
+            // Load returns null when the file is missing, so this returns null. The same applies
+            // to GetLogPath.
+            var result = Load()?.LogLevel;
             return result;
         }
 
         public string GetLogPath()
         {
-            var result = Load().LogPath;
+            var result = Load()?.LogPath;
             return result;
         }
 
