@@ -23,6 +23,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Tools
             // it on the command line. For example, C:\Dir\ becomes C:\Dir\\.
             if (target != null && target.EndsWith("\\"))
                 target += "\\";
+            if (arguments != null && arguments.EndsWith("\\"))
+                arguments += "\\";
             if (shortcutName != null && shortcutName.EndsWith("\\"))
                 shortcutName += "\\";
             if (shortcutWorkingDir != null && shortcutWorkingDir.EndsWith("\\"))
