@@ -37,6 +37,8 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Logging
 
         private static readonly object DepthLocker = new object();
 
+        private static readonly object FileLocker = new object();
+
         private readonly Dictionary<int, int> _depthDictionary = new Dictionary<int, int>();
 
         private bool _loaded;
@@ -201,7 +203,7 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Logging
         {
             // Enum.TryParse also accepts numeric strings and comma-joined names. Any value that is
             // not exactly one named level reaches the default branch and throws.
-            if (!Enum.TryParse(logLevelString.Trim(), out LogLevel logLevel))
+            if (!Enum.TryParse(logLevelString.Trim(), true, out LogLevel logLevel))
             {
                 WriteError(string.Format(LogLevelCouldNotBeSet, logLevelString));
                 return;
@@ -285,10 +287,13 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Logging
             // GetDirectoryName returns null for a root path, so the fallback avoids passing null
             // to Directory.Exists.
             var dirPath = Path.GetDirectoryName(_logPath) ?? "";
-            if (!Directory.Exists(dirPath))
-                Directory.CreateDirectory(dirPath);
+            lock (FileLocker)
+            {
+                if (dirPath.Length > 0 && !Directory.Exists(dirPath))
+                    Directory.CreateDirectory(dirPath);
 
-            File.AppendAllText(_logPath, message + "\r\n");
+                File.AppendAllText(_logPath, message + "\r\n");
+            }
         }
 
         protected void WriteMessage(LogLevel logLevel, Exception exception)
