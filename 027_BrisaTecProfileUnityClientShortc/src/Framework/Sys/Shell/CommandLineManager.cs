@@ -16,7 +16,7 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Sys.Shell
         public virtual int Run(Command command)
         {
             command.LogInput = true;
-            // Output is not captured, so RunProcess takes the path with no redirect reading.
+            // Output is not captured, so RunProcess takes the path that discards redirected output.
             command.LogOutput = false;
             // A null exit code becomes 0.
             return RunCommand(command).ExitCode.GetValueOrDefault(); 
@@ -131,11 +131,11 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Sys.Shell
 
         public string RunAndOutput(object command)
         {
-            // Runs through cmd /c with logging off and LogOutput false, so Output is always null.
+            // Runs through cmd /c with logging off; output is captured but not logged.
             Command proccessCommand = new Command("cmd", "/c " + command);
             proccessCommand.LogInput = false;
-            proccessCommand.LogOutput = false;
-            return RunCommand(proccessCommand).Output;
+            proccessCommand.LogOutput = true;
+            return RunProcess(proccessCommand).Output;
         }
 
         internal static void CommandsToStrings(out string fileName, out string arguments, params Command[] commands)
@@ -240,8 +240,8 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Sys.Shell
                 info.WorkingDirectory = command.WorkingDirectory;
             }
 
-            // Output is captured only when it will be logged; otherwise streams are redirected but
-            // never read.
+            // Output is captured only when it will be logged; otherwise synchronous runs read and
+            // discard the redirected streams.
             if (command.LogOutput)
             {
                 object localOutputLock = new object();
@@ -308,8 +308,9 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Sys.Shell
 
                     if (!command.Async)
                     {
-                        // With neither stream read, a process that fills its pipe buffer can block
-                        // here without exiting.
+                        // Both streams are drained so a process that fills its pipe buffer can exit.
+                        process.BeginOutputReadLine();
+                        process.BeginErrorReadLine();
                         process.WaitForExit();
 
                         return new CommandOutput(process.ExitCode, null, null);
