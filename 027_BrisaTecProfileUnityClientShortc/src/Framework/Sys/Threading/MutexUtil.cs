@@ -96,9 +96,14 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Sys.Threading
                     throw new TimeoutException("Timeout waiting for exclusive access");
                 }
             }
+            catch (TimeoutException)
+            {
+                mutex.Dispose();
+                throw;
+            }
             catch (Exception ex)
             {
-                // The timeout and all other wait errors are logged and swallowed, so the returned
+                // All other wait errors are logged and swallowed, so the returned
                 // mutex may not be held.
                 logManager?.WriteWarning("begin mutex exception " + ex.GetType().Name + " " + ex.Message);
             }
