@@ -145,15 +145,35 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.DataAccess
 		}
 
 		/// <summary>
-		/// In folder mode every job is written to one fixed file, CommandLineJobs.CmdService.xml,
-		/// whatever SourceFile each job came from. Writing into a watched location can trigger the
+		/// In folder mode each job is written back to the SourceFile it came from; jobs without one
+		/// go to CommandLineJobs.CmdService.xml. Writing into a watched location can trigger the
 		/// change event.
 		/// </summary>
 		public void SaveCommandLineJobs(List<CommandLineJob> data)
         {
             if (!String.IsNullOrEmpty(_settingsManager.DataFolder))
             {
-                XmlSerialization.Save(data, Path.Combine(_settingsManager.DataFolder, "CommandLineJobs.CmdService.xml"));
+                var defaultFile = Path.Combine(_settingsManager.DataFolder, "CommandLineJobs.CmdService.xml");
+                var groups = new Dictionary<string, List<CommandLineJob>>(StringComparer.OrdinalIgnoreCase);
+                foreach (var job in data)
+                {
+                    var file = String.IsNullOrEmpty(job.SourceFile) ? defaultFile : job.SourceFile;
+                    List<CommandLineJob> list;
+                    if (!groups.TryGetValue(file, out list))
+                    {
+                        list = new List<CommandLineJob>();
+                        groups[file] = list;
+                    }
+                    list.Add(job);
+                }
+                if (groups.Count == 0)
+                {
+                    groups[defaultFile] = new List<CommandLineJob>();
+                }
+                foreach (var pair in groups)
+                {
+                    XmlSerialization.Save(pair.Value, pair.Key);
+                }
             }
             else if (!String.IsNullOrEmpty(_settingsManager.DataFile))
             {
