@@ -52,7 +52,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
             _logManager.WriteDebug($"jobSourceFile         : {jobSourceFile}");
 
             // A child disk, when given, is the one unmounted; otherwise the parent is.
-            var vhdPath = childDiskPath ?? parentDiskPath;
+            var vhdPath = string.IsNullOrEmpty(childDiskPath) ? parentDiskPath : childDiskPath;
             _logManager.WriteDebug($"vhdPath               : {vhdPath}");
 
             // The parent path is required even when a child is given; without it no step runs.
