@@ -106,9 +106,9 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
         {
             var lastBootTimeDate = DateTime.Now;
             // Environment.TickCount is an int of milliseconds since boot. It wraps negative after
-            // about 24.9 days of uptime, and subtracting a negative value then moves the computed
-            // boot time into the future, so IsUpToDate turns false.
-            lastBootTimeDate = lastBootTimeDate.AddMilliseconds(-Environment.TickCount);
+            // about 24.9 days of uptime, so it is read as unsigned, which keeps it correct for
+            // about 49.7 days of uptime.
+            lastBootTimeDate = lastBootTimeDate.AddMilliseconds(-(double)unchecked((uint)Environment.TickCount));
 
             return lastBootTimeDate.ToString(CultureInfo.InvariantCulture);
         }
