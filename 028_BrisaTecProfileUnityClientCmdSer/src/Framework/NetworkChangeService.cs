@@ -140,7 +140,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
         {
             // The running index is put in front of the adapter name, so an adapter with several
             // IPv4 addresses gets distinct keys, e.g. "0 Ethernet" and "1 Ethernet". Keys depend
-            // on enumeration order, so a reordering shows up as changes.
+            // on the order of an adapter's own addresses, so a reordering there shows up as changes.
             var index = 0;
             var ipAddresses = new Dictionary<string, string>();
 
@@ -149,6 +149,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                 if (networkInterface.OperationalStatus != OperationalStatus.Up) continue;
                 if (networkInterface.NetworkInterfaceType != NetworkInterfaceType.Wireless80211 &&
                     networkInterface.NetworkInterfaceType != NetworkInterfaceType.Ethernet) continue;
+
+                index = 0;
 
                 foreach (var ipAddress in networkInterface.GetIPProperties().UnicastAddresses)
                 {
