@@ -667,8 +667,11 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                     clientInfoPointer, Marshal.SizeOf(typeof(ClientInfo)), ref returnedByteCount,
                     overlappedPointer))
                 {
-                    throw new Exception("Failed to submit information request. Error: " +
-                                        new Win32Exception(Marshal.GetLastWin32Error()).Message);
+                    // 997 is ERROR_IO_PENDING: the request is pending and is completed below.
+                    var submitError = Marshal.GetLastWin32Error();
+                    if (submitError != 997)
+                        throw new Exception("Failed to submit information request. Error: " +
+                                            new Win32Exception(submitError).Message);
                 }
 
                 uint numberOfBytesTransferred = 0;
@@ -772,9 +775,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
             {
                 _logManager.WriteError("ProcessMonitorManager.ActivityThreadDoWork exception");
                 _logManager.WriteError(ex);
-                // Rethrowing on a plain worker thread is an unhandled exception, which ends the
-                // process under .NET Framework.
-                throw;
+                // Not rethrown: on a plain worker thread that is an unhandled exception, which ends
+                // the process under .NET Framework.
             }
             finally
             {
@@ -959,11 +961,11 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
         [StructLayout(LayoutKind.Sequential)]
         public class Overlapped
         {
-            public IntPtr hEvent;
             public IntPtr Internal;
             public IntPtr InternalHigh;
             public int Offset;
             public int OffsetHigh;
+            public IntPtr hEvent;
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
