@@ -48,9 +48,20 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                 SERVICE_CONFIG_PRESHUTDOWN_INFO = 0x00000007
             }
 
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", SetLastError = true)]
             private static extern int ChangeServiceConfig2(IntPtr hService,
                 ServiceConfig2InfoLevel dwInfoLevel, ref SERVICE_PRESHUTDOWN_INFO lpInfo);
+
+            [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+            public static extern IntPtr OpenSCManager(string lpMachineName, string lpDatabaseName,
+                uint dwDesiredAccess);
+
+            [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+            public static extern IntPtr OpenService(IntPtr hSCManager, string lpServiceName,
+                uint dwDesiredAccess);
+
+            [DllImport("advapi32.dll", SetLastError = true)]
+            public static extern bool CloseServiceHandle(IntPtr hSCObject);
 
             [DllImport("advapi32.dll")]
             private static extern bool SetServiceStatus(IntPtr hServiceStatus,
@@ -64,10 +75,9 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
                 };
                 var changeServiceConfig2 = ChangeServiceConfig2(serviceHandle,
                     ServiceConfig2InfoLevel.SERVICE_CONFIG_PRESHUTDOWN_INFO, ref info);
-                // ChangeServiceConfig2 returns nonzero on success, so this check throws when the
-                // call succeeds. GetLastWin32Error is only meaningful if SetLastError is set on
-                // the import.
-                if (changeServiceConfig2 != 0)
+                // ChangeServiceConfig2 returns nonzero on success, so zero means failure.
+                // GetLastWin32Error is only meaningful if SetLastError is set on the import.
+                if (changeServiceConfig2 == 0)
                     throw new Exception($"SetPreShutdownTimeout Error 0x{Marshal.GetLastWin32Error():X}");
             }
 
@@ -108,7 +118,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
             // preshutdown accept flag is therefore added to ServiceBase's private field instead of
             // being set through the API.
             if (_service.CanPreShutdown) AcceptPreShutdown();
-            // ServiceHandle is read here, before the service has registered with the SCM.
+            // The service is opened by name through the SCM, so this works before Run.
             if (_service.PreShutdownTimeout > 0) SetPreShutdownTimeout(_service.PreShutdownTimeout);
         }
 
@@ -199,7 +209,17 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Framework
         private void SetPreShutdownTimeout(uint milliseconds)
         {
             _logManager.WriteDebug($"Start ServiceRunnerAsWindowsService.SetPreShutdownTimeout {milliseconds}");
-            NativeMethods.SetPreShutdownTimeout(ServiceHandle, milliseconds);
+            var scManager = NativeMethods.OpenSCManager(null, null, 0x0001 /* SC_MANAGER_CONNECT */);
+            var serviceHandle = NativeMethods.OpenService(scManager, ServiceName, 0x0002 /* SERVICE_CHANGE_CONFIG */);
+            try
+            {
+                NativeMethods.SetPreShutdownTimeout(serviceHandle, milliseconds);
+            }
+            finally
+            {
+                if (serviceHandle != IntPtr.Zero) NativeMethods.CloseServiceHandle(serviceHandle);
+                if (scManager != IntPtr.Zero) NativeMethods.CloseServiceHandle(scManager);
+            }
             _logManager.WriteDebug("Stop ServiceRunnerAsWindowsService.SetPreShutdownTimeout");
         }
     }
