@@ -141,10 +141,22 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
 
                     int completedDelayMs = 0;
                     int maxDelayMs = _settingsManager.CmdTimeoutInMs;
-                    while (IsJobWithSameUserDomainUidAlreadyRunning(commandLineJob) && completedDelayMs <= maxDelayMs)
+                    bool registered = false;
+                    while (!registered && completedDelayMs <= maxDelayMs)
                     {
-                        Thread.Sleep(100);
-                        completedDelayMs += 100;
+                        lock (RunningJobs)
+                        {
+                            if (!IsJobWithSameUserDomainUidAlreadyRunning(commandLineJob))
+                            {
+                                RunningJobs.Add(commandLineJob);
+                                registered = true;
+                            }
+                        }
+                        if (!registered)
+                        {
+                            Thread.Sleep(100);
+                            completedDelayMs += 100;
+                        }
                     }
 
                     // On timeout the queued job is dropped without running.
@@ -162,12 +174,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
                         _logManager.WriteInfo("CmdExecutor.Execute RULE #2: unpaused job, the same job (user,domain,uid) was already running, done waiting, other job finished, resuming...");
                     }
 
-                    // Added only after the wait, and not in the same lock as the check, so two
-                    // waiters released together can both register and run.
-                    lock (RunningJobs)
-                    {
-                        RunningJobs.Add(commandLineJob);
-                    }
+                    // The job was registered inside the wait loop, in the same lock as the check.
                 }
 
                 // rule 3: if its a process created job, skip if the process is already tracked because we already executed the job for it
