@@ -102,9 +102,9 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
 
             if (valueNames != null)
             {
-                // The digit test skips names without any digit, but a name such as "Command2a"
-                // still reaches Convert.ToInt32 and throws FormatException.
-                List<int> commandIndexes = valueNames.Where(x => x.StartsWith("Command") && x.Any(char.IsNumber)).Select(x => Convert.ToInt32(x.Replace("Command", ""))).ToList();
+                // Only names made of "Command" followed by digits alone count, so a name such as
+                // "Command2a" is skipped.
+                List<int> commandIndexes = valueNames.Where(x => x.StartsWith("Command") && x.Length > "Command".Length && x.Substring("Command".Length).All(c => c >= '0' && c <= '9')).Select(x => Convert.ToInt32(x.Substring("Command".Length))).ToList();
                 commandIndex = commandIndexes.Any() ? commandIndexes.Max() : 0;
             }
 
@@ -143,7 +143,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
             Dictionary<string, string> valueNamesAndCommands = new Dictionary<string, string>();
             // Reads all values before deleting any, so deletion never changes the collection being
             // iterated.
-            foreach (string valueName in _registryManager.GetValueNames(registryKey, RegistryView.Default))
+            foreach (string valueName in _registryManager.GetValueNames(registryKey, RegistryView.Default) ?? new string[0])
                 valueNamesAndCommands.Add(valueName, _registryManager.GetValue(registryKey, valueName, RegistryView.Default));
 
             foreach (string command in commands)
