@@ -45,17 +45,17 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
         {
             _logManager.WriteDebug("ProcessJobService.Start");
 
-            // ToDictionary lower-cases keys after grouping, so two ProcessName values differing
-            // only in case throw a duplicate key exception here.
+            // Jobs are grouped by lower-cased ProcessName, so names differing only in case
+            // share one entry.
             _processCreatedJobsKeyedByProcessName =
                 _jobManager.GetJobs(EventType.ProcessCreated, JobType.Trigger)
-                    .GroupBy(x => x.ProcessName)
-                    .ToDictionary(x => x.Key.ToLowerInvariant(), x => x.ToList());
+                    .GroupBy(x => x.ProcessName.ToLowerInvariant())
+                    .ToDictionary(x => x.Key, x => x.ToList());
 
             _processDestroyedJobsKeyedByProcessName =
                 _jobManager.GetJobs(EventType.ProcessDestroyed, JobType.Trigger)
-                    .GroupBy(x => x.ProcessName)
-                    .ToDictionary(x => x.Key.ToLowerInvariant(), x => x.ToList());
+                    .GroupBy(x => x.ProcessName.ToLowerInvariant())
+                    .ToDictionary(x => x.Key, x => x.ToList());
 
 
             // Monitor start and event subscription happen on a separate thread so Start returns
