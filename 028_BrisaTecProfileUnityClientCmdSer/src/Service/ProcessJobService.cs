@@ -45,6 +45,9 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
         {
             _logManager.WriteDebug("ProcessJobService.Start");
 
+            // The tracker takes its process names from the same trigger jobs.
+            _processTracker.Load();
+
             // Jobs are grouped by lower-cased ProcessName, so names differing only in case
             // share one entry.
             _processCreatedJobsKeyedByProcessName =

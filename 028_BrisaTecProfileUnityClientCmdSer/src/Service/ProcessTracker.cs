@@ -43,9 +43,9 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
 
             lock (Locker)
             {
-                // The list holds names as the jobs give them, while the lookup uses the lowercased
-                // name, so a job name with capital letters never matches.
-                if (!RelevantProcessNames.Contains(processName))
+                // The list holds names as the jobs give them, so the lookup of the lowercased
+                // name ignores case.
+                if (!RelevantProcessNames.Contains(processName, StringComparer.OrdinalIgnoreCase))
                     return false;
             }
 
