@@ -46,7 +46,7 @@ namespace BrisaTec.ProfileUnity.Client.Configure
 
                 var configureClient = Kernel.Get<IConfigureClient>();
                 var commandSucceeded = configureClient.Run();
-                return commandSucceeded ? 1 : 0;
+                return commandSucceeded ? 0 : 1;
             }
             catch (Exception ex)
             {

@@ -7,7 +7,7 @@ namespace Tests.P029
 {
     /// <summary>
     /// The program copied to a folder of its own, its .exe.config listing one file of each type
-    /// there (the log4net one for "Machine", the others for "User"). Main returns 1 on success.
+    /// there (the log4net one for "Machine", the others for "User"). Main returns 0 on success.
     /// </summary>
     public class ConfigureTests
     {
@@ -42,7 +42,7 @@ namespace Tests.P029
         [Fact]
         public void SetsTheLevelInEveryFileAndThePathInTheUsersFiles()
         {
-            Assert.Equal(1, Run(@"/LogLevelToSet debug /LogPathToSet ""D:\Logs""").ExitCode);
+            Assert.Equal(0, Run(@"/LogLevelToSet debug /LogPathToSet ""D:\Logs""").ExitCode);
 
             Assert.Contains(@"<setting name=""LogLevel""><value>Debug</value></setting><setting name=""LogPath""><value>D:\Logs</value>", Flat("client.exe.config"));
             Assert.Contains(@"<LogLevel>Debug</LogLevel><LogPath>D:\Logs</LogPath>", Flat("common.config"));
@@ -54,19 +54,19 @@ namespace Tests.P029
         [Fact]
         public void BothSetsThePathForEveryUserType()
         {
-            Assert.Equal(1, Run(@"/LogPathToSet ""E:\L"" /SetLogPathForUserType Both").ExitCode);
+            Assert.Equal(0, Run(@"/LogPathToSet ""E:\L"" /SetLogPathForUserType Both").ExitCode);
             Assert.Contains(@"<file value=""E:\L\svc.log"" /></appender><root><level value=""FATAL"" />", Flat("service.exe.config"));
             Assert.Contains(@"<LogLevel>Fatal</LogLevel><LogPath>E:\L</LogPath>", Flat("common.config"));
         }
 
         [Fact]
-        public void AFileThatCannotBeReadMakesItReturnZeroAndTheOthersAreStillSet()
+        public void AFileThatCannotBeReadMakesItReturnOneAndTheOthersAreStillSet()
         {
             File.WriteAllText(F("common.config"), "<ConfigFile><LogLevel>Fatal</LogLevel></ConfigFile>");
             // A listed file that is not there is skipped without failing the run.
             var missing = $@"<add File=""{F("missing.config")}"" Type=""CommonConfig"" UserType=""User"" SetLogLevel=""true"" SetLogPath=""true"" />";
 
-            Assert.Equal(0, Run(@"/LogLevelToSet Debug /LogPathToSet ""F:\L""", missing).ExitCode);
+            Assert.Equal(1, Run(@"/LogLevelToSet Debug /LogPathToSet ""F:\L""", missing).ExitCode);
             Assert.Contains(@"<value>F:\L</value>", Flat("client.exe.config"));
             Assert.Contains(@"path=""F:\L""", Flat("userapp.xml"));
             Assert.Equal("<ConfigFile><LogLevel>Fatal</LogLevel></ConfigFile>", File.ReadAllText(F("common.config")));
