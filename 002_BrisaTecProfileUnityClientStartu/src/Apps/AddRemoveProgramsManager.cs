@@ -87,7 +87,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
             var outputText = BuildCleanupBat(_configurationManager.DestinationPathCalculated);
             _logManager.WriteDebug("writing " + cleanupBatPath);
             File.WriteAllText(cleanupBatPath, outputText);
-            // Started without waiting so that this process can exit. The script's SLEEP and its
+            // Started without waiting so that this process can exit. The script's delay and its
             // TASKKILL of this exe free the folder before RMDIR runs.
             _commandLineManager.RunAsync(cleanupBatPath, "");
         }
@@ -107,7 +107,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 
             textBuilder.AppendLine("@ECHO OFF");
             textBuilder.AppendLine("SETLOCAL");
-            textBuilder.AppendLine("SLEEP 3");
+            textBuilder.AppendLine("PING -n 4 127.0.0.1 > NUL");
             textBuilder.AppendLine("TASKKILL /F /IM brisatec_userapp_trigger64.exe");
             textBuilder.AppendLine("TASKKILL /F /IM brisatec_userapp_trigger.exe");
             textBuilder.AppendLine("TASKKILL /F /IM vhd.exe");
