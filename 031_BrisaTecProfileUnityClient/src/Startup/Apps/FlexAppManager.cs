@@ -38,7 +38,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
         internal const string SubFolderName = "FlexApp";
         /// <summary>
         /// This folder sits under the deployment destination. ExtraDeployWork creates it with an
-        /// ACL limited to two built-in groups.
+        /// ACL limited to two well-known principals.
         /// </summary>
         internal const string DataSubFolderName = @"policies\restriction";
         internal const string ZipFileName = "flexapp.zip";
@@ -216,7 +216,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 
                 // Both rules carry no inheritance flags, so they apply to this folder itself and
                 // not to files created inside it.
-                var mySid = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
+                var mySid = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
                 dSecurity.AddAccessRule(new FileSystemAccessRule(mySid, FileSystemRights.FullControl,
                     AccessControlType.Allow));
 
