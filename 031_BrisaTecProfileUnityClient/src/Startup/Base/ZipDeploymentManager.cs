@@ -95,10 +95,6 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
 
                 DirectoryManager.Purge(DestinationPath);
 
-                LogManager.WriteDebug("FileManager WriteAllText destinationVersionFileNameAndPath Running...");
-
-                FileManager.WriteAllText(destinationVersionFileNameAndPath, appVersion);
-
                 var retryCount = ConfigurationManager.DecompressZipRetryCount;
                 var bVerificationSuccess = false;
                 var index = 0;
@@ -133,6 +129,13 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
                     }
                     else LogManager.WriteInfo("verified successful extraction");
                 }
+
+                if (!bVerificationSuccess)
+                    return false;
+
+                LogManager.WriteDebug("FileManager WriteAllText destinationVersionFileNameAndPath Running...");
+
+                FileManager.WriteAllText(destinationVersionFileNameAndPath, appVersion);
 
                 BlankOutZoneIdentifiers(DestinationPath);
 
