@@ -99,7 +99,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 
                     LsaClose(lsaPolicyHandle);
                 }
-                FreeSid(sid);
+                Marshal.FreeHGlobal(sid);
             }
 
             return winErrorCode;
@@ -188,7 +188,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
                 LsaClose(policyHandle);
             }
 
-            FreeSid(userSid);
+            Marshal.FreeHGlobal(userSid);
             return rights;
         }
 
@@ -205,7 +205,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
             IntPtr PolicyHandle,
             IntPtr AccountSid,
             LSA_UNICODE_STRING[] UserRights,
-            long CountOfRights
+            uint CountOfRights
             );
 
         [DllImport("advapi32")]
@@ -231,7 +231,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
         private static extern int GetLastError();
 
         [DllImport("advapi32.dll")]
-        private static extern int LsaNtStatusToWinError(long status);
+        private static extern int LsaNtStatusToWinError(uint status);
 
         [DllImport("advapi32.dll", SetLastError = true, PreserveSig = true)]
         private static extern uint LsaEnumerateAccountRights(
