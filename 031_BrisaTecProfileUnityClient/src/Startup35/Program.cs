@@ -96,7 +96,14 @@ namespace BrisaTec.ProfileUnity.Client.Startup35
 					isSystemAccount = identity.IsSystem;
 				}
 
-				Logger.WriteInfo($"isSystemAccount={isSystemAccount}, _waitOnExit={_waitOnExit}, !isSystemAccount && _waitOnExit={!isSystemAccount && _waitOnExit}");
+				try
+				{
+					Logger.WriteInfo($"isSystemAccount={isSystemAccount}, _waitOnExit={_waitOnExit}, !isSystemAccount && _waitOnExit={!isSystemAccount && _waitOnExit}");
+				}
+				catch
+				{
+					// The logger may not be usable here, for example when Initialize failed.
+				}
 				if (!isSystemAccount && _waitOnExit)
 				{
 					try
