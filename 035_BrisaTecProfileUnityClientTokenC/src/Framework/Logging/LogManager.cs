@@ -38,6 +38,11 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache.Framework.Logging
         /// </summary>
         private static readonly object DepthLocker = new object();
 
+        /// <summary>
+        /// Serializes appends to log files across all loggers in this process.
+        /// </summary>
+        private static readonly object FileLocker = new object();
+
         #endregion
 
         private const string LogLevelCouldNotBeSet = "Log level could not be set to: {0}";
@@ -325,14 +330,17 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache.Framework.Logging
             // A bare file name has no directory part, which gives an empty folder here.
             var folder = Path.GetDirectoryName(_logPath) ?? "";
 
-            if (!Directory.Exists(folder))
+            if (folder.Length > 0 && !Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
             }
 
-            // The file is opened and closed on each call. There is no lock, so concurrent writes
-            // from other threads or processes can fail with an IOException.
-            File.AppendAllText(_logPath, message + "\r\n");
+            // The file is opened and closed on each call. Writes from this process are serialized
+            // by a lock; concurrent writes from other processes can still fail with an IOException.
+            lock (FileLocker)
+            {
+                File.AppendAllText(_logPath, message + "\r\n");
+            }
         }
 
         protected void WriteMessage(LogLevel logLevel, Exception exception)
@@ -363,14 +371,24 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache.Framework.Logging
         }
 
         /// <summary>
-        /// The exception and args are not written. Only the indented message text is logged.
+        /// The message is formatted with the args, indented, and followed by the exception details.
         /// </summary>
         protected void WriteMessage(LogLevel logLevel, Exception exception, string message, params object[] args)
         {
             if (_logPath.IsNullOrWhiteSpace()) return;
             if (!LogLevel.HasFlag(logLevel)) return;
 
+            if (!(args == null || args.Length == 0))
+            {
+                message = string.Format(message, args);
+            }
+
             message = "".PadRight(Depth * Indent, ' ') + message;
+
+            if (exception != null)
+            {
+                message = message + Environment.NewLine + Sanitize(exception);
+            }
 
             WriteMessage(message, logLevel);
         }
@@ -494,7 +512,7 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache.Framework.Logging
         }
 
         /// <summary>
-        /// The exception is passed to an overload that ignores it, so only the message is written.
+        /// The message is written followed by the exception details.
         /// </summary>
         public void LogException(LogLevel logLevel, string message, Exception exception)
         {
