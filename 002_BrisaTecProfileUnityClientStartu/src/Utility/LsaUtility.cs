@@ -230,7 +230,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 			sid = Marshal.AllocHGlobal(cbsid);
 			if (!LookupAccountName(string.Empty, accountName, sid, ref cbsid, stringBuilder, ref cbdomainLength, ref use))
 			{
-				num = GetLastError();
+				num = Marshal.GetLastWin32Error();
 				message = "LookupAccountName failed: " + num;
 				throw new Win32Exception((int)num, message);
 			}
