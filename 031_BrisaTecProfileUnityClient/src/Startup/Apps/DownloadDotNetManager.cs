@@ -71,8 +71,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                         }
                         else
                         {
-                            var destinationVersion = new Version(destinationFileVersionInfo.FileVersion);
-                            var sourceVersion = new Version(sourceFileVersionInfo.FileVersion);
+                            var destinationVersion = new Version(destinationFileVersionInfo.FileMajorPart, destinationFileVersionInfo.FileMinorPart, destinationFileVersionInfo.FileBuildPart, destinationFileVersionInfo.FilePrivatePart);
+                            var sourceVersion = new Version(sourceFileVersionInfo.FileMajorPart, sourceFileVersionInfo.FileMinorPart, sourceFileVersionInfo.FileBuildPart, sourceFileVersionInfo.FilePrivatePart);
 
                             if (destinationVersion.CompareTo(sourceVersion) != 0)
                             {
