@@ -100,7 +100,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Base
                 _performDeploy = false;
             }
 
-            if (!FileManager.Exists(sourceZipFileNameAndPath))
+            if (_performDeploy && !FileManager.Exists(sourceZipFileNameAndPath))
             {
                 LogManager.WriteDebug(name + " exiting, sourceZipFileNameAndPath does not exist.");
 
