@@ -62,8 +62,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
         }
 
         /// <summary>
-        /// Only values that have a saved backup are restored. A value that was missing or blank
-        /// before Deploy stays at 1.
+        /// Values that have a saved backup are restored. A value that was missing or blank before
+        /// Deploy, and so has no backup, is removed when it is still 1.
         /// </summary>
         [Log]
         public virtual void ReverseDeploy()
@@ -123,6 +123,11 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
                 _logManager.WriteDebug("ComputerOptimizer.ReverseValue valueToRestore: " + valueToRestore);
                 _registryManager.SetValue(keyName, keyValue, valueToRestore, valueKind);
                 _registryManager.DeleteValue(LocalMachineProfileUnityRegistryKeyName, keyValue);
+            }
+            else if (currentValue.Trim() == "1")
+            {
+                _logManager.WriteDebug("ComputerOptimizer.ReverseValue removing value without backup: " + keyValue);
+                _registryManager.DeleteValue(keyName, keyValue);
             }
         }
 
