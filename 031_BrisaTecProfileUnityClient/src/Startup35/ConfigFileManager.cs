@@ -33,12 +33,12 @@ namespace BrisaTec.ProfileUnity.Client.Startup35
 
 		public string GetLogLevel()
 		{
-			return Load().LogLevel;
+			return Load()?.LogLevel;
 		}
 
 		public string GetLogPath()
 		{
-			return Load().LogPath;
+			return Load()?.LogPath;
 		}
 
 		/// <summary>
