@@ -38,14 +38,14 @@ namespace BrisaTec.ProfileUnity.Client.TokenCache.Common.Config
 
         public string GetLogLevel()
         {
-            // Load returns null when the file is missing, so these getters throw a
-            // NullReferenceException in that case.
-            return Load().LogLevel;
+            // Load returns null when the file is missing, so these getters return null in that
+            // case.
+            return Load()?.LogLevel;
         }
 
         public string GetLogPath()
         {
-            return Load().LogPath;
+            return Load()?.LogPath;
         }
 
         public ConfigFile Load(string file = null)
