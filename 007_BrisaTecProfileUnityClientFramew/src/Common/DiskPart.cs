@@ -200,10 +200,11 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Common
                 process.Start();
                 foreach (string cmd in cmds)
                     process.StandardInput.WriteLine(cmd);
-                // Reads all of stdout before stderr; if stderr filled its pipe buffer first, both
-                // processes could block.
+                // Stderr is drained in the background while stdout is read, so neither pipe can
+                // fill and block the process.
+                var standardErrorTask = process.StandardError.ReadToEndAsync();
                 standardOutput = process.StandardOutput.ReadToEnd();
-                standardError = process.StandardError.ReadToEnd();
+                standardError = standardErrorTask.Result;
                 process.WaitForExit();
                 return process.ExitCode;
             }
