@@ -25,6 +25,15 @@ namespace Tests.P001
         }
 
         [Fact]
+        public void ASynchronousRunWithoutOutputLoggingEndsForAChildThatReadsInputAndWritesMuch()
+        {
+            var command = new Command("sh", "-c \"cat; head -c 1000000 /dev/zero\"", false, null, false, false);
+            var run = System.Threading.Tasks.Task.Run(() => command.Run());
+            Assert.True(run.Wait(30000));
+            Assert.Equal(0, run.Result.ExitCode);
+        }
+
+        [Fact]
         public void ZipsAndUnzipsAFolderAndRejectsEscapingEntries()
         {
             var work = Programs.TempFolder();
