@@ -60,6 +60,31 @@ namespace Tests.P006
         }
 
         [Fact]
+        public void TheWrittenShortcutKeepsTheLayoutShortcutsArgumentsAndWorkingFolder()
+        {
+            var programs = Directory.CreateDirectory(Path.Combine(folder, "AppData", "Microsoft", "Windows", "Start Menu", "Programs")).FullName;
+            var layoutLnk = (IWshShortcut)new WshShell().CreateShortcut(Path.Combine(folder, "Report.lnk"));
+            layoutLnk.TargetPath = "/opt/office/report.exe";
+            layoutLnk.Arguments = "/open monthly.rpt";
+            layoutLnk.WorkingDirectory = "/srv/reports";
+            layoutLnk.Save();
+            File.WriteAllText(Path.Combine(folder, "layout.xml"), @"<LayoutModificationTemplate xmlns=""http://schemas.microsoft.com/Start/2014/LayoutModification""
+  xmlns:defaultlayout=""http://schemas.microsoft.com/Start/2014/FullDefaultLayout"" xmlns:start=""http://schemas.microsoft.com/Start/2014/StartLayout"">
+ <DefaultLayoutOverride><StartLayoutCollection><defaultlayout:StartLayout GroupCellWidth=""6"">
+  <start:Group Name=""Office"">
+   <start:DesktopApplicationTile Size=""2x2"" Column=""0"" Row=""0"" DesktopApplicationLinkPath=""%LAYOUTDIR%/Report.lnk"" />
+  </start:Group>
+ </defaultlayout:StartLayout></StartLayoutCollection></DefaultLayoutOverride>
+</LayoutModificationTemplate>");
+
+            Assert.Equal(0, Run(Path.Combine(folder, "layout.xml")).ExitCode);
+            var written = (IWshShortcut)new WshShell().CreateShortcut(Path.Combine(programs, "Report.lnk"));
+            Assert.Equal("/opt/office/report.exe", written.TargetPath);
+            Assert.Equal("/open monthly.rpt", written.Arguments);
+            Assert.Equal("/srv/reports", written.WorkingDirectory);
+        }
+
+        [Fact]
         public void AMissingLayoutFileIsReported()
         {
             var (exitCode, output) = Run(Path.Combine(folder, "missing.xml"));
