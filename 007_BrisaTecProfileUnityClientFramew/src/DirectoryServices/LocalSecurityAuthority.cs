@@ -171,7 +171,7 @@ namespace BrisaTec.ProfileUnity.Client.Framework.DirectoryServices
 
             if (!LookupAccountName(string.Empty, accountName, sid, ref sidSize, domainName, ref domainNameSize, ref sidNameUser))
             {
-                var lastWin32Error = GetLastError();
+                var lastWin32Error = Marshal.GetLastWin32Error();
                 var message = "LookupAccountName failed: " + lastWin32Error;
                 throw new Win32Exception(lastWin32Error, message);
             }
