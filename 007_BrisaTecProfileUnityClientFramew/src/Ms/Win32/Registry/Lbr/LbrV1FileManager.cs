@@ -182,9 +182,9 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr
 			{
 				foreach( string treeToExclude in treesToExclude )
 				{
-					// Tree exclusion is a case-insensitive substring match on the key name. For
-					// example, "Software\A" also removes "HKCU\Software\AB\C".
-					registryBinaryValues.RemoveAll( x => x.KeyName.ToLowerInvariant().Contains( treeToExclude.ToLowerInvariant() ) );
+					// Tree exclusion is a case-insensitive match of whole path segments on the key
+					// name. For example, "Software\A" removes "HKCU\Software\A\C" but not "HKCU\Software\AB\C".
+					registryBinaryValues.RemoveAll( x => ( "\\" + x.KeyName.ToLowerInvariant() + "\\" ).Contains( "\\" + treeToExclude.ToLowerInvariant().Trim( '\\' ) + "\\" ) );
 				}
 			}
 			if( keysToExclude != null )
