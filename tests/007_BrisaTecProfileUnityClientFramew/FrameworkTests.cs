@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
+using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou;
 using BrisaTec.ProfileUnity.Client.Framework.IoC;
 using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
+using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using Microsoft.Win32;
@@ -159,6 +163,14 @@ namespace Tests.P007
             var translator = _kernel.Get<IEnvironmentVariableTranslator>();
             Assert.Equal(@"\\srv\$share\%P007_MISSING%", translator.Replace(@"%p007_share%\%P007_MISSING%"));
             Assert.Null(translator.Replace(null));
+        }
+
+        [Fact]
+        public void RunReadsAwayOutputItDoesNotLog()
+        {
+            // More output than a pipe holds; unread, it would stop the command until the timeout kills it.
+            var command = new Command("/bin/sh", "-c \"head -c 300000 /dev/zero\"") { TimeoutMs = 10000 };
+            Assert.Equal(0, _kernel.Get<ICommandLineManager>().Run(command));
         }
     }
 }
