@@ -172,5 +172,24 @@ namespace Tests.P007
             var command = new Command("/bin/sh", "-c \"head -c 300000 /dev/zero\"") { TimeoutMs = 10000 };
             Assert.Equal(0, _kernel.Get<ICommandLineManager>().Run(command));
         }
+
+        [Fact]
+        public void RunAndOutputReturnsTheCommandsOutput()
+        {
+            // Windows' cmd /c, as a shell script on the PATH.
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "cmd"), "#!/bin/sh\nshift\necho \"ran $*\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(_folder, "cmd") + "\"").WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _folder + ":" + path);
+            try
+            {
+                Assert.Equal("ran whoami /all", _kernel.Get<ICommandLineManager>().RunAndOutput("whoami /all")?.Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
     }
 }
