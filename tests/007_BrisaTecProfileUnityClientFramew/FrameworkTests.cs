@@ -191,5 +191,26 @@ namespace Tests.P007
                 Environment.SetEnvironmentVariable("PATH", path);
             }
         }
+
+        [Fact]
+        public void RegistryExportKeepsASiblingKeyThatStartsLikeAnExcludedTree()
+        {
+            var subKey = _key.Substring(@"HKEY_CURRENT_USER\".Length);
+            foreach (var name in new[] { "App", "AppData" })
+                using (var key = Registry.CurrentUser.CreateSubKey(subKey + @"\" + name))
+                {
+                    key.SetValue("Name", name);
+                    key.Flush(); // Mono writes its registry file later unless flushed
+                }
+            Directory.CreateDirectory(_folder);
+            var file = Path.Combine(_folder, "backup.lbr");
+            var files = _kernel.Get<IRegistryFileManager>();
+
+            Assert.True(files.Export(new[] { _key }, new string[0], new string[0], new[] { _key + @"\App" }, new string[0], new string[0], file, Format.Lbr, out _));
+            // Mono's registry gives subkey names lower-cased.
+            var keys = files.List(file).Select(x => x.Key.ToLowerInvariant()).ToList();
+            Assert.Contains(subKey.ToLowerInvariant() + @"\appdata", keys);
+            Assert.DoesNotContain(subKey.ToLowerInvariant() + @"\app", keys);
+        }
     }
 }
