@@ -212,5 +212,21 @@ namespace Tests.P007
             Assert.Contains(subKey.ToLowerInvariant() + @"\appdata", keys);
             Assert.DoesNotContain(subKey.ToLowerInvariant() + @"\app", keys);
         }
+
+        [Fact]
+        public void ExtractingADamaged7zArchiveThrows()
+        {
+            // The client's 7-Zip at "7z\x64\7z.exe" beside it (its working folder); here that name runs Debian's 7z.
+            Directory.CreateDirectory(_folder);
+            var sevenZip = Path.Combine(_folder, "7z.exe");
+            File.WriteAllText(sevenZip, "#!/bin/sh\nexec 7z \"$@\"\n");
+            Programs.LayOut(Environment.CurrentDirectory, IntPtr.Size == 8 ? @"7z\x64\7z.exe" : @"7z\x86\7z.exe", sevenZip);
+            // A 7z signature with the rest of the archive cut off.
+            var archive = Path.Combine(_folder, "damaged.7z");
+            File.WriteAllBytes(archive, new byte[] { 0x37, 0x7A, 0xBC, 0xAF, 0x27, 0x1C, 0, 4, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24 });
+
+            var error = Assert.ThrowsAny<Exception>(() => _kernel.Get<ILouCompressionManager>().Extract(archive, Path.Combine(_folder, "out"), 4096, ProcessPriorityClass.Normal));
+            Assert.StartsWith("7-Zip extraction failed", error.Message);
+        }
     }
 }
