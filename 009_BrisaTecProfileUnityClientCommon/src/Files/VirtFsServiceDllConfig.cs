@@ -142,9 +142,9 @@ namespace BrisaTec.ProfileUnity.Client.Common.Files
 
             var settingsElements = xmlFile.Descendants("applicationSettings").First().Descendants($@"{"VirtFsService.Properties.Settings"}").First().Descendants("setting").ToList();
 
-            // GetSettingValues returns null when the setting is absent, so ToList() throws
-            // ArgumentNullException here.
-            var monitoredProcesses = GetSettingValues(settingsElements, $@"{"MonitoredProcesses"}").ToList();
+            // GetSettingValues returns null when the setting is absent, so an empty list is used
+            // in that case.
+            var monitoredProcesses = (GetSettingValues(settingsElements, $@"{"MonitoredProcesses"}") ?? new string[0]).ToList();
 
             if (monitoredProcesses.Contains(monitoredProcess))
             {
