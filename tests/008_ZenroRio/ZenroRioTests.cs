@@ -81,6 +81,39 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void ReadOfShadowFileWhoseRemoteIsGoneFailsInsteadOfReturningZeros()
+        {
+            var (remote, local, data) = Disk(Programs.TempFolder(), 1000);
+            using (var manager = new DiskShadowManager(false))
+            {
+                var shadow = DiskShadowFactory.CreateDiskShadow(new FileCacheManager(),
+                    new DiskShadowSpec {Kind = "cifs", RemotePath = remote, LocalPath = local});
+                Assert.True(manager.Add(shadow));
+                File.Delete(remote);
+
+                Assert.Throws<IOException>(() => Cbfilter.ReadFile(local, 0, new byte[data.Length], data.Length));
+            }
+        }
+
+        [Fact]
+        public void CompositeSpecWithABackingOfUnknownKindIsBuiltFromTheOthers()
+        {
+            var (remote, local, data) = Disk(Programs.TempFolder(), 1000);
+            var shadow = DiskShadowFactory.CreateDiskShadow(new FileCacheManager(), new DiskShadowSpec
+            {
+                Kind = "composite", LocalPath = local, MemoryCacheSizeMiB = 4,
+                BackingList = new System.Collections.Generic.List<DiskShadowSpec>
+                {
+                    new DiskShadowSpec {Kind = "nfs", RemotePath = remote, LocalPath = local},
+                    new DiskShadowSpec {Kind = "cifs", RemotePath = remote, LocalPath = local}
+                }
+            });
+
+            Assert.Equal(remote, shadow.RemotePath);
+            Assert.Equal(data, shadow.Read(0, 1000).Data);
+        }
+
+        [Fact]
         public void S3SpecAgainstMotoIsShadowedWithTheObjectSize()
         {
             var bucket = "zenrorio-" + Guid.NewGuid().ToString("N").Substring(0, 12);
