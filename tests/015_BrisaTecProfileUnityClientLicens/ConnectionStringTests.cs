@@ -31,5 +31,11 @@ namespace Tests.P015
             var client = new MessageManagerClient(Tuple.Create("", ""), null, null);
             Assert.Equal("amqp://lic:****@mq1,https://web", client.MaskBasicPasswordInURL("amqp://lic:secret@mq1,https://web"));
         }
+
+        [Fact]
+        public void AHostWithAPortButNoSchemeKeepsItsNameAndPort()
+        {
+            Assert.Equal("amqp://licsrv:5673", NewConnectionStringParser.ParseConnectionString("licsrv:5673").Single().GetURLNoUserPass());
+        }
     }
 }
