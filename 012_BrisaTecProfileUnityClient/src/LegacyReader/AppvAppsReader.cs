@@ -93,10 +93,9 @@ namespace BrisaTec.ProfileUnity.Client.LegacyReader
             private const string FieldLine = "$scriptstart_appvapp_field = \"filter_id\", \"appvapp_path\", \"appvapp_action\", \"appvapp_localcacheoverridepath\", \"appvapp_deploymentconfigurationfile\", \"appvapp_userconfigurationfile\"";
 
             /// <summary>
-            /// This passes 4 although the header has six fields and ArrayToObject reads up to
-            /// array[5].
+            /// The 6 passed to the base is the field count of this header.
             /// </summary>
-            public AppvAppsReader687(string[] configFileLines, Configuration configuration) : base("scriptstart_appvapp", 4, configFileLines, configuration)
+            public AppvAppsReader687(string[] configFileLines, Configuration configuration) : base("scriptstart_appvapp", 6, configFileLines, configuration)
             {
             }
 
