@@ -176,7 +176,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 {
                     _logManager.WriteDebug("Version 1607 Detected..File Assoc");
 
-                    var exeFileName = Path.GetFileNameWithoutExtension(fileAssociation.Executable);
+                    var exeFileName = Path.GetFileNameWithoutExtension(executablePart);
 
 
                     _logManager.WriteDebug("Comparing exeFileName : " + exeFileName);
