@@ -419,6 +419,31 @@ namespace Tests.P012
             Assert.Equal("test.ini", configuration.FileName);
         }
 
+        [Fact]
+        public void ConfigManager_ReadsTheSecondaryCopyOfAnUnreachableConfigurationFile()
+        {
+            var folder = System.IO.Path.GetFullPath(ClientTests.LayOut(ClientTests.Config(ClientTests.VarsField,
+                "$scriptstart_vars_1 = \"1\", \"A\", \"1\", \"0\"")));
+            // The share "gone" is unreachable; its rule names the folder "ini" as its secondary.
+            const string key = @"Software\Renvetor Labs\ProfileUnity";
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(key).SetValue("SecondaryPaths", System.IO.Path.Combine(folder, "gone") + ">" + System.IO.Path.Combine(folder, "ini"));
+            var secondaryPath = Kernel.Get<BrisaTec.ProfileUnity.Client.Common.ISecondaryPath>();
+            secondaryPath.ClearCache();
+            try
+            {
+                BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Module = "";
+                var configuration = Kernel.Get<IConfigManager>().GetConfigurations(System.IO.Path.Combine(folder, "gone", "test.ini")).Single().Configuration;
+
+                Assert.Equal(new[] { "A" }, configuration.EnvironmentVariables.Select(x => x.Variable));
+                Assert.Equal(System.IO.Path.Combine(folder, "ini", "test.ini"), configuration.FileNameAndPath);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key, true)?.DeleteValue("SecondaryPaths", false);
+                secondaryPath.ClearCache();
+            }
+        }
+
         private static Filter Filter(FilterConditionType type, FilterMatchType match, string value)
         {
             return new Filter { Id = System.Guid.NewGuid().ToString(), FilterRules = new List<FilterRule> { new FilterRule { ConditionType = type, MatchType = match, Value = value } } };
