@@ -444,6 +444,23 @@ namespace Tests.P012
             }
         }
 
+        [Fact]
+        public void Kernel_IsBuiltForOneLogWhenNoRequestedModuleIsKnown()
+        {
+            // Module names match case-sensitively, so "registry" leaves the module list empty.
+            BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Module = "registry";
+            BrisaTec.ProfileUnity.Client.Properties.Settings.Default.OneLog = true;
+            try
+            {
+                Assert.NotNull(IoCStartup.Startup().Get<IConfigManager>());
+            }
+            finally
+            {
+                BrisaTec.ProfileUnity.Client.Properties.Settings.Default.Module = "";
+                BrisaTec.ProfileUnity.Client.Properties.Settings.Default.OneLog = false;
+            }
+        }
+
         private static Filter Filter(FilterConditionType type, FilterMatchType match, string value)
         {
             return new Filter { Id = System.Guid.NewGuid().ToString(), FilterRules = new List<FilterRule> { new FilterRule { ConditionType = type, MatchType = match, Value = value } } };
