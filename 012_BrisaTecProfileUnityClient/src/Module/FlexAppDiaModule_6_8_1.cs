@@ -290,7 +290,9 @@ namespace BrisaTec.ProfileUnity.Client.Module
             else
                 goodpackages = MountChildVhds(goodpackages);
 
-            if (_diaReplayInBulk == 1)
+            if (_diaMountInBulk <= 1)
+                ForEach(_diaReplayBatchSize, _diaReplayBatchWait, goodpackages.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+            else if (_diaReplayInBulk == 1)
                 ReplayPackagesInBulkFromRoot(goodpackages);
             else
                 ReplayPackagesInBulkFromSubDir(goodpackages);
