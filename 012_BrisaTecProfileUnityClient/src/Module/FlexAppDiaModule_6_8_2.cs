@@ -307,7 +307,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
 			}
 
 			//replay
-			if (_diaReplayInBulk == 1) {
+			if (_diaMountInBulk <= 1) {
+				ForEach(_diaReplayBatchSize, _diaReplayBatchWait, successfulPackages.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+			}
+			else if (_diaReplayInBulk == 1) {
 				// Replay granularity follows the replay bulk setting: 1 replays each bulk root
 				// once, anything else replays each visible subdirectory.
 				ReplayPackagesInBulkFromRoot(successfulPackages);
