@@ -344,7 +344,9 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 successfulPackages = MountChildVhds(successfulPackages);
 
             //8.) playback
-            if (_diaReplayInBulk == 1)
+            if (_diaMountInBulk <= 1)
+                ForEach(_diaReplayBatchSize, _diaReplayBatchWait, successfulPackages.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+            else if (_diaReplayInBulk == 1)
                 ReplayPackagesInBulkFromRoot(successfulPackages);
             else
                 ReplayPackagesInBulkFromSubDir(successfulPackages);
