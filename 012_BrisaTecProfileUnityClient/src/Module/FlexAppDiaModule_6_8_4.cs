@@ -312,7 +312,10 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             successfulPackages = _diaMountInBulk > 1
                 ? MountChildVhdsInBulk(successfulPackages)
                 : MountChildVhds(successfulPackages);
-            if (_diaReplayInBulk == 1) {
+            if (_diaMountInBulk <= 1) {
+                ForEach(_diaReplayBatchSize, _diaReplayBatchWait, successfulPackages.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+            }
+            else if (_diaReplayInBulk == 1) {
                 ReplayPackagesInBulkFromRoot(successfulPackages);
             }
             else {
