@@ -566,7 +566,11 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
 
             //Start play backs
-            if (_diaReplayInBulk == 1)
+            if (_diaMountInBulk <= 1)
+            {
+                ForEach(_diaReplayBatchSize, _diaReplayBatchWait, packages1.Select(x => x.ChildMountDir).ToList(), ReplayDirectory);
+            }
+            else if (_diaReplayInBulk == 1)
             {
                 ReplayPackagesInBulkFromRoot(packages1);
             }
