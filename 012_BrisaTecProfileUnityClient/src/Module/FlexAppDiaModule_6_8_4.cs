@@ -1378,7 +1378,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             stopWatch.Start();
             _playerExeCommand.ReplayAsync(dir, GetSessionLock());
             stopWatch.Stop();
-            _replayTimes.Add(new Tuple<string, float>(dir, stopWatch.ElapsedMilliseconds));
+            lock (_replayTimes) _replayTimes.Add(new Tuple<string, float>(dir, stopWatch.ElapsedMilliseconds));
         }
 
         /**
@@ -1533,7 +1533,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             }
 
             stopWatch.Stop();
-            _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), stopWatch.ElapsedMilliseconds));
+            lock (_mountTimes) _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), stopWatch.ElapsedMilliseconds));
         }
 
         [LogAttribute(Args = true)]
@@ -1711,7 +1711,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             }
 
             stopWatch.Stop();
-            _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, stopWatch.ElapsedMilliseconds));
+            lock (_createChildTimes) _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, stopWatch.ElapsedMilliseconds));
         }
 
         [LogAttribute]
