@@ -1727,7 +1727,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
             _playerExeCommand.ReplayAsync(dir, GetSessionLock());
             timer.Stop();
-            _replayTimes.Add(new Tuple<string, float>(dir, timer.ElapsedMilliseconds));
+            lock (_replayTimes)
+            {
+                _replayTimes.Add(new Tuple<string, float>(dir, timer.ElapsedMilliseconds));
+            }
         }
 
         [Log(Level = MessageLevel.Info, Args = true)]
@@ -1892,7 +1895,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 () => _vhdExeCommand.Unmount(package.ChildVhdFile, true, null, null, null));
 
             timer.Stop();
-            _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), timer.ElapsedMilliseconds));
+            lock (_mountTimes)
+            {
+                _mountTimes.Add(new Tuple<string, float>(Path.GetFileName(package.ParentVhdFile), timer.ElapsedMilliseconds));
+            }
         }
 
         [Log(Args = true)]
@@ -2078,7 +2084,10 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
 
             timer.Stop();
-            _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, timer.ElapsedMilliseconds));
+            lock (_createChildTimes)
+            {
+                _createChildTimes.Add(new Tuple<string, float>(package.ChildVhdFile, timer.ElapsedMilliseconds));
+            }
         }
 
         /// <summary>
