@@ -1394,16 +1394,24 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 foreach (var batch in Batch(childVhdsInBulk, _diaMountInBulk))
                 {
-                    Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true, () =>
+                    try
                     {
-                        _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
-                    }, () =>
-                    {
-                        foreach (var package in batch)
+                        Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true, () =>
                         {
-                            _vhdExeCommand.Unmount(package.ChildVhdFile, true);
-                        }
-                    });
+                            _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
+                        }, () =>
+                        {
+                            foreach (var package in batch)
+                            {
+                                _vhdExeCommand.Unmount(package.ChildVhdFile, true);
+                            }
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logManager.WriteWarning($"MountChildVhdsInBulk {bulkMountDir} {ex.GetType().Name} {ex.Message}");
+                        continue;
+                    }
 
                     successfulChildVhds.AddRange(batch);
                 }
