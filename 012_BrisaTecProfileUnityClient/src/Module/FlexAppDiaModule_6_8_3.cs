@@ -1487,18 +1487,26 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 foreach (List<Package> batch in Batch(bulkPackages, _diaMountInBulk))
                 {
-                    Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true,
-                        () =>
-                        {
-                            _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
-                        },
-                        () =>
-                        {
-                            foreach (Package package in batch)
+                    try
+                    {
+                        Retry.Action(_logManager, MaxTries, SleepBetweenTriesInMs, true,
+                            () =>
                             {
-                                _vhdExeCommand.Unmount(package.ChildVhdFile);
-                            }
-                        });
+                                _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir);
+                            },
+                            () =>
+                            {
+                                foreach (Package package in batch)
+                                {
+                                    _vhdExeCommand.Unmount(package.ChildVhdFile);
+                                }
+                            });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logManager.WriteWarning($"MountChildVhdsInBulk {bulkMountDir} {ex.GetType().Name} {ex.Message}");
+                        continue;
+                    }
                     successfulPackages.AddRange(batch);
                 }
 
