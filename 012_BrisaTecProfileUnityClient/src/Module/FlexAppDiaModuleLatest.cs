@@ -1982,15 +1982,23 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
                 foreach (var batch in Batch(bulkPackages, _diaMountInBulk))
                 {
-                    Retry.Action(_logManager, 5, 5000, true, 
-                        () => _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir, null as string),
-                        () =>
-                        {
-                            foreach (var package in batch)
+                    try
+                    {
+                        Retry.Action(_logManager, 5, 5000, true, 
+                            () => _vhdExeCommand.Mount(batch.Select(x => x.ChildVhdFile).ToList(), bulkMountDir, null as string),
+                            () =>
                             {
-                                _vhdExeCommand.Unmount(package.ChildVhdFile, true, null, null, null);
-                            }
-                        });
+                                foreach (var package in batch)
+                                {
+                                    _vhdExeCommand.Unmount(package.ChildVhdFile, true, null, null, null);
+                                }
+                            });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logManager.WriteWarning($"MountChildVhdsInBulk {bulkMountDir} {ex.GetType().Name} {ex.Message}");
+                        continue;
+                    }
                    
                     // Timings are stored in ms and reported in seconds.
                     successfulPackages.AddRange(batch);
