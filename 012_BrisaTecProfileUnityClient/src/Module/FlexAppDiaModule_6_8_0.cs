@@ -456,7 +456,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 _logManager.WriteDebug($"   {x.DisplayName}");
 
-                x.Links.ForEach(y =>
+                x.Links?.ForEach(y =>
                 {
                     _logManager.WriteDebug($"      {y.Location}");
                 });
