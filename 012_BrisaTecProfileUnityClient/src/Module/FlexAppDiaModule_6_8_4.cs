@@ -425,7 +425,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             _logManager.WriteDebug("package xmls:");
             packageXmls.ForEach(x => {
                 _logManager.WriteDebug("   " + x.DisplayName);
-                x.Links.ForEach(y => _logManager.WriteDebug("      " + y.Location));
+                x.Links?.ForEach(y => _logManager.WriteDebug("      " + y.Location));
             });
 
             _flexAppDiaShortcutManager.AddToValidTargets(packageXmls);
