@@ -698,7 +698,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             packageXmls.ForEach(x =>
             {
                 _logManager.WriteDebug("   " + x.DisplayName);
-                x.Links.ForEach(y =>
+                x.Links?.ForEach(y =>
                 {
                     _logManager.WriteDebug("      " + y.Location);
                 });
