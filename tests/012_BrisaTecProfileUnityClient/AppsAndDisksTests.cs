@@ -420,5 +420,19 @@ namespace Tests.P012
             Assert.Null(Microsoft.Win32.Registry.GetValue(policies, "DelayedDesktopSwitchTimeout", null));
             Assert.Equal(1, Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Policies\System", "HideLogoffScripts", null));
         }
+
+        [Fact]
+        public void TriggerPointsLogon_WritesAJobForEachTimingThoughTheirNumbersAddUpAlike()
+        {
+            Directory.CreateDirectory(AppPaths.CmdServiceDataPath);
+
+            // SessionUnlock (8) at once and SessionLock (7) after a second.
+            var name = Run("Logon", "TriggerPoints",
+                "$scriptstart_triggerpoint_1 = \"1\", \"SessionUnlock\", \"Printers\", \"\", \"0\", \"0\", \"\"",
+                "$scriptstart_triggerpoint_2 = \"1\", \"SessionLock\", \"Drives\", \"\", \"0\", \"1\", \"\"");
+
+            var jobs = XmlSerialization.Get<List<CommandLineJob>>(JobFile(name));
+            Assert.Equal(new[] { "SessionUnlock 0", "SessionLock 1" }, jobs.Select(x => x.EventType + " " + x.DelayInSeconds));
+        }
     }
 }
