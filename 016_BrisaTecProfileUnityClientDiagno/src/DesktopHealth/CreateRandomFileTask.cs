@@ -274,12 +274,9 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DesktopHealth
                         var fileName = _cloudFileSystem.Path.GetFileName(iniFile);
                         var localPath = _cloudFileSystem.Path.Combine(tempFilePath, fileName);
 
-                        // An existing local copy is reused and not downloaded again, so a changed
-                        // remote INI is not picked up while the old copy remains.
-                        if (!_cloudFileSystem.File.Exists(localPath))
-                        {
-                            _cloudFileSystem.File.Download(iniFile, localPath,true);
-                        }
+                        // The file is downloaded again each time, overwriting any earlier copy of
+                        // the same name.
+                        _cloudFileSystem.File.Download(iniFile, localPath,true);
                         portabilityPaths.AddRange(DomainHealth.Common.GetPortabilityPaths(localPath, _regManager, _configureComputer));
                     }
 
@@ -312,10 +309,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DesktopHealth
                         _logManager.WriteDebug($@"Getting Filters From Ini File: {iniFile}");
                         var fileName = _cloudFileSystem.Path.GetFileName(iniFile);
                         var localPath = _cloudFileSystem.Path.Combine(tempFilePath, fileName);
-                        if (!_cloudFileSystem.File.Exists(localPath))
-                        {
-                            _cloudFileSystem.File.Download(iniFile, localPath,true);
-                        }
+                        _cloudFileSystem.File.Download(iniFile, localPath,true);
 
                         var portabilityPaths = DomainHealth.Common.GetPortabilityPaths(localPath, _regManager, _configureComputer);
                         // An INI with no portability paths adds one item and the loop moves on to
