@@ -56,6 +56,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
         /// </summary>
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             TaskResult permissionsTask = new TaskResult()
             {
                 Name = DiagToolResources.INIPermissions,
