@@ -45,6 +45,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
 
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             TaskResult taskResult = new TaskResult()
             {
                 Name = DiagToolResources.MemoryDumps,
