@@ -38,6 +38,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.FlexApp
 
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             _logManager.WriteDebug("FlexAppMatchingPairs ExecuteCheck Start");
             group.Tasks.Add(ExecuteFlexAppVirtualizationTask());
 
