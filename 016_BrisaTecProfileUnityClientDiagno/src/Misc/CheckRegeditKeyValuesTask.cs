@@ -30,6 +30,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
     public TaskGroup ExecuteCheck()
     {
+      _group.Tasks.Clear();
       var task = new TaskResult { Name = DiagToolResources.RegistryAllValues, Description = DiagToolResources.RegistryAllValuesDes };
 
       task.Results.AddRange(
