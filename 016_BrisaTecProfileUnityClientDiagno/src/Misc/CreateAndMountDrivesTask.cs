@@ -35,6 +35,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
     public TaskGroup ExecuteCheck()
     {
+      group.Tasks.Clear();
       var task = new TaskResult();
       task.Name = DiagToolResources.VHDTempPath;
       task.Description = DiagToolResources.VHDTempPathDes;
