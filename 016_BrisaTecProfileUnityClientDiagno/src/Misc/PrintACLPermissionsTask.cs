@@ -60,6 +60,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
     public TaskGroup ExecuteCheck()
     {
+      group.Tasks.Clear();
       var task = new TaskResult();
       task.Name = DiagToolResources.PrintACLPermissions;
       task.Description = DiagToolResources.PrintACLPermissionsDes;
