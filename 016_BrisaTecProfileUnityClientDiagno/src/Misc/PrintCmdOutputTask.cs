@@ -38,6 +38,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
 
     public TaskGroup ExecuteCheck()
     {
+      group.Tasks.Clear();
       _logManager.WriteDebug("Started");
       var commands = PrintCmdOutputTaskSettings.Settings.Commands;
       _logManager.WriteDebug("Passed config file");
