@@ -72,6 +72,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
         /// <returns>TaskGroup</returns>
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
 
 
             TaskResult t = new TaskResult();
