@@ -28,6 +28,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.Misc
         /// <returns>TaskGroup</returns>
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             TaskResult tr = new TaskResult();
             // The log names double as EventLog names, so they must stay lowercase to match the
             // title switch below.
