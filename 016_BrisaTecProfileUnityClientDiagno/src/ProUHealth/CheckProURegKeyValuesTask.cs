@@ -10,7 +10,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
 {
     /// <summary>
     /// Registry checks for the client. The group is created once per instance, and every
-    /// ExecuteCheck call adds its TaskResults to that same group.
+    /// ExecuteCheck call empties it and adds its TaskResults to it.
     /// </summary>
     public class CheckProURegKeyValuesTask : ITask
     {
@@ -36,6 +36,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
 
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             var taskResult = new TaskResult() { Name = DiagToolResources.ProfileUnityRegKeys, Description = DiagToolResources.ProfileUnityRegKeysDes };
             group.Tasks.Add(taskResult);
             taskResult.Results.AddRange(Utilities.PrintRegistryCheckResults(_regManager, DiagToolResources.profileUnityKey, false, false));
