@@ -26,6 +26,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
 
         public TaskGroup ExecuteCheck()
         {
+            group.Tasks.Clear();
             // Get a complete list of active processes.
             var processList = Process.GetProcesses();
             // Verify that it exists; then proceed to diagnostic suite
