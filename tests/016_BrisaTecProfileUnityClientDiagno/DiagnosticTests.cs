@@ -18,7 +18,8 @@ namespace Tests.P016
     /// </summary>
     public class DiagnosticTests
     {
-        private static (int ExitCode, string Output, string Folder) Run(string arguments, string profileListSubKey = null, bool trigger = false, string licenseString = null)
+        private static (int ExitCode, string Output, string Folder) Run(string arguments, string profileListSubKey = null, bool trigger = false, string licenseString = null,
+            string runOnceCommand = null)
         {
             var folder = Programs.TempFolder();
             LayOutFolder(folder, @"C:\Windows\Temp");
@@ -49,6 +50,14 @@ namespace Tests.P016
             {
                 ["TEMP"] = Path.Combine(folder, "tmp"), ["MONO_REGISTRY_PATH"] = Path.Combine(folder, "reg"), ["SystemDrive"] = "C:"
             };
+            if (runOnceCommand != null)
+            {
+                // Mono keeps HKEY_CURRENT_USER under $HOME/.mono/registry.
+                var key = Path.Combine(folder, "home/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/runonce");
+                Directory.CreateDirectory(key);
+                File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"Setup\" type=\"string\">" + runOnceCommand + "</value></values>");
+                variables["HOME"] = Path.Combine(folder, "home");
+            }
             var result = Programs.Run(Exe, arguments + " /Silent", folder, variables);
             return (result.ExitCode, result.Output, folder);
         }
@@ -177,6 +186,31 @@ namespace Tests.P016
         }
 
         [Fact]
+        public void PendingRunOnceEntryFailsTheRunOnceCheck()
+        {
+            var run = Run("/Task CheckProURegKeyValuesTask /Report None /JsonConsoleOutput /Elevate false", runOnceCommand: @"C:\setup.exe /finish");
+
+            Assert.Equal(0, run.ExitCode);
+            var rows = ConsoleReport(run.Output)[0]["Tasks"][1]["Results"];
+            var runOnce = rows.Single(x => (string)x["Name"] == @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion | RunOnce");
+            Assert.False((bool)runOnce["Passed"]);
+            Assert.Equal(@"C:\setup.exe /finish", (string)runOnce["Value"]);
+        }
+
+        [Fact]
+        public void AclTaskWithNoIniFilesKeepsItsFileRows()
+        {
+            var run = Run("/Task PrintACLPermissionsTask /Report None /JsonConsoleOutput /Elevate false");
+
+            Assert.Equal(0, run.ExitCode);
+            var group = ConsoleReport(run.Output).Single();
+            Assert.Equal("PrintACLPermissionsTask", (string)group["Name"]);
+            // No file of these is laid out here: each row reports its path as not found.
+            Assert.Equal(new[] { "Regedit", "Regedit32", "USBSTOR" }, group["Tasks"].Single()["Results"].Select(x => (string)x["Name"]));
+            Assert.False((bool)group["Passed"]);
+        }
+
+        [Fact]
         public void UnknownCategoryIsReportedAndNothingIsBundled()
         {
             var run = Run("/Category Bogus /Report Json /Elevate false");
@@ -197,6 +231,20 @@ namespace Tests.P016
                 System.Threading.Thread.Sleep(200);
             // The child gets the arguments without the elevation switches, plus /Elevate false.
             Assert.StartsWith("/elevate /log " + Path.Combine(run.Folder, "tmp") + " " + Exe + " /Category DomainHealth /Report Json /Silent /Elevate false -> ",
+                File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void ForceElevateKeepsAnArgumentWithSpacesWhole()
+        {
+            var run = Run("/ForceElevate true /Category DomainHealth /Report Json /OutputFile \"out dir/bundle.zip\"", trigger: true);
+
+            Assert.Equal(0, run.ExitCode);
+            var log = Path.Combine(run.Folder, "tmp", "trigger.log");
+            for (var i = 0; i < 300 && !File.Exists(log); i++)
+                System.Threading.Thread.Sleep(200);
+            // The trigger's log quotes an argument that holds a space.
+            Assert.StartsWith("/elevate /log " + Path.Combine(run.Folder, "tmp") + " " + Exe + " /Category DomainHealth /Report Json /OutputFile \"out dir/bundle.zip\" /Silent /Elevate false -> ",
                 File.ReadAllText(log));
         }
     }
