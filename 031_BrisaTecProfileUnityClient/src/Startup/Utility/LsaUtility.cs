@@ -50,7 +50,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 
             if (!result)
             {
-                winErrorCode = GetLastError();
+                winErrorCode = Marshal.GetLastWin32Error();
                 IfErrorThrowErrorMessage(winErrorCode, "LookupAccountName failed: " + winErrorCode);
             }
             else
@@ -128,7 +128,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
             if (!LookupAccountName(String.Empty, accountName, userSid, ref userSidLength,
                 domainName, ref domainNameLength, ref peUse))
             {
-                winErrorCode = GetLastError();
+                winErrorCode = Marshal.GetLastWin32Error();
                 errorMessage = "LookupAccountName failed: " + winErrorCode;
                 throw new Win32Exception((int)winErrorCode, errorMessage);
             }
