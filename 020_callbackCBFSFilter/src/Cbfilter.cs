@@ -55,7 +55,8 @@ namespace callback.CBFSFilter
         obj._lD(false);
         obj._HG(false);
         obj._j(0);
-      } catch (_ci) {
+      } catch (_ci ex) {
+        throw new CBFSFilterCbfilterException(ex);
       }
     }
 
