@@ -51,7 +51,8 @@ namespace callback.CBFSFilter
 				this.obj._DB(false);
 				this.obj._Kn(0L);
 			}
-			catch (_ci) {
+			catch (_ci ex) {
+				throw new CBFSFilterCbmonitorException(ex);
 			}
 		}
 
