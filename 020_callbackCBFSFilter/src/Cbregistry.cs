@@ -33,8 +33,8 @@ public class Cbregistry : System.ComponentModel.Component, cbf200__P._KN {
   /// here.
   /// </summary>
   public Cbregistry(string rtk) {
-    // A cbf200__P._ci thrown during setup is swallowed, so construction never fails with that
-    // exception type.
+    // A cbf200__P._ci thrown during setup is raised as CBFSFilterCbregistryException, so
+    // construction fails at once.
     try {
       syncObj = new object();
       obj = new cbf200__P._jJ(this, syncObj, rtk);
@@ -44,7 +44,8 @@ public class Cbregistry : System.ComponentModel.Component, cbf200__P._KN {
       obj._De(0);
       obj._oE(false);
       obj._vG(0L);
-    }catch(cbf200__P._ci){
+    }catch(cbf200__P._ci ex){
+      throw new CBFSFilterCbregistryException(ex);
     }
   }
 
