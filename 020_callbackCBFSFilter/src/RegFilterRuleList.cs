@@ -341,7 +341,7 @@ namespace callback.CBFSFilter
             ObjectList arr = new ObjectList();
             for (Int32 i = 0; i < this.Count; i++)
             {
-                arr.Add(this[i].Clone());
+                arr.Add(UnwrapHelper(this[i].Clone()));
             }
             return new RegFilterRuleList(arr, this.readOnly);
         }
