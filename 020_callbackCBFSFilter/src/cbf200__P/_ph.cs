@@ -414,10 +414,10 @@ namespace cbf200__P
 			// teardown is dropped rather than thrown.
 			if ((filter == null) || (filter.component == null))
 				return 0;
-			// Keeps the managed thread tied to the OS thread while handlers run. Every path that
-			// reaches EndThreadAffinity below has to pair with this call, so a new case must not
-			// return early from inside the switch.
+			// Keeps the managed thread tied to the OS thread while handlers run. EndThreadAffinity
+			// runs in the finally below on every path; an exception is stored as the event error.
 			Thread.BeginThreadAffinity();
+			try {
 			// Each case unpacks args by position, wraps by-ref values in one-element arrays so the
 			// handler can change them, fires the event, and then writes the arrays back into args.
 			// The index layout per event id must match the native side exactly; shifting one slot
@@ -1635,7 +1635,13 @@ namespace cbf200__P
 				case 505:
 					break;
 			}
-			Thread.EndThreadAffinity();
+			}
+			catch (Exception ex) {
+				filter._tI(ex as _ci ?? new _ci(-1, ex.Message));
+			}
+			finally {
+				Thread.EndThreadAffinity();
+			}
 			// Returns the error recorded through _tI during the handler, or 0. The native side
 			// uses this value as the event's outcome.
 			return filter.EventErrorCodeValue(filter.handle);
