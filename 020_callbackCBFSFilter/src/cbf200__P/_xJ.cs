@@ -390,9 +390,11 @@ internal class _xJ : IDisposable {
 		}
 
 		// Thread affinity is held while managed handlers run on a native thread. The matching
-		// EndThreadAffinity below runs only when the switch completes normally.
+		// EndThreadAffinity below runs on every path; an exception is stored as the event error.
 		System.Threading.Thread.BeginThreadAffinity();
 
+		try
+		{
 		switch (eventId)
 		{
 			// In this read event, lengths[1] comes in as the requested size and goes back out as
@@ -949,8 +951,15 @@ internal class _xJ : IDisposable {
 
 			
 		}
-
-		System.Threading.Thread.EndThreadAffinity();
+		}
+		catch (Exception e)
+		{
+			self._TA(e as _ci ?? new _ci(-1, e.Message));
+		}
+		finally
+		{
+			System.Threading.Thread.EndThreadAffinity();
+		}
 		// The callback's return value is the pending event error code, not a status from the
 		// handler. A handler that records an error through _TA makes the native side see that code
 		// for this event.
