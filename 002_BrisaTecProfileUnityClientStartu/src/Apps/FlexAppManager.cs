@@ -159,7 +159,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 		}
 
 		/// <summary>
-		/// Creates the restriction policy folder with an ACL that allows only Server Operators and
+		/// Creates the restriction policy folder with an ACL that allows only SYSTEM and
 		/// Administrators.
 		/// </summary>
 		[Log(EntryOnly = true)]
@@ -179,8 +179,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 				// below remain.
 				directorySecurity.SetAccessRuleProtection(true, false);
 
-				// Also strips any explicit rules the folder got at creation, before granting the
-				// two groups.
+				// Also strips any explicit rules the folder got at creation, before granting
+				// SYSTEM and Administrators.
 				foreach (var rule in directorySecurity.GetAccessRules(true, true, typeof(NTAccount)))
 				{
 					if (rule is FileSystemAccessRule)
@@ -189,7 +189,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Apps
 					}
 				}
 
-				var ssAdmin = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
+				var ssAdmin = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
 				directorySecurity.AddAccessRule(new FileSystemAccessRule(ssAdmin, FileSystemRights.FullControl, AccessControlType.Allow));
 
 				var saAdmin = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
