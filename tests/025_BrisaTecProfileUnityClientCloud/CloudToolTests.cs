@@ -143,5 +143,15 @@ namespace Tests.P025
             Assert.Equal(0, Run(arguments, $"S3://{_stores.Bucket}/gone>S3://{_stores.Bucket}/kept").ExitCode);
             Assert.Equal("kept", File.ReadAllText(Local("a.ini")));
         }
+
+        [Fact]
+        public void ASwitchValueThatIsNoBooleanIsReportedBeforeTheLogExists()
+        {
+            var (exitCode, output) = Run($"/Cmd FileCopyToLocal /Source S3://{_stores.Bucket}/cfg/a.ini /Destination a.ini /Overwrite maybe");
+
+            Assert.Equal(1, exitCode);
+            Assert.Contains("Error      : FormatException", output);
+            Assert.False(File.Exists(Local("a.ini")));
+        }
     }
 }
