@@ -39,6 +39,19 @@ namespace Tests.P031
             Assert.All(log.Where(l => l.StartsWith("20")), l => Assert.Contains(" FATAL - ", l));
             Assert.NotEmpty(log);
         }
+
+        [Fact]
+        public void ALogFolderThatCannotBeMadeEndsWithOneAndTheErrorFile()
+        {
+            var exe = LayOut("Debug");
+            File.WriteAllText(Path.Combine(folder, "logs"), ""); // a file where the log folder goes
+
+            var run = Programs.Run(exe, "/WaitOnExit false", folder);
+
+            Assert.Equal(1, run.ExitCode);
+            Assert.DoesNotContain("Unhandled Exception", run.Output);
+            Assert.Contains("IOException", File.ReadAllText(Path.Combine(folder, "prou.net.startup.error.log")));
+        }
     }
 }
 
