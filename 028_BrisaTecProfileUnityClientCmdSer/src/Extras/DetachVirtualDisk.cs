@@ -113,7 +113,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 
                     // When a child disk exists it is the one mounted, so it is unmounted instead
                     // of the parent.
-                    var diskPathToUse = childDiskPath ?? parentDiskPath;
+                    var diskPathToUse = string.IsNullOrEmpty(childDiskPath) ? parentDiskPath : childDiskPath;
                     if (File.Exists(diskPathToUse))
                     {
                         _vhdExeCommand.Unmount(diskPathToUse,
@@ -176,7 +176,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
                         }
                     }
 
-                    var diskPathToUse = childDiskPath ?? parentDiskPath;
+                    var diskPathToUse = string.IsNullOrEmpty(childDiskPath) ? parentDiskPath : childDiskPath;
                     var tempPath = Environment.ExpandEnvironmentVariables(@"%windir%\Temp\ProfileUnity");
                     // This overload only produces the exe and arguments, which are then run
                     // elevated as the user instead of by the service.
