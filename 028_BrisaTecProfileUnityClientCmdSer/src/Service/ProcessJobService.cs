@@ -63,13 +63,23 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
 
             // Monitor start and event subscription happen on a separate thread so Start returns
             // without waiting for the monitor.
+            // An exception is logged, not left unhandled, since on a plain thread that ends the
+            // service process.
             var thread = new Thread(() =>
             {
-                _logManager.WriteDebug("starting process monitor manager...");
-                _processMonitorManager.Start();
-                _logManager.WriteDebug("started process monitor manager.");
-                _processMonitorManager.ProcessChanged += OnProcessChanged;
-                _logManager.WriteDebug("listening for process monitor manager process changed event.");
+                try
+                {
+                    _logManager.WriteDebug("starting process monitor manager...");
+                    _processMonitorManager.Start();
+                    _logManager.WriteDebug("started process monitor manager.");
+                    _processMonitorManager.ProcessChanged += OnProcessChanged;
+                    _logManager.WriteDebug("listening for process monitor manager process changed event.");
+                }
+                catch (Exception e)
+                {
+                    _logManager.WriteError("ProcessJobService.Start  Thread exception");
+                    _logManager.WriteError(e);
+                }
             });
             thread.Start();
         }
