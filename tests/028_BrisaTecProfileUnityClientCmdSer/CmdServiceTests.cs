@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BrisaTec.ProfileUnity.Client.CmdService.DataAccess;
 using BrisaTec.ProfileUnity.Client.CmdService.Framework;
 using BrisaTec.ProfileUnity.Client.CmdService.IoC;
 using BrisaTec.ProfileUnity.Client.CmdService.Properties;
@@ -130,6 +131,40 @@ namespace Tests.P028
             Assert.Equal("Notepad.exe", jobs.GetJobs(EventType.ProcessCreated, JobType.Trigger).Single().ProcessName);
             var disk = jobs.GetJobs(EventType.SessionLogoff, JobType.VirtualDisk, "ann").Single();
             Assert.Equal(new[] { "m", "p", "c", "S3://b/c" }, new[] { disk.MountPath, disk.ParentPath, disk.ChildPath, disk.CloudPath });
+        }
+
+        [Fact]
+        public void SavedJobsGoBackToTheirFilesAndLoadOnce()
+        {
+            WriteJobs("jobs", Job(EventType.SessionLogon, "logon"));
+            WriteJobs("more", Job(EventType.SessionUnlock, "unlock"));
+            var data = IoCStartup.Startup().Get<IDataAccessService>();
+
+            data.SaveCommandLineJobs(data.GetCommandLineJobs());
+
+            Assert.Equal(2, data.GetCommandLineJobs().Count);
+        }
+
+        [Fact]
+        public void ProcessJobsWhoseNamesDifferInCaseStartAndASecondInstanceIsTracked()
+        {
+            var process = Job(EventType.ProcessCreated, "started");
+            process.ProcessName = "Notepad.exe";
+            var other = Job(EventType.ProcessCreated, "again");
+            other.ProcessName = "NOTEPAD.EXE";
+            WriteJobs("jobs", process, other);
+            var kernel = IoCStartup.Startup();
+            kernel.Get<IJobManager>().Load();
+            var processJobs = kernel.Get<IProcessJobService>();
+            var tracker = kernel.Get<IProcessTracker>();
+
+            processJobs.Start();
+            var first = tracker.OnProcessChanged(new ProcessChange { Id = 10, SessionId = Session, Name = "Notepad.exe", Type = ProcessChangeType.Created });
+            var second = tracker.OnProcessChanged(new ProcessChange { Id = 11, SessionId = Session, Name = "Notepad.exe", Type = ProcessChangeType.Created });
+            processJobs.Stop();
+
+            Assert.False(first);
+            Assert.True(second);
         }
 
         [Fact]
