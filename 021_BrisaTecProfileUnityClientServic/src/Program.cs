@@ -47,7 +47,7 @@ namespace BrisaTec.ProfileUnity.Client.ServiceManager
                 }
 
                 //Record allowed service short names defined in app.config but not in path
-                var settingAllowedStgsShousrtNamesBeforeTakenIntoAccountPath =
+                var allowedServiceShortNamesFromConfig =
                     Properties.Settings.Default.AllowedServiceShortNames;
 
                 // Command-line values overwrite the loaded settings here. The config update
@@ -60,7 +60,7 @@ namespace BrisaTec.ProfileUnity.Client.ServiceManager
 
                 //Set the string as it was prior to any change by passing in special characters on the path.
                 Properties.Settings.Default.AllowedServiceShortNames =
-                    settingAllowedStgsShousrtNamesBeforeTakenIntoAccountPath;
+                    allowedServiceShortNamesFromConfig;
 
                 // The kernel is built only after settings are final, because its modules read
                 // LogLevel and the log path while loading.
