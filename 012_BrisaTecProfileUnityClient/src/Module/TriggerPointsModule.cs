@@ -338,28 +338,28 @@ namespace BrisaTec.ProfileUnity.Client.Module
             string domainName = _computerInfo.EnvironmentUserDomainName;
 
             // delete all Client Trigger files for this user
-            string[] lwCsufiles = Directory.GetFiles(_appPaths.CmdServiceDataPath, "*" + domainName + "_" + userName + ".CmdService.xml", SearchOption.TopDirectoryOnly);
+            string[] userJobFiles = Directory.GetFiles(_appPaths.CmdServiceDataPath, "*" + domainName + "_" + userName + ".CmdService.xml", SearchOption.TopDirectoryOnly);
 
             List<string> ignoreList = new List<string>();
             // The VirtualDisk job file for this user is kept across sign-out. Matching ignores
             // case.
             ignoreList.Add("_VirtualDisk_" + domainName + "_" + userName + ".CmdService.xml");
             List<string> cleanupList = new List<string>();
-            foreach (string lwCsufile in lwCsufiles)
+            foreach (string userJobFile in userJobFiles)
             {
                 bool skip = false;
                 foreach (string fileName in ignoreList)
                 {
-                    if (lwCsufile.EndsWith(fileName, StringComparison.InvariantCultureIgnoreCase))
+                    if (userJobFile.EndsWith(fileName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        _logManager.WriteDebug("skipping file: " + lwCsufile);
+                        _logManager.WriteDebug("skipping file: " + userJobFile);
                         skip = true;
                         break;
                     }
                 }
                 if (!skip)
                 {
-                    cleanupList.Add(lwCsufile);
+                    cleanupList.Add(userJobFile);
                 }
             }
             foreach (string deleteFile in cleanupList)
