@@ -592,13 +592,13 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _logManager.WriteDebug($"DiaCreateChildTuning={diaCreateChildTuning}");
             _logManager.WriteDebug($"batchsize={_diaCreateChildBatchSize}, batchwait={_diaCreateChildBatchWait}, waitafter={_diaCreateChildWaitAfter}");
 
-            var diaMoundBatchTuning = _flexAppDiaSettings.DiaMountTuning;
-            TranslateTuning(diaMoundBatchTuning, out _diaMountInBulk, out _diaMountBatchSize, out _diaMountBatchWait, out _diaMountWaitAfter);
+            var diaMountBatchTuning = _flexAppDiaSettings.DiaMountTuning;
+            TranslateTuning(diaMountBatchTuning, out _diaMountInBulk, out _diaMountBatchSize, out _diaMountBatchWait, out _diaMountWaitAfter);
             if (_diaMountInBulk < -1) _diaMountInBulk = 10;
             if (_diaMountBatchSize < -1) _diaMountBatchSize = -1;
             if (_diaMountBatchWait < -1) _diaMountBatchWait = 0;
             if (_diaMountWaitAfter < -1) _diaMountWaitAfter = 0;
-            _logManager.WriteDebug($"DiaMountTuning={diaMoundBatchTuning}");
+            _logManager.WriteDebug($"DiaMountTuning={diaMountBatchTuning}");
             _logManager.WriteDebug($"bulk={_diaMountInBulk}, batchsize={_diaMountBatchSize}, batchwait={_diaMountBatchWait}, waitafter={_diaMountWaitAfter}");
 
             var diaReplayTunging = _flexAppDiaSettings.DiaReplayTuning;
