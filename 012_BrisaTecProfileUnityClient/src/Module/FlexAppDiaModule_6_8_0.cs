@@ -601,13 +601,13 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _logManager.WriteDebug($"DiaMountTuning={diaMountBatchTuning}");
             _logManager.WriteDebug($"bulk={_diaMountInBulk}, batchsize={_diaMountBatchSize}, batchwait={_diaMountBatchWait}, waitafter={_diaMountWaitAfter}");
 
-            var diaReplayTunging = _flexAppDiaSettings.DiaReplayTuning;
-            TranslateTuning(diaReplayTunging, out _diaReplayInBulk, out _diaReplayBatchSize, out _diaReplayBatchWait, out _diaReplayWaitAfter);
+            var diaReplayTuning = _flexAppDiaSettings.DiaReplayTuning;
+            TranslateTuning(diaReplayTuning, out _diaReplayInBulk, out _diaReplayBatchSize, out _diaReplayBatchWait, out _diaReplayWaitAfter);
             if (_diaReplayInBulk < -1) _diaReplayInBulk = 0;
             if (_diaReplayBatchSize < -1) _diaReplayBatchSize = -1;
             if (_diaReplayBatchWait < -1) _diaReplayBatchWait = 0;
             if (_diaReplayWaitAfter < -1) _diaReplayWaitAfter = 0;
-            _logManager.WriteDebug($"DiaReplayTuning={diaReplayTunging}");
+            _logManager.WriteDebug($"DiaReplayTuning={diaReplayTuning}");
             _logManager.WriteDebug($"bulk={_diaReplayInBulk}, batchsize={_diaReplayBatchSize}, batchwait={_diaReplayBatchWait}, waitafter={_diaReplayWaitAfter}");
 
             var diaReverseTuning = _flexAppDiaSettings.DiaReverseTuning;
