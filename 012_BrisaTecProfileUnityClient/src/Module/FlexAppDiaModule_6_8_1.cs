@@ -984,8 +984,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
             else if (_fileSystem.Path.IsGoogle(pathToShadow))
             {
-                var credebase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson));
-                diskShadow.GoogleCredentialJson = credebase64;
+                var googleCredentialJsonBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson));
+                diskShadow.GoogleCredentialJson = googleCredentialJsonBase64;
                 diskShadow.Kind = "googlecloud";
                 diskShadow.BucketName = bucketName;
             }
