@@ -317,14 +317,14 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             string taskBarLink = taskBarPath + "\\" + (string.IsNullOrEmpty(shortcut.Name) ? currentDefaultLink : shortcut.Name + ".lnk");
 
             // Any window style other than maximized or minimized falls back to Normal.
-            ProcessWindowStyle winodowStyle = (ProcessWindowStyle)(
+            ProcessWindowStyle windowStyle = (ProcessWindowStyle)(
                     shortcut.WindowStyle == ShortcutWindowStyleType.Maximized ? ProcessWindowStyle.Maximized :
                     shortcut.WindowStyle == ShortcutWindowStyleType.Minimized ? ProcessWindowStyle.Minimized :
                     shortcut.WindowStyle == ShortcutWindowStyleType.Normal ? ProcessWindowStyle.Normal : ProcessWindowStyle.Normal);
 
             // Both pin and unpin go through here. The cleanup below runs only after an unpin.
             _shortcutExe.PinUnpin(parsedTarget, parsedArguments, shortcut.Name, expandedStartIn,
-                isPinned, isStartMenu, winodowStyle, shortcut.Icon, shortcut.IconIndex);
+                isPinned, isStartMenu, windowStyle, shortcut.Icon, shortcut.IconIndex);
 
 
             // After an unpin, leftover links with the same name are also removed from the Start
