@@ -53,11 +53,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V2.Restore
 			//
 			// figure out the path from the folder type
 			//
-			var dstination = frontFolderType == FilesystemFolderType.Custom
+			var destination = frontFolderType == FilesystemFolderType.Custom
 				? File.ReadAllText(file + ".path")
 				: ClassicArchiveTranslator.ToPath(frontFolderType);
 
-			SevenZDecompress(dstination, file);
+			SevenZDecompress(destination, file);
 		}
 
 		private void SevenZDecompress(string destination, string archive)
