@@ -57,7 +57,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
             var compressionType = configuration.CompressionType;
             var action = portabilitySetting.Action;
             var applyRegistryRules = portabilitySetting.ApplyRegistryRules;
-            var applyFileystemRules = portabilitySetting.ApplyFilesystemRules;
+            var applyFilesystemRules = portabilitySetting.ApplyFilesystemRules;
             var saveOnce = portabilitySetting.SaveOnce;
             var restoreOnce = portabilitySetting.RestoreOnce;
             var restoreOnceTrackingPath = portabilitySetting.RestoreOnceTrackingPath;
@@ -73,7 +73,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                 compressionType,
                 action,
                 applyRegistryRules,
-                applyFileystemRules,
+                applyFilesystemRules,
                 saveOnce,
                 restoreOnce,
                 restoreOnceTrackingPath,
