@@ -81,7 +81,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.PrinterInstall
             IntPtr pDriverInfo,
             uint cdBuf,
             ref uint pcbNeeded,
-            ref uint pcRetruned
+            ref uint pcReturned
         );
 
         [DllImport("winspool.drv", CharSet = CharSet.Auto, SetLastError = true)]
