@@ -9,6 +9,6 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Model
     {
         event EventHandler CommandLineJobsChanged;
         List<CommandLineJob> GetCommandLineJobs();
-        void SaveCommandLineJobs(List<CommandLineJob> mdoel);
+        void SaveCommandLineJobs(List<CommandLineJob> model);
     }
 }
