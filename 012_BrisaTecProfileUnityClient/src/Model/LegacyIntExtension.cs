@@ -163,7 +163,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
         {
             // The legacy numbers here must agree with _legacyToCurrentOffset, so that
             // FilterConditionType 35 gives 68, which is MachineGroupMembership in both places.
-            var filterCondtionIntToModelFilter = new Dictionary<int, int>()
+            var filterConditionIntToModelFilter = new Dictionary<int, int>()
             {
                 {0, 1},
                 {1, 2},
@@ -271,7 +271,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
 
             // Add throws if a type is registered twice, which would make the type initializer fail
             // and leave the class unusable.
-            _legacyEnumOffset.Add(typeof(FilterConditionType), filterCondtionIntToModelFilter);
+            _legacyEnumOffset.Add(typeof(FilterConditionType), filterConditionIntToModelFilter);
             _legacyEnumOffset.Add(typeof(OptionRuleType), onOffFlagTypeIntToModelFilter);
             _legacyEnumOffset.Add(typeof(MachineClassFlag), machineClassFlagIntToModelFilter);
             _legacyEnumOffset.Add(typeof(SystemEventFlag), systemEventFlagIntToModelFilter);
