@@ -317,10 +317,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Shortcuts.V1 {
             string taskBarLink = taskBarPath + "\\" + (string.IsNullOrEmpty(shortcut.Name) ? currentDefaultLink : shortcut.Name + ".lnk");
 
             // Any window style other than maximized or minimized falls back to Normal.
-            ProcessWindowStyle windowStyle = (ProcessWindowStyle)(
+            ProcessWindowStyle windowStyle =
                     shortcut.WindowStyle == ShortcutWindowStyleType.Maximized ? ProcessWindowStyle.Maximized :
                     shortcut.WindowStyle == ShortcutWindowStyleType.Minimized ? ProcessWindowStyle.Minimized :
-                    shortcut.WindowStyle == ShortcutWindowStyleType.Normal ? ProcessWindowStyle.Normal : ProcessWindowStyle.Normal);
+                    shortcut.WindowStyle == ShortcutWindowStyleType.Normal ? ProcessWindowStyle.Normal : ProcessWindowStyle.Normal;
 
             // Both pin and unpin go through here. The cleanup below runs only after an unpin.
             _shortcutExe.PinUnpin(parsedTarget, parsedArguments, shortcut.Name, expandedStartIn,
