@@ -105,7 +105,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             return group;
         }
 
-        private List<TaskItem> GetIniFilePermssions()
+        private List<TaskItem> GetIniFilePermissions()
         {
             var taskItems = new List<TaskItem>();
             try
@@ -147,7 +147,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.DomainHealth
             }
             catch (Exception e)
             {
-                _logManager.WriteDebug("GetIniFilePermssions Broke: " + e.Message);
+                _logManager.WriteDebug("GetIniFilePermissions Broke: " + e.Message);
             }
 
             return taskItems;
