@@ -79,7 +79,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.FlexApp
                 
 
                 //perform search on FlexApp Service
-                var flexResult = GatherVirtulizationKeysData(search, tempPath);
+                var flexResult = GatherVirtualizationKeysData(search, tempPath);
                 _logManager.WriteDebug(flexResult);
 
                 //remove unwanted junk from JSON Returned and format for ouput to file:
@@ -147,7 +147,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.FlexApp
         /// Posts the search terms as {"QueryList":[...]} and saves the raw response to tempPath; on
         /// failure the error is logged and an empty string is returned.
         /// </summary>
-        private string GatherVirtulizationKeysData(Search searchString, string tempPath)
+        private string GatherVirtualizationKeysData(Search searchString, string tempPath)
         {
             string result = String.Empty;
             _logManager.WriteDebug("Search Script POST VirtulizationKeys Running");
