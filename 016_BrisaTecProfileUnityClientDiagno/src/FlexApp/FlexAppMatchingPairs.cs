@@ -171,7 +171,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.FlexApp
             {
                 // HttpClient reports errors as HttpRequestException or AggregateException, not
                 // WebException, so those reach the general handler below.
-                var response = new StreamReader(((WebException)ex).Response.GetResponseStream()).ReadToEnd().ToString();
+                var response = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
                 _logManager.WriteDebug(response);
                 _logManager.WriteDebug(ex.Message);
                 _logManager.WriteDebug(ex.InnerException);
@@ -207,7 +207,7 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.FlexApp
             }
             catch (WebException ex)
             {
-                var response = new StreamReader(((WebException)ex).Response.GetResponseStream()).ReadToEnd().ToString();
+                var response = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
                 _logManager.WriteDebug(response);
                 _logManager.WriteDebug(ex.Message);
                 _logManager.WriteDebug(ex.InnerException);
