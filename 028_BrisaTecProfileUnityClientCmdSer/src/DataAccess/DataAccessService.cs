@@ -17,7 +17,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.DataAccess
 	/// </summary>
 	internal class DataAccessService : IDataAccessService
 	{
-		internal const string DataFileExtention = ".CmdService.xml";
+		internal const string DataFileExtension = ".CmdService.xml";
 
         private readonly ISettingsManager _settingsManager;
         private readonly ILogManager _logManager;
@@ -49,7 +49,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.DataAccess
                     if (!String.IsNullOrEmpty(_settingsManager.DataFolder))
                     {
                         _logManager.WriteDebug("DataAccessService.CommandLineJobsChanged add DataFolder '" + _settingsManager.DataFolder + "'");
-                        _folderWatcher = new FolderWatcherWithDelay(_settingsManager.DataFolder, "*" + DataFileExtention, _settingsManager.DataWatcherDelayInMs, _logManager);
+                        _folderWatcher = new FolderWatcherWithDelay(_settingsManager.DataFolder, "*" + DataFileExtension, _settingsManager.DataWatcherDelayInMs, _logManager);
                         _folderWatcher.FolderChanged += RaiseCommandLineJobsChanged;
                     }
                     else if (!String.IsNullOrEmpty(_settingsManager.DataFile))
@@ -104,7 +104,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.DataAccess
 
                         // Only the top folder is searched. Jobs from every file are merged, and
                         // each job is tagged with the file it came from.
-                        var files = Directory.GetFiles(_settingsManager.DataFolder, "*" + DataFileExtention, SearchOption.TopDirectoryOnly);
+                        var files = Directory.GetFiles(_settingsManager.DataFolder, "*" + DataFileExtension, SearchOption.TopDirectoryOnly);
                         var newJobs = new List<CommandLineJob>();
                         foreach (var file in files)
 						{
