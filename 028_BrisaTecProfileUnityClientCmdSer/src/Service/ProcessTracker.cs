@@ -66,10 +66,10 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Service
         {
             lock (Locker)
             {
-                IEnumerable<string> pscProcessNames = _jobManager.GetJobs(EventType.ProcessCreated, JobType.Trigger).Select(x => x.ProcessName);
-                IEnumerable<string> pdeProcessNames = _jobManager.GetJobs(EventType.ProcessDestroyed, JobType.Trigger).Select(x => x.ProcessName);
+                IEnumerable<string> createdTriggerProcessNames = _jobManager.GetJobs(EventType.ProcessCreated, JobType.Trigger).Select(x => x.ProcessName);
+                IEnumerable<string> destroyedTriggerProcessNames = _jobManager.GetJobs(EventType.ProcessDestroyed, JobType.Trigger).Select(x => x.ProcessName);
 
-                IEnumerable<string> relevantProcessNames = pscProcessNames.Union(pdeProcessNames).Distinct();
+                IEnumerable<string> relevantProcessNames = createdTriggerProcessNames.Union(destroyedTriggerProcessNames).Distinct();
 
                 RelevantProcessNames.Clear();
                 RelevantProcessNames.AddRange(relevantProcessNames);
