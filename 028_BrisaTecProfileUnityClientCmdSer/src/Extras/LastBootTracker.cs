@@ -104,11 +104,10 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras
 
         private string GetLastBootTime()
         {
-            var lastBootTimeDate = DateTime.Now;
             // Environment.TickCount is an int of milliseconds since boot. It wraps negative after
             // about 24.9 days of uptime, so it is read as unsigned, which keeps it correct for
             // about 49.7 days of uptime.
-            lastBootTimeDate = lastBootTimeDate.AddMilliseconds(-unchecked((uint)Environment.TickCount));
+            var lastBootTimeDate = DateTime.Now.AddMilliseconds(-unchecked((uint)Environment.TickCount));
 
             return lastBootTimeDate.ToString(CultureInfo.InvariantCulture);
         }
