@@ -15,7 +15,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         
         [EnumDescription(Name = "No Compression")]
         None,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         EncryptAes = 3,
         Extreme = 4,
         LzoLzop = 5,

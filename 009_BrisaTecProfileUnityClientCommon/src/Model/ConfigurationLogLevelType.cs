@@ -22,7 +22,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [EnumDescription(Name = "DEBUG")]
         DEBUG = 0x10,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         OnlyMessages = 32
     }
 }

@@ -101,7 +101,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// </summary>
         [EnumDescription(Name = "Custom", Description = "")]
         Custom = 28,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         SpecialFoldersHack = 29
     }
 }

@@ -44,7 +44,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Office 2016", Description = "")]
         Office2016 = 9,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Office = 10
 
     }

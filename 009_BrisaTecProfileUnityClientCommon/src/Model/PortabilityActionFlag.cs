@@ -18,7 +18,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Restore", Description = "")]
         Restore = 2,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         None = 0,
         SaveAndRestore = Save | Restore
     }

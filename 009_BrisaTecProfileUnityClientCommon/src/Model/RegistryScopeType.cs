@@ -16,7 +16,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Value", Description = "")]
         Value = 2,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         HkcuClasses = 3,
         HklmClasses = 4,
         KeyAndValue = 5,

@@ -31,7 +31,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// </summary>
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "Exclude", Description = "")]
         Exclude = 2,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Copy = 3,
         Include = 4,
         Read = 5,

@@ -23,7 +23,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [BrisaTec.ProfileUnity.Client.Framework.Sys.EnumDescription(Name = "One Time (User)", Description = "")]
         UserOneTime = 4,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         None = 5
     }
 }

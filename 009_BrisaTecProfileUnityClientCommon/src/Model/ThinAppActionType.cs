@@ -19,7 +19,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
 
         [EnumDescription(Name = "Remove", Description = "")]
         Remove = 2,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Sync = 3
     }
 }

@@ -143,7 +143,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         /// </summary>
         [EnumDescription(Name = "FlexApp Ones", Description = "")]
         FlexAppOnes = 39,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         All = 40,
         ApplicationRestrictions = 41,
         Appv = 42,

@@ -18,7 +18,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
         ExeFile,
         [EnumDescription(Name = "PowerShell", Description = "")]
         PowerShell,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Command = 5,
         CommandScript = 6
     }

@@ -9,7 +9,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Model
     {
         [EnumDescription(Name="Microsoft VHD Image", Description = "")]
         MsVhdImage,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Local = 1
     }
 }

@@ -14,7 +14,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
         Logoff = 4,
         Postflight = 8,
         Trigger = 16,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Unknown = 0,
         AutodetectPortability = 32,
         GPOConfigure = 64,

@@ -11,7 +11,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
         SmallerArchives = 1,
         FasterArchives = 2, 
         NoCompression = 3,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         EncryptAes = 4,
         Extreme = 5,
         Lzo = 6,

@@ -10,7 +10,7 @@ namespace BrisaTec.ProfileUnity.Client.Model
         Unassigned = 0,
         V2 = 1,
         V3 = 2,
-        // Members the client code names (settled from its uses, issue 8).
+        // Members the client code names (settled from its uses).
         Extra = 3
     }
 }
