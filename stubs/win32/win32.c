@@ -730,7 +730,7 @@ intptr_t CreateFileW(const wchar16 *name, unsigned access, unsigned share, void 
 }
 intptr_t CreateFile(const wchar16 *name, unsigned access, unsigned share, void *attributes, unsigned disposition, unsigned flags, intptr_t template_file) { return CreateFileW(name, access, share, attributes, disposition, flags, template_file); }
 
-/* ---- portability helper (012 issue 10): advapi32 registry writes (RegCreateKey, RegSetValueEx; 007's .lbr
+/* ---- portability helper (012): advapi32 registry writes (RegCreateKey, RegSetValueEx; 007's .lbr
    import, which 012's portability restore runs), into the files the registry reads above use: the key's
    folder is made, and the value goes into its values.xml in Mono's form (replacing one of the same name). */
 static void reg_mkdirs(char *path)
