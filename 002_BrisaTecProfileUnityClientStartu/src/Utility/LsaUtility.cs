@@ -61,7 +61,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 		private static extern uint LsaOpenPolicy(ref LSA_UNICODE_STRING SystemName, ref LSA_OBJECT_ATTRIBUTES ObjectAttributes, int DesiredAccess, out IntPtr PolicyHandle);
 
 		[DllImport("advapi32.dll", EntryPoint = "LsaAddAccountRights", SetLastError = true)]
-		private static extern uint LsaAddAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, LSA_UNICODE_STRING[] UserRights, long CountOfRights);
+		private static extern uint LsaAddAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, LSA_UNICODE_STRING[] UserRights, uint CountOfRights);
 
 		[DllImport("advapi32", EntryPoint = "FreeSid")]
 		public static extern void FreeSid(IntPtr pSid);
@@ -79,7 +79,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 		private static extern int GetLastError();
 
 		[DllImport("advapi32.dll", EntryPoint = "LsaNtStatusToWinError")]
-		private static extern int LsaNtStatusToWinError(long status);
+		private static extern int LsaNtStatusToWinError(uint status);
 
 		[DllImport("advapi32.dll", EntryPoint = "LsaEnumerateAccountRights", SetLastError = true)]
 		private static extern uint LsaEnumerateAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, out IntPtr UserRightsPtr, out int CountOfRights);
@@ -200,7 +200,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
 					// chars, Length 38, MaximumLength 40.
 					array[0].Length = (ushort)(privilegeName.Length * 2);
 					array[0].MaximumLength = (ushort)((privilegeName.Length + 1) * 2);
-					uint status = LsaAddAccountRights(PolicyHandle, intPtr, array, 1L);
+					uint status = LsaAddAccountRights(PolicyHandle, intPtr, array, 1);
 					if (status != 0)
 					{
 						num = LsaNtStatusToWinError(status);
