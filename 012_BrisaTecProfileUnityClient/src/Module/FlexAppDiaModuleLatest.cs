@@ -55,7 +55,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         private readonly IFilterModule _filterModule;
         private readonly IFlexAppDiaSettings _flexAppDiaSettings;
         private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-        private readonly GoogleCredential _googleCredentinal;
+        private readonly GoogleCredential _googleCredential;
         private readonly IHashManager _hashManager;
         private readonly ILogManager _logManager;
         private readonly IBrisatecContainerService _brisatecContainerService;
@@ -110,7 +110,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             IComputerInfo computerInfo, ISettingsManager settingsManager, IModuleErrorHandler moduleErrorHandler, ICommandLineManager commandLineManager, IAppPaths appPaths,
             IBrisatecContainerService brisatecContainerService, IHashManager hashManager, IProuNetClientService prouNetClientService,
             IFlexAppDiaShortcutManager flexAppDiaShortcutManager, IShortcutCleanupExe shortcutCleanupExe, IFlexAppDiaSettings flexAppDiaSettings,
-            IPhotonAgentService photonAgentService, S3Credential s3Credential, S3Configuration s3Configuration, AzureCredential azureCredential, AzureConfiguration azureConfiguration, GoogleCredential googleCredentinal, IProuNetCmdService prouNetCmdService, ISecondaryPath secondaryPath, IRegistryManager registryManager)
+            IPhotonAgentService photonAgentService, S3Credential s3Credential, S3Configuration s3Configuration, AzureCredential azureCredential, AzureConfiguration azureConfiguration, GoogleCredential googleCredential, IProuNetCmdService prouNetCmdService, ISecondaryPath secondaryPath, IRegistryManager registryManager)
         {
             _logManager = logManager;
             _fileSystem = fileSystem;
@@ -134,7 +134,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _s3Configuration = s3Configuration;
             _azureCredential = azureCredential;
             _azureConfiguration = azureConfiguration;
-            _googleCredentinal = googleCredentinal;
+            _googleCredential = googleCredential;
             _prouNetCmdService = prouNetCmdService;
             _secondaryPath = secondaryPath;
             _registryManager = registryManager;
@@ -1439,7 +1439,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 // The Google credentials JSON is passed Base64-encoded (UTF-8 bytes).
                 var googleJsonEncoded =
-                    Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson));
+                    Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredential.CredentialsJson));
                 diskShadow.GoogleCredentialJson = googleJsonEncoded;
                 diskShadow.Kind = "googlecloud";
                 diskShadow.BucketName = bucket;

@@ -101,7 +101,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         private readonly IFilterModule _filterModule;
         private readonly IFlexAppDiaSettings _flexAppDiaSettings;
         private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-        private readonly GoogleCredential _googleCredentinal;
+        private readonly GoogleCredential _googleCredential;
         private readonly IHashManager _hashManager;
         private readonly ILogManager _logManager;
         private readonly IBrisatecContainerService _brisatecContainerService;
@@ -138,7 +138,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             BrisaTec.Sys.Io.Cloud.AmazonS3.S3Credential s3Credential,
             BrisaTec.Sys.Io.Cloud.AmazonS3.S3Configuration s3Configuration,
             AzureCredential azureCredential,
-            GoogleCredential googleCredentinal,
+            GoogleCredential googleCredential,
             IProuNetCmdService prouNetCmdService,
             ISecondaryPath secondaryPath)
         {
@@ -162,7 +162,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _s3Credential = s3Credential;
             _s3Configuration = s3Configuration;
             _azureCredential = azureCredential;
-            _googleCredentinal = googleCredentinal;
+            _googleCredential = googleCredential;
             _prouNetCmdService = prouNetCmdService;
             _secondaryPath = secondaryPath;
         }
@@ -1017,7 +1017,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
             else if (_fileSystem.Path.IsGoogle(pathToShadow))
             {
-                var credentialsBytes = Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson);
+                var credentialsBytes = Encoding.UTF8.GetBytes(_googleCredential.CredentialsJson);
                 var credentials64 = Convert.ToBase64String(credentialsBytes);
 
                 diskShadowData.GoogleCredentialJson = credentials64;

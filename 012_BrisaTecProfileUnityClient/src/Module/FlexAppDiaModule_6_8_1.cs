@@ -72,7 +72,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         private readonly IFilterModule _filterModule;
         private readonly IFlexAppDiaSettings _flexAppDiaSettings;
         private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-        private readonly GoogleCredential _googleCredentinal;
+        private readonly GoogleCredential _googleCredential;
         private readonly IHashManager _hashManager;
         private readonly ILogManager _logManager;
         private readonly IBrisatecContainerService _brisatecContainerService;
@@ -120,7 +120,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             IFlexAppDiaShortcutManager flexAppDiaShortcutManager, IShortcutCleanupExe shortcutCleanupExe,
             IFlexAppDiaSettings flexAppDiaSettings, IPhotonAgentService photonAgentService,
             S3Credential s3Credential, S3Configuration s3Configuration, AzureCredential azureCredential,
-            GoogleCredential googleCredentinal, IProuNetCmdService prouNetCmdService, ISecondaryPath secondaryPath)
+            GoogleCredential googleCredential, IProuNetCmdService prouNetCmdService, ISecondaryPath secondaryPath)
         {
             _logManager = logManager;
             _fileSystem = fileSystem;
@@ -142,7 +142,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _s3Credential = s3Credential;
             _s3Configuration = s3Configuration;
             _azureCredential = azureCredential;
-            _googleCredentinal = googleCredentinal;
+            _googleCredential = googleCredential;
             _prouNetCmdService = prouNetCmdService;
             _secondaryPath = secondaryPath;
         }
@@ -984,7 +984,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             }
             else if (_fileSystem.Path.IsGoogle(pathToShadow))
             {
-                var googleCredentialJsonBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson));
+                var googleCredentialJsonBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(_googleCredential.CredentialsJson));
                 diskShadow.GoogleCredentialJson = googleCredentialJsonBase64;
                 diskShadow.Kind = "googlecloud";
                 diskShadow.BucketName = bucketName;

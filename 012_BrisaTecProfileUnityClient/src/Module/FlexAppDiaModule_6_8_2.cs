@@ -52,7 +52,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 		private readonly IFilterModule _filterModule;
 		private readonly IFlexAppDiaSettings _flexAppDiaSettings;
 		private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-		private readonly GoogleCredential _googleCredentinal;
+		private readonly GoogleCredential _googleCredential;
 		private readonly IHashManager _hashManager;
 		private readonly ILogManager _logManager;
 		private readonly IBrisatecContainerService _brisatecContainerService;
@@ -114,7 +114,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 			S3Credential s3Credential,
 			S3Configuration s3Configuration,
 			AzureCredential azureCredential,
-			GoogleCredential googleCredentinal,
+			GoogleCredential googleCredential,
 			IProuNetCmdService prouNetCmdService,
 			ISecondaryPath secondaryPath,
 			IRegistryManager registryManager)
@@ -139,7 +139,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 			_s3Credential = s3Credential;
 			_s3Configuration = s3Configuration;
 			_azureCredential = azureCredential;
-			_googleCredentinal = googleCredentinal;
+			_googleCredential = googleCredential;
 			_prouNetCmdService = prouNetCmdService;
 			_secondaryPath = secondaryPath;
 			_registryManager = registryManager;
@@ -1006,7 +1006,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 				diskShadow.AzureBlobContainerName = bucket;
 			}
 			else if (_fileSystem.Path.IsGoogle(pathToShadow)) {
-				var original = _googleCredentinal.CredentialsJson;
+				var original = _googleCredential.CredentialsJson;
 				// The Google credential JSON is passed base64-encoded from UTF-8 bytes.
 				var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(original));
 

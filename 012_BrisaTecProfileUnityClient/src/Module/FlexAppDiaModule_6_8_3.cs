@@ -51,7 +51,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
         private readonly IFilterModule _filterModule;
         private readonly IFlexAppDiaSettings _flexAppDiaSettings;
         private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-        private readonly GoogleCredential _googleCredentinal;
+        private readonly GoogleCredential _googleCredential;
         private readonly IHashManager _hashManager;
         private readonly ILogManager _logManager;
         private readonly IBrisatecContainerService _brisatecContainerService;
@@ -121,7 +121,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             BrisaTec.Sys.Io.Cloud.AmazonS3.S3Credential s3Credential,
             BrisaTec.Sys.Io.Cloud.AmazonS3.S3Configuration s3Configuration,
             AzureCredential azureCredential,
-            GoogleCredential googleCredentinal,
+            GoogleCredential googleCredential,
             IProuNetCmdService prouNetCmdService,
             ISecondaryPath secondaryPath,
             IRegistryManager registryManager)
@@ -147,7 +147,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             _s3Credential = s3Credential;
             _s3Configuration = s3Configuration;
             _azureCredential = azureCredential;
-            _googleCredentinal = googleCredentinal;
+            _googleCredential = googleCredential;
             _prouNetCmdService = prouNetCmdService;
             _secondaryPath = secondaryPath;
             _registryManager = registryManager;
@@ -1066,7 +1066,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
             {
                 //Google credential json is stored as a string with line breaks.  Need to convert these to a base64 encode
                 string googleCredentialStringSansLineBreaks =
-                    System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson));
+                    System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_googleCredential.CredentialsJson));
                 diskShadow.GoogleCredentialJson = googleCredentialStringSansLineBreaks;
                 diskShadow.Kind = "googlecloud";
                 diskShadow.BucketName = bucket;

@@ -57,7 +57,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
         private readonly IFilterModule _filterModule;
         private readonly IFlexAppDiaSettings _flexAppDiaSettings;
         private readonly IFlexAppDiaShortcutManager _flexAppDiaShortcutManager;
-        private readonly GoogleCredential _googleCredentinal;
+        private readonly GoogleCredential _googleCredential;
         private readonly IHashManager _hashManager;
         private readonly ILogManager _logManager;
         private readonly IBrisatecContainerService _brisatecContainerService;
@@ -117,7 +117,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             IProuNetClientService prouNetClientService, IFlexAppDiaShortcutManager flexAppDiaShortcutManager, 
             IShortcutCleanupExe shortcutCleanupExe, IFlexAppDiaSettings flexAppDiaSettings,
             IPhotonAgentService photonAgentService, S3Credential s3Credential, S3Configuration s3Configuration,
-            AzureCredential azureCredential, AzureConfiguration azureConfiguration, GoogleCredential googleCredentinal,
+            AzureCredential azureCredential, AzureConfiguration azureConfiguration, GoogleCredential googleCredential,
             IProuNetCmdService prouNetCmdService, ISecondaryPath secondaryPath, IRegistryManager registryManager) {
             _logManager = logManager;
             _fileSystem = fileSystem;
@@ -142,7 +142,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
             _s3Configuration = s3Configuration;
             _azureCredential = azureCredential;
             _azureConfiguration = azureConfiguration;
-            _googleCredentinal = googleCredentinal;
+            _googleCredential = googleCredential;
             _prouNetCmdService = prouNetCmdService;
             _secondaryPath = secondaryPath;
             _registryManager = registryManager;
@@ -1085,7 +1085,7 @@ namespace BrisaTec.ProfileUnity.Client.Module {
                 retShadow.AzureEndpointSuffix = _azureConfiguration.EndpointSuffix;
             }
             else if (_fileSystem.Path.IsGoogle(pathToShadow)) {
-                var gCredBytes = System.Text.Encoding.UTF8.GetBytes(_googleCredentinal.CredentialsJson);
+                var gCredBytes = System.Text.Encoding.UTF8.GetBytes(_googleCredential.CredentialsJson);
                 // The Google credential json is sent Base64 encoded.
                 var gCredBase64 = Convert.ToBase64String(gCredBytes);
                 retShadow.GoogleCredentialJson = gCredBase64;
