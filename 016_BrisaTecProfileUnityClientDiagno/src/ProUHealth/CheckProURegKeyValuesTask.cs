@@ -78,17 +78,11 @@ namespace BrisaTec.ProfileUnity.Client.Diagnostic.ProUHealth
 
             // RunOnce entries that are all null or empty pass. Any non-empty entry fails, and its
             // text is shown.
-            string[] runOnceNames = null;
-            string runOnceText = null;
-            using (var runOnceKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce"))
-            {
-                runOnceNames = runOnceKey?.GetValueNames();
-                if (runOnceNames != null && runOnceNames.Length > 0)
-                    runOnceText = String.Join("; ", Array.ConvertAll(runOnceNames, n => Convert.ToString(runOnceKey.GetValue(n))).Where(s => !String.IsNullOrEmpty(s)));
-            }
+            var runOnceKey = "HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce";
+            var runOnceNames = _regManager.GetValueNames(runOnceKey, RegistryView.Default);
             if (runOnceNames != null && runOnceNames.Length > 0)
             {
-                var val = runOnceText;
+                var val = String.Join("; ", runOnceNames.Select(n => _regManager.GetValue(runOnceKey, n, RegistryView.Default)).Where(s => !String.IsNullOrEmpty(s)));
                 if (String.IsNullOrEmpty(val))
                 {
                     taskItem.Passed = true;
