@@ -6,6 +6,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Sys.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using CommandLineJob = BrisaTec.ProfileUnity.Client.Common.CmdService.CommandLineJob;
 
@@ -154,25 +155,14 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.DataAccess
             if (!String.IsNullOrEmpty(_settingsManager.DataFolder))
             {
                 var defaultFile = Path.Combine(_settingsManager.DataFolder, "CommandLineJobs.CmdService.xml");
-                var groups = new Dictionary<string, List<CommandLineJob>>(StringComparer.OrdinalIgnoreCase);
-                foreach (var job in data)
-                {
-                    var file = String.IsNullOrEmpty(job.SourceFile) ? defaultFile : job.SourceFile;
-                    List<CommandLineJob> list;
-                    if (!groups.TryGetValue(file, out list))
-                    {
-                        list = new List<CommandLineJob>();
-                        groups[file] = list;
-                    }
-                    list.Add(job);
-                }
+                var groups = data.GroupBy(job => String.IsNullOrEmpty(job.SourceFile) ? defaultFile : job.SourceFile, StringComparer.OrdinalIgnoreCase).ToList();
                 if (groups.Count == 0)
                 {
-                    groups[defaultFile] = new List<CommandLineJob>();
+                    XmlSerialization.Save(new List<CommandLineJob>(), defaultFile);
                 }
-                foreach (var pair in groups)
+                foreach (var group in groups)
                 {
-                    XmlSerialization.Save(pair.Value, pair.Key);
+                    XmlSerialization.Save(group.ToList(), group.Key);
                 }
             }
             else if (!String.IsNullOrEmpty(_settingsManager.DataFile))
