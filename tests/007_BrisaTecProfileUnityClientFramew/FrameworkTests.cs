@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using BrisaTec.ProfileUnity.Client.Framework.Common;
 using BrisaTec.ProfileUnity.Client.Framework.Compression.Lou;
 using BrisaTec.ProfileUnity.Client.Framework.IoC;
@@ -9,6 +14,7 @@ using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry.Lbr;
 using BrisaTec.ProfileUnity.Client.Framework.Sys;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.Net;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Shell;
 using Microsoft.Win32;
 using Ninject;
@@ -30,6 +36,13 @@ namespace Tests.P007
         public bool Silent { get; set; }
         public bool Cache { get; set; }
         public Mode Mode { get; set; }
+    }
+
+    /// <summary>A REST client of the kind that builds on JsonAwareWebClient, posting a login form.</summary>
+    public class FormClient : JsonAwareWebClient
+    {
+        public T PostForm<T>(string url, NameValueCollection parameters) => Post<T>(url, parameters);
+        public T PostJson<T>(string url, object obj) => Post<T>(url, obj);
     }
 
     /// <summary>The Framework as a program wires it: a kernel from its NinjectSetup, plus the log and path settings each part binds.</summary>
@@ -227,6 +240,35 @@ namespace Tests.P007
 
             var error = Assert.ThrowsAny<Exception>(() => _kernel.Get<ILouCompressionManager>().Extract(archive, Path.Combine(_folder, "out"), 4096, ProcessPriorityClass.Normal));
             Assert.StartsWith("7-Zip extraction failed", error.Message);
+        }
+
+        [Fact]
+        public void AFormPostIsSentAsAForm()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                // The server answers with the content type the request came with, as a JSON string.
+                var served = Task.Run(() =>
+                {
+                    for (var i = 0; i < 2; i++)
+                    {
+                        var context = listener.GetContext();
+                        var reply = Encoding.UTF8.GetBytes("\"" + context.Request.ContentType + "\"");
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        context.Response.Close();
+                    }
+                });
+                var client = new FormClient { BaseAddress = $"http://127.0.0.1:{port}/" };
+                Assert.Equal("application/x-www-form-urlencoded", client.PostForm<string>("login", new NameValueCollection { ["user"] = "jo" }));
+                Assert.Equal("application/json", client.PostJson<string>("items", new { Name = "jo" }));
+                served.Wait();
+            }
         }
     }
 }

@@ -207,15 +207,15 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Sys.Net
         }
 
         /// <summary>
-        /// Create the web request with a JSON content type.
+        /// Create the web request with a JSON content type, unless it already has a content type.
         /// </summary>
         protected override System.Net.WebRequest GetWebRequest(Uri address)
         {
             var request = base.GetWebRequest(address);
 
-            // Every request this client builds gets the JSON content type, whatever the verb or
-            // upload method. The check lets a null from the base pass through unchanged.
-            if (request != null)
+            // Every request this client builds gets the JSON content type unless it already has one,
+            // as UploadValues gives its form posts. The check lets a null from the base pass through unchanged.
+            if (request != null && request.ContentType == null)
                 request.ContentType = "application/json";
 
             return request;
