@@ -321,15 +321,15 @@ namespace BrisaTec.ProfileUnity.Client.ShortcutCleanup.Framework.Logging
         }
 
         /// <summary>
-        /// The exception and args are not included in the output; only the message is written.
+        /// The message is formatted with the args, then followed by the exception's text on the next line.
         /// </summary>
         protected void WriteMessage(LogLevel logLevel, Exception exception, string message, params object[] args)
         {
             if (_logPath.IsNullOrWhiteSpace()) return;
             if (!LogLevel.HasFlag(logLevel)) return;
 
-            var state = message;
-            state = "".PadRight(Depth * Indent, ' ') + state;
+            var state = args == null || !args.Any() ? message : string.Format(message, args);
+            state = "".PadRight(Depth * Indent, ' ') + state + (exception == null ? "" : Environment.NewLine + Sanitize(exception, true, true));
 
             WriteMessage(state, logLevel);
         }
