@@ -113,6 +113,16 @@ namespace Tests.P007
         }
 
         [Fact]
+        public void AnErrorWithAnExceptionKeepsBracesOfAMessageWithoutArgs()
+        {
+            var log = new LogManager("error", Path.Combine(_folder, "braces.log"));
+            var vhd = "{" + Guid.NewGuid() + "}.vhdx";
+            log.WriteError(new IOException("busy"), "mount of " + vhd + " failed");
+            log.Flush();
+            Assert.Contains("mount of " + vhd + " failed", File.ReadAllText(log.LogFileNameAndPath));
+        }
+
+        [Fact]
         public void MapSetsNamedValuesBareFlagsAndEnums()
         {
             var switches = new Switches();

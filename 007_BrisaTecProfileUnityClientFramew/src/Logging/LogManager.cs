@@ -390,25 +390,27 @@ namespace BrisaTec.ProfileUnity.Client.Framework.Logging
             if (!LogLevel.HasFlag(logLevel)) return;
             if (!_loaded || _log == null) Load();
 
+            // With no args the message is used verbatim, as in the overload without an exception.
+            var text = args == null || args.Length == 0 ? message : string.Format(message, args);
             // //see if we are in a 'depth' situation
-            message = "".PadRight(Depth * Indent, ' ') + message;
+            text = "".PadRight(Depth * Indent, ' ') + text;
 
             switch (logLevel)
             {
             case LogLevel.Fatal:
-                _log.Fatal(string.Format(message, args), exception);
+                _log.Fatal(text, exception);
                 break;
             case LogLevel.Error:
-                _log.Error(string.Format(message, args), exception);
+                _log.Error(text, exception);
                 break;
             case LogLevel.Warning:
-                _log.Warn(string.Format(message, args), exception);
+                _log.Warn(text, exception);
                 break;
             case LogLevel.Info:
-                _log.Info(string.Format(message, args), exception);
+                _log.Info(text, exception);
                 break;
             case LogLevel.Debug:
-                _log.Debug(string.Format(message, args), exception);
+                _log.Debug(text, exception);
                 break;
             default:
                 throw new ArgumentOutOfRangeException("logLevel");
