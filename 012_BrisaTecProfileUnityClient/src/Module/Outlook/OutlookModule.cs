@@ -551,11 +551,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                             RegistryView.Default))
                         {
                             editorPreferenceValue = Convert.ToUInt32(
-                                this._regManager.StringToByteArray(
                                     this._regManager.GetValue(
                                         @"HKEY_CURRENT_USER\Software\Microsoft\Office\9.0\Outlook\Options\Mail",
                                         @"EditorPreference",
-                                        RegistryView.Default)));
+                                        RegistryView.Default));
                         }
 
                         if (editorPreferenceValue is null)
@@ -942,11 +941,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                             RegistryView.Default))
                         {
                             editorPreferenceValue = Convert.ToUInt32(
-                                this._regManager.StringToByteArray(
                                     this._regManager.GetValue(
                                         @"HKEY_CURRENT_USER\Software\Microsoft\Office\10.0\Outlook\Options\Mail",
                                         @"EditorPreference",
-                                        RegistryView.Default)));
+                                        RegistryView.Default));
                         }
 
                         // Same fallback as version 9. An absent value acts like Rtf with bit 0
@@ -1320,11 +1318,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.Outlook
                             RegistryView.Default))
                         {
                             editorPreferenceValue = Convert.ToUInt32(
-                                this._regManager.StringToByteArray(
                                     this._regManager.GetValue(
                                         @"HKEY_CURRENT_USER\Software\Microsoft\Office\11.0\Outlook\Options\Mail",
                                         @"EditorPreference",
-                                        RegistryView.Default)));
+                                        RegistryView.Default));
                         }
 
                         if (editorPreferenceValue is null)
