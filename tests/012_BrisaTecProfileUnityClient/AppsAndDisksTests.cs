@@ -337,6 +337,8 @@ namespace Tests.P012
             var record = Path.Combine(folder, "fa1.txt");
             var package = Path.Combine(folder, "app.exe");
             Recorder(package, record);
+            // No client service runs as this user, so the package starts de-elevated through the trigger.
+            Programs.LayOut(Environment.CurrentDirectory, AppPaths.BrisatecUserAppTriggerExe, Programs.Path("stubs/userapp_trigger", "brisatec_userapp_trigger64.exe"));
 
             using (var service = new ContainerService())
             {
@@ -350,6 +352,30 @@ namespace Tests.P012
             // The layering runs without the client waiting for it.
             for (var i = 0; i < 100 && !File.Exists(record); i++) System.Threading.Thread.Sleep(100);
             Assert.StartsWith("--ctl", File.ReadAllText(record));
+        }
+
+        [Fact]
+        public void FlexAppOneLogon_StartsThePackageDeelevatedThroughTheTriggerWhenTheClientServiceIsNotTheUser()
+        {
+            var folder = Path.GetFullPath(Path.Combine("p012", Guid.NewGuid().ToString("N")));
+            Directory.CreateDirectory(folder);
+            var record = Path.Combine(folder, "trigger.txt");
+            var package = Path.Combine(folder, "app.exe");
+            File.WriteAllText(package, "");
+            Recorder(AppPaths.BrisatecUserAppTriggerExe, record);
+
+            // No client service is installed, so it does not run as this user.
+            using (new ContainerService())
+            {
+                Run("Logon", "FlexAppOnes",
+                    "$scriptstart_flexappone_field = \"filter_id\", \"flexappone_path\", \"flexappone_action\", \"flexappone_click_to_layer\", \"flexappone_debug\", \"flexappone_local_cache_path_override\", \"flexappone_other_command_line_options\"",
+                    $"$scriptstart_flexappone_1 = \"1\", \"{package}\", \"\", \"0\", \"0\", \"\", \"\"");
+            }
+            for (var i = 0; i < 100 && !File.Exists(record); i++) System.Threading.Thread.Sleep(100);
+            Assert.True(File.Exists(record));
+            var call = File.ReadAllText(record);
+            Assert.StartsWith("/deelevate ", call);
+            Assert.Contains(package + " --ctl", call);
         }
     
         // Runs the action with the Windows service of the name installed (its key in HKLM).

@@ -464,7 +464,14 @@ namespace BrisaTec.ProfileUnity.Client.Module
         [Log]
         protected virtual void Run(string file, string args, bool deelevate, bool async)
         {
-            if (async)
+            if (deelevate)
+            {
+                if (async)
+                    _triggerExeCommand.RunDeelevatedAsync(file, args, false);
+                else
+                    _triggerExeCommand.RunDeelevated(file, args);
+            }
+            else if (async)
             {
                 _commandLineManager.RunAsync(file, args);
             }
