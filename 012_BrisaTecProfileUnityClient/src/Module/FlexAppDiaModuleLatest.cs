@@ -1580,7 +1580,7 @@ namespace BrisaTec.ProfileUnity.Client.Module
 
         /// <summary>
         /// JIT playback is retried up to 10 times, with a delay drawn once per call between 4001
-        /// and 5999 ms. If it still throws, the mount directory is replayed the regular way.
+        /// and 5999 ms. If it still throws, the child disk is mounted and replayed the regular way.
         /// </summary>
         [Log(Level = MessageLevel.Info)]
         protected virtual void ReplayPackage(Package package)
@@ -1648,6 +1648,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 catch
                 {
                     _logManager.WriteWarning("jitplayback threw an error, will attempt regular playback");
+                    package.UseJitCalcuated = false;
+                    MountChildVhd(package);
                     ReplayDirectory(package.ChildMountDir);
                 }
             }

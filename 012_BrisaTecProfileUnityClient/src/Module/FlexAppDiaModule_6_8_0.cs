@@ -1177,6 +1177,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 catch
                 {
                     _logManager.WriteWarning("jitplayback threw an error, will attempt regular playback");
+                    package.UseJitCalcuated = false;
+                    MountChildVhd(package);
                     ReplayDirectory(package.ChildMountDir);
                 }
             }

@@ -1142,6 +1142,8 @@ namespace BrisaTec.ProfileUnity.Client.Module
                 {
                     //do not bubble, just fall back to regular replay
                     _logManager.WriteWarning("jitplayback threw an error, will attempt regular playback");
+                    package.UseJitCalcuated = false;
+                    MountChildVhd(package);
                     ReplayDirectory(package.ChildMountDir);
                 }
             }
