@@ -25,10 +25,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
             sb.Append(password);
 
             var plainText = sb.ToString();
-            var key = new byte[32];
-            var iv = new byte[16];
 
-            var cipherText = AesUtil.EncryptStringToStringAes(plainText, key, iv);
+            var cipherText = ProfileUnityAesUtil.EncryptStringToStringAes(plainText);
 
             File.WriteAllText(file, cipherText);
         }
@@ -42,10 +40,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
             if (File.Exists(file))
             {
                 var cipherTextBytes = File.ReadAllText(file);
-                var key = new byte[32];
-                var iv = new byte[16];
 
-                var plainText = AesUtil.DecryptStringFromStringAes(cipherTextBytes, key, iv);
+                var plainText = ProfileUnityAesUtil.DecryptStringFromStringAes(cipherTextBytes);
 
                 var split = plainText.Split(new[] {"\r\n"}, StringSplitOptions.None);
                 if (split.Length < 3)
@@ -75,10 +71,8 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
             sb.Append(password);
 
             var plainText = sb.ToString();
-            var key = new byte[32];
-            var iv = new byte[16];
 
-            var cipherText = AesUtil.EncryptStringToStringAes(plainText, key, iv);
+            var cipherText = ProfileUnityAesUtil.EncryptStringToStringAes(plainText);
 
             var bf = new BinaryFormatter();
             byte[] cipherTextBytes;
@@ -106,10 +100,7 @@ namespace BrisaTec.ProfileUnity.Client.Startup.Utility
                     cipherText = bf.Deserialize(ms).ToString();
                 }
 
-                var key = new byte[32];
-                var iv = new byte[16];
-
-                var plainText = AesUtil.DecryptStringFromStringAes(cipherText, key, iv);
+                var plainText = ProfileUnityAesUtil.DecryptStringFromStringAes(cipherText);
 
                 var split = plainText.Split(new[] {"\r\n"}, StringSplitOptions.None);
                 if (split.Length < 3)
