@@ -2,11 +2,14 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
+using BrisaTec.ProfileUnity.Client.Startup;
 using BrisaTec.ProfileUnity.Client.Startup.Apps;
 using BrisaTec.ProfileUnity.Client.Startup.IoC;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
 using BrisaTec.ProfileUnity.Client.Startup.Properties;
+using BrisaTec.ProfileUnity.Client.Startup.v2.app.FlexApp;
 using BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc;
+using BrisaTec.ProfileUnity.Client.Startup.v2.Utility;
 using Microsoft.Win32;
 using Ninject;
 using Xunit;
@@ -83,6 +86,39 @@ namespace Tests.P002
             Assert.Equal(@"\\srv\share\user.ini", registry.GetValue(key, "UserINIPath"));
             Assert.Equal(@"\\srv\share\system.ini", registry.GetValue(key, "INIPath"));
             Assert.Contains($"RMDIR /s /q \"{source}\"", File.ReadAllText(Path.Combine(folder, "prousourcecleanup.bat")));
+        }
+
+        [Fact]
+        public void AFreshContainerServiceInstallBesideThePhotonAgentRegistersTheServiceWithDelayedStart()
+        {
+            const string services = @"SYSTEM\CurrentControlSet\Services\";
+            Settings.Default.SourcePath = folder;
+            Settings.Default.DestinationPath = Path.Combine(folder, "dst");
+            Settings.Default.LogPath = folder;
+            Settings.Default.InstallFlexApp_BrisatecContainerService = InstallFlag.Install;
+            Settings.Default.InstallFlexApp_BrisatecContainerService_RunAsServiceAccount = false;
+            // VirtFsService.exe registers itself on /install: the stand-in records its arguments and adds the service's key.
+            var exe = Path.Combine(folder, "dst", "FlexApp", "ContainerService", Environment.Is64BitOperatingSystem ? "x64" : "x86", "VirtFsService.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(exe));
+            File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\nmkdir -p \"$MONO_REGISTRY_PATH/LocalMachine/SYSTEM/CurrentControlSet/Services/BrisatecContainerService\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
+            var kernel = IoCStartup.Startup();
+            kernel.Bind<IServiceInstaller>().To<ServiceInstaller>();
+            kernel.Bind<IXmlFileRepair>().To<XmlFileRepair>();
+            Registry.LocalMachine.CreateSubKey(services + "PhotonAgent").Dispose();
+            try
+            {
+                kernel.Get<BrisatecContainerService>().Install();
+
+                Assert.Equal("/install", File.Exists(exe + ".txt") ? File.ReadAllText(exe + ".txt").Trim() : null);
+                using (var key = Registry.LocalMachine.OpenSubKey(services + "BrisatecContainerService"))
+                    Assert.Equal(1, key.GetValue("DelayedAutostart"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(services + "PhotonAgent", false);
+                Registry.LocalMachine.DeleteSubKeyTree(services + "BrisatecContainerService", false);
+            }
         }
     }
 }

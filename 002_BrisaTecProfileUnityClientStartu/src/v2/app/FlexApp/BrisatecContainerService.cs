@@ -93,9 +93,11 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.app.FlexApp
             var fileWasRepaired = _xmlFileRepair.Repair(_configFile);
             var serviceWasInstalled = _serviceInstaller.IsInstalled(_serviceData);
             
-            // Photon-based settings and delayed start are set before the service is installed.
-            PreInstallConfigureService();
+            // Photon-based settings and delayed start are set once the service is installed: delayed
+            // start is a value in the service's own key, and a key made before the install would
+            // count as the installed service.
             InstallService();
+            PreInstallConfigureService();
             PostInstallConfigureService();
 
             return fileWasRepaired;
