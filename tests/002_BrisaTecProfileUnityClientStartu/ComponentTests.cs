@@ -2,10 +2,14 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
+using ServiceControllerStatus = System.ServiceProcess.ServiceControllerStatus;
+using ServiceStartMode = System.ServiceProcess.ServiceStartMode;
 using BrisaTec.ProfileUnity.Client.Startup;
 using BrisaTec.ProfileUnity.Client.Startup.Apps;
 using BrisaTec.ProfileUnity.Client.Startup.IoC;
+using BrisaTec.ProfileUnity.Client.Framework.Logging;
 using BrisaTec.ProfileUnity.Client.Framework.Ms.Win32.Registry;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.ServiceProcess;
 using BrisaTec.ProfileUnity.Client.Startup.Properties;
 using BrisaTec.ProfileUnity.Client.Startup.v2.app.FlexApp;
 using BrisaTec.ProfileUnity.Client.Startup.v2.app.Misc;
@@ -119,6 +123,41 @@ namespace Tests.P002
                 Registry.LocalMachine.DeleteSubKeyTree(services + "PhotonAgent", false);
                 Registry.LocalMachine.DeleteSubKeyTree(services + "BrisatecContainerService", false);
             }
+        }
+
+        [Fact]
+        public void UpdateServiceCredsStartsAStoppedServiceWhoseAccountIsUnchanged()
+        {
+            Settings.Default.LogPath = folder;
+            var kernel = IoCStartup.Startup();
+            var serviceManager = new StoppedLocalSystemService();
+            var installer = new ServiceInstaller(serviceManager, null, kernel.Get<IConfigurationManager>(), kernel.Get<ILogManager>());
+
+            // LocalSystem stays LocalSystem, so only the stopped service's branch runs.
+            installer.UpdateServiceCreds(new ServiceData { Name = "ProuNetClientService", Retries = 1 }, null, null, null);
+
+            Assert.Equal(ServiceControllerStatus.Running, serviceManager.Status);
+        }
+
+        /// <summary>An installed service that runs as LocalSystem and is stopped (Mono has no service control).</summary>
+        private class StoppedLocalSystemService : IServiceManager
+        {
+            public ServiceControllerStatus Status = ServiceControllerStatus.Stopped;
+            public void Uninstall(string serviceName, int timeoutInMs, bool stopFirst = true) { }
+            public void Install(string serviceName, string displayName, string description, ServiceBootFlag serviceBootFlag, string fileName, string username = null, string password = null) { }
+            public bool IsInstalled(string serviceName) => true;
+            public void Start(string serviceName, int timeoutInMs) => Status = ServiceControllerStatus.Running;
+            public void Stop(string serviceName, int timeoutInMs) => Status = ServiceControllerStatus.Stopped;
+            public ServiceControllerStatus GetStatus(string serviceName) => Status;
+            public bool WaitForStatus(string serviceName, ServiceControllerStatus status, int timeout) => Status == status;
+            public void AssertStatus(string serviceName, ServiceControllerStatus status) { }
+            public string RunningAs(string serviceName) => "LocalSystem";
+            public void SetStartupType(string serviceName, ServiceStartMode serviceStartMode) { }
+            public void SetDelayedStartup(string serviceName, bool set) { }
+            public ServiceStartMode GetStartupType(string serviceName) => ServiceStartMode.Automatic;
+            public void SetUsernameAndPassword(string serviceName, string username, string password) { }
+            public void GetUsernameAndPassword(string serviceName, out string username, out string password) { username = "LocalSystem"; password = null; }
+            public string GetUserName(string serviceName) => "LocalSystem";
         }
     }
 }

@@ -252,9 +252,9 @@ namespace BrisaTec.ProfileUnity.Client.Startup.v2.Utility
                     _logManager.WriteWarning("could not give user logon as a service rights, done");
                     return;
                 }
-                // The status here was read from a stopped service, so this start condition does
-                // not hold in this branch.
-                if (status == ServiceControllerStatus.Running || status == ServiceControllerStatus.StartPending)
+                // The status here was read from a stopped service, so it is started now that its
+                // account may log on as a service.
+                if (status == ServiceControllerStatus.Stopped)
                     Start(serviceData);
                 // don't need to restore creds
             }
