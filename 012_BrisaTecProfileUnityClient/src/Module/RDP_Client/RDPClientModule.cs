@@ -291,10 +291,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("audiomode:i:0");
                     break;
                 case RdpSoundType.Remote:
-                    sb.AppendLine("audiomode:i:2");
+                    sb.AppendLine("audiomode:i:1");
                     break;
                 case RdpSoundType.DoNotPlay:
-                    sb.AppendLine("audiomode:i:1");
+                    sb.AppendLine("audiomode:i:2");
                     break;
             }
 
@@ -505,10 +505,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("authentication level:i:0");
                     break;
                 case RdpAuthenticationType.WarnOnAuthenticationFail:
-                    sb.AppendLine("authentication level:i:1");
+                    sb.AppendLine("authentication level:i:2");
                     break;
                 case RdpAuthenticationType.DisconnectOnAuthenticationFail:
-                    sb.AppendLine("authentication level:i:2");
+                    sb.AppendLine("authentication level:i:1");
                     break;
             }
 
