@@ -182,7 +182,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
 
         /// <summary>
         /// Any other unit gives 0, which RunRsync treats as no limit. Convert.ToInt32 rounds to the
-        /// nearest integer, ties to even. Example: 10 Mbps gives 1.25, so 1; 4 KBps gives 500.
+        /// nearest integer, ties to even. Example: 10 Mbps gives 1250; 4 Kbps gives 0.5, so 0.
         /// Values too large for int throw OverflowException.
         /// </summary>
         public static int SyncBandwidthHelper(int bandwithAmount, BandwidthSizeType unit, ILogManager logManager = null)
@@ -190,11 +190,11 @@ namespace BrisaTec.ProfileUnity.Client.Module.ThinApp
             double kbps = 0;
             if (unit == BandwidthSizeType.Mbps)
             {
-                kbps = bandwithAmount / 8.0;  //  8 bit = 1 byte;  1 MB = 2^20 bytes;  one megabit = 1.024 * 1000 / 8 ~=  125 KB
+                kbps = bandwithAmount * 125.0;  //  8 bit = 1 byte;  1 MB = 2^20 bytes;  one megabit = 1.024 * 1000 / 8 ~=  125 KB
             }
             else if (unit == BandwidthSizeType.Kbps)
             {
-                kbps = bandwithAmount * 125.0;
+                kbps = bandwithAmount / 8.0;
             }
             var bwlimit = Convert.ToInt32(kbps);
 
