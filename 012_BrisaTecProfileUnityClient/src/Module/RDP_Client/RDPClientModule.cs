@@ -537,13 +537,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     switch (rdp.Logon)
                     {
                         case RdpLogonType.SmartCard:
-                            sb.AppendLine("gatewaycredentialssource:i:0");
-                            break;
-                        case RdpLogonType.AskLater:
                             sb.AppendLine("gatewaycredentialssource:i:1");
                             break;
+                        case RdpLogonType.AskLater:
+                            sb.AppendLine("gatewaycredentialssource:i:4");
+                            break;
                         case RdpLogonType.Password:
-                            sb.AppendLine("gatewaycredentialssource:i:2");
+                            sb.AppendLine("gatewaycredentialssource:i:0");
                             break;
                     }
                     sb.AppendLine("gatewayprofileusagemethod:i:1");
