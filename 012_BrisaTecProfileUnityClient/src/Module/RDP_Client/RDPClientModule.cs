@@ -341,7 +341,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                 sb.AppendLine("redirectclipboard:i:0");
             }
             // The asterisk redirects all devices. An empty value redirects none.
-            if ((rdp.Resources & RdpResourceFlag.WeposDevices) == RdpResourceFlag.WeposDevices)
+            if ((rdp.Resources & RdpResourceFlag.PlugAndPlayDevices) == RdpResourceFlag.PlugAndPlayDevices)
             {
                 sb.AppendLine("devicestoredirect:s:*");
             }
@@ -349,7 +349,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("devicestoredirect:s:");
             }
-            if ((rdp.Resources & RdpResourceFlag.PlugAndPlayDevices) == RdpResourceFlag.PlugAndPlayDevices)
+            if ((rdp.Resources & RdpResourceFlag.WeposDevices) == RdpResourceFlag.WeposDevices)
             {
                 sb.AppendLine("redirectposdevices:i:1");
             }
