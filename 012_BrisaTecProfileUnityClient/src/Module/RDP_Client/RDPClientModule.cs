@@ -291,10 +291,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("audiomode:i:0");
                     break;
                 case RdpSoundType.Remote:
-                    sb.AppendLine("audiomode:i:2");
+                    sb.AppendLine("audiomode:i:1");
                     break;
                 case RdpSoundType.DoNotPlay:
-                    sb.AppendLine("audiomode:i:1");
+                    sb.AppendLine("audiomode:i:2");
                     break;
             }
 
@@ -341,7 +341,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                 sb.AppendLine("redirectclipboard:i:0");
             }
             // The asterisk redirects all devices. An empty value redirects none.
-            if ((rdp.Resources & RdpResourceFlag.WeposDevices) == RdpResourceFlag.WeposDevices)
+            if ((rdp.Resources & RdpResourceFlag.PlugAndPlayDevices) == RdpResourceFlag.PlugAndPlayDevices)
             {
                 sb.AppendLine("devicestoredirect:s:*");
             }
@@ -349,7 +349,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
             {
                 sb.AppendLine("devicestoredirect:s:");
             }
-            if ((rdp.Resources & RdpResourceFlag.PlugAndPlayDevices) == RdpResourceFlag.PlugAndPlayDevices)
+            if ((rdp.Resources & RdpResourceFlag.WeposDevices) == RdpResourceFlag.WeposDevices)
             {
                 sb.AppendLine("redirectposdevices:i:1");
             }
@@ -505,10 +505,10 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     sb.AppendLine("authentication level:i:0");
                     break;
                 case RdpAuthenticationType.WarnOnAuthenticationFail:
-                    sb.AppendLine("authentication level:i:1");
+                    sb.AppendLine("authentication level:i:2");
                     break;
                 case RdpAuthenticationType.DisconnectOnAuthenticationFail:
-                    sb.AppendLine("authentication level:i:2");
+                    sb.AppendLine("authentication level:i:1");
                     break;
             }
 
@@ -537,13 +537,13 @@ namespace BrisaTec.ProfileUnity.Client.Module.RDP_Client
                     switch (rdp.Logon)
                     {
                         case RdpLogonType.SmartCard:
-                            sb.AppendLine("gatewaycredentialssource:i:0");
-                            break;
-                        case RdpLogonType.AskLater:
                             sb.AppendLine("gatewaycredentialssource:i:1");
                             break;
+                        case RdpLogonType.AskLater:
+                            sb.AppendLine("gatewaycredentialssource:i:4");
+                            break;
                         case RdpLogonType.Password:
-                            sb.AppendLine("gatewaycredentialssource:i:2");
+                            sb.AppendLine("gatewaycredentialssource:i:0");
                             break;
                     }
                     sb.AppendLine("gatewayprofileusagemethod:i:1");
