@@ -268,8 +268,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras.AppAttach
                 _logManager.WriteDebug("AppAttachIntegration.PipeMessageReceived translate message");
                 appAttachMessage = JsonConvert.DeserializeObject<AppAttachMessage>(message);
 
-                // Returns null when any certificate fails Verify, when no certificate subject
-                // contains the required organisation, or when the signature check fails. Bad
+                // Returns null when any certificate fails Verify, when no signer's certificate
+                // subject contains the required organisation, or when the signature check fails. Bad
                 // base64 or a bad CMS blob throws instead, and the outer catch reports that as
                 // error 4.
                 var appAttachPackageSignatureString = DecodeSignedCMSData(appAttachMessage.PackageSignature);
@@ -372,8 +372,8 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras.AppAttach
 
             var certificateCollections2 = signedCms.Certificates;
             // Every certificate in the envelope must pass Verify, not only the signer's. The
-            // subject test is a case-insensitive substring match, and one matching certificate is
-            // enough.
+            // subject test is a case-insensitive substring match on a signer's certificate, and one
+            // matching signer is enough.
             foreach (X509Certificate2 certificate2 in certificateCollections2)
             {
                 _logManager.WriteDebug("Issuer:" + certificate2.Issuer + " Subject:" + certificate2.Subject + " NotAfter:" + certificate2.NotAfter + " Verify: " + certificate2.Verify());
@@ -390,7 +390,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras.AppAttach
                     }
                 }
 
-                if (certificate2.Subject.ToLower().Contains("O=Microsoft Corporation".ToLower()))
+                if (certificate2.Subject.ToLower().Contains("O=Microsoft Corporation".ToLower()) && signedCms.SignerInfos.Cast<SignerInfo>().Any(signerInfo => certificate2.Equals(signerInfo.Certificate)))
                 {
                     foundValidSubject = true;
                 }
