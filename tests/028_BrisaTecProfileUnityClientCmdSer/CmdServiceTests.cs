@@ -1,14 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
+using BrisaTec.ProfileUnity.Client.CmdService;
 using BrisaTec.ProfileUnity.Client.CmdService.DataAccess;
+using BrisaTec.ProfileUnity.Client.CmdService.Extras.AppAttach;
 using BrisaTec.ProfileUnity.Client.CmdService.Framework;
 using BrisaTec.ProfileUnity.Client.CmdService.IoC;
 using BrisaTec.ProfileUnity.Client.CmdService.Properties;
 using BrisaTec.ProfileUnity.Client.CmdService.Service;
 using BrisaTec.ProfileUnity.Client.Common.CmdService;
+using BrisaTec.ProfileUnity.Client.Framework.Logging;
+using BrisaTec.ProfileUnity.Client.Framework.Sys.Management;
 using BrisaTec.ProfileUnity.Client.Framework.Sys.Xml;
 using Microsoft.Win32;
 using Ninject;
@@ -179,6 +185,46 @@ namespace Tests.P028
 
             Assert.Empty(Output());
             Assert.Contains("JobManager.Reload failed to read the job files", File.ReadAllText(Path.Combine(_folder, "cmdservice.log")));
+        }
+
+        /// <summary>Answers, as WMI would, that every process runs as this machine's user.</summary>
+        private class UserOwnedProcesses : WmiManager, IWmiManager
+        {
+            public readonly ManualResetEventSlim Asked = new ManualResetEventSlim();
+
+            public new bool IsProcessRunningAsSystem(int processId, out string runningAs)
+            {
+                runningAs = Environment.MachineName + "\\" + Environment.UserName;
+                Asked.Set();
+                return false;
+            }
+        }
+
+        [Fact]
+        public void AnAppAttachAgentUnderTheMockNameThatIsNotSystemIsNotConnectedTo()
+        {
+            var agent = Path.Combine(_folder, "MockRDAgentBootLoader");
+            File.Copy("/bin/sleep", agent);
+            var processes = new UserOwnedProcesses();
+            var kernel = IoCStartup.Startup();
+            Settings.Default.RunAppAttachIntegration = true;
+            using (var process = Process.Start(new ProcessStartInfo(agent, "30") { UseShellExecute = false }))
+            using (var pipe = new NamedPipeServerStream("AppAttachThirdPartyServer_Pipe", PipeDirection.InOut))
+            {
+                try
+                {
+                    var connection = pipe.WaitForConnectionAsync();
+                    new AppAttachIntegration(kernel.Get<ILogManager>(), kernel.Get<ISettingsManager>(), null, null, processes).Start();
+
+                    Assert.True(processes.Asked.Wait(15000));
+                    Assert.False(connection.Wait(3000));
+                }
+                finally
+                {
+                    Settings.Default.RunAppAttachIntegration = false;
+                    process.Kill();
+                }
+            }
         }
     }
 }

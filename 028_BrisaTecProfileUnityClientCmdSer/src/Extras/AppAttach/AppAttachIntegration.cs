@@ -79,7 +79,7 @@ namespace BrisaTec.ProfileUnity.Client.CmdService.Extras.AppAttach
                             _logManager.WriteDebug("AppAttachIntegration.Run.clientTask did not find process, done");
                             break;
                         }
-                        else if (_wmiManager.IsProcessRunningAsSystem(foundProcessId, out owner) == false && foundProcessName != AppAttachIntegration.ProcessNameMock)
+                        else if (_wmiManager.IsProcessRunningAsSystem(foundProcessId, out owner) == false)
                         {
                             _logManager.WriteDebug("AppAttachIntegration.Run.clientTask found process '" + foundProcessName + "' but it is not running as SYSTEM, it was running as '" + owner + "', done");
                             break;
