@@ -50,7 +50,7 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
 
                 if (anyUserScoped)
                 {
-                    var uniqueFileSubNames = new HashSet<string>();
+                    var uniqueFileSubNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     var registryArchives = new List<RegistryArchive>();
                     // Each User-scoped Include or Exclude rule becomes one or more archives.
                     // Required rules are copied into every archive.
@@ -331,8 +331,9 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
             // makes only one archive.
             if (uniqueFileSubNames != null)
             {
-                // Different subkeys can clean to the same suffix. A counter is appended until the
-                // suffix is unused: ".MyApp", then ".MyApp1", then ".MyApp2". The empty suffix is
+                // Different subkeys can clean to the same suffix, or to suffixes that differ only
+                // in case and so name the same file. A counter is appended until the suffix is
+                // unused: ".MyApp", then ".MyApp1", then ".MyApp2". The empty suffix is
                 // deduplicated the same way, giving "1", "2" and so on.
                 if (uniqueFileSubNames.Contains(returnUniqueFileName))
                 {
