@@ -53,15 +53,15 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                     var uniqueFileSubNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     var registryArchives = new List<RegistryArchive>();
                     // Each User-scoped Include or Exclude rule becomes one or more archives.
-                    // Required rules are copied into every archive.
+                    // Required and Exclude rules are copied into every archive.
                     var applicationIncludeRegistryRules = portabilitySetting.PortabilityRuleset.RegistryRules
                         .Where(rule =>
                             (rule.Operation == RuleOperationType.Include ||
                              rule.Operation == RuleOperationType.Exclude) &&
                             rule.Scope == RegistryScopeType.User).ToList();
                     // HkcuClasses and HklmClasses rules are kept in only the first archive built
-                    // below. Later archives keep only Required rules, so class keys go into
-                    // exactly one archive.
+                    // below. Later archives keep only Required and Exclude rules, so class keys go
+                    // into exactly one archive.
                     var includedBackupAlready = false;
                     foreach (var applicationRegistryRule in applicationIncludeRegistryRules)
                     {
@@ -127,21 +127,23 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                             // create a ruleset
                             var subPortabilitySetting = ObjectDeepCloner.Clone(portabilitySetting);
 
-                            // remove include/exclude rules
+                            // remove include rules
                             if (!includedBackupAlready)
                             {
                                 subPortabilitySetting.PortabilityRuleset.RegistryRules = subPortabilitySetting
                                     .PortabilityRuleset.RegistryRules.Where(
                                         x => x.Scope == RegistryScopeType.HkcuClasses ||
                                              x.Scope == RegistryScopeType.HklmClasses ||
-                                             x.Operation == RuleOperationType.Required).ToList();
+                                             x.Operation == RuleOperationType.Required ||
+                                             x.Operation == RuleOperationType.Exclude).ToList();
                                 includedBackupAlready = true;
                             }
                             else
                             {
                                 subPortabilitySetting.PortabilityRuleset.RegistryRules = subPortabilitySetting
                                     .PortabilityRuleset.RegistryRules.Where(
-                                        x => x.Operation == RuleOperationType.Required).ToList();
+                                        x => x.Operation == RuleOperationType.Required ||
+                                             x.Operation == RuleOperationType.Exclude).ToList();
                             }
 
                             // add the current include/exlude rule
@@ -158,14 +160,16 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
                                 var subPortabilitySetting = ObjectDeepCloner.Clone(portabilitySetting);
                                 subPortabilitySetting.PortabilityRuleset.RegistryRules = subPortabilitySetting
                                     .PortabilityRuleset.RegistryRules.Where(x =>
-                                        x.Operation == RuleOperationType.Required).ToList();
+                                        x.Operation == RuleOperationType.Required ||
+                                        x.Operation == RuleOperationType.Exclude).ToList();
 
                                 var subIncludeRegistryRule = new RegistryRule();
                                 subIncludeRegistryRule.Hive = applicationRegistryRule.Hive;
                                 subIncludeRegistryRule.Operation = applicationRegistryRule.Operation;
-                                // Each subkey gets its own rule under the parent path. Other User
-                                // Include and Exclude rules were removed above, so this archive
-                                // holds just that subkey plus the Required rules.
+                                // Each subkey gets its own rule under the parent path. Other
+                                // Include rules were removed above, so this archive holds just
+                                // that subkey, less what the Exclude rules name, plus the Required
+                                // rules.
                                 subIncludeRegistryRule.Path = applicationRegistryRule.Path + "\\" + subName;
                                 subIncludeRegistryRule.Scope = applicationRegistryRule.Scope;
 
@@ -179,21 +183,23 @@ namespace BrisaTec.ProfileUnity.Client.Module.Portability.V3.Translator
 
                             {
                                 var subPortabilitySetting = ObjectDeepCloner.Clone(portabilitySetting);
-                                // remove include/exclude rules
+                                // remove include rules
                                 if (!includedBackupAlready)
                                 {
                                     subPortabilitySetting.PortabilityRuleset.RegistryRules = subPortabilitySetting
                                         .PortabilityRuleset.RegistryRules.Where(
                                             x => x.Scope == RegistryScopeType.HkcuClasses ||
                                                  x.Scope == RegistryScopeType.HklmClasses ||
-                                                 x.Operation == RuleOperationType.Required).ToList();
+                                                 x.Operation == RuleOperationType.Required ||
+                                                 x.Operation == RuleOperationType.Exclude).ToList();
                                     includedBackupAlready = true;
                                 }
                                 else
                                 {
                                     subPortabilitySetting.PortabilityRuleset.RegistryRules = subPortabilitySetting
                                         .PortabilityRuleset.RegistryRules.Where(
-                                            x => x.Operation == RuleOperationType.Required).ToList();
+                                            x => x.Operation == RuleOperationType.Required ||
+                                                 x.Operation == RuleOperationType.Exclude).ToList();
                                 }
 
                                 var thisApplicationRegistryRule = new RegistryRule();
